@@ -45,8 +45,8 @@ namespace TeldeRa
             // and returns null.
             if (StartTimeUTC.ToLocalTime().DateTime > System.DateTime.Now)
             {
-                IScheduler scheduler = new StdSchedulerFactory().GetScheduler();
-                scheduler.Start();
+                IScheduler scheduler = new StdSchedulerFactory().GetScheduler().GetAwaiter().GetResult();
+                scheduler.Start().GetAwaiter().GetResult();
 
                 // Keys come from schedulerId through resource format strings, and
                 // ElreVanScheduler rebuilds the job key with the same formats, so they must stay
@@ -60,7 +60,7 @@ namespace TeldeRa
                 // Fires at StartTimeUTC, then every TimeSpan, until RepeatCount repeats are used
                 // or ExpireTimeUTC passes.
                 ITrigger trigger = new SimpleTriggerImpl(triggerId, triggerGroupId, StartTimeUTC, ExpireTimeUTC, RepeatCount, TimeSpan);
-                result = scheduler.ScheduleJob(job, trigger);
+                result = scheduler.ScheduleJob(job, trigger).GetAwaiter().GetResult();
             }
             return result;
         }

@@ -50,8 +50,8 @@ namespace TeldeRa
         /// </summary>
         internal override DateTimeOffset? SetTrigger(string schedulerId, Type jobType)
         {
-            IScheduler scheduler = new StdSchedulerFactory().GetScheduler();
-            scheduler.Start();
+            IScheduler scheduler = new StdSchedulerFactory().GetScheduler().GetAwaiter().GetResult();
+            scheduler.Start().GetAwaiter().GetResult();
 
             string groupId = string.Format(Properties.Resources.JOBTRIGGERGROUPID, schedulerId);
             string jobId = string.Format(Properties.Resources.JOBTRIGGERNAMEID, schedulerId);
@@ -74,7 +74,7 @@ namespace TeldeRa
                 trigger.EndTimeUtc = this.ExpireTimeUTC.Value;
             }
 
-            return scheduler.ScheduleJob(job, trigger);
+            return scheduler.ScheduleJob(job, trigger).GetAwaiter().GetResult();
         }
 
         internal override void Validate()

@@ -189,7 +189,7 @@ namespace TeldeRa
             string triggerName = string.Format(Properties.Resources.JOBTRIGGERNAMEID, jobId);
 
             // Same job key as the one built in each trigger's SetTrigger.
-            var trigList = new StdSchedulerFactory().GetScheduler().GetTriggersOfJob(new JobKey(triggerName, groupId));
+            var trigList = new StdSchedulerFactory().GetScheduler().GetAwaiter().GetResult().GetTriggersOfJob(new JobKey(triggerName, groupId)).GetAwaiter().GetResult();
             System.Collections.Generic.List<DateTimeOffset> list = new System.Collections.Generic.List<DateTimeOffset>();
             foreach (var trigger in trigList)
             {
@@ -226,13 +226,13 @@ namespace TeldeRa
             string groupId = string.Format(Properties.Resources.JOBTRIGGERGROUPID, jobId);
             string triggerName = string.Format(Properties.Resources.JOBTRIGGERNAMEID, jobId);
 
-            var scheduler = new StdSchedulerFactory().GetScheduler();
+            var scheduler = new StdSchedulerFactory().GetScheduler().GetAwaiter().GetResult();
             // If one trigger fails to unschedule, the exception leaves triggers already removed in
             // this loop removed.
-            foreach (var oldTrigger in scheduler.GetTriggersOfJob(new JobKey(triggerName, groupId)))
+            foreach (var oldTrigger in scheduler.GetTriggersOfJob(new JobKey(triggerName, groupId)).GetAwaiter().GetResult())
             {
                 // UnscheduleJob returns false when the trigger is no longer found.
-                if (!scheduler.UnscheduleJob(oldTrigger.Key))
+                if (!scheduler.UnscheduleJob(oldTrigger.Key).GetAwaiter().GetResult())
                 {
                     throw new Exception(string.Format(Properties.Resources.COULDNOTUNSCHEDULE,
                         oldTrigger.Key.Name));

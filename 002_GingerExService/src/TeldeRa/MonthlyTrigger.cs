@@ -57,8 +57,8 @@ namespace TeldeRa
         internal override DateTimeOffset? SetTrigger(string schedulerId, Type jobType)
         {
             DateTimeOffset? NextFireTime = null;
-            IScheduler sched = new StdSchedulerFactory().GetScheduler();
-            sched.Start();
+            IScheduler sched = new StdSchedulerFactory().GetScheduler().GetAwaiter().GetResult();
+            sched.Start().GetAwaiter().GetResult();
 
             string jobGroupName = string.Format("Group_{0}", schedulerId);
             string jobName = string.Format("Job_{0}", schedulerId);
@@ -70,9 +70,9 @@ namespace TeldeRa
             if (triggerByWeek)
             {
                 List<DateTimeOffset> NextRuns = new List<DateTimeOffset>();
-                Dictionary<IJobDetail, Quartz.Collection.ISet<ITrigger>> JobDict = new Dictionary<IJobDetail, Quartz.Collection.ISet<ITrigger>>();
+                Dictionary<IJobDetail, IReadOnlyCollection<ITrigger>> JobDict = new Dictionary<IJobDetail, IReadOnlyCollection<ITrigger>>();
 
-                Quartz.Collection.HashSet<ITrigger> tempHashSet = new Quartz.Collection.HashSet<ITrigger>();
+                HashSet<ITrigger> tempHashSet = new HashSet<ITrigger>();
 
                 foreach (DayOfWeek selectedDay in SelectedDays)
                 {
@@ -107,7 +107,7 @@ namespace TeldeRa
 
                 JobDict.Add(job, tempHashSet);
 
-                sched.ScheduleJobs(JobDict, false);
+                sched.ScheduleJobs(JobDict, false).GetAwaiter().GetResult();
 
                 foreach (ITrigger temp in tempHashSet)
                 {
@@ -147,7 +147,7 @@ namespace TeldeRa
                     trigger.EndTimeUtc = ExpireTimeUTC.Value;
                 }
 
-                NextFireTime = sched.ScheduleJob(job, trigger).ToLocalTime();
+                NextFireTime = sched.ScheduleJob(job, trigger).GetAwaiter().GetResult().ToLocalTime();
             }
             return NextFireTime;
         }

@@ -20,8 +20,8 @@ namespace TeldeRa
             DateTimeOffset? NextFireTime = null;
             if (RunTime.ToLocalTime().DateTime > DateTime.Now)
             {
-                IScheduler sched = new StdSchedulerFactory().GetScheduler();
-                sched.Start();
+                IScheduler sched = new StdSchedulerFactory().GetScheduler().GetAwaiter().GetResult();
+                sched.Start().GetAwaiter().GetResult();
                 string jobGroupName = string.Format("Group_{0}", schedulerId);
                 string jobName = string.Format("Job_{0}", schedulerId);
                 string triggerGroupName = string.Format("TriggerGroup_{0}", schedulerId);
@@ -29,7 +29,7 @@ namespace TeldeRa
                 JobDetailImpl job = new JobDetailImpl(jobName, jobGroupName, jobType);
                 SimpleTriggerImpl trigger = new SimpleTriggerImpl(triggerName, triggerGroupName, RunTime, null, 0, TimeSpan.Zero);
 
-                NextFireTime = sched.ScheduleJob(job, trigger);
+                NextFireTime = sched.ScheduleJob(job, trigger).GetAwaiter().GetResult();
             }
             return NextFireTime;
         }

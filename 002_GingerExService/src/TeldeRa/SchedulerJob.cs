@@ -24,11 +24,11 @@ namespace TeldeRa
                 {
                     if (jobContext != null)
                     {
-                        IScheduler sched = new StdSchedulerFactory().GetScheduler();
+                        IScheduler sched = new StdSchedulerFactory().GetScheduler().GetAwaiter().GetResult();
                         string jobName = string.Format("Job_{0}", schedulerId);
-                        JobKey key = new JobKey(string.Format("Group_{0}", schedulerId), jobName);
+                        JobKey key = new JobKey(jobName, string.Format("Group_{0}", schedulerId));
 
-                        IList<ITrigger> triggers = sched.GetTriggersOfJob(key);
+                        var triggers = sched.GetTriggersOfJob(key).GetAwaiter().GetResult();
 
                         List<DateTimeOffset> NextRuns = new List<DateTimeOffset>();
 
@@ -63,9 +63,10 @@ namespace TeldeRa
             Run(schedulerId);
         }
 
-        public void Execute(IJobExecutionContext context)
+        public System.Threading.Tasks.Task Execute(IJobExecutionContext context)
         {
             ExecuteJob(context);
+            return System.Threading.Tasks.Task.CompletedTask;
         }
 
         public abstract void Run(string schedulerId);

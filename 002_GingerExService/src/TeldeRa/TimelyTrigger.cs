@@ -26,8 +26,8 @@ namespace TeldeRa
 
         internal override DateTimeOffset? SetTrigger(string schedulerId, Type jobType)
         {
-            IScheduler sched = new StdSchedulerFactory().GetScheduler();
-            sched.Start();
+            IScheduler sched = new StdSchedulerFactory().GetScheduler().GetAwaiter().GetResult();
+            sched.Start().GetAwaiter().GetResult();
 
             string jobGroupName = string.Format("Group_{0}", schedulerId);
             string jobName = string.Format("Job_{0}", schedulerId);
@@ -48,7 +48,7 @@ namespace TeldeRa
             {
                 trigger.EndTimeUtc = ExpireTimeUTC.Value;
             }
-            DateTimeOffset? NextFireTime = sched.ScheduleJob(job, trigger);
+            DateTimeOffset? NextFireTime = sched.ScheduleJob(job, trigger).GetAwaiter().GetResult();
             return NextFireTime;
         }
 

@@ -64,8 +64,8 @@ namespace TeldeRa
         internal override DateTimeOffset? SetTrigger(string schedulerId, Type jobType)
         {
             DateTimeOffset? NextFireTime = null;
-            IScheduler sched = new StdSchedulerFactory().GetScheduler();
-            sched.Start();
+            IScheduler sched = new StdSchedulerFactory().GetScheduler().GetAwaiter().GetResult();
+            sched.Start().GetAwaiter().GetResult();
 
             string jobGroupName = string.Format("Group_{0}", schedulerId);
             string jobName = string.Format("Job_{0}", schedulerId);
@@ -100,13 +100,13 @@ namespace TeldeRa
                     trigger.EndTimeUtc = ExpireTimeUTC.Value;
                 }
 
-                NextFireTime = sched.ScheduleJob(job, trigger).ToLocalTime();
+                NextFireTime = sched.ScheduleJob(job, trigger).GetAwaiter().GetResult().ToLocalTime();
             }
             else
             {
-                Dictionary<IJobDetail, Quartz.Collection.ISet<ITrigger>> JobDict = new Dictionary<IJobDetail, Quartz.Collection.ISet<ITrigger>>();
+                Dictionary<IJobDetail, IReadOnlyCollection<ITrigger>> JobDict = new Dictionary<IJobDetail, IReadOnlyCollection<ITrigger>>();
 
-                Quartz.Collection.HashSet<ITrigger> tempHashSet = new Quartz.Collection.HashSet<ITrigger>();
+                HashSet<ITrigger> tempHashSet = new HashSet<ITrigger>();
 
                 List<DateTimeOffset> NextRuns = new List<DateTimeOffset>();
 
@@ -136,7 +136,7 @@ namespace TeldeRa
 
                 JobDict.Add(job, tempHashSet);
 
-                sched.ScheduleJobs(JobDict, false);
+                sched.ScheduleJobs(JobDict, false).GetAwaiter().GetResult();
 
                 foreach (ITrigger temp in tempHashSet)
                 {

@@ -15,6 +15,10 @@ namespace ElreVan.Utilities
     {
         public static readonly ILog log = LogManager.GetLogger(typeof(Tracer));
 
+        /// <summary>Status texts that scheduled tasks record for a finished and a disabled run.</summary>
+        public const string LogSuccess = "Success";
+        public const string LogDisabled = "Disabled";
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void InitializeTracer()
         {
