@@ -501,6 +501,45 @@ namespace PlannerAddIn.BE {
             currentTw.CategoryDescriptions.Category25 = newCategoryNames[24];
         }
 
+        #region Microsoft.Graph.PlannerPlanDetails Helpers
+
+        /// <summary>
+        /// Index i holds the name of category i + 1. The list has six entries, some possibly null,
+        /// or is empty when the plan has no descriptions.
+        /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        public static List<string> GetCategoryNames(this PlannerPlanDetails tw)
+        {
+            var result = new List<string>();
+            if (tw.CategoryDescriptions != null)
+            {
+                result.Add(tw.CategoryDescriptions.Category1);
+                result.Add(tw.CategoryDescriptions.Category2);
+                result.Add(tw.CategoryDescriptions.Category3);
+                result.Add(tw.CategoryDescriptions.Category4);
+                result.Add(tw.CategoryDescriptions.Category5);
+                result.Add(tw.CategoryDescriptions.Category6);
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// Needs at least six names; index 0 goes to Category1, and extra entries are ignored.
+        /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        public static void UpdateCategoryNames(this PlannerPlanDetails currentTw, List<string> newCategoryNames)
+        {
+            currentTw.CategoryDescriptions = new PlannerCategoryDescriptions();
+            currentTw.CategoryDescriptions.Category1 = newCategoryNames[0];
+            currentTw.CategoryDescriptions.Category2 = newCategoryNames[1];
+            currentTw.CategoryDescriptions.Category3 = newCategoryNames[2];
+            currentTw.CategoryDescriptions.Category4 = newCategoryNames[3];
+            currentTw.CategoryDescriptions.Category5 = newCategoryNames[4];
+            currentTw.CategoryDescriptions.Category6 = newCategoryNames[5];
+        }
+
+        #endregion
+
 
         /// <summary>
         ///  Order the CheckList Items in descending Order

@@ -1,5 +1,6 @@
 using Microsoft.Graph;
 using PlannerAddIn.Consent;
+using PlannerLib;
 using PlannerLib.BE;
 using PlannerLib.Consent;
 using System;
@@ -1321,13 +1322,12 @@ namespace PlannerAddIn.BE
 								updates.Add("Title change to " + updateTask.Title);
 								rRow[Constants_Headers.CurTitleHeader] = updateTask.Title;
 							}
-							// A PercentComplete of 0 is treated as "no change". Any value outside
-							// 1–99 is shown as Completed, so 50 shows as InProgress and 100 as
-							// Completed.
-							if (updateTask.PercentComplete != 0)
+							// A Progress of -1 means "no change". 0 is shown as NotStarted, 1–99 as
+							// InProgress and 100 as Completed.
+							if (updateTask.Progress != -1)
 							{
-								currTask.PercentComplete = updateTask.PercentComplete;
-								string status = (updateTask.PercentComplete == 0) ? Constants_Headers.NotStartedStatus : ((updateTask.PercentComplete > 0 && updateTask.PercentComplete < 100) ? Constants_Headers.InProgressStatus : Constants_Headers.CompletedStatus);
+								currTask.PercentComplete = updateTask.Progress;
+								string status = (updateTask.Progress == 0) ? Constants_Headers.NotStartedStatus : ((updateTask.Progress > 0 && updateTask.Progress < 100) ? Constants_Headers.InProgressStatus : Constants_Headers.CompletedStatus);
 								rRow[Constants_Headers.PercentCompleteHeader] = status;
 								updates.Add("Percent Complete changed to " + status);
 							}
@@ -1358,7 +1358,7 @@ namespace PlannerAddIn.BE
 							PlannerTask2 updated = PlannerLib.Consent.GraphApi.UpdateTask(taskW, currTask, true);
 							// A completion note is posted whenever the change sets 100, even if
 							// the task was already complete.
-							if (updated != null && updateTask.PercentComplete == 100)
+							if (updated != null && updateTask.Progress == 100)
 							{
 								// The plan's Owner holds its group ID, as set in CreatePlan, so
 								// the note goes to the plan's group.

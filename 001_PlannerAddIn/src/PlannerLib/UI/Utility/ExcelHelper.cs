@@ -264,7 +264,7 @@ namespace PlannerLib.UI.Utility
 			}
 		}
 
-		private static List<Dictionary<string, string>> GetDicCollectionData(DataTable dt)
+		internal static List<Dictionary<string, string>> GetDicCollectionData(DataTable dt)
 		{
 			List<Dictionary<string, string>> results = new List<Dictionary<string, string>>();
 			DataColumnCollection columns = dt.Columns;

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows;
 using System.IO;
 using System.Windows.Controls;
-using MahApps.Metro.Controls;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using DataTable = System.Data.DataTable;
