@@ -59,7 +59,8 @@ namespace TeldeRa
 
         void ExecuteJob(IJobExecutionContext context)
         {
-            schedulerId = context.JobDetail.Key.Name.Split(new char[] { '_' })[1];
+            // The key is "Job_{id}"; the id may itself hold '_'.
+            schedulerId = context.JobDetail.Key.Name.Substring(context.JobDetail.Key.Name.IndexOf('_') + 1);
             Run(schedulerId);
         }
 

@@ -1,5 +1,4 @@
 using GingerExLib.Scheduler;
-using GingerExLib.Scheduler.Utilities;
 using GingerExService.Scheduler;
 using GingerEx.Utilities;
 using ElreVan.Utilities;
@@ -10,7 +9,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Web.Http;
-using GingerEx.GExTools;
 using GingerEx.Settings;
 using GingerEx.Reports;
 using System.Net.Http;
@@ -25,7 +23,6 @@ using GingerExLib;
 using GingerExLib.Policy;
 using System.Runtime.CompilerServices;
 using Newtonsoft.Json;
-using GingerEx.GExTools.Report;
 using ElreVan.Reports;
 
 namespace GingerExService.Controller
@@ -90,6 +87,7 @@ namespace GingerExService.Controller
             try
             {
                 ElreVanScheduler.RemoveSchedule(scheduleName);
+                SchedulerHelper.RemoveScheduler(scheduleName);
             }
             catch (Exception ex)
             {

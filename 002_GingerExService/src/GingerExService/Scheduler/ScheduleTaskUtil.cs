@@ -2,7 +2,6 @@ using PlannerAddIn.BE;
 using GingerEx;
 using GingerEx.Database;
 using GingerEx.Reports;
-using GingerEx.GExTools;
 using GingerEx.Settings;
 using GingerEx.Utilities;
 using GingerExLib.GExManagement;
@@ -122,7 +121,7 @@ namespace GingerExService.Scheduler
 
         /// <summary>
         /// A trial licence qualifies first; otherwise a pro licence does. The licence info filled
-        /// by ref is not used here.
+        /// by out is not used here.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static bool isProOrTrialLicense()
@@ -133,7 +132,7 @@ namespace GingerExService.Scheduler
             {
                 valid = true;
             }
-            else if (ProductSetting.IsProLicensedUser(GraphApi.LoginInfo.Office365Account, ref licenseInfo))
+            else if (ProductSetting.IsProLicensedUser(GraphApi.LoginInfo.Office365Account, out licenseInfo))
             {
                 valid = true;
             }
@@ -183,7 +182,7 @@ namespace GingerExService.Scheduler
                     plannerReport.Data = plannerReport.Data.Rows.Cast<DataRow>().Take(plannerReport.Data.Rows.Count / 2).CopyToDataTable();
                 }
             }
-            string tempPath = Common.GetAppsProTempStoragePath();
+            string tempPath = GingerEx.Utilities.Common.GetAppsProTempStoragePath();
             string fileName = jsonDetails.FileName;
             if (jsonDetails.DoNotOverwriteFile)
             {

@@ -50,9 +50,7 @@ namespace GingerExService.Scheduler
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static void AddorUpdateScheduler(GExScheduleInfo scheduler)
         {
-            // The exists check uses ScheduleName, while the add and update calls below use
-            // ScheduleId.
-            bool isScheduleJobExits = IsScheduleJobExists(scheduler.ScheduleName);
+            bool isScheduleJobExits = IsScheduleJobExists(scheduler.ScheduleId);
             #region SchedulerService
             GExScheduleTrigger trigger = scheduler.TriggerDetail;
             // An unset start (DateTime.MinValue) becomes default(DateTimeOffset). ResolveStartTime
@@ -233,12 +231,12 @@ namespace GingerExService.Scheduler
         internal static bool IsScheduleJobExists(string jobId)
         {
             bool result = false;
-            // The job key is "{id}_Handler" in the group "{id}_Group". A job counts as existing
-            // only when at least one trigger is attached to it.
-            string jobGroup = string.Format("{0}_Group", jobId);
-            string handlerKey = string.Format("{0}_Handler", jobId);
-            IScheduler sched = new StdSchedulerFactory().GetScheduler();
-            if (sched.GetTriggersOfJob(new JobKey(handlerKey, jobGroup)).Count > 0)
+            // The job key is "Job_{id}" in the group "Group_{id}", as TeldeRa registers it. A job
+            // counts as existing only when at least one trigger is attached to it.
+            string jobGroup = string.Format("Group_{0}", jobId);
+            string handlerKey = string.Format("Job_{0}", jobId);
+            IScheduler sched = new StdSchedulerFactory().GetScheduler().GetAwaiter().GetResult();
+            if (sched.GetTriggersOfJob(new JobKey(handlerKey, jobGroup)).GetAwaiter().GetResult().Count > 0)
             {
                 result = true;
             }

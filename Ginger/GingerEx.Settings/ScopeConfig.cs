@@ -1,0 +1,8 @@
+namespace GingerEx.Settings
+{
+    /// <summary>A configured organisation that data is read from.</summary>
+    public class ScopeConfig
+    {
+        public string OrganizationName;
+    }
+}

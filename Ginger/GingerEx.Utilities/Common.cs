@@ -1,0 +1,13 @@
+using System.IO;
+
+namespace GingerEx.Utilities
+{
+    public static class Common
+    {
+        /// <summary>A folder for files that live only until they are handed on.</summary>
+        public static string GetAppsProTempStoragePath()
+        {
+            return Directory.CreateDirectory(Path.Combine(PlannerAddIn.BE.Common.GetStoragePath(), "Temp")).FullName;
+        }
+    }
+}

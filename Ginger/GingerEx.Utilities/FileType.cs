@@ -1,0 +1,11 @@
+namespace GingerEx.Utilities
+{
+    public enum FileType
+    {
+        Excel,
+        Csv,
+        Html,
+        Pdf,
+        WordDocument
+    }
+}

@@ -1,0 +1,11 @@
+namespace GingerEx.Utilities
+{
+    public enum TimeFormat
+    {
+        Seconds,
+        Minutes,
+        Hours,
+        Days,
+        minute
+    }
+}

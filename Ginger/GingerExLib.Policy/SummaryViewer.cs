@@ -1,0 +1,18 @@
+using GingerEx.Utilities;
+using System.Collections.Generic;
+
+namespace GingerExLib.Policy
+{
+    /// <summary>The stored summaries of schedule runs, one PolicyDetail for each.</summary>
+    public class SummaryViewer
+    {
+        private const string FileName = "SummaryViewer.json";
+
+        public List<PolicyDetail> policyDetail_List { get; set; } = new List<PolicyDetail>();
+
+        public static SummaryViewer Load()
+        {
+            return new SummaryViewer { policyDetail_List = JsonStore.Load<PolicyDetail>(FileName) };
+        }
+    }
+}
