@@ -1,11 +1,15 @@
 // Stand-in for Web API's OWIN adapter (Microsoft.AspNet.WebApi.Owin, not served): UseWebApi hands
-// each request to Web API's HttpServer and writes its answer back.
+// each request to Web API's HttpServer and writes its answer back. Under Mono, a loaded type whose
+// fields name a missing assembly (WPF's) throws when Web API looks for controllers: such a type
+// counts as no controller.
 using Microsoft.Owin;
+using System;
 using System.Linq;
 using System.Net.Http;
 using System.Threading;
 using System.Web.Http;
 using System.Web.Http.Controllers;
+using System.Web.Http.Dispatcher;
 using System.Web.Http.Routing;
 
 namespace Owin
@@ -14,6 +18,7 @@ namespace Owin
     {
         public static IAppBuilder UseWebApi(this IAppBuilder app, HttpConfiguration configuration)
         {
+            configuration.Services.Replace(typeof(IHttpControllerTypeResolver), new DefaultHttpControllerTypeResolver(IsControllerType));
             HttpMessageInvoker invoker = new HttpMessageInvoker(new HttpServer(configuration));
             return app.Use(async (context, next) =>
             {
@@ -69,6 +74,19 @@ namespace Owin
                     }
                 }
             });
+        }
+
+        private static bool IsControllerType(Type type)
+        {
+            try
+            {
+                return type != null && type.IsClass && type.IsVisible && !type.IsAbstract && typeof(IHttpController).IsAssignableFrom(type)
+                    && type.Name.Length > "Controller".Length && type.Name.EndsWith("Controller", StringComparison.OrdinalIgnoreCase);
+            }
+            catch (TypeLoadException)
+            {
+                return false;
+            }
         }
     }
 }
