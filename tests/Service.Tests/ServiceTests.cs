@@ -53,7 +53,11 @@ namespace Service.Tests
             }
         }
 
-        public T Get<T>(string route) => JsonConvert.DeserializeObject<T>(Client.GetStringAsync(route).Result);
+        public string GetText(string route) => Client.GetStringAsync(route).Result;
+
+        public T Get<T>(string route) => JsonConvert.DeserializeObject<T>(GetText(route));
+
+        public string PostText(string route, object body) => Post(route, body).Content.ReadAsStringAsync().Result;
 
         public HttpResponseMessage Post(string route, object body)
         {
@@ -157,9 +161,9 @@ namespace Service.Tests
         public void TestRoutes_Answer()
         {
             Assert.True(DateTime.TryParse(service.Get<string>("Test/TestFun"), out _));
-            Assert.Equal("{\"A\":0,\"B\":null}", service.Client.GetStringAsync("Test/TestCls").Result);
-            Assert.Equal("{\"A\":3,\"B\":\"x\"}", service.Post("Test/TestPFun", new { a = 3, b = "x" }).Content.ReadAsStringAsync().Result);
-            Assert.Equal("{\"A\":5,\"B\":\"y\"}", service.Post("Test/TestPFun1", new { b = 3, c = new { A = 2, B = "y" } }).Content.ReadAsStringAsync().Result);
+            Assert.Equal("{\"A\":0,\"B\":null}", service.GetText("Test/TestCls"));
+            Assert.Equal("{\"A\":3,\"B\":\"x\"}", service.PostText("Test/TestPFun", new { a = 3, b = "x" }));
+            Assert.Equal("{\"A\":5,\"B\":\"y\"}", service.PostText("Test/TestPFun1", new { b = 3, c = new { A = 2, B = "y" } }));
         }
     }
 }
