@@ -1,5 +1,3 @@
-using System.Windows.Media;
-
 namespace PlannerAddIn
 {
     /// <summary>
@@ -13,6 +11,7 @@ namespace PlannerAddIn
         public string Text { get; set; }
         public string Name { get; set; }
         public bool Status { get; set; }
-        public Brush BgColor { get; set; }
+        /// <summary>The brush the label is drawn with (object, so the back end loads without WPF).</summary>
+        public object BgColor { get; set; }
     }
 }

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using Newtonsoft.Json;
 using PlannerAddIn.BE;
 using PlannerAddIn.Consent;
 
@@ -14,8 +12,6 @@ namespace PlannerLib
     /// </summary>
     public class PM_Settings
     {
-        private static readonly object fileLock = new object();
-
         public Dictionary<string, List<PlanInfo>> SelectedPlans { get; set; } = new Dictionary<string, List<PlanInfo>>(StringComparer.OrdinalIgnoreCase);
 
         /// <summary>Trello label colour to Planner colour name, for colours Planner does not have.</summary>
@@ -27,24 +23,14 @@ namespace PlannerLib
         /// <summary>{0} the URL-encoded link of a shared Gantt workbook.</summary>
         public string GanttOnlineUrl { get; set; } = "https://view.officeapps.live.com/op/view.aspx?src={0}";
 
-        private static string FilePath => Path.Combine(Common.GetStoragePath(), "PM_Settings.json");
-
         public static PM_Settings Load()
         {
-            lock (fileLock)
-            {
-                if (File.Exists(FilePath))
-                    return JsonConvert.DeserializeObject<PM_Settings>(File.ReadAllText(FilePath)) ?? new PM_Settings();
-                return new PM_Settings();
-            }
+            return Common.ReadSettings<PM_Settings>("PM_Settings.json") ?? new PM_Settings();
         }
 
         public static void Save(PM_Settings settings)
         {
-            lock (fileLock)
-            {
-                File.WriteAllText(FilePath, JsonConvert.SerializeObject(settings, Formatting.Indented));
-            }
+            Common.WriteSettings("PM_Settings.json", settings);
         }
 
         public static List<PlanInfo> GetSelectedPlans(string organizationName)
@@ -94,8 +80,6 @@ namespace PlannerLib
     /// </summary>
     public class PM_AdvancedSettings
     {
-        private static readonly object fileLock = new object();
-
         public static string UserAuthClientId => Common.GetSetting("UserAuthClientId", string.Empty);
 
         public static string UserAuthRedirectUrl => Common.GetSetting("UserAuthRedirectUrl", "urn:ietf:wg:oauth:2.0:oob");
@@ -114,24 +98,14 @@ namespace PlannerLib
         public bool MoveArchivedCardsToBucket { get; set; }
         public string ClosedBucketName { get; set; }
 
-        private static string FilePath => Path.Combine(Common.GetStoragePath(), "PM_AdvancedSettings.json");
-
         public static PM_AdvancedSettings Load()
         {
-            lock (fileLock)
-            {
-                if (File.Exists(FilePath))
-                    return JsonConvert.DeserializeObject<PM_AdvancedSettings>(File.ReadAllText(FilePath)) ?? new PM_AdvancedSettings();
-                return new PM_AdvancedSettings();
-            }
+            return Common.ReadSettings<PM_AdvancedSettings>("PM_AdvancedSettings.json") ?? new PM_AdvancedSettings();
         }
 
         public static void Save(PM_AdvancedSettings settings)
         {
-            lock (fileLock)
-            {
-                File.WriteAllText(FilePath, JsonConvert.SerializeObject(settings, Formatting.Indented));
-            }
+            Common.WriteSettings("PM_AdvancedSettings.json", settings);
         }
     }
 

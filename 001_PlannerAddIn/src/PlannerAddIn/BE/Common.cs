@@ -8,6 +8,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Web;
 using Microsoft.Graph;
+using Newtonsoft.Json;
 using PlannerLib.UI.Utility;
 
 namespace PlannerAddIn.BE
@@ -27,6 +28,29 @@ namespace PlannerAddIn.BE
             string path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "GingerEx");
             System.IO.Directory.CreateDirectory(path);
             return path;
+        }
+
+        private static readonly object settingsLock = new object();
+
+        /// <summary>A settings file (JSON) of the storage folder, or null when there is none.</summary>
+        public static T ReadSettings<T>(string fileName) where T : class
+        {
+            string path = Path.Combine(GetStoragePath(), fileName);
+            lock (settingsLock)
+                return System.IO.File.Exists(path) ? JsonConvert.DeserializeObject<T>(System.IO.File.ReadAllText(path)) : null;
+        }
+
+        /// <summary>Writes a settings file (JSON) of the storage folder; null removes it.</summary>
+        public static void WriteSettings(string fileName, object settings)
+        {
+            string path = Path.Combine(GetStoragePath(), fileName);
+            lock (settingsLock)
+            {
+                if (settings == null)
+                    System.IO.File.Delete(path);
+                else
+                    System.IO.File.WriteAllText(path, JsonConvert.SerializeObject(settings, Formatting.Indented));
+            }
         }
 
         /// <summary>The value of an appSettings key of the running program, or the default.</summary>

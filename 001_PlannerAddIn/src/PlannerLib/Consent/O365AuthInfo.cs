@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using Newtonsoft.Json;
 using PlannerAddIn.BE;
 
@@ -25,21 +24,16 @@ namespace PlannerLib.Consent
         [JsonIgnore]
         public string UrlPrefix => Common.GetSetting("PlannerWebAddress", "https://tasks.office.com/") + OrganizationName + "/Home/";
 
-        private static string FilePath => Path.Combine(Common.GetStoragePath(), "PM_SignIn.json");
-
         /// <summary>The stored sign-in, or null when there is none.</summary>
         public static O365AuthInfo Load()
         {
-            return File.Exists(FilePath) ? JsonConvert.DeserializeObject<O365AuthInfo>(File.ReadAllText(FilePath)) : null;
+            return Common.ReadSettings<O365AuthInfo>("PM_SignIn.json");
         }
 
         /// <summary>Stores the sign-in; null removes the stored one (sign-out).</summary>
         public static void Save(O365AuthInfo loginInfo)
         {
-            if (loginInfo == null)
-                File.Delete(FilePath);
-            else
-                File.WriteAllText(FilePath, JsonConvert.SerializeObject(loginInfo, Formatting.Indented));
+            Common.WriteSettings("PM_SignIn.json", loginInfo);
         }
     }
 }

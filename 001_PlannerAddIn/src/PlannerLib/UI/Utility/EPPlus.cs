@@ -28,6 +28,10 @@ namespace PlannerLib.UI.Utility
                 if (resolveVariables)
                 {
                     List<InputDetail> variableInputs = GetVariableInputs(workSheet, sheetname);
+                    // InputUI is a window: asking for the values in a local function keeps window types
+                    // out of this method, so a workbook without variables is read where WPF cannot load.
+                    void AskForValues()
+                    {
                     if (variableInputs.Count > 0)
                     {
                         InputUI inputUI = new InputUI(variableInputs);
@@ -40,6 +44,8 @@ namespace PlannerLib.UI.Utility
                             workSheet.SetValue(input.Excel_CellAddress, input.Value);
                         }
                     }
+                    }
+                    AskForValues();
                     // Runs even when no placeholders were found, so formula cells are read with
                     // current results.
                     workSheet.Calculate();

@@ -26,6 +26,10 @@ namespace PlannerLib.UI.Utility
 				if (resolveVariables)
 				{
 					var inputDetails = GetVariableInputs(worksheet, sheetname);
+					// InputUI is a window: asking for the values in a local function keeps window types
+					// out of this method, so a workbook without variables is read where WPF cannot load.
+					void AskForValues()
+					{
 					if (inputDetails.Count > 0)
 					{
 						var inputs = new InputUI(inputDetails);
@@ -38,6 +42,8 @@ namespace PlannerLib.UI.Utility
 							worksheet.Cell(input.Excel_CellAddress).Value = input.Value;
 						}
 					}
+					}
+					AskForValues();
 				}
 
 				bool headerFlag = true;
