@@ -69,6 +69,8 @@ namespace Planner.Tests
             PlannerTask2 done = GraphApi.GetTaskById(task.Id);
             Assert.Equal(100, done.PercentComplete);
             Assert.Contains("Task completed", GraphApi.GetPosts(plan.GroupId, done.ConversationThreadId, false).Single().Body.Content);
+            PlannerManager.PostMail(plan.GroupId, ref done, "Checked by QA");
+            Assert.Contains("Checked by QA", GraphApi.GetPosts(plan.GroupId, done.ConversationThreadId, true).Single().Body.Content);
 
             PlannerManager.UpdateTaskChanges(new List<object> { new List<TaskChangeInfo> { new TaskChangeInfo { PlanId = plan.PlanId, TaskId = task.Id, Title = "Shipped" } } }, updates.Add);
             PlannerTask2 renamed = GraphApi.GetTaskById(task.Id);
