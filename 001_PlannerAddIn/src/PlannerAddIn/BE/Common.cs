@@ -25,7 +25,8 @@ namespace PlannerAddIn.BE
         /// <summary>The folder of every settings store of the product, created when missing.</summary>
         public static string GetStoragePath()
         {
-            string path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "GingerEx");
+            // The "StoragePath" setting moves the folder (the test projects keep their own).
+            string path = GetSetting("StoragePath", Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "GingerEx"));
             System.IO.Directory.CreateDirectory(path);
             return path;
         }
