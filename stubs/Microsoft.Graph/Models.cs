@@ -231,6 +231,8 @@ namespace Microsoft.Graph
 
         public int Count => AdditionalData.Count;
 
+        public bool Remove(string key) => AdditionalData.Remove(EncodeKey(key));
+
         protected virtual string EncodeKey(string key) => key;
 
         protected virtual string DecodeKey(string key) => key;

@@ -213,6 +213,12 @@ namespace PlannerAddIn
             }
         }
 
+        /// <summary>Set for a link to the parent task or to a sub-task.</summary>
+        public AttachmentType? Type { get; set; }
+
+        /// <summary>The id of the linked task.</summary>
+        public string TaskId { get; set; }
+
         /// <summary>
         /// Event when some properties are changed.
         /// </summary>

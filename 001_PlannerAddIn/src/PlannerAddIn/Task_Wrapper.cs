@@ -197,6 +197,8 @@ namespace PlannerAddIn
         public string ParentTask { get => _ParentTask; set => _ParentTask = value; }
         public string ParentTaskId { get => _ParentTaskId; set => _ParentTaskId = value; }
         public List<CustomField> CustomFieldSettings { get => _CustomFieldSettings; set => _CustomFieldSettings = value; }
+        /// <summary>Whether the task's order on its assignees' boards was read back after the save (null when it could not be).</summary>
+        public bool? Actualized { get; set; }
     }
 
     public class TaskComments

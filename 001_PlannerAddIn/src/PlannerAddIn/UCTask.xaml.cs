@@ -76,31 +76,31 @@ namespace PlannerAddIn
             #endregion
         }
 
+        /// <summary>
+        /// Lists the plan's buckets and selects the task's own. A bucket list that is empty leaves
+        /// the selection null.
+        /// </summary>
         private async void InitializeBuckets(string currentPlanId, string currentBucketId)
         {
             try
             {
-                // Items are cleared before the await so a reload replaces the buckets instead of
-                // appending. The last bucket named exactly "To Do" is selected; if there is none,
-                // nothing is.
-                ddbtnBucket.Items.Clear();
-                var tuples = await PlannerLib.Consent.GraphApi.GetPlanBucketsDetails(currentPlanId, currentBucketId);
-
-                foreach (var tuple in tuples)
+                _allBuckets = await Task.Run(() =>
                 {
-                    ComboBoxItem item = new ComboBoxItem();
-                    item.Content = tuple.Item1;
-                    item.Tag = tuple.Item2;
-                    item.HorizontalContentAlignment = System.Windows.HorizontalAlignment.Center;
-                    ddbtnBucket.Items.Add(item);
-                    if (tuple.Item1 == "To Do")
-                        ddbtnBucket.SelectedItem = item;
-                }
+                    return PlannerLib.Consent.GraphApi.GetBuckets(currentPlanId);
+                });
+
+                ddbtnBuckets.ItemsSource = _allBuckets;
+                ddbtnBuckets.DisplayMemberPath = "Name";
+
+                var bucket = _allBuckets.FirstOrDefault(t => t.Id.Equals(currentBucketId));
+
+                // If the task's bucket is not in the plan, the first bucket is selected instead.
+                ddbtnBuckets.SelectedItem = bucket ?? _allBuckets.FirstOrDefault();
             }
             catch (Exception ex)
             {
-                //Should throw exception. Else might send erroneous data.
-                throw ex.InnerException == null ? ex : ex.InnerException;
+                Log.Error(ex);
+                MessageBox.Show(Common.GetDetailedMsg(ex), Properties.Resources.lblError, MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 
@@ -157,10 +157,10 @@ namespace PlannerAddIn
                     AddCustomFields(setting, tw.Description);
 
 
-                    PlannerUser user = await PlannerLib.Consent.GraphApi.AssignedByFromTaskDetailsAsync(tw.Id);
+                    User user = await PlannerLib.Consent.GraphApi.AssignedByFromTaskDetailsAsync(tw.Id);
 
                     // AssignedToUserIds is used when present, otherwise AssignedTo.
-                    InitializeAssignedOrCreatedBy(user != null ? user.Email : "", tw.CreatedByObjectId, pTaskDetails.AssignedToUserIds??pTaskDetails.AssignedTo);
+                    InitializeAssignedOrCreatedBy(user != null ? user.Id : "", tw.CreatedByObjectId, pTaskDetails.AssignedToUserIds??pTaskDetails.AssignedTo);
 
                     // Text is appended to whatever lbCreated already holds, for example "Created"
                     // and the 5th of March 2021 give "Created 05, 2021". Running this again
@@ -475,29 +475,6 @@ namespace PlannerAddIn
             UpdateAssigneeSource();
         }
 
-        private async void InitializeCategories(string currentPlanId)
-        {
-            try
-            {
-                var plannerCat = await PlannerLib.Consent.GraphApi.GetCategories(currentPlanId);
-
-                if (plannerCat != null)
-                {
-                    // Missing category names are shown as empty text.
-                    tbCat1.Text = string.IsNullOrEmpty(plannerCat.Category1) ? "" : plannerCat.Category1;
-                    tbCat2.Text = string.IsNullOrEmpty(plannerCat.Category2) ? "" : plannerCat.Category2;
-                    tbCat3.Text = string.IsNullOrEmpty(plannerCat.Category3) ? "" : plannerCat.Category3;
-                    tbCat4.Text = string.IsNullOrEmpty(plannerCat.Category4) ? "" : plannerCat.Category4;
-                    tbCat5.Text = string.IsNullOrEmpty(plannerCat.Category5) ? "" : plannerCat.Category5;
-                    tbCat6.Text = string.IsNullOrEmpty(plannerCat.Category6) ? "" : plannerCat.Category6;
-                }
-            }
-            catch (Exception ex)
-            {
-                throw ex;
-            }
-        }
-
         private void SetControlVisibility(bool isVisible)
         {
             // This toggles IsEnabled, not Visibility; the layers stay on screen either way.
@@ -528,7 +505,7 @@ namespace PlannerAddIn
         {
             if (Priority.HasValue)
             {
-                StatusChanged?.Invoke(Priority.Value);
+                PriorityChanged?.Invoke(Priority.Value);
             }
         }
 

@@ -68,9 +68,9 @@ namespace PlannerAddIn
         {
             get
             {
-                // Zero-based indexes of the checked categories, parsed from Id. Example: checking
-                // the entries mapped to category1 and category3 gives [0, 2].
-                return _allCategories.Where(a => a.Status).Select(item => Convert.ToInt32(item.Id)).ToList();
+                // Label numbers of the checked categories: Id is the number less one. Example:
+                // checking the entries mapped to category1 and category3 gives [1, 3].
+                return _allCategories.Where(a => a.Status).Select(item => Convert.ToInt32(item.Id) + 1).ToList();
             }
 
         }
@@ -640,7 +640,7 @@ namespace PlannerAddIn
             try {
                 PlannerAddIn.Consent.PlannerTask2 tw = new PlannerAddIn.Consent.PlannerTask2();
                 tw.Title = tbNewTaskName.Text;
-                tw.SetAssignments(assignedUserIds: _allMembers?.Where(a => a.Assigned).Select(a => a.Id).ToList());
+                tw.SetAssignments(null, _allMembers?.Where(a => a.Assigned).Select(a => a.Id).ToList());
                 tw.UpdateCategories(PlannerCategories);
 
                 Plan plan = ddbtnAllPlans.SelectedItem as Plan;
@@ -651,13 +651,13 @@ namespace PlannerAddIn
                 // Set PercentComplete
                 switch (cmbAllProgress.SelectedItem.ToString())
                 {
-                    case "Not Started":
+                    case "NotStarted":
                         tw.PercentComplete = 0;
                         break;
-                    case "In Progress":
+                    case "InProgress":
                         tw.PercentComplete = 50;
                         break;
-                    case "Done":
+                    case "Completed":
                         tw.PercentComplete = 100;
                         break;
                     default:
@@ -901,7 +901,7 @@ namespace PlannerAddIn
             {
                 ICollectionView v = CollectionViewSource.GetDefaultView(_allMembers);
                 v.Filter = CcFilter;
-                var list = v.Cast<UserDetails>().ToList();
+                var list = v.Cast<UserWrapper>().ToList();
                 popUpCcSuggestions.IsOpen = true;
                 if (list.Count > 0)
                 {

@@ -28,7 +28,6 @@ using MahApps.Metro.IconPacks;
 using PlannerLib.BE;
 using PlannerLib.UI;
 using System.Web;
-using PlannerLib.Addin.BE;
 using PlannerLib.Addin;
 using PlannerLib;
 
@@ -73,18 +72,18 @@ namespace PlannerAddIn
             else if (sender == btnAppointment)
                 type = TaskPostType.Appointment;
             // Link and appointment posts take their text from the dialog, which overwrites
-            // txtPost. Empty input cancels. Notes use txtPost as typed.
+            // tbComments. Empty input cancels. Notes use tbComments as typed.
             if (type != TaskPostType.Note)
             {
                 InputDialog d = new InputDialog(type == TaskPostType.Link ? "Enter Link" : "Pick appointment for Subject=" + taskVM.CurrentTw.Title) { AutoGenerateSelectorButton = type == TaskPostType.Appointment };
                 var result = await DialogManager.ShowMetroDialogAsync(this, d);
                 if (string.IsNullOrEmpty(d.txtInput.Text))
                     return;
-                txtPost.Text = d.txtInput.Text;
+                tbComments.Text = d.txtInput.Text;
             }
             else
             {
-                if (string.IsNullOrEmpty(txtPost.Text))
+                if (string.IsNullOrEmpty(tbComments.Text))
                     return;
             }
             await PostComment(type, true);
@@ -104,7 +103,7 @@ namespace PlannerAddIn
             catch (Exception ex)
             {
                 Log.Error(ex);
-                MessageBox.Show(Resources.ERR_AddAttachment, Resources.Warning, MessageBoxButton.OK,
+                MessageBox.Show(Properties.Resources.ERR_AddAttachment, Properties.Resources.Warning, MessageBoxButton.OK,
                             MessageBoxImage.Warning);
             }
         }
@@ -142,14 +141,14 @@ namespace PlannerAddIn
             catch (Exception ex)
             {
                 Log.Error(ex);
-                MessageBox.Show(Resources.ERR_UpdateAttachment, Resources.Warning, MessageBoxButton.OK,
+                MessageBox.Show(Properties.Resources.ERR_UpdateAttachment, Properties.Resources.Warning, MessageBoxButton.OK,
                             MessageBoxImage.Warning);
             }
         }
         private void iconDeleteAttachment_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            if (MessageBox.Show(Resources.MSG_ConfirmDeleteAtachment,
-                Resources.Confirm, MessageBoxButton.YesNo, MessageBoxImage.Question) ==
+            if (MessageBox.Show(Properties.Resources.MSG_ConfirmDeleteAtachment,
+                Properties.Resources.Confirm, MessageBoxButton.YesNo, MessageBoxImage.Question) ==
                 MessageBoxResult.Yes)
             {
                 string address;
@@ -169,7 +168,7 @@ namespace PlannerAddIn
                 catch (Exception ex)
                 {
                     Log.Error(ex);
-                    MessageBox.Show(Resources.ERR_AddAttachment, Resources.Warning, MessageBoxButton.OK,
+                    MessageBox.Show(Properties.Resources.ERR_AddAttachment, Properties.Resources.Warning, MessageBoxButton.OK,
                                 MessageBoxImage.Warning);
                 }
             }
@@ -195,22 +194,22 @@ namespace PlannerAddIn
             {
                 if (taskVM.CurrentTw == null)
                     return;
-                var r = MessageBox.Show(Resources.MSG_ConfirmToRemove, Resources.Confirm, MessageBoxButton.YesNo, MessageBoxImage.Question);
+                var r = MessageBox.Show(Properties.Resources.MSG_ConfirmToRemove, Properties.Resources.Confirm, MessageBoxButton.YesNo, MessageBoxImage.Question);
                 if (r == MessageBoxResult.Yes)
                 {
                     // After deletion the plan selection is cleared and the hosting window is
                     // closed before the confirmation is shown.
                     GraphApi.DeleteTask(taskVM.CurrentTw);
                     ddbtnPlans.SelectedItem = null;
-                    (this.Parent as MetroWindow)?.Close();
+                    ((this.Parent as MetroWindow) ?? this).Close();
 
-                    MessageBox.Show(Resources.TaskSuccessDeleteNote, Resources.Warning, MessageBoxButton.OK, MessageBoxImage.Information);
+                    MessageBox.Show(Properties.Resources.TaskSuccessDeleteNote, Properties.Resources.Warning, MessageBoxButton.OK, MessageBoxImage.Information);
                 }
             }
             catch (Exception ex)
             {
                 Log.Error(ex);
-                MessageBox.Show(BE.Common.GetDetailedMsg(ex), Resources.Critical, MessageBoxButton.OK, MessageBoxImage.Stop);
+                MessageBox.Show(BE.Common.GetDetailedMsg(ex), Properties.Resources.Critical, MessageBoxButton.OK, MessageBoxImage.Stop);
             }
         }
 
@@ -274,7 +273,7 @@ namespace PlannerAddIn
             // Assignments are built from the loaded task's assignments plus the ids of members
             // marked IsAssigned. Both may be null.
             selectedTask.SetAssignments(taskVM.CurrentTw?.Assignments,
-                _allMembers?.Where(s => s.IsAssigned).Select(f => f.Id).ToList());
+                _allMembers?.Where(s => s.Assigned).Select(f => f.Id).ToList());
 
             // Only the date part is kept, converted to UTC.
             selectedTask.StartDateTime = dtpStartDate.SelectedDate?.GetUtcDateWithOutTime();
@@ -288,9 +287,9 @@ namespace PlannerAddIn
         public async void Save()
         {
 
-            if (ddbtnPlans.SelectedItem == null || ddPlannerFolder.SelectedItem == null)
+            if (ddbtnPlans.SelectedItem == null || ddbtnBuckets.SelectedItem == null)
             {
-                await ShowMessage(Resources.MSG_NoSelectGroupPlanFolder);
+                await ShowMessage(Properties.Resources.MSG_NoSelectGroupPlanFolder);
                 return;
             }
 
@@ -332,7 +331,7 @@ namespace PlannerAddIn
                     PlannerTaskDetails ptdSource = new PlannerTaskDetails();
                     // The loaded details are copied into a separate source object before
                     // UpdateTaskDetails replaces taskVM.CurrentTdw with its result.
-                    PlannerLib.Consent.PMUtil.CopyObject(taskVM.CurrentTdw, ref ptdSource);
+                    PlannerLib.BE.PMUtil.CopyObject(taskVM.CurrentTdw, ref ptdSource);
                     taskVM.CurrentTdw = await GraphApi.UpdateTaskDetails(ptdSource, ptd, taskVM.CurrentTw);
                 }
                 // Mails compare the loaded task in taskVM.CurrentTw with the edited uiTw. This
@@ -351,11 +350,7 @@ namespace PlannerAddIn
                 CustomFields.ToList().ForEach(cf => cf.UnitValue = ((cf.ResolvedUnitValue == null || cf.ResolvedUnitValue.GetCFValueForComparision().ToString() != cf.UnitValue.GetCFValueForComparision().ToString()) ? cf.UnitValue : cf.ResolvedUnitValue));
                 ResolvedTaskWrapper rtw = GetResolvedTaskWrapper(plan, uiTw, taskVM.CurrentTdw);
                 rtw.Actualized = taskVM.IsActualized;
-                PlannerLib.Consent.GraphApi.UpdateProjectDetails(projectDetails,
-                    new PlannerPlanDetails
-                    {
-                        CategoryDescriptions = projectDetails.GetCategoryDescriptions()
-                    });
+                UpdateProjectDetailChanges();
                 taskVM.CurrentTwf = await GraphApi.UpdateTaskFormat(rtw, taskVM.CurrentTwf, taskVM.CurrentTw);
                 // A null format result also resets IsActualized to null.
                 if (taskVM.CurrentTwf == null)
@@ -370,7 +365,7 @@ namespace PlannerAddIn
                 // other wording, including a changed message, goes to the generic branch and is
                 // logged.
                 if (ex.Message == "Precondition failed. Resource ETag is not up-to-date.")
-                    await ShowMessage(Resources.InfoETagUpdated);
+                    await ShowMessage(Properties.Resources.InfoETagUpdated);
                 else
                 {
                     Log.Error(ex);
@@ -496,13 +491,13 @@ namespace PlannerAddIn
             await ValidateGroup();
             if (string.IsNullOrEmpty(taskVM.CurrentGroupId))
             {
-                await ShowMessage(Resources.MSG_NoSelectGroupPlanFolder);
+                await ShowMessage(Properties.Resources.MSG_NoSelectGroupPlanFolder);
                 return;
             }
             await ValidateBucket();
             if (string.IsNullOrEmpty(taskVM.CurrentBucketId))
             {
-                await ShowMessage(Resources.MSG_NoSelectGroupPlanFolder);
+                await ShowMessage(Properties.Resources.MSG_NoSelectGroupPlanFolder);
                 return;
             }
             // Save is async void and is not awaited, so this handler returns before saving
@@ -524,13 +519,13 @@ namespace PlannerAddIn
             popBrowseOnDrive.Height = this.ActualHeight - 100;
             popBrowseOnDrive.Width = this.ActualWidth - 100;
             tileOneDrivePlan.Content = plan.DisplayName;
-            tbOneDriveContentHeader.Text = Resources.LBL_Files;
+            tbOneDriveContentHeader.Text = Properties.Resources.LBL_Files;
 
             _allOneDriveFiles.Clear();
             _allOneDriveHeaders.Clear();
             // Seeds the breadcrumb with a root entry whose Id is empty. The first listing loads
             // with a null folder id.
-            _allOneDriveHeaders.Add(new DriveItem { Id = string.Empty, Name = Resources.LBL_Files });
+            _allOneDriveHeaders.Add(new DriveItem { Id = string.Empty, Name = Properties.Resources.LBL_Files });
             LoadOneDriveContent();
         }
         private void LoadOneDriveContent(string folderId = null)
@@ -576,15 +571,15 @@ namespace PlannerAddIn
 
             // The local file stays open with read sharing through the duplicate check, version
             // pruning and upload.
-            using (var ins = File.Open(path, FileMode.Open, FileAccess.Read, FileShare.Read))
+            using (var ins = System.IO.File.Open(path, FileMode.Open, FileAccess.Read, FileShare.Read))
             {
                 var openedFile = await GraphApi.OpenOneDriveFile(plan.GroupId, fileName);
                 if (openedFile != null)
                 {
                     // Choosing No abandons the upload and hides the progress bar. Choosing Yes
                     // prunes old versions and then uploads under the same name.
-                    if (MessageBox.Show(string.Format(Resources.WarningDuplicateFile, fileName),
-                                        Resources.Warning, MessageBoxButton.YesNo) == MessageBoxResult.Yes)
+                    if (MessageBox.Show(string.Format(Properties.Resources.WarningDuplicateFile, fileName),
+                                        Properties.Resources.Warning, MessageBoxButton.YesNo) == MessageBoxResult.Yes)
                     {
                         var versions = openedFile.Versions?.CurrentPage;
                         if (versions != null)
@@ -639,7 +634,7 @@ namespace PlannerAddIn
             catch (Exception ex)
             {
                 Log.Error(ex);
-                MessageBox.Show(Resources.ERR_AddAttachment, Resources.Warning, MessageBoxButton.OK,
+                MessageBox.Show(Properties.Resources.ERR_AddAttachment, Properties.Resources.Warning, MessageBoxButton.OK,
                             MessageBoxImage.Warning);
             }
             // The popup is closed even when adding the attachment failed.
@@ -750,5 +745,115 @@ namespace PlannerAddIn
                 }
             }
         }
+
+        #region Save helpers
+
+        private async Task ShowMessage(string message)
+        {
+            await this.ShowMessageAsync(Properties.Resources.lblMessage, message);
+        }
+
+        /// <summary>The group of the chosen plan; empty when no plan is chosen.</summary>
+        private Task ValidateGroup()
+        {
+            taskVM.CurrentGroupId = (ddbtnPlans.SelectedItem as Plan)?.GroupId;
+            return Task.CompletedTask;
+        }
+
+        /// <summary>The chosen bucket, when it is one of the plan's.</summary>
+        private Task ValidateBucket()
+        {
+            var bucket = ddbtnBuckets.SelectedItem as PlannerBucket;
+            taskVM.CurrentBucketId = _allBuckets.Any(b => b.Id == bucket?.Id) ? bucket.Id : null;
+            return Task.CompletedTask;
+        }
+
+        /// <summary>
+        /// The details to save: the checklist, the attachments as references, the description
+        /// with the custom field values after it, and what the card shows.
+        /// </summary>
+        private void SetCheckList(PlannerTaskDetails ptd)
+        {
+            ptd.Checklist = taskVM.GetChecklistUiValue();
+            var references = new PlannerExternalReferences();
+            foreach (var reference in taskVM.CurrentTdw.References ?? new PlannerExternalReferences())
+                references[reference.Key] = reference.Value;
+            ptd.SetAttachements(references, _allAttachments.ToList());
+            ptd.Description = PMUtil.SetCustomFieldValuesInDescription(tbDescription.Text, CustomValues);
+            if (cbCklistSetAsPreview.IsChecked == true)
+                ptd.PreviewType = PlannerPreviewType.Checklist;
+            else if (cbDescpSetAsPreview.IsChecked == true)
+                ptd.PreviewType = PlannerPreviewType.Description;
+        }
+
+        /// <summary>The title to save: the edited one, or when the box was left empty the default (else the task's own).</summary>
+        private string GetTitleUpdates(PlannerTask2 task, string title, PlannerTaskDetails oldDetails, PlannerTaskDetails newDetails, string defaultTitle)
+        {
+            return string.IsNullOrEmpty(title) ? defaultTitle ?? task?.Title : title;
+        }
+
+        /// <summary>The board order of each assignee the save adds: first on the assignee's board.</summary>
+        private List<PlannerAssignedToTaskBoardTaskFormat> GetAssigneesToAdd()
+        {
+            var oldIds = taskVM.CurrentTw?.GetAssignedToUserIds() ?? new List<string>();
+            return _allMembers.Where(m => m.Assigned && !oldIds.Contains(m.Id)).Select(m =>
+            {
+                var format = new PlannerAssignedToTaskBoardTaskFormat { OrderHintsByAssignee = new PlannerOrderHintsByAssignee() };
+                format.OrderHintsByAssignee[m.Id] = CommonConstants.OrderHintFormat;
+                return format;
+            }).ToList();
+        }
+
+        /// <summary>Assignees the task already had keep their order (assignee priority) in their lists.</summary>
+        private void UpdateAssigneePriority(PlannerAssignments assignments)
+        {
+            foreach (var assignment in assignments?.ToList() ?? new List<KeyValuePair<string, PlannerAssignment>>())
+            {
+                var loaded = taskVM.CurrentTw?.Assignments?[assignment.Key];
+                if (assignment.Value != null && loaded != null)
+                    assignments[assignment.Key] = new PlannerAssignment { OrderHint = loaded.OrderHint };
+            }
+        }
+
+        /// <summary>A completed parent task whose sub-task is saved as not complete is in progress again.</summary>
+        private async Task CheckParentIncompleteTask(bool? parentUpdate, PlannerTask2 tw)
+        {
+            if (parentUpdate == true && taskVM.ParentTask.PercentComplete == 100 && tw.PercentComplete < 100)
+                taskVM.ParentTask = await Task.Run(() => GraphApi.UpdateTask(taskVM.ParentTask, new PlannerTask2 { PercentComplete = 50 }, false));
+        }
+
+        /// <summary>
+        /// Reads the saved task and its details again and hands them back: ResultData holds the
+        /// plan, the task and its resolved wrapper; closeWindow ends the dialog with true.
+        /// </summary>
+        private async Task RefreshTaskData(TaskViewModel vm, bool closeWindow)
+        {
+            vm.CurrentTw = await GraphApi.GetTaskByIdAsync(vm.CurrentTw.Id);
+            vm.CurrentTdw = await Task.Run(() => GraphApi.GetTaskDetail(vm.CurrentTw.Id, true));
+            var plan = ddbtnPlans.SelectedItem as Plan;
+            ResultData = new List<object> { plan, vm.CurrentTw, GetResolvedTaskWrapper(plan, vm.CurrentTw, vm.CurrentTdw) };
+            if (closeWindow)
+                DialogResult = true;
+        }
+
+        /// <summary>Posts the comment box to the task's conversation: a link as a link, an appointment or a note as written.</summary>
+        private Task PostComment(TaskPostType type, bool post)
+        {
+            if (post)
+            {
+                if (type == TaskPostType.Link)
+                    tbComments.Text = "<a href=\"" + HttpUtility.HtmlAttributeEncode(tbComments.Text) + "\">" + HttpUtility.HtmlEncode(tbComments.Text) + "</a>";
+                PostMessage();
+            }
+            return Task.CompletedTask;
+        }
+
+        /// <summary>The details of the plan's settings task, which hold its custom field settings; null when it has none.</summary>
+        private PlannerTaskDetails GetChecklistFromIn2Bucket()
+        {
+            return GraphApi.SearchTask(taskVM.CurrentTw.PlanId, "searchCustomField");
+        }
+
+        #endregion
     }
 }

@@ -8,6 +8,7 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
+using System.Windows.Data;
 using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
@@ -37,13 +38,19 @@ namespace PlannerAddIn
 
       public void InitializeComponent()
       {
-         var browseOneDriveItem = new MenuItem();
+         var browseOneDriveItem = new MenuItem { Header = "Browse the group's files" };
          browseOneDriveItem.Click += btnBrowseOneDrive_Click;
-         var uploadFileItem = new MenuItem();
+         var uploadFileItem = new MenuItem { Header = "Upload a file" };
          uploadFileItem.Click += btnUploadFile_Click;
          var attachmentMenu = new ContextMenu();
          attachmentMenu.Items.Add(browseOneDriveItem);
          attachmentMenu.Items.Add(uploadFileItem);
+         // The menus the handlers look up: the attachment menu, and the plan's members (filled by
+         // LoadAssignees) for the assignee fields.
+         var assigneesMenu = new ContextMenu();
+         Resources.Add("cmLocalAddEmbeddedAttachment", attachmentMenu);
+         Resources.Add("AssigneesFlyout", assigneesMenu);
+         Resources.Add("cmAssignee", assigneesMenu);
 
          scrollHome = new ScrollViewer();
          spGeneral = new StackPanel();
@@ -58,18 +65,22 @@ namespace PlannerAddIn
          layerGeneral.Children.Add(generalPanel);
 
          lbMessage = new Label();
-         wpTaskCategories = new ListBox();
-         tbtnManageCategory = new ToggleButton();
-         lvCategories = new ListBox();
-         popUpCategory = new Popup { Child = lvCategories };
+         wpTaskCategories = new ListBox { DisplayMemberPath = "Name" };
+         tbtnManageCategory = new ToggleButton { Content = "Labels" };
+         var categoryFactory = new FrameworkElementFactory(typeof(CheckBox));
+         categoryFactory.SetBinding(ToggleButton.IsCheckedProperty, new Binding("Status") { Mode = BindingMode.TwoWay });
+         categoryFactory.SetBinding(ContentControl.ContentProperty, new Binding("Name"));
+         lvCategories = new ListBox { ItemTemplate = new DataTemplate { VisualTree = categoryFactory } };
+         popUpCategory = new Popup { Child = lvCategories, PlacementTarget = tbtnManageCategory, StaysOpen = false };
+         popUpCategory.SetBinding(Popup.IsOpenProperty, new Binding("IsChecked") { Source = tbtnManageCategory, Mode = BindingMode.TwoWay });
 
-         btnDeleteTask = new Button();
+         btnDeleteTask = new Button { Content = "Delete" };
          btnDeleteTask.Click += btnDeleteTask_Click;
-         btnViewNativePlannerTask = new Button();
+         btnViewNativePlannerTask = new Button { Content = "Open in Planner" };
          btnViewNativePlannerTask.Click += btnViewNativePlannerTask_Click;
-         btnSave = new Button();
+         btnSave = new Button { Content = "Save" };
          btnSave.Click += btnSave_Click;
-         progressBar = new MetroProgressBar();
+         progressBar = new MetroProgressBar { IsIndeterminate = true };
 
          tbTitle = new TextBox();
          tbTitle.TextChanged += tbTitle_TextChanged;
@@ -84,6 +95,8 @@ namespace PlannerAddIn
 
          lbCreatedby = new TextBlock();
          lbCreatedbyValue = new TextBlock();
+         lbCreated = new TextBlock { Text = "Created" };
+         lbCreatedbackdays1 = new TextBlock();
 
          ddbtnPlans = new ComboBox();
          ddbtnPlans.SelectionChanged += ddbtnPlans_SelectionChanged;
@@ -112,6 +125,8 @@ namespace PlannerAddIn
          generalPanel.Children.Add(spAssignees);
          generalPanel.Children.Add(lbCreatedby);
          generalPanel.Children.Add(lbCreatedbyValue);
+         generalPanel.Children.Add(lbCreated);
+         generalPanel.Children.Add(lbCreatedbackdays1);
          generalPanel.Children.Add(ddbtnPlans);
          generalPanel.Children.Add(ddbtnBuckets);
          generalPanel.Children.Add(ddbtnStatus);
@@ -130,12 +145,13 @@ namespace PlannerAddIn
          parentTasklnk.Click += parentTasklnk_Click;
          cklistPanel.Children.Add(new TextBlock(parentTasklnk));
 
-         lbChecklist = new TextBlock();
+         lbChecklist = new TextBlock { Text = "Checklist" };
          lbChecklistCount = new TextBlock();
-         cbCklistSetAsPreview = new CheckBox();
+         cbCklistSetAsPreview = new CheckBox { Content = "Show on card" };
          spChecklist = new StackPanel();
 
-         listCkList = new DataGrid();
+         listCkList = new DataGrid { AutoGenerateColumns = false, CanUserAddRows = false };
+         listCkList.SetBinding(ItemsControl.ItemsSourceProperty, new Binding("checkLists"));
          listCkList.PreviewMouseWheel += listCkList_PreviewMouseWheel;
          listCkList.BeginningEdit += listCkList_BeginningEdit;
          listCkList.RowEditEnding += listCkList_RowEditEnding;
@@ -144,22 +160,28 @@ namespace PlannerAddIn
          var subTaskTextFactory = new FrameworkElementFactory(typeof(TextBlock));
          var subTaskLinkFactory = new FrameworkElementFactory(typeof(Hyperlink));
          subTaskLinkFactory.AddHandler(Hyperlink.ClickEvent, new RoutedEventHandler(subtasklink_Click));
+         var subTaskTitleFactory = new FrameworkElementFactory(typeof(Run));
+         subTaskTitleFactory.SetBinding(Run.TextProperty, new Binding("SubTask.Title") { Mode = BindingMode.OneWay });
+         subTaskLinkFactory.AppendChild(subTaskTitleFactory);
          subTaskTextFactory.AppendChild(subTaskLinkFactory);
 
          var ckActionsFactory = new FrameworkElementFactory(typeof(StackPanel));
          ckActionsFactory.SetValue(StackPanel.OrientationProperty, Orientation.Horizontal);
          var promoteAsSubTaskFactory = new FrameworkElementFactory(typeof(Button));
+         promoteAsSubTaskFactory.SetValue(ContentControl.ContentProperty, "Sub-task");
          promoteAsSubTaskFactory.AddHandler(ButtonBase.ClickEvent, new RoutedEventHandler(btnPromoteAsSubTask_Click));
          ckActionsFactory.AppendChild(promoteAsSubTaskFactory);
          var promoteTaskFactory = new FrameworkElementFactory(typeof(Button));
+         promoteTaskFactory.SetValue(ContentControl.ContentProperty, "Task");
          promoteTaskFactory.AddHandler(ButtonBase.ClickEvent, new RoutedEventHandler(btnPromoteTask_Click));
          ckActionsFactory.AppendChild(promoteTaskFactory);
          var ckDeleteFactory = new FrameworkElementFactory(typeof(Button));
+         ckDeleteFactory.SetValue(ContentControl.ContentProperty, "Delete");
          ckDeleteFactory.AddHandler(ButtonBase.ClickEvent, new RoutedEventHandler(btnCklistDelete_Click));
          ckActionsFactory.AppendChild(ckDeleteFactory);
 
-         listCkList.Columns.Add(new DataGridCheckBoxColumn());
-         listCkList.Columns.Add(new DataGridTextColumn());
+         listCkList.Columns.Add(new DataGridCheckBoxColumn { Binding = new Binding("IsCompleted") });
+         listCkList.Columns.Add(new DataGridTextColumn { Binding = new Binding("Title"), Width = new DataGridLength(1, DataGridLengthUnitType.Star) });
          listCkList.Columns.Add(new DataGridTemplateColumn { CellTemplate = new DataTemplate { VisualTree = subTaskTextFactory } });
          listCkList.Columns.Add(new DataGridTemplateColumn { CellTemplate = new DataTemplate { VisualTree = ckActionsFactory } });
          spChecklist.Children.Add(listCkList);
@@ -174,9 +196,9 @@ namespace PlannerAddIn
          layerDescription = new Grid();
          var descriptionPanel = new StackPanel();
          layerDescription.Children.Add(descriptionPanel);
-         lbDescription = new TextBlock();
-         cbDescpSetAsPreview = new CheckBox();
-         tbDescription = new TextBox();
+         lbDescription = new TextBlock { Text = "Description" };
+         cbDescpSetAsPreview = new CheckBox { Content = "Show on card" };
+         tbDescription = new TextBox { AcceptsReturn = true, TextWrapping = TextWrapping.Wrap, MinHeight = 60 };
          descriptionPanel.Children.Add(lbDescription);
          descriptionPanel.Children.Add(cbDescpSetAsPreview);
          descriptionPanel.Children.Add(tbDescription);
@@ -184,11 +206,11 @@ namespace PlannerAddIn
 
          // Attachment section
          layerAttachment = new WrapPanel();
-         lbAttachments = new TextBlock();
+         lbAttachments = new TextBlock { Text = "Attachments" };
          lbAttachmentsCount = new TextBlock();
-         btnAttachment = new Button();
+         btnAttachment = new Button { Content = "Add file" };
          btnAttachment.Click += btnAttachment_Click_1;
-         btnAttachmentAdd = new Button { ContextMenu = attachmentMenu };
+         btnAttachmentAdd = new Button { Content = "Add link", ContextMenu = attachmentMenu };
          btnAttachmentAdd.Click += btnAttachmentAdd_Click;
 
          gridGroupBy = new Grid();
@@ -196,16 +218,16 @@ namespace PlannerAddIn
          gridGroupBy.Children.Add(oneDrivePanel);
          tileOneDrivePlan = new Tile();
          tbOneDriveContentHeader = new TextBlock();
-         lvOneDriveHeader = new ListView();
+         lvOneDriveHeader = new ListView { DisplayMemberPath = "Name" };
          lvOneDriveHeader.SelectionChanged += lvOneDriveHeader_SelectionChanged;
          lbOneDriveNoRecords = new Label();
-         lvOneDriveContent = new ListView();
+         lvOneDriveContent = new ListView { DisplayMemberPath = "Name" };
          lvOneDriveContent.MouseDoubleClick += lvOneDriveContent_MouseDoubleClick;
-         btnBrowseOneDriveOk = new Button();
+         btnBrowseOneDriveOk = new Button { Content = "OK" };
          btnBrowseOneDriveOk.Click += btnBrowseOneDriveOk_Click;
-         btnBrowseOneDriveCancel = new Button();
+         btnBrowseOneDriveCancel = new Button { Content = "Cancel" };
          btnBrowseOneDriveCancel.Click += btnBrowseOneDriveCancel_Click;
-         btnClosePopFilter = new Button();
+         btnClosePopFilter = new Button { Content = "X" };
          btnClosePopFilter.Click += btnBrowseOneDriveCancel_Click;
          oneDrivePanel.Children.Add(tileOneDrivePlan);
          oneDrivePanel.Children.Add(tbOneDriveContentHeader);
@@ -225,12 +247,18 @@ namespace PlannerAddIn
          var attachmentItemFactory = new FrameworkElementFactory(typeof(StackPanel));
          attachmentItemFactory.SetValue(StackPanel.OrientationProperty, Orientation.Horizontal);
          var attachmentOpenFactory = new FrameworkElementFactory(typeof(Button));
+         attachmentOpenFactory.SetBinding(ContentControl.ContentProperty, new Binding("Name"));
+         attachmentOpenFactory.SetBinding(FrameworkElement.TagProperty, new Binding("Address"));
          attachmentOpenFactory.AddHandler(ButtonBase.ClickEvent, new RoutedEventHandler(btnAttachment_Click));
          attachmentItemFactory.AppendChild(attachmentOpenFactory);
          var attachmentEditFactory = new FrameworkElementFactory(typeof(PackIconModern));
+         attachmentEditFactory.SetBinding(FrameworkElement.TagProperty, new Binding("Address"));
+         attachmentEditFactory.SetValue(FrameworkElement.ToolTipProperty, "Edit");
          attachmentEditFactory.AddHandler(UIElement.MouseDownEvent, new MouseButtonEventHandler(iconEditAttachment_MouseDown));
          attachmentItemFactory.AppendChild(attachmentEditFactory);
          var attachmentDeleteFactory = new FrameworkElementFactory(typeof(PackIconModern));
+         attachmentDeleteFactory.SetBinding(FrameworkElement.TagProperty, new Binding("Address"));
+         attachmentDeleteFactory.SetValue(FrameworkElement.ToolTipProperty, "Remove");
          attachmentDeleteFactory.AddHandler(UIElement.MouseDownEvent, new MouseButtonEventHandler(iconDeleteAttachment_MouseDown));
          attachmentItemFactory.AppendChild(attachmentDeleteFactory);
          lvAttachments.ItemTemplate = new DataTemplate { VisualTree = attachmentItemFactory };
@@ -249,19 +277,25 @@ namespace PlannerAddIn
          layerComment = new Grid();
          var commentPanel = new StackPanel();
          layerComment.Children.Add(commentPanel);
-         lbComments = new TextBlock();
+         lbComments = new TextBlock { Text = "Comments" };
          lbCommentsCount = new TextBlock();
-         tbComments = new TextBox();
-         progressPost = new MetroProgressBar();
-         btnPost = new Button();
+         tbComments = new TextBox { AcceptsReturn = true, TextWrapping = TextWrapping.Wrap };
+         progressPost = new MetroProgressBar { IsIndeterminate = true, Visibility = Visibility.Collapsed };
+         btnPost = new Button { Content = "Post" };
          btnPost.Click += btnPost_Click;
-         lvPosts = new ListBox();
+         btnLink = new Button { Content = "Post a link" };
+         btnLink.Click += btnPost_Click;
+         btnAppointment = new Button { Content = "Post an appointment" };
+         btnAppointment.Click += btnPost_Click;
+         lvPosts = new ListBox { DisplayMemberPath = "Comment" };
          lvPosts.PreviewMouseWheel += listCkList_PreviewMouseWheel;
          commentPanel.Children.Add(lbComments);
          commentPanel.Children.Add(lbCommentsCount);
          commentPanel.Children.Add(tbComments);
          commentPanel.Children.Add(progressPost);
          commentPanel.Children.Add(btnPost);
+         commentPanel.Children.Add(btnLink);
+         commentPanel.Children.Add(btnAppointment);
          commentPanel.Children.Add(lvPosts);
          spGeneral.Children.Add(layerComment);
 
@@ -269,7 +303,7 @@ namespace PlannerAddIn
          gridAssignee = new Grid();
          var assigneePanel = new StackPanel();
          gridAssignee.Children.Add(assigneePanel);
-         btCloseAssigneePic = new Button();
+         btCloseAssigneePic = new Button { Content = "X" };
          btCloseAssigneePic.Click += btCloseAssigneePic_Click;
          canvas = new Canvas();
          txtUser = new TextBox();
@@ -278,6 +312,8 @@ namespace PlannerAddIn
          spPicker = new StackPanel();
          lvAssignedUsers = new ListView();
          var removeAssigneeFactory = new FrameworkElementFactory(typeof(Button));
+         removeAssigneeFactory.SetBinding(ContentControl.ContentProperty, new Binding("DisplayName"));
+         removeAssigneeFactory.SetBinding(FrameworkElement.TagProperty, new Binding("Id"));
          removeAssigneeFactory.AddHandler(ButtonBase.ClickEvent, new RoutedEventHandler(btRemoveAssignee_Click));
          lvAssignedUsers.ItemTemplate = new DataTemplate { VisualTree = removeAssigneeFactory };
          spPicker.Children.Add(lvAssignedUsers);
@@ -285,6 +321,8 @@ namespace PlannerAddIn
          spUnassigned = new StackPanel();
          lvUnAssignedUsers = new ListView();
          var addAssigneeFactory = new FrameworkElementFactory(typeof(Button));
+         addAssigneeFactory.SetBinding(ContentControl.ContentProperty, new Binding("DisplayName"));
+         addAssigneeFactory.SetBinding(FrameworkElement.TagProperty, new Binding("Id"));
          addAssigneeFactory.AddHandler(ButtonBase.ClickEvent, new RoutedEventHandler(btAddAssignee_Click));
          lvUnAssignedUsers.ItemTemplate = new DataTemplate { VisualTree = addAssigneeFactory };
          spUnassigned.Children.Add(lvUnAssignedUsers);
@@ -294,7 +332,8 @@ namespace PlannerAddIn
          assigneePanel.Children.Add(txtUser);
          assigneePanel.Children.Add(spPicker);
          assigneePanel.Children.Add(spUnassigned);
-         popAssigneePic = new Popup { Child = gridAssignee };
+         popAssigneePic = new Popup { Child = gridAssignee, PlacementTarget = btnAssignee, StaysOpen = false };
+         popAssigneePic.SetBinding(Popup.IsOpenProperty, new Binding("IsChecked") { Source = btnAssignee, Mode = BindingMode.TwoWay });
 
          var root = new Grid();
          root.Children.Add(scrollHome);

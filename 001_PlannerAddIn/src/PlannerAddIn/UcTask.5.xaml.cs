@@ -23,7 +23,6 @@ using System.Windows.Input;
 using PlannerLib.Properties;
 using System.Web;
 using System.Windows.Resources;
-using PlannerAddIn.DAL;
 using System.Collections.ObjectModel;
 using PlannerLib.UI;
 using PlannerLib;
@@ -83,14 +82,12 @@ namespace PlannerAddIn
 
                     // IndexOf > 0 means a title that begins with the marker is not treated as a
                     // link; only text after a non-empty title prefix counts.
-                    if (item.Title.IndexOf(Resources.TaskLink) > 0)
+                    if (item.Title.IndexOf(Properties.Resources.TaskLink) > 0)
                     {
-                        // The id is taken from four characters past the start of
-                        // Resources.TaskLink, so this relies on the marker being exactly four
-                        // characters long. For "Draft" + marker + "X1", title is "Draft" and t_id
-                        // is "X1".
-                        string t_id = item.Title.Substring(item.Title.IndexOf(Resources.TaskLink) + 4);
-                        string title = item.Title.Substring(0, item.Title.IndexOf(Resources.TaskLink));
+                        // The id follows the marker. For "Draft" + marker + "X1", title is "Draft"
+                        // and t_id is "X1".
+                        string t_id = item.Title.Substring(item.Title.IndexOf(Properties.Resources.TaskLink) + Properties.Resources.TaskLink.Length);
+                        string title = item.Title.Substring(0, item.Title.IndexOf(Properties.Resources.TaskLink));
 
 
                         try
@@ -129,9 +126,9 @@ namespace PlannerAddIn
                     // The reference key is the URL, so it serves as both Id and Address.
                     _allAttachments.Add(new TaskAttachment() { Id = reference.Key, Name = reference.Value.Alias, Address = reference.Key });
 
-                    if (reference.Value.Alias.IndexOf(Resources.TaskLink) > 0)
+                    if (reference.Value.Alias.IndexOf(Properties.Resources.TaskLink) > 0)
                     {
-                        string pt_id = reference.Value.Alias.Substring(reference.Value.Alias.IndexOf(Resources.TaskLink) + 4);
+                        string pt_id = reference.Value.Alias.Substring(reference.Value.Alias.IndexOf(Properties.Resources.TaskLink) + Properties.Resources.TaskLink.Length);
 
                         try
                         {
@@ -163,7 +160,7 @@ namespace PlannerAddIn
             catch (Exception ex)
             {
                 Log.Error(ex);
-                MessageBox.Show(Common.GetDetailedMsg(ex), Resources.Error, MessageBoxButton.OK, MessageBoxImage.Error);
+                MessageBox.Show(Common.GetDetailedMsg(ex), Properties.Resources.Error, MessageBoxButton.OK, MessageBoxImage.Error);
             }
 
             // Reached after success or after a handled error.
@@ -190,17 +187,17 @@ namespace PlannerAddIn
 
                 // Six fixed slots, each with a fixed colour. An unset applied category counts as
                 // false.
-                _allCategories.Add(new TaskCategory() { Id = Resources.Category1Id, Map = Resources.Category1Name, Name = projectDetails.CategoryDescriptions.Category1, Status = taskVM.CurrentTw.AppliedCategories.Category1.GetValueOrDefault(), BgColor = new SolidColorBrush(Color.FromRgb(240, 0, 255)) });
-                _allCategories.Add(new TaskCategory() { Id = Resources.Category2Id, Map = Resources.Category2Name, Name = projectDetails.CategoryDescriptions.Category2, Status = taskVM.CurrentTw.AppliedCategories.Category2.GetValueOrDefault(), BgColor = new SolidColorBrush(Color.FromRgb(255, 72, 0)) });
-                _allCategories.Add(new TaskCategory() { Id = Resources.Category3Id, Map = Resources.Category3Name, Name = projectDetails.CategoryDescriptions.Category3, Status = taskVM.CurrentTw.AppliedCategories.Category3.GetValueOrDefault(), BgColor = new SolidColorBrush(Color.FromRgb(255, 162, 0)) });
-                _allCategories.Add(new TaskCategory() { Id = Resources.Category4Id, Map = Resources.Category4Name, Name = projectDetails.CategoryDescriptions.Category4, Status = taskVM.CurrentTw.AppliedCategories.Category4.GetValueOrDefault(), BgColor = new SolidColorBrush(Color.FromRgb(182, 223, 3)) });
-                _allCategories.Add(new TaskCategory() { Id = Resources.Category5Id, Map = Resources.Category5Name, Name = projectDetails.CategoryDescriptions.Category5, Status = taskVM.CurrentTw.AppliedCategories.Category5.GetValueOrDefault(), BgColor = new SolidColorBrush(Color.FromRgb(1, 171, 153)) });
-                _allCategories.Add(new TaskCategory() { Id = Resources.Category6Id, Map = Resources.Category6Name, Name = projectDetails.CategoryDescriptions.Category6, Status = taskVM.CurrentTw.AppliedCategories.Category6.GetValueOrDefault(), BgColor = new SolidColorBrush(Color.FromRgb(0, 222, 255)) });
+                _allCategories.Add(new TaskCategory() { Id = Properties.Resources.Category1Id, Map = Properties.Resources.Category1Name, Name = projectDetails.CategoryDescriptions.Category1, Status = taskVM.CurrentTw.AppliedCategories.Category1.GetValueOrDefault(), BgColor = new SolidColorBrush(Color.FromRgb(240, 0, 255)) });
+                _allCategories.Add(new TaskCategory() { Id = Properties.Resources.Category2Id, Map = Properties.Resources.Category2Name, Name = projectDetails.CategoryDescriptions.Category2, Status = taskVM.CurrentTw.AppliedCategories.Category2.GetValueOrDefault(), BgColor = new SolidColorBrush(Color.FromRgb(255, 72, 0)) });
+                _allCategories.Add(new TaskCategory() { Id = Properties.Resources.Category3Id, Map = Properties.Resources.Category3Name, Name = projectDetails.CategoryDescriptions.Category3, Status = taskVM.CurrentTw.AppliedCategories.Category3.GetValueOrDefault(), BgColor = new SolidColorBrush(Color.FromRgb(255, 162, 0)) });
+                _allCategories.Add(new TaskCategory() { Id = Properties.Resources.Category4Id, Map = Properties.Resources.Category4Name, Name = projectDetails.CategoryDescriptions.Category4, Status = taskVM.CurrentTw.AppliedCategories.Category4.GetValueOrDefault(), BgColor = new SolidColorBrush(Color.FromRgb(182, 223, 3)) });
+                _allCategories.Add(new TaskCategory() { Id = Properties.Resources.Category5Id, Map = Properties.Resources.Category5Name, Name = projectDetails.CategoryDescriptions.Category5, Status = taskVM.CurrentTw.AppliedCategories.Category5.GetValueOrDefault(), BgColor = new SolidColorBrush(Color.FromRgb(1, 171, 153)) });
+                _allCategories.Add(new TaskCategory() { Id = Properties.Resources.Category6Id, Map = Properties.Resources.Category6Name, Name = projectDetails.CategoryDescriptions.Category6, Status = taskVM.CurrentTw.AppliedCategories.Category6.GetValueOrDefault(), BgColor = new SolidColorBrush(Color.FromRgb(0, 222, 255)) });
             }
             catch (Exception ex)
             {
                 Log.Error(ex);
-                MessageBox.Show(Common.GetDetailedMsg(ex), Resources.Error, MessageBoxButton.OK, MessageBoxImage.Error);
+                MessageBox.Show(Common.GetDetailedMsg(ex), Properties.Resources.Error, MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 
@@ -329,7 +326,7 @@ namespace PlannerAddIn
             taskVM.CurrentTw.Assignments.Remove(bt.Tag.ToString());
         }
 
-        private void AddCustomFields(string taskDescription, string originalDescription)
+        private void AddAttachmentsFromDescription(string taskDescription, string originalDescription)
         {
             // Any exception ends parsing silently, and attachments added before it stay in the
             // list.
@@ -337,12 +334,12 @@ namespace PlannerAddIn
             {
                 if (taskDescription == null) return;
 
-                if (taskDescription.IndexOf(Resources.AttachmentHeader) >= 0)
+                if (taskDescription.IndexOf(Properties.Resources.AttachmentHeader) >= 0)
                 {
-                    int beginPos = taskDescription.IndexOf(Resources.AttachmentHeader);
+                    int beginPos = taskDescription.IndexOf(Properties.Resources.AttachmentHeader);
                     // When the footer is missing (IndexOf gives -1) or appears before the header,
                     // the section runs to the last character of the description.
-                    int endPos = taskDescription.IndexOf(Resources.AttachmentsFooter);
+                    int endPos = taskDescription.IndexOf(Properties.Resources.AttachmentsFooter);
                     if (endPos
                         < beginPos)
                         endPos = taskDescription.Length - 1;
@@ -356,9 +353,9 @@ namespace PlannerAddIn
                         string line = rtf.GetRTFText();
 
 
-                        if (line.IndexOf(Resources.AttachmentSplitter) < 0) continue;
+                        if (line.IndexOf(Properties.Resources.AttachmentSplitter) < 0) continue;
 
-                        string[] parts = line.Split(new string[] { Resources.AttachmentSplitter }, StringSplitOptions.None);
+                        string[] parts = line.Split(new string[] { Properties.Resources.AttachmentSplitter }, StringSplitOptions.None);
                         string name = parts[0];
                         string address = "";
 
@@ -374,9 +371,9 @@ namespace PlannerAddIn
                         // not added twice.
                         if (_allAttachments.Any(a => a.Address.Equals(address))) continue;
 
-                        // An address without Resources.Task is a plain attachment and needs both a
+                        // An address without Properties.Resources.Task is a plain attachment and needs both a
                         // name and an address.
-                        if (address.IndexOf(Resources.Task) < 0)
+                        if (address.IndexOf(Properties.Resources.Task) < 0)
                         {
                             if (
                            !string.IsNullOrEmpty(name) && !string.IsNullOrEmpty(address))
@@ -393,9 +390,9 @@ namespace PlannerAddIn
                         {
                             // For a sub-task only the line marked Parent is kept. Otherwise Parent
                             // lines are skipped and the rest become sub-task links.
-                            if (IsSubTask)
+                            if (taskVM.IsSubTask)
                             {
-                                if (rtf.IndexOf(Resources.Parent) > 0)
+                                if (rtf.IndexOf(Properties.Resources.Parent) > 0)
                                 {
                                     _allAttachments.Add(
                                    new TaskAttachment
@@ -409,7 +406,7 @@ namespace PlannerAddIn
                             }
                             else
                             {
-                                if (rtf.IndexOf(Resources.Parent) > 0) continue;
+                                if (rtf.IndexOf(Properties.Resources.Parent) > 0) continue;
 
 
                                 if (parts.Length > 1)

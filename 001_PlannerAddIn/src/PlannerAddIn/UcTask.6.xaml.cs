@@ -40,7 +40,7 @@ namespace PlannerAddIn
         /// <summary>
         /// Saves the attachment into OneDrive
         /// </summary>
-        private async void btnAttachment_Click(object sender, RoutedEventArgs e)
+        private async void btnUploadAttachment_Click(object sender, RoutedEventArgs e)
         {
             // Opening the attachment
             var ofd = new OpenFileDialog

@@ -30,7 +30,7 @@ namespace PlannerAddIn
     /// <summary>
     /// Interaction logic for UcTask.xaml
     /// </summary>
-    public partial class UcTask : MetroWindow, System.Windows.Markup.IComponentConnector, System.Windows.Markup.IStyleConnector
+    public partial class UcTask : MetroWindow
     {
         internal StringChanged TitleChanged
         {
@@ -165,6 +165,8 @@ namespace PlannerAddIn
         internal System.Windows.Controls.StackPanel spAssignees;
         internal System.Windows.Controls.TextBlock lbCreatedby;
         internal System.Windows.Controls.TextBlock lbCreatedbyValue;
+        internal System.Windows.Controls.TextBlock lbCreated;
+        internal System.Windows.Controls.TextBlock lbCreatedbackdays1;
         internal System.Windows.Controls.ComboBox ddbtnPlans;
         internal System.Windows.Controls.ComboBox ddbtnBuckets;
         internal System.Windows.Controls.ComboBox ddbtnStatus;
@@ -207,6 +209,8 @@ namespace PlannerAddIn
         internal System.Windows.Controls.TextBox tbComments;
         internal MahApps.Metro.Controls.MetroProgressBar progressPost;
         internal System.Windows.Controls.Button btnPost;
+        internal System.Windows.Controls.Button btnLink;
+        internal System.Windows.Controls.Button btnAppointment;
         internal System.Windows.Controls.ListBox lvPosts;
         internal System.Windows.Controls.Primitives.Popup popAssigneePic;
         internal System.Windows.Controls.Grid gridAssignee;
@@ -334,8 +338,8 @@ namespace PlannerAddIn
                 // "b" give "a;b". Returns null rather than an empty string when nothing is
                 // selected.
                 IEnumerable<string> enumerable = from x in this._allCategories
-                                                 where x.IsSelected
-                                                 select x.CategoryKey;
+                                                 where x.Status
+                                                 select x.Id;
                 List<string> list = enumerable.ToList<string>();
                 if (list.Count <= 0)
                 {
@@ -350,12 +354,13 @@ namespace PlannerAddIn
 
         private List<int> PlannerCategories
         {
-            // Same selection as Categories, but this returns the int Category of each selected
-            // item instead of its key. With no selection it returns an empty list, never null.
+            // Same selection as Categories, but this returns the label number (the Id) of each
+            // selected item instead of its key. With no selection it returns an empty list, never
+            // null.
             get => (from x in this._allCategories
-                    where x.IsSelected
+                    where x.Status
                     select x into y
-                    select y.Category).ToList<int>();
+                    select Convert.ToInt32(y.Id)).ToList<int>();
         }
 
         private readonly ObservableCollection<TaskAttachment> _allAttachments;
@@ -442,6 +447,7 @@ namespace PlannerAddIn
             this._selectedTaskId = string.Empty;
             this.ResultData = new List<object>();
             this.customVal = new Dictionary<string, object>();
+            this._customFields = new List<CustomField>();
             CustomButtons = new Dictionary<string, TextBlock>();
             this.InitializeComponent();
             this.taskVM = new TaskViewModel();
@@ -536,6 +542,48 @@ namespace PlannerAddIn
             {
                 // Errors here are shown to the user but are not written to the log.
                 MessageBox.Show(Common.GetDetailedMsg(exp), "Error", MessageBoxButton.OK, MessageBoxImage.Hand);
+            }
+        }
+
+        /// <summary>
+        /// Loads the task given to InitializeEditTask: the task and its plan, the plan's members
+        /// (before InitializeOldTask marks the assignees among them), then the buckets, labels,
+        /// details and comments, each of which loads on its own.
+        /// </summary>
+        private void InitializeCurrentTask()
+        {
+            this.taskVM.CurrentTw = PlannerLib.Consent.GraphApi.GetTaskById(this._selectedTaskId);
+            Plan plan = PlannerLib.Consent.GraphApi.GetPlanW(this._selectedPlanId);
+            if (this.taskVM.CurrentTw == null || plan == null)
+            {
+                this.SetControlVisibility(false);
+                this.lbMessage.Content = Properties.Resources.msgSelectTaskPlease;
+                this.lbMessage.Visibility = Visibility.Visible;
+                return;
+            }
+            this.LoadAssignees(plan.PlanId);
+            this.InitializeOldTask();
+            this.ddbtnPlans.ItemsSource = new List<Plan> { plan };
+            this.ddbtnPlans.DisplayMemberPath = "DisplayName";
+            this.ddbtnPlans.SelectedItem = plan;
+            this.InitializeBuckets(plan.PlanId, this.taskVM.CurrentTw.BucketId);
+            this.LoadPlanCategories(plan.PlanId);
+            this.LoadTask(this.taskVM.CurrentTw);
+            if (!string.IsNullOrEmpty(this.taskVM.CurrentTw.ConversationThreadId))
+            {
+                this.LoadPost(this.taskVM.CurrentTw.ConversationThreadId, plan.PlanId);
+            }
+        }
+
+        /// <summary>
+        /// Closing the window that hosts this task saves the task's edits when the user agrees.
+        /// </summary>
+        private void ParentWindow_Closing(object sender, CancelEventArgs e)
+        {
+            if (this.taskVM.CurrentTw != null && this.GetUiValue().IsDiffFromNew(this.taskVM.CurrentTw) &&
+                MessageBox.Show(Properties.Resources.msgTaskChangedNotSaved, Properties.Resources.lblWarning, MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
+            {
+                this.Save();
             }
         }
 

@@ -995,6 +995,50 @@ namespace PlannerAddIn.BE {
             }
             return result;
         }
-        
+
+        /// <summary>Makes the edited copy a change of the loaded task: its id and ETag.</summary>
+        public static void SetETag(this PlannerTask2 tw, PlannerTask2 loaded) {
+            tw.Id = loaded.Id;
+            if (loaded.AdditionalData.TryGetValue("@odata.etag", out object etag))
+                tw.AdditionalData["@odata.etag"] = etag;
+        }
+
+        /// <summary>Sets the title to save; a title equal to the loaded task's is left out of the change.</summary>
+        public static void SetTitle(this PlannerTask2 tw, PlannerTask2 loaded, string title) {
+            tw.Title = title == loaded?.Title ? null : title;
+        }
+
+        /// <summary>Whether two task details hold the same description, checklist, references and preview (ids and ETags aside).</summary>
+        public static bool IsSame(this PlannerTaskDetails details, PlannerTaskDetails other) {
+            return other != null && Newtonsoft.Json.Linq.JToken.DeepEquals(ComparableDetails(details), ComparableDetails(other));
+        }
+
+        private static Newtonsoft.Json.Linq.JObject ComparableDetails(PlannerTaskDetails details) {
+            var json = Newtonsoft.Json.Linq.JObject.FromObject(details);
+            json.Remove("Id");
+            json.Remove("@odata.etag");
+            return json;
+        }
+
+        /// <summary>A custom field value as text for comparing: dates to the minute, other values trimmed, nothing as "".</summary>
+        public static object GetCFValueForComparision(this object value) {
+            return value is DateTime date ? date.ToString("yyyy-MM-dd HH:mm") : (value?.ToString().Trim() ?? string.Empty);
+        }
+
+        public static string ConvertHtmlToPlainText(this string htmlText) {
+            return PlannerLib.BE.PMUtil.ConvertHtmlToPlainText(htmlText);
+        }
+
+        /// <summary>The text from position begin up to and including position end.</summary>
+        public static string FindStringBetweenTags(this string text, int begin, int end) {
+            return text.Substring(begin, Math.Min(end + 1, text.Length) - begin);
+        }
+
+        /// <summary>The plain text of a piece of RTF: control words, groups of destinations and braces removed.</summary>
+        public static string GetRTFText(this string rtf) {
+            string text = System.Text.RegularExpressions.Regex.Replace(rtf, @"\{\\\*[^}]*\}", string.Empty);
+            text = System.Text.RegularExpressions.Regex.Replace(text, @"\\[a-zA-Z]+-?\d* ?", string.Empty);
+            return text.Replace("{", string.Empty).Replace("}", string.Empty);
+        }
     }
 }

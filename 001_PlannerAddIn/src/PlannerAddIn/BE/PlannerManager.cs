@@ -923,7 +923,7 @@ namespace PlannerAddIn.BE
 				if (attachList != null && attachList.Count() > 0)
 				{
 					// Entries are added last-to-first.
-					foreach (string aty in attachList.Reverse())
+					foreach (string aty in Enumerable.Reverse(attachList))
 					{
 						List<string> hrefVal = Common.GetCommaSeperatedValues(aty);
 						if (hrefVal.Count > 0)
@@ -1206,8 +1206,11 @@ namespace PlannerAddIn.BE
 
 			// The shape of args depends on the action. Copy and move use the target plan, an
 			// optional bucket and two flags. Bucket uses a PlannerBucket, progress an int,
-			// assignee a user list, dates a TaskPeriodInfo, and category a TaskCategory list with
-			// numeric IDs. An unknown action name returns an empty list.
+			// assignee a user list, dates a TaskPeriodInfo, and category a TaskCategory list whose
+			// IDs are the label numbers less one. An unknown action name returns an empty list. The
+			// report actions name them with spaces ("Update Bucket", "Update Percentile", "Update
+			// Member", "Update Due Date", "Update Category").
+			actionName = actionName.Replace(' ', '_');
 			switch (actionName)
 			{
 				case "Delete_Task":
@@ -1224,21 +1227,24 @@ namespace PlannerAddIn.BE
 					rslt = UpdateBucket(taskWrappers, (args[0] as PlannerBucket).Id, _callbackInfo);
 					break;
 				case "Update_Progress":
+				case "Update_Percentile":
 					// Update Progress
 					rslt = UpdateProgress(wrapPlans, taskWrappers, (int)args[0], _callbackInfo);
 					break;
 				case "Update_AssigneTo":
+				case "Update_Member":
 					// Update Assignee
 					rslt = UpdateAssignee(wrapPlans, taskWrappers, args[0] as List<User>, _callbackInfo);
 					break;
 				case "Update_Start_Due_Date_Time":
+				case "Update_Due_Date":
 					// Update Start/DueDate Action
 					TaskPeriodInfo tpInfo = ((args[0] != null) ? (TaskPeriodInfo)args[0] : null);
 					rslt = UpdateStartDueDateTime(taskWrappers, tpInfo, _callbackInfo);
 					break;
 				case "Update_Category":
 					// Update Category Action
-					rslt = UpdateCategories(taskWrappers, (args[0] as List<TaskCategory>).Select(c => Convert.ToInt32(c.Id)).ToList(), _callbackInfo);
+					rslt = UpdateCategories(taskWrappers, (args[0] as List<TaskCategory>).Select(c => Convert.ToInt32(c.Id) + 1).ToList(), _callbackInfo);
 					break;
 
 			}

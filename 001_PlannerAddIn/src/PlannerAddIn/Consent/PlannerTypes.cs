@@ -29,6 +29,12 @@ namespace PlannerAddIn.Consent
     /// <summary>A Graph planner task; its applied categories hold all 25 labels.</summary>
     public class PlannerTask2 : PlannerTask
     {
+        /// <summary>The task's description (it is kept in the task details, which hold it for Graph).</summary>
+        [Newtonsoft.Json.JsonIgnore]
+        public string Description { get; set; }
+
+        [Newtonsoft.Json.JsonIgnore]
+        public string CreatedByObjectId => CreatedBy?.User?.Id;
     }
 
     public class PlannerAppliedCategories2 : PlannerAppliedCategories
@@ -118,6 +124,13 @@ namespace PlannerAddIn.Consent
         public string Ordinal { get; set; }
         public string SubOrdinal { get; set; }
         public string TemporaryId { get; set; }
+    }
+
+    /// <summary>A user of the cookie-session planning service.</summary>
+    public class UserDetails
+    {
+        public string Id { get; set; }
+        public string ExternalId { get; set; }
     }
 
     /// <summary>Task details of the cookie-session planning service: the assignee ids.</summary>

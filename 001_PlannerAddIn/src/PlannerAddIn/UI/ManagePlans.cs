@@ -2,6 +2,7 @@ using MahApps.Metro.Controls;
 using PlannerAddIn;
 using PlannerAddIn.BE;
 using PlannerAddIn.Consent;
+using PlannerLib;
 using static PlannerLib.Consent.GraphApi;
 using System;
 using System.Collections.Generic;

@@ -89,7 +89,7 @@ namespace PlannerAddIn.UI
             InitializeComponent();
             
             /* Type of Picker */
-            if (picker == "Status")
+            if (picker == "Status" || picker == "Percentile")
             {
                 Title = Localize.str_SelectStatus;
                 // The OK handler recognises status entries by comparing Name with the enum's

@@ -240,6 +240,24 @@ namespace PlannerLib.BE
         }
 
 		/// <summary>
+		/// A copy of source made through its JSON, so changes to either leave the other as it is.
+		/// </summary>
+		public static void CopyObject<T>(T source, ref T target)
+		{
+			target = source == null ? default(T) : JsonConvert.DeserializeObject<T>(JsonConvert.SerializeObject(source));
+		}
+
+		/// <summary>
+		/// The custom field settings of a plan kept in a description (the part from the "### ### ###"
+		/// marker that PlannerCustomSettings writes), or null when the description holds none.
+		/// </summary>
+		public static string GetColumnSettingsFromDescription(string description)
+		{
+			int start = description?.IndexOf("### ### ###") ?? -1;
+			return start < 0 ? null : description.Substring(start);
+		}
+
+		/// <summary>
 		/// This method is used to get the Description without the Custom Fields
 		/// </summary>
 		[MethodImpl(MethodImplOptions.NoInlining)]

@@ -198,6 +198,14 @@ namespace PlannerLib.BE
             get { return fieldSetting; }
             set { fieldSetting = value; }
         }
+
+        /// <summary>The value a task window holds for this field (not part of the settings).</summary>
+        [Newtonsoft.Json.JsonIgnore]
+        public object UnitValue { get; set; }
+
+        /// <summary>The value as the saved task resolves it (not part of the settings).</summary>
+        [Newtonsoft.Json.JsonIgnore]
+        public object ResolvedUnitValue { get; set; }
     }
 
     public class FieldSetting

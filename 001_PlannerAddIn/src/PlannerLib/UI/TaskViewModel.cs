@@ -34,6 +34,19 @@ namespace PlannerLib.UI
             get; set;
         }
 
+        /// <summary>The task's order on its assignees' boards, as last saved.</summary>
+        public PlannerAssignedToTaskBoardTaskFormat CurrentTwf { get; set; }
+
+        /// <summary>Whether CurrentTwf holds the assignees of the last save (null when the service gave no board order back).</summary>
+        public bool? IsActualized { get; set; }
+
+        /// <summary>The group of the task's plan and the bucket, once the save has checked them.</summary>
+        public string CurrentGroupId { get; set; }
+        public string CurrentBucketId { get; set; }
+
+        public ObservableCollection<UserWrapper> AssignedUsers { get; set; } = new ObservableCollection<UserWrapper>();
+        public ObservableCollection<UserWrapper> SelResources { get; set; } = new ObservableCollection<UserWrapper>();
+
         public PlannerTask2 ParentTask { get; set; }
         public string _ptTitle { get; set; }
         public string ParentTaskTitle
@@ -302,6 +315,19 @@ namespace PlannerLib.UI
             // next GetChecklistUiValue.
             checkLists.Remove(cklist);
             OnPropertyChanged("checkLists");
+        }
+
+        /// <summary>
+        /// Once the save has checked the task, the board order of the assignees it adds joins
+        /// CurrentTwf, so it holds the order of every assignee of the task.
+        /// </summary>
+        public void UpdateTaskFormatAfterValidation(PlannerTask2 task, List<PlannerAssignedToTaskBoardTaskFormat> assigneesToAdd)
+        {
+            CurrentTwf = CurrentTwf ?? new PlannerAssignedToTaskBoardTaskFormat { Id = task.Id, OrderHintsByAssignee = new PlannerOrderHintsByAssignee() };
+            CurrentTwf.OrderHintsByAssignee = CurrentTwf.OrderHintsByAssignee ?? new PlannerOrderHintsByAssignee();
+            foreach (var hint in (assigneesToAdd ?? new List<PlannerAssignedToTaskBoardTaskFormat>()).Where(f => f.OrderHintsByAssignee != null).SelectMany(f => f.OrderHintsByAssignee))
+                CurrentTwf.OrderHintsByAssignee[hint.Key] = hint.Value;
+            IsActualized = true;
         }
 
         private bool CanExecute(object parameter) => true;

@@ -63,10 +63,10 @@ namespace PlannerAddIn.UI.Utility
                     newDate = DateTime.Today.AddDays(1);
                     break;
                 case "Next Monday":
-                    newDate = DateTime.Today.AddDays(5 - (int)DateTime.Today.DayOfWeek);
+                    newDate = DateTime.Today.AddDays((7 - (int)DateTime.Today.DayOfWeek) % 7 + 1);
                     break;
                 case "Next Friday":
-                    newDate = DateTime.Today.AddDays(6 - (int)DateTime.Today.DayOfWeek).AddDays(7);
+                    newDate = DateTime.Today.AddDays((11 - (int)DateTime.Today.DayOfWeek) % 7 + 1);
                     break;
                 case "Next weekend":
                     newDate = DateTime.Today.AddDays(DateTime.DaysInMonth(DateTime.Today.Year,  DateTime.Today.Month) - DateTime.Today.Day);
