@@ -267,6 +267,9 @@ namespace PlannerAddIn
                     break;
             }
 
+            // The task's conversation, so that the mails of the save go to it.
+            selectedTask.ConversationThreadId = taskVM.CurrentTw?.ConversationThreadId;
+
             // An empty title box leaves Title unset on the new object.
             if (!string.IsNullOrEmpty(tbTitle.Text))
                 selectedTask.Title = tbTitle.Text;
@@ -438,6 +441,9 @@ namespace PlannerAddIn
         /// </summary>
         private void PostMailForUpdates(ref PlannerTask2 tw)
         {
+            // A first mail makes the task's conversation and hands back the task as the service
+            // has it; the edits keep its ETag and conversation and are saved after the mails.
+            var edited = tw;
             try
             {
                 List<string> ids;
@@ -468,6 +474,12 @@ namespace PlannerAddIn
                 if (taskVM.CurrentTw.PercentComplete != 100 && tw.PercentComplete == 100)
                 {
                     PlannerManager.PostMail(groupId, ref tw, "The task status has been completed");
+                }
+                if (tw != edited)
+                {
+                    edited.SetETag(tw);
+                    edited.ConversationThreadId = tw.ConversationThreadId;
+                    tw = edited;
                 }
 
             }
