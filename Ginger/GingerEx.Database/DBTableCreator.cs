@@ -1,10 +1,15 @@
-using System;
+using System.Linq;
 
 namespace GingerEx.Database
 {
-    /// <summary>Creates a target's table when it is missing. Written with the scheduled-reports work.</summary>
+    /// <summary>Creates a target's table and its view when they are missing.</summary>
     public static class DBTableCreator
     {
-        public static void CreateExchangeDBTable(TargetDetail targetDetail) => throw new NotImplementedException();
+        public static void CreateExchangeDBTable(TargetDetail targetDetail)
+        {
+            string columns = string.Join(", ", targetDetail.Columns.Select(c => DBManager.QuoteName(c.Key) + " " + c.Value + (c.Key == targetDetail.IdentityColumn ? " PRIMARY KEY" : string.Empty)));
+            DBManager.RunQuery(targetDetail.DatabaseName, "CREATE TABLE IF NOT EXISTS " + DBManager.QuoteName(targetDetail.TableName) + " (" + columns + ")");
+            DBManager.RunQuery(targetDetail.DatabaseName, "CREATE VIEW IF NOT EXISTS " + DBManager.QuoteName("vw_" + targetDetail.ViewName) + " AS SELECT * FROM " + DBManager.QuoteName(targetDetail.TableName));
+        }
     }
 }

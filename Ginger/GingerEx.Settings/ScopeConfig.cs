@@ -4,5 +4,6 @@ namespace GingerEx.Settings
     public class ScopeConfig
     {
         public string OrganizationName;
+        public string Office365Account { get; set; }
     }
 }

@@ -1,4 +1,4 @@
-using System;
+using PlannerAddIn.BE;
 
 namespace GingerEx.Utilities
 {
@@ -7,7 +7,14 @@ namespace GingerEx.Utilities
         /// <summary>Set by the service: the licence checks are those of the Planner module.</summary>
         public static bool IsPlannerModule;
 
-        /// <summary>Whether the account runs on a trial licence. Written with the maintenance tasks.</summary>
-        public static bool IsTrialLicense(string office365Account, bool showMessage) => throw new NotImplementedException();
+        /// <summary>
+        /// Whether the account holds a valid trial licence of the Planner product (checked as
+        /// ProductSetting checks it, with the licence service).
+        /// </summary>
+        public static bool IsTrialLicense(string office365Account, bool showMessage)
+        {
+            LicenseInfo licenseInfo;
+            return ProductSetting.IsLicensedUser(office365Account, out licenseInfo, showMessage) && licenseInfo.IsTrialLicense;
+        }
     }
 }

@@ -14,5 +14,16 @@ namespace GingerExLib.Policy
         {
             return new SummaryViewer { policyDetail_List = JsonStore.Load<PolicyDetail>(FileName) };
         }
+
+        /// <summary>Records the summary of a run.</summary>
+        public static void AddPolicyDetail(PolicyDetail policyDetail)
+        {
+            lock (typeof(SummaryViewer))
+            {
+                List<PolicyDetail> policyDetails = JsonStore.Load<PolicyDetail>(FileName);
+                policyDetails.Add(policyDetail);
+                JsonStore.Save(FileName, policyDetails);
+            }
+        }
     }
 }

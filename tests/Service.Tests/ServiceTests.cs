@@ -26,7 +26,7 @@ namespace Service.Tests
         public const string TaskId = "svc_test_task";
         public readonly DateTime Started = DateTime.Now;
         public readonly HttpClient Client = new HttpClient { BaseAddress = new Uri(ConfigurationManager.AppSettings["baseAddress"]) };
-        private readonly Dictionary<string, string> stores = new[] { "SchedulerSettings.json", "ScheduleTasks.json", "SummaryViewer.json" }
+        private readonly Dictionary<string, string> stores = new[] { "SchedulerSettings.json", "ScheduleTasks.json", "SummaryViewer.json", "MailServerSettings.json" }
             .Select(f => Path.Combine(PlannerAddIn.BE.Common.GetStoragePath(), f)).ToDictionary(f => f, f => File.Exists(f) ? File.ReadAllText(f) : null);
 
         public ServiceFixture()
@@ -65,7 +65,7 @@ namespace Service.Tests
         }
     }
 
-    public class ServiceTests : IClassFixture<ServiceFixture>
+    public partial class ServiceTests : IClassFixture<ServiceFixture>
     {
         private readonly ServiceFixture service;
 

@@ -1,0 +1,243 @@
+using ClosedXML.Excel;
+using ElreVan.Reports;
+using ElreVan.Utilities;
+using GExService.Scheduler;
+using GingerEx.Database;
+using GingerEx.Settings;
+using GingerEx.Utilities;
+using GingerExLib.Policy;
+using GingerExLib.Scheduler;
+using Newtonsoft.Json;
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using Xunit;
+
+namespace Service.Tests
+{
+    /// <summary>
+    /// A loopback SMTP server that keeps each message it is given (headers and body as sent).
+    /// </summary>
+    public class SmtpSink : IDisposable
+    {
+        private readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+        public readonly List<string> Messages = new List<string>();
+
+        public SmtpSink()
+        {
+            listener.Start();
+            new Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                    {
+                        using (TcpClient client = listener.AcceptTcpClient())
+                        using (StreamReader reader = new StreamReader(client.GetStream()))
+                        using (StreamWriter writer = new StreamWriter(client.GetStream()) { AutoFlush = true, NewLine = "\r\n" })
+                        {
+                            writer.WriteLine("220 sink");
+                            for (string line = reader.ReadLine(); line != null && !line.StartsWith("QUIT"); line = reader.ReadLine())
+                            {
+                                if (line.StartsWith("DATA"))
+                                {
+                                    writer.WriteLine("354 go on");
+                                    StringBuilder message = new StringBuilder();
+                                    for (string data = reader.ReadLine(); data != "."; data = reader.ReadLine()) message.AppendLine(data);
+                                    lock (Messages) Messages.Add(message.ToString());
+                                }
+                                writer.WriteLine("250 ok");
+                            }
+                            writer.WriteLine("221 bye");
+                        }
+                    }
+                }
+                catch (Exception) { }
+            }) { IsBackground = true }.Start();
+            MailServerSettings.Save(new MailServerSettings { ServerName = "127.0.0.1", Port = ((IPEndPoint)listener.LocalEndpoint).Port, UserName = "reports@company.example" });
+        }
+
+        public void Dispose() => listener.Stop();
+    }
+
+    public partial class ServiceTests
+    {
+        private static readonly TargetDetail PlannerTask = TargetDetail.GetTargetDetail(Target.PlannerTask.ToString(), null);
+
+        /// <summary>Adds tasks with the given id prefix to the PlannerTask table; the result removes them and the schedules' stored reports.</summary>
+        private static IDisposable FillPlannerTasks(string prefix, params string[] scheduleNames)
+        {
+            DBTableCreator.CreateExchangeDBTable(PlannerTask);
+            DBManager.UpdateExistingData(PlannerTask, "TaskId", Enumerable.Range(1, 3).Select(i => new Dictionary<string, object>
+            {
+                { "TaskId", prefix + i }, { "PlanId", prefix }, { "Title", prefix + " task " + i }, { "DueDateTime", new DateTime(2030, 1, i) }
+            }).ToList());
+            return new Cleanup(() =>
+            {
+                DBManager.RunQuery(PlannerTask.DatabaseName, "DELETE FROM PlannerTask WHERE PlanId = @plan", new Dictionary<string, object> { { "@plan", prefix } });
+                foreach (string name in scheduleNames)
+                {
+                    string folder = Path.Combine(PlannerAddIn.BE.Common.GetStoragePath(), "Reports", name);
+                    if (Directory.Exists(folder)) Directory.Delete(folder, true);
+                }
+            });
+        }
+
+        private static GExScheduleInfo ReportSchedule(string name, bool enable, FileType fileType, bool reportInBody) => new GExScheduleInfo
+        {
+            ScheduleName = name,
+            Enable = enable,
+            TriggerDetail = new GExScheduleTrigger { scheduleType = ScheduleType.Daily, scheduleForEveryNdays = 1 },
+            ScheduleDetail = new GExScheduleDetail
+            {
+                fileType = fileType,
+                SelectedReports = { new ReportInfo { ReportID = "MyPlannerTasks", ReportName = "MyPlannerTasks" } },
+                IsSendEmail = true,
+                SendEmailNotificationAddress = { "team@company.example" },
+                sendReportSubject = name + " subject",
+                sendReportPlainText = "The tasks:",
+                isSendReportInEmailBody = reportInBody,
+                isSendReportInHTML = reportInBody
+            }
+        };
+
+        [Fact]
+        public void OneOffRun_EnabledScheduleStoresAndMailsItsExcelReport_DisabledIsSkipped()
+        {
+            string file = Path.GetTempFileName();
+            using (SmtpSink sink = new SmtpSink())
+            using (FillPlannerTasks("oneoff_test", "oneoff_test", "oneoff_test_off"))
+            {
+                File.WriteAllText(file, JsonConvert.SerializeObject(new[] { ReportSchedule("oneoff_test", true, FileType.Excel, false), ReportSchedule("oneoff_test_off", false, FileType.Csv, false) }));
+                typeof(GingerExService.Scheduler.GExJob).Assembly.GetType("GingerExService.Program").GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { new[] { file } });
+
+                string stored = Directory.GetFiles(Path.Combine(PlannerAddIn.BE.Common.GetStoragePath(), "Reports", "oneoff_test"), "MyPlannerTasks_*.xlsx").Single();
+                using (XLWorkbook workbook = new XLWorkbook(stored))
+                {
+                    IXLWorksheet sheet = workbook.Worksheet(1);
+                    Assert.Equal("Gantt", sheet.Name);
+                    List<string> titles = sheet.Column(sheet.FirstRow().Cells().First(c => c.GetString() == "Title").Address.ColumnNumber).CellsUsed().Select(c => c.GetString()).ToList();
+                    Assert.Equal(new[] { "oneoff_test task 1", "oneoff_test task 2", "oneoff_test task 3" }, titles.Where(t => t.StartsWith("oneoff_test")));
+                }
+                // The report, attached, then where it is stored.
+                Assert.Equal(2, sink.Messages.Count);
+                Assert.Contains("Subject: oneoff_test subject", sink.Messages[0]);
+                Assert.Contains("filename=" + Path.GetFileName(stored), sink.Messages[0]);
+                Assert.Contains(Path.GetFileName(stored), sink.Messages[1]);
+                Assert.Equal(Tracer.LogSuccess, SummaryViewer.Load().policyDetail_List.Last(p => p.policyID == "oneoff_test").Status);
+
+                Assert.False(Directory.Exists(Path.Combine(PlannerAddIn.BE.Common.GetStoragePath(), "Reports", "oneoff_test_off")));
+                Assert.DoesNotContain(SummaryViewer.Load().policyDetail_List, p => p.policyID == "oneoff_test_off");
+            }
+            File.Delete(file);
+        }
+
+        [Fact]
+        public void RunScheduleNowRoute_RunsStoredScheduleWithReportInMailBody_SavesStatus()
+        {
+            using (SmtpSink sink = new SmtpSink())
+            using (FillPlannerTasks("runnow_test", "runnow_test"))
+            {
+                SchedulerSettings.Save(ReportSchedule("runnow_test", true, FileType.Html, true));
+                DateTime before = DateTime.Now;
+
+                Assert.True(service.Get<bool>("Scheduler/RunScheduleNow?scheduleName=runnow_test"));
+
+                GExScheduleInfo schedule = SchedulerSettings.Load("runnow_test");
+                SchedulerSettings.Remove("runnow_test");
+                Assert.Equal("Sucess", schedule.Status);
+                Assert.True(schedule.LastRunTime >= before);
+                string html = File.ReadAllText(Directory.GetFiles(Path.Combine(PlannerAddIn.BE.Common.GetStoragePath(), "Reports", "runnow_test"), "MyPlannerTasks_*.html").Single());
+                Assert.Contains("<td>runnow_test task 3</td>", html);
+                // The report is the mail's HTML body, with nothing attached.
+                string mail = sink.Messages[0];
+                Assert.Contains("text/html", mail);
+                Assert.DoesNotContain("filename=", mail);
+                Assert.Contains("<td>runnow_test task 3</td>", mail);
+            }
+        }
+    }
+
+    public class ReportExportTests
+    {
+        [Fact]
+        public void Export_WritesEachFileTypeByItsExtension()
+        {
+            DataTable data = new DataTable();
+            data.Columns.Add("Title");
+            data.Columns.Add("Due", typeof(DateTime));
+            data.Rows.Add("Plan \"A\", <draft>", new DateTime(2030, 1, 2));
+            data.Rows.Add("Second", null);
+            string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "export_test")).FullName;
+            string Export(string extension)
+            {
+                string path = Path.Combine(folder, "report" + extension);
+                ReportUtil.Export(data, path, "Report", new List<string> { "Generated for test" }, null, null);
+                return path;
+            }
+
+            Assert.Equal(new[] { "Title,Due", "\"Plan \"\"A\"\", <draft>\"," + new DateTime(2030, 1, 2), "Second," }, File.ReadAllLines(Export(".csv")));
+            Assert.Contains("<td>Plan &quot;A&quot;, &lt;draft&gt;</td>", File.ReadAllText(Export(".html")));
+            Assert.StartsWith("%PDF", File.ReadAllText(Export(".pdf")));
+            using (var word = DocumentFormat.OpenXml.Packaging.WordprocessingDocument.Open(Export(".docx"), false))
+            {
+                Assert.Contains("Generated for test", word.MainDocumentPart.Document.InnerText);
+                Assert.Contains("Plan \"A\", <draft>", word.MainDocumentPart.Document.InnerText);
+            }
+            using (XLWorkbook workbook = new XLWorkbook(Export(".xlsx")))
+            {
+                Assert.Equal("Second", workbook.Worksheet("data").Cell(3, 1).GetString());
+            }
+            Directory.Delete(folder, true);
+        }
+    }
+
+    public class DBManagerTests
+    {
+        [Fact]
+        public void UpdateExistingData_UpdatesOrAddsByKeyAndAddsColumns_ReadThroughDboView()
+        {
+            TargetDetail target = new TargetDetail
+            {
+                TableName = "dbtest_table", ViewName = "dbtest", DatabaseName = "GingerExTests", IdentityColumn = "Id",
+                Columns = { { "Id", "TEXT" }, { "Name", "TEXT" }, { "Due", "DATETIME" } }
+            };
+            try
+            {
+                Assert.False(DBManager.IsThisTableExists("dbtest_table", "GingerExTests"));
+                DBTableCreator.CreateExchangeDBTable(target);
+                DBManager.UpdateExistingData(target, "Id", new List<Dictionary<string, object>>
+                {
+                    new Dictionary<string, object> { { "Id", "1" }, { "Name", "one" }, { "Due", new DateTime(2030, 1, 2) } },
+                    new Dictionary<string, object> { { "Id", "2" }, { "Name", "two" } }
+                });
+                // An update of some columns keeps the others; a new column is added.
+                DBManager.UpdateExistingData(target, "Id", new List<Dictionary<string, object>> { new Dictionary<string, object> { { "Id", "1" }, { "[CF]Risk", "high" } } });
+
+                List<Dictionary<string, object>> rows = DBManager.GetDataAsDic("GingerExTests", "select * from [dbo].[vw_dbtest] order by Id");
+                Assert.Equal(2, rows.Count);
+                Assert.Equal(new object[] { "1", "one", new DateTime(2030, 1, 2), "high" }, rows[0].Values);
+                Assert.Equal(new object[] { "2", "two", null, null }, rows[1].Values);
+                Assert.True(DBManager.IsThisTableExists("DBTEST_TABLE", "GingerExTests"));
+            }
+            finally
+            {
+                foreach (string file in Directory.GetFiles(PlannerAddIn.BE.Common.GetStoragePath(), "GingerExTests.db*")) File.Delete(file);
+            }
+        }
+    }
+
+    internal class Cleanup : IDisposable
+    {
+        private readonly Action action;
+        public Cleanup(Action action) => this.action = action;
+        public void Dispose() => action();
+    }
+}
