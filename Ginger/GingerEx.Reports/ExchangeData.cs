@@ -5,9 +5,22 @@ using System;
 
 namespace GingerEx.Reports
 {
-    /// <summary>Syncs a target's data into its table. Written with the maintenance tasks.</summary>
-    public static class ExchangeData
+    /// <summary>
+    /// Syncs a target's data into its table (made by DBTableCreator.CreateExchangeDBTable): each
+    /// target reads its source in its own method, in the file of its kind (Planner: ExchangeData.Planner.cs).
+    /// </summary>
+    public static partial class ExchangeData
     {
-        public static void UpdateExchangeData(ScopeConfig scope, TargetDetail targetDetail, ReportOptions options) => throw new NotImplementedException();
+        public static void UpdateExchangeData(ScopeConfig scope, TargetDetail targetDetail, ReportOptions options = null)
+        {
+            if (targetDetail.TargetName == Target.PlannerTask.ToString())
+            {
+                UpdatePlannerTasks(targetDetail);
+            }
+            else
+            {
+                throw new NotImplementedException();
+            }
+        }
     }
 }
