@@ -15,7 +15,7 @@ namespace GingerEx.Reports
         /// <summary>
         /// The tasks of every plan of the signed-in account (GraphApi), one row each by TaskId,
         /// resolved as the Planner windows resolve them (PMUtil.GetResolvedTask). Each custom field
-        /// of the plan (kept in its "A4P Custom Fields" task, see CustomFieldsConfig) is the
+        /// of the plan (kept in the settings task that CustomFieldsConfig saves) is the
         /// column "[CF]" + its name; rows of tasks no longer in Planner stay.
         /// </summary>
         private static void UpdatePlannerTasks(TargetDetail targetDetail)
