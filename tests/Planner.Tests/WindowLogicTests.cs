@@ -88,7 +88,7 @@ namespace Planner.Tests
             Plan plan = StandIn.NewPlan("Fields");
             var settings = new PlannerCustomSettings();
             settings.plannerTemplate.CustomFields.Add(new CustomField { Id = "cost", DisplayName = "Cost", FieldSetting = new FieldSetting { FieldType = "int" } });
-            PlannerTask2 settingsTask = NewTask(plan, "searchCustomField");
+            PlannerTask2 settingsTask = NewTask(plan, "A4P Custom Fields");
             GraphApi.UpdateTaskDetails(GraphApi.GetTaskDetailForNewTask(settingsTask.Id), new PlannerTaskDetails { Description = PlannerCustomSettings.GetDescriptionForCustomSettings(settings) });
             PlannerTask2 task = NewTask(plan, "Buy paint");
 
