@@ -24,7 +24,7 @@ namespace ValtaDex
         public void SetDomainDetails(ScopeConfig domainDetail)
         {
             this.tbDomainName.Text = domainDetail.OrganizationName;
-            this.tbDCName.Text = domainDetail.GlobalCatalogServer;
+            this.tbDCName.Text = domainDetail.DCName;
             // Authentication is ticked only when both a username and a password are stored. With
             // only one of them, the box stays unticked and neither field is copied into the form.
             if (!string.IsNullOrEmpty(domainDetail.UserName) && !string.IsNullOrEmpty(domainDetail.Password))

@@ -4,7 +4,6 @@ using System.Windows;
 using System.Linq;
 using GingerExLib.Utilities;
 using GingerEx.Utilities;
-using PlannerAddIn.BE;
 
 namespace ValtaDex
 {

@@ -128,10 +128,10 @@ namespace ValtaDex
                 if (CheckADAuthentication.IsAuthenticatedExchScope(ref serverDetail, out reason))
                 {
                     //check Exchange server connection               
-                    if (PSRunspaceUtil.CheckExchangeServerConnection(serverDetail, out reason))
+                    if (PSRunspaceUtil.CheckExchangeServerConnection(serverDetail, ref reason))
                     {
                         //Check office365 connection
-                        if (PSRunspaceUtil.CheckOffice365Connection(ref serverDetail, out reason))
+                        if (PSRunspaceUtil.CheckOffice365Connection(ref serverDetail, ref reason))
                         {
                             // Settings are saved only after all three connections succeed. Setting
                             // DialogResult closes the dialog with a true result.

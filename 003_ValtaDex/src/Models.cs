@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using GingerExLibExtended;
 using GingerExLib;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
@@ -9,11 +8,9 @@ using System.Windows.Input;
 using Newtonsoft.Json;
 using GingerEx;
 using System.ComponentModel;
-using GingerEx.Attributes;
 using System.Windows.Media.Imaging;
 using System.Runtime.CompilerServices;
-using static GingerEx.Utilities;
-using GingerEx.Repository;
+using GingerEx.Utilities;
 using System.Windows;
 using GingerEx.ExchAudit;
 

@@ -2,7 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Data;
 using System.Windows.Ink;
-using GingerEx_1._0.Reports;
+using GingerEx.Reports;
 using System.Linq;
 using Telerik.Windows.Controls;
 using MahApps.Metro.Controls;

@@ -1,7 +1,6 @@
-using QuasazoExUtils;
-using QuasazoEx;
-using QuasazoEx.ExchAudit;
-using QuasazoEx.Utilities;
+using GingerEx;
+using GingerEx.ExchAudit;
+using GingerEx.Utilities;
 using Newtonsoft.Json.Linq;
 using PlannerAddIn;
 using PlannerAddIn.BE;
@@ -15,7 +14,7 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Linq;
 using ElreVan.Utilities;
-using QuasazoEx.Settings;
+using GingerEx.Settings;
 
 namespace ValtaDex
 {
@@ -78,7 +77,7 @@ namespace ValtaDex
             if (selectedFeature == Feature.E3_Report || selectedFeature == Feature.Test_Manager)
             {
                 favReportorActionHandler = btnToogleFavReport_Click;
-                categories = QuasazoExReport.GetReportCategories(selectedFeature);
+                categories = GingerExReport.GetReportCategories(selectedFeature);
             }
             else if (selectedFeature == Feature.MS_Sentinel)
             {
@@ -86,24 +85,24 @@ namespace ValtaDex
                 // Planner actions and actions without a category are excluded, and each category
                 // appears once.
                 categories = ActionSettings.Load().Where(a => a.Feature != Feature.O365_Planner).Where(a => a.Feature != Feature.O365_Planner && a.Category != "").Select(a => a.Category).Distinct().ToList();
-                sliderItem.Add(new SliderItems() { Title = "Favourite Actions", ImageData = @"/Quasazo;component/images/ActionFavDrpDn.ico" });
+                sliderItem.Add(new SliderItems() { Title = "Favourite Actions", ImageData = @"/Ginger;component/images/ActionFavDrpDn.ico" });
             }
             else if (selectedFeature == Feature.O365_Planner)
             {
                 favReportorActionHandler = btnToogleFavReport_Click;
                 deleteReportHandler = btnDeleteReport_Click;
-                sliderItem.Add(new SliderItems() { Title = "Available actions", ImageData = @"/Quasazo;component/images/table.ico" });
-                sliderItem.Add(new SliderItems() { Title = "Favourite actions", ImageData = @"/Quasazo;component/images/ActionFavDrpDn.ico" });
+                sliderItem.Add(new SliderItems() { Title = "Available actions", ImageData = @"/Ginger;component/images/table.ico" });
+                sliderItem.Add(new SliderItems() { Title = "Favourite actions", ImageData = @"/Ginger;component/images/ActionFavDrpDn.ico" });
             }
             else
             {
                 favReportorActionHandler = btnToogleFavReport_Click;
-                sliderItem.Add(new SliderItems() { Title = "Available reports", ImageData = @"/Quasazo;component/images/table.ico" });
-                sliderItem.Add(new SliderItems() { Title = "Favourite reports", ImageData = @"/Quasazo;component/images/ActionFavDrpDn.ico" });
+                sliderItem.Add(new SliderItems() { Title = "Available reports", ImageData = @"/Ginger;component/images/table.ico" });
+                sliderItem.Add(new SliderItems() { Title = "Favourite reports", ImageData = @"/Ginger;component/images/ActionFavDrpDn.ico" });
             }
             foreach (string s in categories)
             {
-                sliderItem.Add(new SliderItems() { Title = s, ImageData = (selectedFeature == Feature.MS_Sentinel) ? @"/Quasazo;component/images/ActionFavDrpDn.ico" : @"/Quasazo;component/images/table.ico" });
+                sliderItem.Add(new SliderItems() { Title = s, ImageData = (selectedFeature == Feature.MS_Sentinel) ? @"/Ginger;component/images/ActionFavDrpDn.ico" : @"/Ginger;component/images/table.ico" });
             }
             // Setting SelectedIndex raises SelectionChanged when the selection changes, which
             // loads the tiles of the first entry.
@@ -216,7 +215,7 @@ namespace ValtaDex
             {
                 // The image's Tag carries the report key. The icon and tooltip are switched before
                 // the new state is saved.
-                QuasazoExReport report = QuasazoExReport.GetReport(((string)im.Tag));
+                GingerExReport report = GingerExReport.GetReport(((string)im.Tag));
                 if (report.IsFavouriteReport)
                 {
                     report.IsFavouriteReport = false;
@@ -229,7 +228,7 @@ namespace ValtaDex
                     im.Source = ImageConverter.convertBitToBitmap(Properties.Resources.bookmark_plus);
                     im.ToolTip = "Click to unmark";
                 }
-                QuasazoExReport.UpdateReport(report);
+                GingerExReport.UpdateReport(report);
             }
             // Marking the click handled stops it from routing on to handlers on parent elements.
             e.Handled = true;
@@ -246,7 +245,7 @@ namespace ValtaDex
                 if (MessageBox.Show("Are you sure want to delete", "Warning", System.Windows.MessageBoxButton.YesNo, System.Windows.MessageBoxImage.Question) == System.Windows.MessageBoxResult.Yes)
                 {
                     // Views are removed with the same key after the report itself.
-                    QuasazoExReport.RemoveReport(((string)im.Tag));
+                    GingerExReport.RemoveReport(((string)im.Tag));
                     ReportViewInfo.RemoveAllViews((string)im.Tag);
                     // Sender and args are never read by the selection handler, so passing nulls
                     // re-runs it for the current sidebar entry. This rebuilds the tiles without
@@ -382,7 +381,7 @@ namespace ValtaDex
                 }
                 else
                 {
-                    System.Windows.MessageBox.Show(Common.GetDetailedMsg(ex), "Calmelio - Planner Add-In", MessageBoxButton.OK, MessageBoxImage.Hand);
+                    System.Windows.MessageBox.Show(GingerEx.Utilities.Common.GetDetailedMsg(ex), "Calmelio - Planner Add-In", MessageBoxButton.OK, MessageBoxImage.Hand);
                 }
             }
             // Runs whether or not sign-in succeeded, so the buttons always reflect the current

@@ -9,7 +9,7 @@ namespace GingerEx.Database
         {
             string columns = string.Join(", ", targetDetail.Columns.Select(c => DBManager.QuoteName(c.Key) + " " + c.Value + (c.Key == targetDetail.IdentityColumn ? " PRIMARY KEY" : string.Empty)));
             DBManager.RunQuery(targetDetail.DatabaseName, "CREATE TABLE IF NOT EXISTS " + DBManager.QuoteName(targetDetail.TableName) + " (" + columns + ")");
-            DBManager.RunQuery(targetDetail.DatabaseName, "CREATE VIEW IF NOT EXISTS " + DBManager.QuoteName("vw_" + targetDetail.ViewName) + " AS SELECT * FROM " + DBManager.QuoteName(targetDetail.TableName));
+            DBManager.RunQuery(targetDetail.DatabaseName, "CREATE VIEW IF NOT EXISTS " + DBManager.QuoteName(targetDetail.ViewName) + " AS SELECT * FROM " + DBManager.QuoteName(targetDetail.TableName));
         }
     }
 }

@@ -7,7 +7,8 @@ namespace GingerEx.Reports
 {
     /// <summary>
     /// Syncs a target's data into its table (made by DBTableCreator.CreateExchangeDBTable): each
-    /// target reads its source in its own method, in the file of its kind (Planner: ExchangeData.Planner.cs).
+    /// target reads its source in its own method, in the file of its kind (Planner:
+    /// ExchangeData.Planner.cs; the targets read through PowerShell: ExchangeData.Directory.cs).
     /// </summary>
     public static partial class ExchangeData
     {
@@ -16,6 +17,10 @@ namespace GingerEx.Reports
             if (targetDetail.TargetName == Target.PlannerTask.ToString())
             {
                 UpdatePlannerTasks(targetDetail);
+            }
+            else if (targetDetail.PSModule != null || targetDetail.CloudPSModule != null)
+            {
+                UpdateDirectoryData(scope, targetDetail, options, null);
             }
             else
             {

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 
 namespace GingerEx.Utilities
@@ -8,6 +9,12 @@ namespace GingerEx.Utilities
         public static string GetAppsProTempStoragePath()
         {
             return Directory.CreateDirectory(Path.Combine(PlannerAddIn.BE.Common.GetStoragePath(), "Temp")).FullName;
+        }
+
+        /// <summary>The message of the exception and of each inner exception, one per line.</summary>
+        public static string GetDetailedMsg(Exception ex)
+        {
+            return PlannerAddIn.BE.Common.GetDetailedMsg(ex);
         }
     }
 }

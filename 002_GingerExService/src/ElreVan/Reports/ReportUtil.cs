@@ -63,6 +63,38 @@ namespace ElreVan.Reports
             }
         }
 
+        /// <summary>The rows (column name to value) in the given columns' order, as a table in XML with its schema, for ShowReport.</summary>
+        public static Stream GetDataAsStream(List<Dictionary<string, object>> rows, string[] columns)
+        {
+            DataTable data = new DataTable("Report");
+            foreach (string column in columns)
+            {
+                data.Columns.Add(column);
+            }
+            foreach (Dictionary<string, object> row in rows)
+            {
+                data.Rows.Add(columns.Select(c => row.TryGetValue(c, out object value) ? value?.ToString() : null).ToArray<object>());
+            }
+            MemoryStream stream = new MemoryStream();
+            data.WriteXml(stream, XmlWriteMode.WriteSchema);
+            stream.Position = 0;
+            return stream;
+        }
+
+        /// <summary>
+        /// Shows the rows of GetDataAsStream to print them: a PDF headed by the report's name, the
+        /// header's lines and the number of records, opened in the system's viewer.
+        /// </summary>
+        public static void ShowReport(Stream data, string reportName, string header, int count)
+        {
+            DataTable table = new DataTable();
+            table.ReadXml(data);
+            string fileName = string.Concat(reportName.Select(c => Path.GetInvalidFileNameChars().Contains(c) ? '_' : c));
+            string filePath = Path.Combine(Path.GetTempPath(), fileName + "_" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".pdf");
+            Export(table, filePath, reportName, header.Split('\n').Where(line => line.Trim().Length > 0).Concat(new[] { count + " record(s)" }).ToList(), null, null);
+            System.Diagnostics.Process.Start(filePath);
+        }
+
         private static string GetCsvField(string value)
         {
             return value.IndexOfAny(new[] { ',', '"', '\r', '\n' }) < 0 ? value : "\"" + value.Replace("\"", "\"\"") + "\"";

@@ -154,7 +154,7 @@ namespace ValtaDex.UtilityUI.CustomAction
 
                 ScopeConfig config = ScopeConfig.GetExchConfigDetail(cmbScope.SelectedItem.ToString());
                 string warningMessage = string.Empty;
-                if (LicenseUtil.CheckLicenseForThisFeature(config.OrganizationName, ActionSettings.Feature, out warningMessage))
+                if (LicenseUtil.CheckLicenseForThisFeature(config.OrganizationName, ActionSettings.Feature, ref warningMessage))
                 {
                     CsvImporter importpage = new CsvImporter(ActionSettings, config);
 
@@ -222,7 +222,7 @@ namespace ValtaDex.UtilityUI.CustomAction
             {
                 ScopeConfig config = ScopeConfig.GetExchConfigDetail(cmbScope.SelectedItem.ToString());
                 string warningMessage = string.Empty;
-                if (LicenseUtil.CheckLicenseForThisFeature(config.OrganizationName, ActionSettings.Feature, out warningMessage))
+                if (LicenseUtil.CheckLicenseForThisFeature(config.OrganizationName, ActionSettings.Feature, ref warningMessage))
                 {
                     string resolveMacro = ActionSettings.GetReportInputs().FirstOrDefault
                         (a => a.StartsWith(ActionProperties.PickObjectsFrom, StringComparison.OrdinalIgnoreCase));
@@ -312,7 +312,7 @@ namespace ValtaDex.UtilityUI.CustomAction
             {
                 ScopeConfig config = ScopeConfig.GetExchConfigDetail(cmbScope.SelectedItem.ToString());
                 string warningMessage = string.Empty;
-                if (LicenseUtil.CheckLicenseForThisFeature(config.OrganizationName, ActionSettings.Feature, out warningMessage))
+                if (LicenseUtil.CheckLicenseForThisFeature(config.OrganizationName, ActionSettings.Feature, ref warningMessage))
                 {
                     UserPicker reportWindow = new UserPicker(ActionSettings, config);
                     reportWindow.UpdateReport();

@@ -1,0 +1,177 @@
+using ElreVan.Reports;
+using GingerEx;
+using GingerEx.Database;
+using GingerEx.Reports;
+using GingerEx.Settings;
+using GingerEx.Utilities;
+using Newtonsoft.Json;
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.IO;
+using System.Linq;
+using System.Management.Automation;
+using ValtaDex.UtilityUI;
+using Xunit;
+
+namespace ValtaDex.Tests
+{
+    public class ReportDataTests
+    {
+        [Fact]
+        public void Catalogue_TilesByCategoryAndFavourites()
+        {
+            // O365Reports passes Feature.Report; custom PowerShell reports are saved as Feature.Exchange.
+            Assert.Equal(Feature.Report, Feature.Exchange);
+            Assert.Equal(new[] { "Users", "Mailboxes", "Groups", "Licences" }, GingerExReport.GetReportCategories(Feature.Report));
+            Assert.Equal(2, GingerExReport.GetReportsForThisCategory(Feature.Report, "Mailboxes").Count);
+            Assert.Equal(6, GingerExReport.GetReportsForThisCategory(Feature.Report, "All").Count);
+
+            GingerExReport report = GingerExReport.GetReport("Mailboxes");
+            report.IsFavouriteReport = true;
+            GingerExReport.UpdateReport(report);
+            try
+            {
+                Assert.Equal("Mailboxes", GingerExReport.GetReportsForThisCategory(Feature.Report, "Favourite reports").Single().ReportID);
+                Assert.Equal(6, GingerExReport.GetReportsForThisCategory(Feature.Report, "All").Count);
+            }
+            finally
+            {
+                GingerExReport.RemoveReport("Mailboxes");
+            }
+            Assert.False(GingerExReport.GetReport("Mailboxes").IsFavouriteReport);
+        }
+
+        [Fact]
+        public void CustomPowerShellReport_AddedExportedImportedRunAndRemoved()
+        {
+            // AddorEditReport gives no id: the report is known by its name.
+            GingerExReport report = new GingerExReport { ReportName = "Mail addresses", Category = "Custom", Query = "Get-Mailbox | Where-Object { $_.RecipientTypeDetails -eq 'UserMailbox' } | Select-Object DisplayName, PrimarySmtpAddress", IsPowershellReport = true, ScopeType = ScopeType.Setup, PSModule = PowershellModule.Exchange_Online, Feature = Feature.Exchange };
+            GingerExReport.UpdateReport(report);
+            Assert.Single(GingerExReport.Load().Where(r => r.ReportID == "Mail addresses"));
+
+            // ReportConfig's export and import: a JSON list of reports.
+            string file = Path.GetTempFileName();
+            File.WriteAllText(file, JsonConvert.SerializeObject(GingerExReport.Load().Where(r => r.IsPowershellReport).ToList()));
+            GingerExReport.RemoveReport("Mail addresses");
+            Assert.Null(GingerExReport.GetReport("Mail addresses"));
+            JsonConvert.DeserializeObject<List<GingerExReport>>(File.ReadAllText(file)).ForEach(GingerExReport.UpdateReport);
+            File.Delete(file);
+
+            try
+            {
+                ReportDetailData data = ReportGenerator.GetPSReportData(ScopeTests.Office365Scope(), GingerExReport.GetReport("Mail addresses"), new List<GExArgument>(), report.Query);
+                Assert.Equal(new[] { "DisplayName", "PrimarySmtpAddress" }, data.Data.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
+                Assert.Equal(new[] { "admin@contoso.com", "adele@contoso.com" }, data.Data.Rows.Cast<DataRow>().Select(r => r["PrimarySmtpAddress"]));
+            }
+            finally
+            {
+                GingerExReport.RemoveReport("Mail addresses");
+            }
+        }
+
+        [Fact]
+        public void TileData_IsSyncedFromPowerShellIntoTheScopesTable_SelectedObjectsAreRefreshed()
+        {
+            ScopeConfig scope = ScopeTests.Office365Scope();
+            TargetDetail mailboxes = TargetDetail.GetTargetDetail("Mailbox", scope.OrganizationName);
+            Assert.Equal("vw_contoso_com_Mailbox", mailboxes.ViewName);
+            Assert.Contains("DueDateTime", TargetDetail.GetDateOnlyColumns("PlannerTask"));
+
+            ReportDetailData shared = ReportGenerator.GetReportData(scope, GingerExReport.GetReport("SharedMailboxes"), new List<GExArgument>(), new List<string>(), new ReportOptions { IsSyncNow = true });
+            Assert.Equal("Info", shared.Data.Rows.Cast<DataRow>().Single()["DisplayName"]);
+            Assert.Equal(3, DBManager.GetData(mailboxes.DatabaseName, "SELECT * FROM [dbo].[vw_contoso_com_Mailbox]").Rows.Count);
+
+            // A Hybrid scope of the same organisation also reads the on-premises Exchange's mailboxes.
+            ScopeConfig hybrid = new ScopeConfig(scope) { ScopeType = ScopeType.Hybrid, ExchangeServer = "ex01", UserName = "CORP\\administrator", Password = "Pass@1" };
+            ExchangeData.UpdateExchangeData(hybrid, mailboxes);
+            Assert.Equal(4, DBManager.GetData(mailboxes.DatabaseName, "SELECT * FROM [dbo].[" + mailboxes.ViewName + "]").Rows.Count);
+
+            // After an action removed the shared mailbox, refreshing the selected row drops it.
+            string example = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PowerShellStandIn.json");
+            string changed = Path.GetTempFileName();
+            File.WriteAllText(changed, File.ReadAllText(example).Replace("\"info@contoso.com\"", "\"gone@fabrikam.com\""));
+            StandInDirectory.Load(changed);
+            try
+            {
+                string guid = (string)shared.Data.Rows[0][ExchangeData.GUIDIdentifier];
+                ExchangeData.UpdateSelectedObjects(scope, mailboxes, new List<Dictionary<string, string>> { new Dictionary<string, string> { { ExchangeData.GUIDIdentifier, guid } } });
+                Assert.Equal(3, DBManager.GetData(mailboxes.DatabaseName, "SELECT * FROM " + mailboxes.ViewName).Rows.Count);
+            }
+            finally
+            {
+                StandInDirectory.Load(example);
+                File.Delete(changed);
+            }
+        }
+
+        [Fact]
+        public void ReportColumns_UserChoiceOverTheTargetsColumns()
+        {
+            Assert.Equal(TargetDetail.GetTargetDetail("Users", null).Columns.Keys, AttributeInfo.GetReportColumns("O365Users", "Users"));
+            UserReportColumn.SavedReportColumns("O365Users", new List<string> { "DisplayName", "Department" });
+            Assert.Equal(new[] { "DisplayName", "Department" }, AttributeInfo.GetReportColumns("O365Users", "Users"));
+            UserReportColumn.SavedReportColumns("O365Users", new List<string>());
+        }
+
+        [Fact]
+        public void SavedViews_AreKeptPerReportWithTheirDefault()
+        {
+            ReportViewInfo.RemoveAllViews("Mailboxes");
+            ReportViewInfo.Save(new ReportViewInfo { ReportID = "Mailboxes", Name = "Shared", SortSetting = new SortSetting { ColumnUniqueName = "DisplayName" }, ColumnDetails = { new ColumnInfo { Name = "DisplayName", Width = 120 } } });
+            ReportViewInfo.Save(new ReportViewInfo { ReportID = "Mailboxes", Name = "All" });
+            ReportViewInfo.SetAsDefaultView("Mailboxes", "Shared");
+            ReportViewInfo view = ReportViewInfo.GetDefaultViewDetail("Mailboxes", "Mailboxes");
+            Assert.Equal(120, view.ColumnDetails.Single().Width);
+            Assert.Equal("DisplayName", view.SortSetting.ColumnUniqueName);
+
+            // A view saved as a report goes with the report.
+            GingerExReport.UpdateReport(new GingerExReport { ReportID = "Mailboxes_Mine", ReportName = "Mine", IsClientFilterReport = true });
+            ReportViewInfo.Save(new ReportViewInfo { ReportID = "Mailboxes_Mine", Name = "Mine", IsReportView = true });
+            ReportViewInfo.Remove("Mailboxes_Mine", "Mine");
+            Assert.Null(GingerExReport.GetReport("Mailboxes_Mine"));
+            Assert.True(PlannerHome.IsRefreshReportList);
+
+            ReportViewInfo.RemoveAllViews("Mailboxes");
+            Assert.Empty(ReportViewInfo.LoadViews("Mailboxes"));
+            Assert.EndsWith("Grid.json", ReportViewInfo.JSONPath);
+        }
+
+        [Fact]
+        public void MailIDStore_KeepsEachAddressOnce()
+        {
+            MailIDStore.Save("Adele@Contoso.com");
+            MailIDStore.Save("adele@contoso.com");
+            Assert.Single(MailIDStore.LoadMailIdsFromStore().Where(m => m.Equals("adele@contoso.com", StringComparison.OrdinalIgnoreCase)));
+            Assert.Contains("Adele@Contoso.com", File.ReadAllText(MailIDStore.JSONPath));
+        }
+
+        [Fact]
+        public void PrintDataAndCsvSelection()
+        {
+            Stream stream = ReportUtil.GetDataAsStream(new List<Dictionary<string, object>> { new Dictionary<string, object> { { "Name", "Adele" }, { "Mail", "adele@contoso.com" } } }, new[] { "Mail", "Name" });
+            DataTable printed = new DataTable();
+            printed.ReadXml(stream);
+            Assert.Equal(new[] { "Mail", "Name" }, printed.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
+            Assert.Equal("adele@contoso.com", printed.Rows[0]["Mail"]);
+
+            string csv = Path.GetTempFileName();
+            File.WriteAllText(csv, "Key,Note\r\nadele@contoso.com,\"Buyer, \"\"Retail\"\"\"\r\n\r\nalex@contoso.com,\"two\nlines\"\r\n");
+            List<string> headers = new List<string>();
+            List<Dictionary<string, string>> rows = FileExtractor.GetDataFromCsv(csv, ref headers);
+            File.Delete(csv);
+            Assert.Equal(new[] { "Key", "Note" }, headers);
+            Assert.Equal(new[] { "Buyer, \"Retail\"", "two\nlines" }, rows.Select(r => r["Note"]));
+        }
+
+        [Fact]
+        public void StartArguments_AndAccountNames()
+        {
+            Assert.True(StringResolver.IsSupportedUtilityFeature(new[] { "Video" }));
+            Assert.False(StringResolver.IsSupportedUtilityFeature(new[] { "report" }));
+            Assert.Equal("jane", StringResolver.GetDomainResolvedUserName("CORP\\jane"));
+            Assert.Equal("jane", StringResolver.GetDomainResolvedUserName("jane@corp.contoso.com"));
+            GingerExLib.Utilities.EnvironmentUtil.CopySQLiteInteropIfX86();
+        }
+    }
+}

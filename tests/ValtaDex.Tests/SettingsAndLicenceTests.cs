@@ -1,0 +1,83 @@
+using ElreVan.Utilities;
+using GingerEx.Settings;
+using GingerEx.Utilities;
+using Newtonsoft.Json;
+using Service.Tests;
+using System;
+using System.IO;
+using System.Linq;
+using Xunit;
+
+namespace ValtaDex.Tests
+{
+    public class SettingsAndLicenceTests
+    {
+        [Fact]
+        public void AdvancedSettings_LogLevelIsAppliedToTheTracer()
+        {
+            AdvancedSettings settings = AdvancedSettings.Load();
+            settings.DebugLevel = (LogLevel)Enum.Parse(typeof(LogLevel), "Error");
+            settings.NoOfThreads = 3;
+            AdvancedSettings.Save(settings);
+            AdvancedSettings.SetTracerLogLevel();
+            Assert.Equal("ERROR", Tracer.GetLogLevel().Name);
+            Assert.Equal(LogLevel.Error, AdvancedSettings.GetTracerLogLevel());
+            Assert.Equal(3, AdvancedSettings.Load().NoOfThreads);
+            Assert.Equal("Summer", AdvancedSettings.Load().TelerikTheme);
+        }
+
+        [Fact]
+        public void MailServerSettings_TestMailGoesThroughTheServer()
+        {
+            using (SmtpSink sink = new SmtpSink())
+            {
+                MailServerSettings settings = MailServerSettings.Load();
+                // MailServerSettingModal.btTest_Click: a test mail from the account's address.
+                using (SMTPMailClient client = new SMTPMailClient(settings.UserName, null, settings.ServerName, settings.Port, "tempEmail@company.example", "mailsender@company.example", false))
+                {
+                    client.SendMail(settings.UserName);
+                }
+                Assert.Contains("Subject: Mail server settings test", sink.Messages.Single());
+                Assert.Contains("From: reports@company.example", sink.Messages.Single());
+            }
+        }
+
+        [Fact]
+        public void Licence_ImportedKeyIsRefusedAndAStoredOneIsNotInForce()
+        {
+            string message = string.Empty;
+            LicenseDetail license = new LicenseDetail
+            {
+                LicenseName = "Ginger Project", MachineName = Environment.MachineName, LicenseType = "Project", Terms = "12M",
+                ValidFrom = DateTime.Today.AddDays(-1).ToString(LicenseDetail.DateFormat), ValidTo = DateTime.Today.AddYears(1).ToString(LicenseDetail.DateFormat),
+                SupportValidFrom = string.Empty, SupportValidTo = string.Empty, LicenseKey = "KEY-1", NumberOfDomains = 2
+            };
+            Assert.False(LicenseUtil.SaveLicense(license, ref message));
+            Assert.Contains("not confirmed", message);
+            Assert.Empty(LicenseUtil.GetAllLicenseDetails());
+            Assert.False(LicenseUtil.IsValidTrialorLicensedVersion(ref message));
+            Assert.Contains("No licence is registered", message);
+
+            license.MachineName = "OTHER-PC";
+            Assert.False(LicenseUtil.SaveLicense(license, ref message));
+            Assert.Contains("OTHER-PC", message);
+
+            // A licence written into the store (and applied to a scope) is still not in force: its key is asked about.
+            license.MachineName = Environment.MachineName;
+            license.AppliedScopes.Add("contoso.com");
+            LicenseDetail.Save(license);
+            try
+            {
+                Assert.Equal("contoso.com", LicenseDetail.Load().Single().AppliedScopesStr);
+                Assert.False(LicenseUtil.IsValidTrialorLicensedVersion(ref message));
+                Assert.False(LicenseUtil.CheckLicenseForThisFeature("contoso.com", Feature.Admin, ref message));
+                Assert.True(LicenseUtil.IsTrialVersion(ScopeTests.Office365Scope(), true));
+            }
+            finally
+            {
+                LicenseDetail.RemoveLicense("ginger project");
+            }
+            Assert.Empty(LicenseDetail.Load());
+        }
+    }
+}
