@@ -61,30 +61,12 @@ namespace GingerEx.Settings
         /// <summary>Adds the scope, or replaces the stored one of the same organisation.</summary>
         public static void Save(ScopeConfig scope)
         {
-            lock (typeof(ScopeConfig))
-            {
-                List<ScopeConfig> scopes = JsonStore.Load<ScopeConfig>(FileName);
-                int index = scopes.FindIndex(s => IsScope(s, scope.OrganizationName));
-                if (index < 0)
-                {
-                    scopes.Add(scope);
-                }
-                else
-                {
-                    scopes[index] = scope;
-                }
-                JsonStore.Save(FileName, scopes);
-            }
+            JsonStore.AddOrReplace(FileName, scope, s => IsScope(s, scope.OrganizationName));
         }
 
         public static void Remove(string organizationName)
         {
-            lock (typeof(ScopeConfig))
-            {
-                List<ScopeConfig> scopes = JsonStore.Load<ScopeConfig>(FileName);
-                scopes.RemoveAll(s => IsScope(s, organizationName));
-                JsonStore.Save(FileName, scopes);
-            }
+            JsonStore.Remove<ScopeConfig>(FileName, s => IsScope(s, organizationName));
         }
 
         private static bool IsScope(ScopeConfig scope, string organizationName)

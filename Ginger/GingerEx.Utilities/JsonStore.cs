@@ -1,4 +1,5 @@
 using Newtonsoft.Json;
+using System;
 using System.Collections.Generic;
 using System.IO;
 
@@ -6,7 +7,8 @@ namespace GingerEx.Utilities
 {
     /// <summary>
     /// Keeps a list as a JSON file in the storage folder that the service and the desktop app
-    /// share. Callers lock on their own type around a load and the save that follows it.
+    /// share. Callers lock on their own type around a load and the save that follows it
+    /// (AddOrReplace and Remove take that lock themselves).
     /// </summary>
     internal static class JsonStore
     {
@@ -14,6 +16,35 @@ namespace GingerEx.Utilities
         {
             string path = Path.Combine(PlannerAddIn.BE.Common.GetStoragePath(), fileName);
             return File.Exists(path) ? JsonConvert.DeserializeObject<List<T>>(File.ReadAllText(path)) ?? new List<T>() : new List<T>();
+        }
+
+        /// <summary>Adds the item, or puts it in place of the first stored one that is the same.</summary>
+        internal static void AddOrReplace<T>(string fileName, T item, Predicate<T> isSame)
+        {
+            lock (typeof(T))
+            {
+                List<T> items = Load<T>(fileName);
+                int index = items.FindIndex(isSame);
+                if (index < 0)
+                {
+                    items.Add(item);
+                }
+                else
+                {
+                    items[index] = item;
+                }
+                Save(fileName, items);
+            }
+        }
+
+        internal static void Remove<T>(string fileName, Predicate<T> isSame)
+        {
+            lock (typeof(T))
+            {
+                List<T> items = Load<T>(fileName);
+                items.RemoveAll(isSame);
+                Save(fileName, items);
+            }
         }
 
         internal static void Save<T>(string fileName, List<T> items)

@@ -70,23 +70,12 @@ namespace GingerEx.Utilities
         /// <summary>Adds the licence, or replaces the stored one of the same name.</summary>
         public static void Save(LicenseDetail license)
         {
-            lock (typeof(LicenseDetail))
-            {
-                List<LicenseDetail> licenses = JsonStore.Load<LicenseDetail>(FileName);
-                licenses.RemoveAll(l => string.Equals(l.LicenseName, license.LicenseName, StringComparison.OrdinalIgnoreCase));
-                licenses.Add(license);
-                JsonStore.Save(FileName, licenses);
-            }
+            JsonStore.AddOrReplace(FileName, license, l => string.Equals(l.LicenseName, license.LicenseName, StringComparison.OrdinalIgnoreCase));
         }
 
         public static void RemoveLicense(string licenseName)
         {
-            lock (typeof(LicenseDetail))
-            {
-                List<LicenseDetail> licenses = JsonStore.Load<LicenseDetail>(FileName);
-                licenses.RemoveAll(l => string.Equals(l.LicenseName, licenseName, StringComparison.OrdinalIgnoreCase));
-                JsonStore.Save(FileName, licenses);
-            }
+            JsonStore.Remove<LicenseDetail>(FileName, l => string.Equals(l.LicenseName, licenseName, StringComparison.OrdinalIgnoreCase));
         }
     }
 }

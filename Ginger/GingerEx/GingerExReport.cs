@@ -123,31 +123,13 @@ namespace GingerEx
         /// <summary>Keeps the report as the user's: a new one is added, one of the same id replaced.</summary>
         public static void UpdateReport(GingerExReport report)
         {
-            lock (typeof(GingerExReport))
-            {
-                List<GingerExReport> userReports = JsonStore.Load<GingerExReport>(UserReportsFileName);
-                int index = userReports.FindIndex(userReport => IsReport(userReport, report.ReportID));
-                if (index < 0)
-                {
-                    userReports.Add(report);
-                }
-                else
-                {
-                    userReports[index] = report;
-                }
-                JsonStore.Save(UserReportsFileName, userReports);
-            }
+            JsonStore.AddOrReplace(UserReportsFileName, report, userReport => IsReport(userReport, report.ReportID));
         }
 
         /// <summary>Removes the user's report of this id (a shipped report stays).</summary>
         public static void RemoveReport(string reportId)
         {
-            lock (typeof(GingerExReport))
-            {
-                List<GingerExReport> userReports = JsonStore.Load<GingerExReport>(UserReportsFileName);
-                userReports.RemoveAll(userReport => IsReport(userReport, reportId));
-                JsonStore.Save(UserReportsFileName, userReports);
-            }
+            JsonStore.Remove<GingerExReport>(UserReportsFileName, userReport => IsReport(userReport, reportId));
         }
 
         private static bool IsReport(GingerExReport report, string reportId)

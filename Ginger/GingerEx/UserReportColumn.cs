@@ -16,13 +16,7 @@ namespace GingerEx
         /// <summary>Keeps the columns (in their order) as the report's.</summary>
         public static void SavedReportColumns(string reportId, List<string> columns)
         {
-            lock (typeof(UserReportColumn))
-            {
-                List<UserReportColumn> saved = JsonStore.Load<UserReportColumn>(FileName);
-                saved.RemoveAll(s => string.Equals(s.ReportID, reportId, StringComparison.OrdinalIgnoreCase));
-                saved.Add(new UserReportColumn { ReportID = reportId, Columns = columns.ToList() });
-                JsonStore.Save(FileName, saved);
-            }
+            JsonStore.AddOrReplace(FileName, new UserReportColumn { ReportID = reportId, Columns = columns.ToList() }, s => string.Equals(s.ReportID, reportId, StringComparison.OrdinalIgnoreCase));
         }
 
         /// <summary>The report's chosen columns, or an empty list.</summary>

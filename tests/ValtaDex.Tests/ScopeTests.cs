@@ -81,6 +81,18 @@ namespace ValtaDex.Tests
         }
 
         [Fact]
+        public void PlannerScope_SignedInAccountsLicenceMessage_SignOut()
+        {
+            PlannerLib.Consent.GraphApi.LoginInfo = new PlannerLib.Consent.O365AuthInfo { Office365Account = "adele@contoso.com", OrganizationName = "contoso.com", AccessToken = "token", ValidTo = System.DateTime.UtcNow.AddHours(1) };
+            Assert.Equal("adele@contoso.com", PlannerScope.GetCurrentScope().Office365Account);
+            // The licence service refuses, so the tile viewer shows why Planner cannot be used.
+            Assert.Contains("will not work", PlannerScope.CheckLicenseMessage());
+            PlannerScope.SignOutPlanner();
+            Assert.False(PlannerLib.Consent.GraphApi.IsSignedIn());
+            Assert.Equal(string.Empty, PlannerScope.CheckLicenseMessage());
+        }
+
+        [Fact]
         public void SharePointScope_ReadsTheFarmsContentDatabase()
         {
             ScopeConfig scope = new ScopeConfig { SharePointServer = "sp01", UserName = "CORP\\administrator", Password = "Pass@1", ScopeType = ScopeType.SharePoint };

@@ -4,7 +4,8 @@ using GingerEx.Utilities;
 using Newtonsoft.Json;
 using Service.Tests;
 using System;
-using System.IO;
+using System.Collections.ObjectModel;
+using System.Data;
 using System.Linq;
 using Xunit;
 
@@ -39,6 +40,38 @@ namespace ValtaDex.Tests
                 }
                 Assert.Contains("Subject: Mail server settings test", sink.Messages.Single());
                 Assert.Contains("From: reports@company.example", sink.Messages.Single());
+            }
+        }
+
+        [Fact]
+        public void SendReport_MailsTheReportInTheTextAndAsAFileToEachAddress()
+        {
+            DataTable data = new DataTable();
+            data.Columns.Add("Name");
+            data.Columns.Add("Mail");
+            data.Rows.Add("Adele", "adele@contoso.com");
+            SendReportDetails details = new SendReportDetails
+            {
+                MailIDList = { "one@company.example", "two@company.example" }, MailSubject = "Mailboxes", MailBody = "Hi users,<br/>",
+                IsSendReportAsMailBody = true, IsSendReportAsAttachement = true, ReportFileType = FileType.Csv, ReportFileName = "Mailboxes",
+                ReportDescription = "Generated today\n", ColumnNames = new Collection<string> { "Mail" }, CurrentReportType = "Mailboxes"
+            };
+            using (SmtpSink sink = new SmtpSink())
+            {
+                // SendReportBgw's steps.
+                SendReportUtil sendReportUtil = new SendReportUtil(details, data);
+                sendReportUtil.GenerateReportsWithMailBody();
+                sendReportUtil.GenerateReportsAsFile();
+                sendReportUtil.ConnectMailServer();
+                sendReportUtil.AddAttachmentFile();
+                details.MailIDList.ForEach(mailId => sendReportUtil.SendReports(mailId, details.IsSendReportAsAttachement));
+
+                Assert.Equal(2, sink.Messages.Count);
+                Assert.Contains("To: two@company.example", sink.Messages[1]);
+                Assert.Contains("text/html", sink.Messages[0]);
+                Assert.Contains("<td>adele@contoso.com</td>", sink.Messages[0]);
+                Assert.DoesNotContain("<td>Adele</td>", sink.Messages[0]);
+                Assert.Contains("filename=Mailboxes.csv", sink.Messages[0]);
             }
         }
 
