@@ -12,8 +12,6 @@ using System.IO;
 using ClosedXML.Excel;
 using System.Data;
 using System.ComponentModel;
-using ElreVan.DataAccess;
-using static ElreVan.DataAccess.DataAccessBase;
 
 namespace ValtaDex
 {

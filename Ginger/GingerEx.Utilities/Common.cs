@@ -1,10 +1,23 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 
 namespace GingerEx.Utilities
 {
     public static class Common
     {
+        /// <summary>
+        /// The profile fields of the profile window (each a combo box "cmb" + key), with the
+        /// MSOnline user parameter (Set-MsolUser) that holds each.
+        /// </summary>
+        public static readonly Dictionary<string, string> ADProfileProperties = new Dictionary<string, string>
+        {
+            { "FirstName", "FirstName" }, { "LastName", "LastName" }, { "DisplayName", "DisplayName" }, { "Title", "Title" },
+            { "Department", "Department" }, { "Office", "Office" }, { "OfficePhone", "PhoneNumber" }, { "MobilePhone", "MobilePhone" },
+            { "Fax", "Fax" }, { "Street", "StreetAddress" }, { "City", "City" }, { "State", "State" }, { "Zip", "PostalCode" },
+            { "Location", "UsageLocation" }
+        };
+
         /// <summary>A folder for files that live only until they are handed on.</summary>
         public static string GetAppsProTempStoragePath()
         {

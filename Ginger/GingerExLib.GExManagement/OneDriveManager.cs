@@ -20,7 +20,7 @@ namespace GingerExLib.GExManagement
             folder = Uri.UnescapeDataString(folder).Trim('/');
             using (Stream content = File.OpenRead(filePath))
             {
-                GraphApi.UploadFile(GraphApi.BaseAddress + "me/drive/root", content, (folder.Length > 0 ? folder + "/" : string.Empty) + Path.GetFileName(filePath)).GetAwaiter().GetResult();
+                PlannerLib.Consent.GraphApi.UploadFile(PlannerLib.Consent.GraphApi.BaseAddress + "me/drive/root", content, (folder.Length > 0 ? folder + "/" : string.Empty) + Path.GetFileName(filePath)).GetAwaiter().GetResult();
             }
         }
     }

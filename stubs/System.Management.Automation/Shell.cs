@@ -89,6 +89,33 @@ namespace System.Management.Automation
             ["Select-Object"] = SelectObject,
             ["Where-Object"] = WhereObject,
             ["Sort-Object"] = c => c.Has("Descending") ? c.Input.OrderByDescending(o => Text(Property(o, c.Text("Property", 0)))) : c.Input.OrderBy(o => Text(Property(o, c.Text("Property", 0)))),
+            // The admin actions' commands: they change the organisation.
+            ["Set-MsolUser"] = c => Change(c, c.MsolUser(), "UserPrincipalName"),
+            ["Set-MsolUserPassword"] = c => Change(c, c.MsolUser(), "UserPrincipalName", "NewPassword", "Password"),
+            ["Set-MsolUserPrincipalName"] = c => Change(c, c.MsolUser(), "UserPrincipalName", "NewUserPrincipalName", "UserPrincipalName"),
+            ["Set-MsolUserLicense"] = c => SetLicenses(c, c.MsolUser()),
+            ["New-MsolLicenseOptions"] = c => new[] { Make("AccountSkuId", c.Text("AccountSkuId"), "DisabledPlans", c.List("DisabledPlans")) },
+            ["Get-MsolUserRole"] = c => StandInDirectory.GetList(c.MsolUser() ?? StandInDirectory.NewBag(), "Roles").Select(r => Make("Name", r)),
+            ["Add-MsolRoleMember"] = c => EditList(c.Target(c.TenantUsers(c.Tenant("MSOnline")), "RoleMemberEmailAddress"), "Roles", c.Text("RoleName"), true),
+            ["Remove-MsolRoleMember"] = c => EditList(c.Target(c.TenantUsers(c.Tenant("MSOnline")), "RoleMemberEmailAddress"), "Roles", c.Text("RoleName"), false),
+            ["Set-Mailbox"] = c => Change(c, c.Mailbox(), "Identity"),
+            ["Set-MailboxAutoReplyConfiguration"] = c => Change(c, c.Mailbox(), "Identity"),
+            ["Add-MailboxPermission"] = c => EditList(c.Mailbox(), c.Text("AccessRights"), c.Text("User"), true),
+            ["Remove-MailboxPermission"] = c => EditList(c.Mailbox(), c.Text("AccessRights"), c.Text("User"), false),
+            ["Add-RecipientPermission"] = c => EditList(c.Mailbox(), c.Text("AccessRights"), c.Text("Trustee"), true),
+            ["Remove-RecipientPermission"] = c => EditList(c.Mailbox(), c.Text("AccessRights"), c.Text("Trustee"), false),
+            ["Add-MailboxFolderPermission"] = c => EditList(c.Mailbox(), "CalendarPermissions", c.Text("User") + ":" + c.Text("AccessRights"), true),
+            ["Remove-MailboxFolderPermission"] = c => EditList(c.Mailbox(), "CalendarPermissions", c.Text("User") + ":" + c.Text("AccessRights"), false),
+            ["New-Mailbox"] = c =>
+            {
+                string address = c.Text("PrimarySmtpAddress") ?? c.Text("Name", 0) + "@" + c.ExchangeDomain();
+                if (c.Directory.FindUser(address) != null)
+                    throw new RuntimeException("The proxy address \"SMTP:" + address + "\" is already being used.");
+                c.Directory.Users.Add(Make("UserPrincipalName", address, "DisplayName", c.Text("DisplayName") ?? c.Text("Name", 0), "RecipientTypeDetails", c.Has("Shared") ? "SharedMailbox" : "UserMailbox"));
+                return None;
+            },
+            ["Set-DistributionGroup"] = c => Change(c, c.Group(), "Identity"),
+            ["Remove-DistributionGroup"] = c => { Bag group = c.Group(); if (group != null) c.Directory.Groups.Remove(group); return None; },
         };
 
         private static readonly object[] None = new object[0];
@@ -112,7 +139,7 @@ namespace System.Management.Automation
         /// <summary>Exchange's cmdlets exist only in an Exchange session.</summary>
         private static bool IsLoaded(Runspace runspace, string command)
         {
-            bool exchangeCmdlet = new[] { "Get-Mailbox", "Get-DistributionGroup", "Get-DistributionGroupMember", "Get-ExchangeServer", "Get-OrganizationConfig" }.Contains(command, StringComparer.OrdinalIgnoreCase);
+            bool exchangeCmdlet = command.Contains("Mailbox") || command.Contains("DistributionGroup") || command.Contains("RecipientPermission") || new[] { "Get-ExchangeServer", "Get-OrganizationConfig" }.Contains(command, StringComparer.OrdinalIgnoreCase);
             return !exchangeCmdlet || runspace.Sessions.ContainsKey("Exchange") || runspace.Sessions.ContainsKey("ExchangeOnline");
         }
 
@@ -123,6 +150,65 @@ namespace System.Management.Automation
                 throw new RuntimeException("Authentication Error: Bad username or password.");
             call.Runspace.Sessions[service] = credential.UserName;
             return service == "AzureAD" ? new[] { Make("Account", credential.UserName, "TenantDomain", StandInDirectory.Domain(credential.UserName)) } : None;
+        }
+
+        /// <summary>
+        /// Sets the object's properties to the named arguments (but the identity's); a renamed one
+        /// ("NewPassword", "Password") goes under its new name. A hashtable @{Add=...; Remove=...}
+        /// changes a list property.
+        /// </summary>
+        private static IEnumerable<object> Change(Call call, Bag item, string identityParameter, params string[] renames)
+        {
+            if (item == null)
+                return None;
+            foreach (CommandParameter parameter in call.Parameters.Where(p => p.Name != null && !p.Name.Equals(identityParameter, StringComparison.OrdinalIgnoreCase) && !p.Name.Equals("Confirm", StringComparison.OrdinalIgnoreCase)))
+            {
+                int rename = Array.FindIndex(renames, r => r.Equals(parameter.Name, StringComparison.OrdinalIgnoreCase));
+                string name = rename >= 0 && rename % 2 == 0 ? renames[rename + 1] : parameter.Name;
+                if (parameter.Value is System.Collections.IDictionary change)
+                {
+                    foreach (System.Collections.DictionaryEntry entry in change)
+                        EditList(item, name, Text(entry.Value), "Add".Equals(entry.Key as string, StringComparison.OrdinalIgnoreCase));
+                }
+                else
+                {
+                    item[name] = parameter.Value is IEnumerable<object> list ? list.Select(Text).ToList() : parameter.Value;
+                }
+            }
+            return None;
+        }
+
+        /// <summary>Adds the value to (or removes it from) the object's list property.</summary>
+        private static IEnumerable<object> EditList(Bag item, string property, string value, bool add)
+        {
+            if (item == null)
+                return None;
+            List<string> list = StandInDirectory.GetList(item, property);
+            list.RemoveAll(v => v.Equals(value, StringComparison.OrdinalIgnoreCase));
+            if (add)
+                list.Add(value);
+            item[property] = list;
+            return None;
+        }
+
+        /// <summary>Set-MsolUserLicense: -AddLicenses and -RemoveLicenses (SKUs of the tenant), -LicenseOptions (the plans turned off).</summary>
+        private static IEnumerable<object> SetLicenses(Call call, Bag user)
+        {
+            if (user == null)
+                return None;
+            List<string> licenses = StandInDirectory.GetList(user, "Licenses");
+            foreach (string sku in call.Has("AddLicenses") ? call.List("AddLicenses") : new List<string>())
+            {
+                if (!call.Directory.Skus.Any(s => sku.Equals(StandInDirectory.Get(s, "AccountSkuId"), StringComparison.OrdinalIgnoreCase)))
+                    throw new RuntimeException("Unable to assign this license because it is invalid. Use the Get-MsolAccountSku cmdlet to retrieve a list of valid licenses.");
+                if (!licenses.Contains(sku, StringComparer.OrdinalIgnoreCase))
+                    licenses.Add(sku);
+            }
+            licenses.RemoveAll(l => call.Has("RemoveLicenses") && call.List("RemoveLicenses").Contains(l, StringComparer.OrdinalIgnoreCase));
+            user["Licenses"] = licenses;
+            if (call.Value("LicenseOptions") is Bag options)
+                user["DisabledPlans"] = StandInDirectory.GetList(options, "DisabledPlans");
+            return None;
         }
 
         private static Bag UserView(Bag user)
@@ -497,8 +583,29 @@ namespace System.Management.Automation
                 string identity = Text(identityParameter, 0);
                 if (identity == null)
                     return items.Select(view);
+                return Find(items, identity, view).Select(view).ToList();
+            }
+
+            public IEnumerable<CommandParameter> Parameters => command.Parameters;
+
+            /// <summary>The object itself (to change) that the identity parameter names; null, with a non-terminating error, when there is none.</summary>
+            public Bag Target(IEnumerable<Bag> items, string identityParameter, Func<Bag, Bag> view = null)
+            {
+                string identity = Text(identityParameter, 0) ?? string.Empty;
+                // A mailbox folder is named "mailbox:\folder".
+                return Find(items, identity.Contains(":\\") ? identity.Substring(0, identity.IndexOf(":\\")) : identity, view ?? (b => b)).FirstOrDefault();
+            }
+
+            public Bag MsolUser() => Target(TenantUsers(Tenant("MSOnline")), "UserPrincipalName", UserView);
+
+            public Bag Mailbox() => Target(ExchangeUsers().Where(u => StandInDirectory.Get(u, "RecipientTypeDetails") != null), "Identity", MailboxView);
+
+            public Bag Group() => Target(Directory.Groups.Where(g => InTenant(g, ExchangeDomain())), "Identity", GroupView);
+
+            private List<Bag> Find(IEnumerable<Bag> items, string identity, Func<Bag, Bag> view)
+            {
                 List<Bag> found = items.Where(i => view(i).Any(p => p.Value != null && new[] { "UserPrincipalName", "Identity", "Alias", "DisplayName", "PrimarySmtpAddress", "ObjectId", "Guid" }.Contains(p.Key, StringComparer.OrdinalIgnoreCase)
-                    && string.Equals(Shell.Text(p.Value), identity, StringComparison.OrdinalIgnoreCase))).Select(view).ToList();
+                    && string.Equals(Shell.Text(p.Value), identity, StringComparison.OrdinalIgnoreCase))).ToList();
                 if (found.Count == 0)
                     errors.Add(new ErrorRecord(new RuntimeException("The operation couldn't be performed because object '" + identity + "' couldn't be found."), "ObjectNotFound," + command.CommandText, ErrorCategory.ObjectNotFound, identity));
                 return found;

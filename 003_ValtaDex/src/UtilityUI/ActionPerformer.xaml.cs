@@ -1,6 +1,5 @@
 using Ginger;
 using GingerEx.ExchAudit;
-using GingerEx.GExReports;
 using GingerEx.Settings;
 using GingerEx.Utilities;
 using ElreVan.Utilities;
@@ -330,8 +329,8 @@ namespace ValtaDex.UtilityUI
             {
                 List<Dictionary<string, object>> excResult = new List<Dictionary<string, object>>();
                 Dictionary<string, object> dicExcord = new Dictionary<string, object>();
-                // The error row carries SessionID because GetDataAsDataTable needs that column to
-                // build any rows.
+                // The error row carries its message in SessionID, the column shown last, and the
+                // detail beside it.
                 dicExcord["SessionID"] = "An Exception Occured";
                 dicExcord["ErrorDetail"] = PlannerAddIn.BE.Common.GetDetailedMsg(ex);
                 excResult.Add(dicExcord);
@@ -427,7 +426,7 @@ namespace ValtaDex.UtilityUI
         {
             try
             {
-                this.Dispatcher.BeginInvoke(new Action(() =>
+                this.Dispatcher.BeginInvoke(new System.Action(() =>
                 {
                     {
                         if (result != null)
@@ -465,7 +464,7 @@ namespace ValtaDex.UtilityUI
         {
             try
             {
-                this.Dispatcher.BeginInvoke(new Action(() =>
+                this.Dispatcher.BeginInvoke(new System.Action(() =>
                 {
                     {
                         if (actionRstInfo != null)
@@ -500,8 +499,7 @@ namespace ValtaDex.UtilityUI
         }
         /// <summary>
         /// Builds a string-column table from the union of all keys, skipping RowData* keys. Keys a
-        /// row lacks stay DBNull. If no row has a SessionID key, the SetOrdinal line throws, and
-        /// the catch returns the table with its columns but no rows.
+        /// row lacks stay DBNull. A SessionID column goes last (Planner's rows have none).
         /// </summary>
         public DataTable GetDataAsDataTable(List<Dictionary<string, object>> results)
         {
@@ -527,7 +525,7 @@ namespace ValtaDex.UtilityUI
                             }
                         }
                     }
-                    respTable.Columns["SessionID"].SetOrdinal(respTable.Columns.Count - 1);
+                    respTable.Columns["SessionID"]?.SetOrdinal(respTable.Columns.Count - 1);
                     // For runset recovery, rows are sorted by SessionID, and values starting with
                     // "RowData" sort as empty, which puts them first. Every other action keeps the
                     // incoming order.

@@ -1,8 +1,6 @@
-using Zenberio.Ginger.CoreNET;
 using System.Windows;
 using System.Collections.Generic;
 using System.Data;
-using ValtaDex.WindowsUI;
 using MahApps.Metro.Controls;
 
 namespace ValtaDex.UtilityUI

@@ -4,7 +4,7 @@ using GingerEx.GExManager.Utility;
 using GingerEx.Reports;
 using GingerEx.Settings;
 using GingerEx.Utilities;
-using GingerEx.UtilityUI.ActionUI.LicenseDetails;
+using static GingerEx.UtilityUI.ActionUI.LicenseDetails;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

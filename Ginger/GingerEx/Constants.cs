@@ -1,0 +1,10 @@
+namespace GingerEx
+{
+    /// <summary>Texts the desktop app's windows and actions share.</summary>
+    public static class Constants
+    {
+        /// <summary>What the UPN window shows for the names of several users: each keeps its own.</summary>
+        public const string KEEP = "Multiple Users";
+        public const string UPN_DOMAIN_SEPERATOR = "@";
+    }
+}
