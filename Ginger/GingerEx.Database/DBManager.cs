@@ -116,6 +116,21 @@ namespace GingerEx.Database
             }
         }
 
+        /// <summary>Drops the columns of these custom fields ("[CF]" + name) from the Planner tasks' table.</summary>
+        public static void DeleteCustomFieldsInDB(List<string> customFields)
+        {
+            TargetDetail targetDetail = TargetDetail.GetTargetDetail(Utilities.Target.PlannerTask.ToString(), null);
+            if (!IsThisTableExists(targetDetail.TableName, targetDetail.DatabaseName))
+            {
+                return;
+            }
+            List<string> columns = GetData(targetDetail.DatabaseName, "PRAGMA table_info(" + QuoteName(targetDetail.TableName) + ")").Rows.Cast<DataRow>().Select(r => r["name"].ToString()).ToList();
+            foreach (string column in customFields.Select(f => "[CF]" + f).Where(c => columns.Contains(c, StringComparer.OrdinalIgnoreCase)))
+            {
+                RunQuery(targetDetail.DatabaseName, "ALTER TABLE " + QuoteName(targetDetail.TableName) + " DROP COLUMN " + QuoteName(column));
+            }
+        }
+
         /// <summary>A table or column name as an SQL identifier; it may hold brackets, as "[CF]Risk" does.</summary>
         internal static string QuoteName(string name)
         {

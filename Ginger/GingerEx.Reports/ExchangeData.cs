@@ -18,6 +18,10 @@ namespace GingerEx.Reports
             {
                 UpdatePlannerTasks(targetDetail);
             }
+            else if (targetDetail.TargetName == Target.Plans.ToString())
+            {
+                UpdatePlannerPlans(targetDetail);
+            }
             else if (targetDetail.PSModule != null || targetDetail.CloudPSModule != null)
             {
                 UpdateDirectoryData(scope, targetDetail, options, null);

@@ -18,6 +18,13 @@ namespace GingerEx.Utilities
             { "Location", "UsageLocation" }
         };
 
+        /// <summary>The Windows service that runs the schedules (GingerExService's ServiceBase name), and its shown name.</summary>
+        public const string ServiceName = "GExService";
+        public const string ServiceDisplayName = "Ginger.Ex Service";
+
+        /// <summary>The units a maintenance task's interval is given in.</summary>
+        public static readonly List<TimeFormat> TimeFormatTypes1 = new List<TimeFormat> { TimeFormat.Hours, TimeFormat.Days };
+
         /// <summary>A folder for files that live only until they are handed on.</summary>
         public static string GetAppsProTempStoragePath()
         {

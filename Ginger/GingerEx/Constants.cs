@@ -6,5 +6,8 @@ namespace GingerEx
         /// <summary>What the UPN window shows for the names of several users: each keeps its own.</summary>
         public const string KEEP = "Multiple Users";
         public const string UPN_DOMAIN_SEPERATOR = "@";
+
+        /// <summary>The title of a plan's settings task, whose description holds the plan's custom fields (CustomFieldsConfig).</summary>
+        public const string DescriptionSettingTaskTitle = "A4P Custom Fields";
     }
 }

@@ -1,9 +1,9 @@
 // Stand-in for the Microsoft Graph service (v1.0) as PlannerLib.Consent.GraphApi calls it: a
 // loopback HTTP server keeping users, groups and their members, plans with their details,
-// buckets, tasks with their details and board formats, group conversations and drive files in
-// memory. Creating returns the new item with a new id and ETag, PATCH merges the change (a null
-// removes the property or open-type key) and needs the current ETag in If-Match, lists return
-// what is there. The caller is the account in the bearer token's upn claim (see the ADAL
+// buckets, tasks with their details and board formats, group conversations and drive files (with
+// their folders, shared by a link for anyone or by inviting people) in memory. Creating returns
+// the new item with a new id and ETag, PATCH merges the change (a null removes the property or
+// open-type key) and needs the current ETag in If-Match, lists return what is there. The caller is the account in the bearer token's upn claim (see the ADAL
 // stand-in); an account not seen before joins the directory. Requests under /license/ stand in
 // for the licence registration service and are always refused.
 using System;
@@ -442,6 +442,10 @@ namespace GraphStandIn
             On("GET", drive + "/items/" + id + "/children", (p, me, r, b) => List(new JObject[0]));
             On("GET", drive + "/root:/([^:]+)", (p, me, r, b) =>
             {
+                // A folder is there while a file is in it.
+                string folder = Uri.UnescapeDataString(p.Groups[2].Value).Trim('/');
+                if (Drive(p, me).Keys.Any(n => n.StartsWith(folder + "/")))
+                    return Ok(new JObject { ["name"] = folder.Split('/').Last(), ["folder"] = new JObject(), ["webUrl"] = Address + "files/" + DriveKey(p, me) + "/" + Uri.EscapeDataString(folder) });
                 DriveFile file = File(p, me);
                 JObject item = (JObject)file.Item.DeepClone();
                 if ((r.QueryString["$expand"] ?? "").Contains("versions"))
@@ -460,6 +464,21 @@ namespace GraphStandIn
                 file.Item["lastModifiedDateTime"] = Now;
                 file.Versions.Insert(0, new JObject { ["id"] = (file.Versions.Count + 1) + ".0", ["size"] = file.Content.Length, ["lastModifiedDateTime"] = Now });
                 return Ok(file.Item, file.Versions.Count == 1 ? 201 : 200);
+            });
+            // Sharing: a view link for anyone, or an invitation of people (mail addresses) to read.
+            On("POST", drive + "/root:/([^:]+):/createLink", (p, me, r, b) =>
+            {
+                DriveFile file = File(p, me);
+                var link = new JObject { ["type"] = JObject.Parse(b)["type"], ["scope"] = JObject.Parse(b)["scope"], ["webUrl"] = Address + "s/" + NewId() };
+                file.Item["shared"] = new JObject { ["scope"] = link["scope"] };
+                return Ok(new JObject { ["id"] = NewId(), ["roles"] = new JArray("read"), ["link"] = link }, 201);
+            });
+            On("POST", drive + "/root:/([^:]+):/invite", (p, me, r, b) =>
+            {
+                DriveFile file = File(p, me);
+                var granted = new JArray(JObject.Parse(b)["recipients"].Select(x => new JObject { ["id"] = NewId(), ["roles"] = JObject.Parse(b)["roles"], ["grantedTo"] = new JObject { ["user"] = new JObject { ["email"] = x["email"] } } }));
+                file.Item["shared"] = new JObject { ["scope"] = "users", ["grantedTo"] = new JArray(granted.Select(g => g["grantedTo"]["user"]["email"])) };
+                return Ok(new JObject { ["value"] = granted });
             });
             On("DELETE", drive + "/root:/([^:]+):/versions/" + id, (p, me, r, b) =>
                 File(p, me).Versions.RemoveAll(v => (string)v["id"] == p.Groups[3].Value) > 0 ? NoContent() : Error(404, "Version " + p.Groups[3].Value));

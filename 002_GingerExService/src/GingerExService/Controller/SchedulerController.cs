@@ -176,8 +176,10 @@ namespace GingerExService.Controller
         {
             Tracer.LogEntrace();
             ScheduleTaskInfo obj = ScheduleTaskInfo.GetScheduleTask(taskId);
-            // NextRunTime stays null when the scheduler has no next run for this id.
-            obj.NextRunTime = ElreVanScheduler.GetNextRunTime(taskId)?.DateTime;
+            // NextRunTime stays null when the scheduler has no next run for this id. A task not
+            // stored yet gives null (the app's windows then show their defaults).
+            if (obj != null)
+                obj.NextRunTime = ElreVanScheduler.GetNextRunTime(taskId)?.DateTime;
             return obj;
         }
 

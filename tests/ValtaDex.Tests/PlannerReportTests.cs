@@ -1,0 +1,192 @@
+using GingerEx;
+using GingerEx.Database;
+using GingerEx.Reports;
+using GingerEx.Settings;
+using GingerEx.Utilities;
+using GingerExLib.GExManagement;
+using GingerExLib.GExManagement.Planner;
+using GingerExLib.Reports.Planner;
+using GingerExLib.Scheduler;
+using GingerExLib.Settings;
+using GraphStandIn;
+using Microsoft.Graph;
+using Newtonsoft.Json;
+using PlannerAddIn.BE;
+using PlannerAddIn.Consent;
+using PlannerLib.BE;
+using PlannerLib.Consent;
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.IO;
+using System.Linq;
+using Xunit;
+
+namespace ValtaDex.Tests
+{
+    /// <summary>The Graph stand-in on 127.0.0.1:18743 (App.config) with Adele, Megan signed in, and the schedules service on 47293.</summary>
+    public sealed class PlannerStandIn : IDisposable
+    {
+        public GraphStandInServer Server { get; } = new GraphStandInServer("http://127.0.0.1:18743/");
+
+        public PlannerStandIn()
+        {
+            Server.AddUser("adele@contoso.com", "Adele Vance");
+            GraphApi.LoginInfo = AuthenticationHelper.GetTokenForUser("megan@contoso.com", "secret");
+            GingerExService.GExService.StartWebApiService();
+        }
+
+        public static ScopeConfig Scope => PlannerScope.GetCurrentScope();
+
+        /// <summary>A new plan of a new group with Megan and Adele, as the Create Plan window makes it, with a bucket.</summary>
+        public static Plan NewPlan(string name, out PlannerBucket bucket)
+        {
+            var group = new Group { DisplayName = name, MailNickname = name.Replace(" ", ""), GroupTypes = new[] { "Unified" }, MailEnabled = true, SecurityEnabled = false, Visibility = "Private" };
+            Plan plan = PlannerManager.CreatePlan(group, GraphApi.SearchUsers("Adele"), null, out string result);
+            bucket = GraphApi.AddBucket(new PlannerBucket { Name = "Build", PlanId = plan.PlanId, OrderHint = " !" });
+            return plan;
+        }
+
+        public static PlannerTask2 NewTask(Plan plan, PlannerBucket bucket, string title, PlannerTask2 parent = null, PlannerTask2 task = null)
+        {
+            task = task ?? new PlannerTask2();
+            task.PlanId = plan.PlanId;
+            task.BucketId = bucket.Id;
+            task.Title = title;
+            return GraphApi.CreateTask(task, parent).Result;
+        }
+
+        public void Dispose() => Server.Dispose();
+    }
+
+    [CollectionDefinition("PlannerReport")]
+    public class PlannerReportCollection : ICollectionFixture<PlannerStandIn> { }
+
+    [Collection("PlannerReport")]
+    public class PlannerReportTests
+    {
+        [Fact]
+        public void ReportRows_TasksWithDatesParentsResourcesAndCustomFields_RewrittenAfterAnEdit()
+        {
+            Plan plan = PlannerStandIn.NewPlan("Launch", out PlannerBucket bucket);
+            var settings = new PlannerCustomSettings();
+            settings.plannerTemplate.CustomFields.Add(new CustomField { Id = "cost", DisplayName = "Cost", FieldSetting = new FieldSetting { FieldType = "Number" } });
+            PlannerTask2 settingsTask = PlannerStandIn.NewTask(plan, bucket, GingerEx.Constants.DescriptionSettingTaskTitle);
+            GraphApi.UpdateTaskDetails(GraphApi.GetTaskDetailForNewTask(settingsTask.Id), new PlannerTaskDetails { Description = PlannerCustomSettings.GetDescriptionForCustomSettings(settings) });
+            var design = new PlannerTask2 { StartDateTime = new DateTimeOffset(2030, 3, 1, 0, 0, 0, TimeSpan.Zero), DueDateTime = new DateTimeOffset(2030, 3, 5, 0, 0, 0, TimeSpan.Zero) };
+            design.Assignments = new PlannerAssignments();
+            design.Assignments.AddAssignee(GraphApi.SearchUsers("Adele").Single().Id);
+            design = PlannerStandIn.NewTask(plan, bucket, "Design", task: design);
+            GraphApi.UpdateTaskDetails(GraphApi.GetTaskDetailForNewTask(design.Id), new PlannerTaskDetails { Description = PMUtil.SetCustomFieldValuesInDescription("Sketch it", new Dictionary<string, object> { ["cost"] = 12 }) });
+            PlannerTask2 detail = PlannerStandIn.NewTask(plan, bucket, "Detail", design);
+
+            // The report page's sync, then the rows the Gantt chart and the calendar read.
+            DataTable rows = ReportGenerator.GetReportData(PlannerStandIn.Scope, GingerExReport.GetReport("MyPlannerTasks"), null, null, new ReportOptions { IsSyncNow = true }).Data;
+            DataRow designRow = rows.Select("TaskId = '" + design.Id + "'").Single();
+            Assert.Equal(new DateTime(2030, 3, 1), ((DateTime)designRow[PlannerReporter.TaskStartDateAttributes]).Date);
+            Assert.Equal(new DateTime(2030, 3, 5), ((DateTime)designRow[PlannerReporter.TaskEnddateAttributes]).Date);
+            Assert.Equal(new object[] { "Design", "Launch", "Build", "Adele Vance", "Not started", "Sketch it", "12" },
+                new[] { PlannerReporter.TaskTitleAttributes, "PlanTitle", "BucketName", "AssignedToTaskBoardFormat", "PercentCompleted", "Description", "[CF]Cost" }.Select(c => designRow[c]));
+            DataRow detailRow = rows.Select("TaskId = '" + detail.Id + "'").Single();
+            Assert.Equal(new object[] { "Design", design.Id, DBNull.Value }, new[] { "ParentTask", "ParentTaskId", PlannerReporter.TaskStartDateAttributes }.Select(c => detailRow[c]));
+
+            // An action's results (PlannerManager's rows) rewrite the rows of the tasks they changed.
+            PlannerTask2 done = GraphApi.UpdateTask(GraphApi.GetTaskById(design.Id), new PlannerTask2 { PercentComplete = 100 }, false);
+            PlannerReporter.UpdateSelectedTaskWs(PlannerStandIn.Scope, new List<Dictionary<string, object>> { new Dictionary<string, object> { [Constants_Headers.StatusHeader] = "Success", [Constants_Headers.ResultHeader] = done } });
+            TargetDetail tasks = TargetDetail.GetTargetDetail(Target.PlannerTask.ToString(), null);
+            Assert.Equal("Completed", DBManager.GetDataAsDic(tasks.DatabaseName, "SELECT PercentCompleted FROM PlannerTask WHERE TaskId = '" + design.Id + "'").Single()["PercentCompleted"]);
+
+            // A deleted custom field takes its column with it.
+            DBManager.DeleteCustomFieldsInDB(new List<string> { "Cost" });
+            Assert.DoesNotContain("[CF]Cost", DBManager.GetData(tasks.DatabaseName, "SELECT * FROM PlannerTask").Columns.Cast<DataColumn>().Select(c => c.ColumnName));
+
+            PlannerReporter.UpdateSelectedPlanInDB(PlannerStandIn.Scope, plan);
+            Assert.Equal("Launch", DBManager.GetDataAsDic("GingerEx", "SELECT PlanName FROM vw_PlannerPlan WHERE PlanId = '" + plan.PlanId + "'").Single()["PlanName"]);
+        }
+
+        [Fact]
+        public void PlanTemplate_MadeFromAPlanAppliedToAnotherAndDeleted_ExcelTemplateKeptAndCopied()
+        {
+            Plan source = PlannerStandIn.NewPlan("Fair", out PlannerBucket bucket);
+            var stand = new PlannerTask2 { Priority = 1, AppliedCategories = new PlannerAppliedCategories { Category2 = true } };
+            stand = PlannerStandIn.NewTask(source, bucket, "Build the stand", task: stand);
+            var checklist = new PlannerTaskDetails { Checklist = new PlannerChecklistItems() };
+            checklist.Checklist.AddChecklistItem("Wood");
+            GraphApi.UpdateTaskDetails(GraphApi.GetTaskDetailForNewTask(stand.Id), checklist);
+            PlannerStandIn.NewTask(source, bucket, "Old task", task: new PlannerTask2 { PercentComplete = 100 });
+
+            List<Dictionary<string, object>> templateTasks = PlanTemplateUtil.GetTasksToCreateTemplate(PlannerStandIn.Scope, "Fair kit", source.PlanId, false, null, null);
+            PlanTemplateUtil.CreateTemplate(PlannerStandIn.Scope, "Fair kit", templateTasks, false);
+            Assert.Contains("Fair kit", PlanTemplateUtil.GetTemplateNames(PlannerStandIn.Scope, false));
+
+            // Applied as the Import Template action does: the rows go through the task import.
+            Plan target = PlannerStandIn.NewPlan("Fair 2031", out _);
+            List<Dictionary<string, string>> rows = PlanTemplateUtil.GetTemplateTasks(PlannerStandIn.Scope, "Fair kit", target.DisplayName, target.PlanId, null);
+            Assert.Equal("Task successfully created", PlannerManager.ImportTasks(rows, r => { }).Single()[Constants_Headers.StatusHeader]);
+            PlannerTask2 copy = GraphApi.GetTasks(target.PlanId, null).Single();
+            Assert.Equal(new object[] { "Build the stand", "Build", 1, true }, new object[] { copy.Title, GraphApi.GetBuckets(target.PlanId).Single(b => b.Id == copy.BucketId).Name, copy.Priority, copy.AppliedCategories.Category2 });
+            Assert.Equal("Wood", GraphApi.GetTaskDetail(copy.Id, true).Checklist.Single().Value.Title);
+
+            PlanTemplateUtil.DeleteTemplates(PlannerStandIn.Scope, new List<string> { "Fair kit" });
+            Assert.DoesNotContain("Fair kit", PlanTemplateUtil.GetTemplateNames(PlannerStandIn.Scope, false));
+
+            // Excel templates are kept by name; the import gets a copy, which it deletes.
+            string workbook = Path.GetTempFileName();
+            System.IO.File.WriteAllText(workbook, "sheet");
+            PlanTemplateUtil.CreateExcelTemplate(PlannerStandIn.Scope, "Weekly", workbook);
+            Assert.Contains("Weekly", PlanTemplateUtil.GetTemplateNames(PlannerStandIn.Scope, true));
+            string templateCopy = PlanTemplateUtil.GetExcelTemplatePath(PlannerStandIn.Scope, "Weekly");
+            Assert.Equal("sheet", System.IO.File.ReadAllText(templateCopy));
+            Assert.NotEqual(templateCopy, PlanTemplateUtil.GetExcelTemplatePath(PlannerStandIn.Scope, "Weekly"));
+        }
+
+        [Fact]
+        public void OneDrive_CredentialsValidated_FileSharedWithAnyoneOrWithPeople()
+        {
+            string oneDrive = GraphApi.GetCurrentUserOneDriveUrl();
+            string file = Path.Combine(Path.GetTempPath(), "Gantt data.txt");
+            System.IO.File.WriteAllText(file, "[]");
+            OneDriveManager.UploadFileIntoOneDrive(oneDrive, "Reports", "megan@contoso.com", "secret", file);
+
+            OneDriveManager.ValidateOneDriveCredentials(oneDrive, "megan@contoso.com", "secret", oneDrive + "/Reports");
+            Assert.Throws<Exception>(() => OneDriveManager.ValidateOneDriveCredentials(oneDrive, "adele@contoso.com", "secret", "Reports"));
+            Assert.Throws<Exception>(() => OneDriveManager.ValidateOneDriveCredentials(oneDrive, "megan@contoso.com", "secret", "Missing"));
+
+            string link = OneDriveManager.UploadAndShareOneDriveFile(oneDrive, "megan@contoso.com", "secret", file, new List<string>());
+            Assert.StartsWith("http://127.0.0.1:18743/s/", link);
+            string address = OneDriveManager.UploadAndShareOneDriveFile(oneDrive, "megan@contoso.com", "secret", file, new List<string> { "adele@contoso.com" });
+            Assert.Equal(GraphApi.GetOneDriveDocuments(null).Single(d => d.Name == "Gantt data.txt").WebUrl, address);
+
+            ShareLinkInfo.AddLinkInfo(new ShareLinkInfo { SharedTime = DateTime.Now, FileName = "Gantt data", ShareLink = link });
+            Assert.Contains(ShareLinkInfo.Load(), l => l.ShareLink == link);
+        }
+
+        [Fact]
+        public void SchedulesClient_StoresGetsAndRunsTasksThroughTheService_InstallsTheServiceWithSc()
+        {
+            // The backup window's task, as the service reads it.
+            var backup = new ScheduleTaskInfo { TaskId = GETask.DBBackUp.ToString(), TaskName = GETask.DBBackUp.ToString(), Interval = 1, IntervalUnit = GingerEx.Utilities.Common.TimeFormatTypes1[1], DomainName = PlannerStandIn.Scope.OrganizationName,
+                Configuration = JsonConvert.SerializeObject(new BackupScheduleDetail { FileName = "PlanData", FileType = "CSV", StorageLocation = Path.GetTempPath() }) };
+            SchedulerApi.Save(backup);
+            ScheduleTaskInfo stored = SchedulerApi.GetScheduleTaskById(GETask.DBBackUp.ToString());
+            Assert.Equal(TimeFormat.Days, stored.IntervalUnit);
+            Assert.InRange(stored.NextRunTime.Value, DateTime.Now.AddHours(23), DateTime.Now.AddDays(1));
+            Assert.Equal("PlanData", JsonConvert.DeserializeObject<BackupScheduleDetail>(stored.Configuration).FileName);
+            Assert.Null(SchedulerApi.GetScheduleTaskById(GETask.SyncData.ToString()));
+
+            // The backup needs a trial or pro licence, which the licence service refuses.
+            ScheduleTaskInfo run = SchedulerApi.RunScheduleTaskNow(GETask.DBBackUp.ToString());
+            Assert.StartsWith("Oops, Insufficient License", run.Status);
+            Assert.False(run.IsEnabled);
+
+            // The Windows service, through the service control manager's command line (the sc stand-in).
+            Assert.True(SchedulerApi.CheckUAC("install"));
+            if (ServiceUtility.IsServiceInstalled(GingerEx.Utilities.Common.ServiceName))
+                SchedulerApi.UnInstallService();
+            SchedulerApi.InstallService();
+            Assert.True(ServiceUtility.IsServiceRunning(GingerEx.Utilities.Common.ServiceName));
+            SchedulerApi.UnInstallService();
+            Assert.False(ServiceUtility.IsServiceInstalled(GingerEx.Utilities.Common.ServiceName));
+        }
+    }
+}
