@@ -18,6 +18,7 @@ using ValtaDex.AnalyzerLib;
 
 using static GingerEx.UtilityUI.ActionUI.LicenseDetails;
 using static GingerEx.Reports.ExchangeData;
+using GingerEx.Reports;
 
 using System.Windows.Threading;
 using GingerEx.ExchAudit;
