@@ -1,8 +1,6 @@
 using GingerEx.Utilities;
-using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 
@@ -65,15 +63,7 @@ namespace GingerEx.ExchAudit
         /// <summary>The shipped actions, with the user's actions standing over those of the same id.</summary>
         public static List<ActionSettings> Load()
         {
-            List<ActionSettings> actions = JsonConvert.DeserializeObject<List<ActionSettings>>(File.ReadAllText(Path.Combine(StringResolver.ExecutingPath, FileName)));
-            List<ActionSettings> userActions;
-            lock (typeof(ActionSettings))
-            {
-                userActions = JsonStore.Load<ActionSettings>(UserActionsFileName);
-            }
-            actions.RemoveAll(action => userActions.Any(userAction => IsAction(userAction, action.ActionID)));
-            actions.AddRange(userActions);
-            return actions;
+            return JsonStore.LoadOverShipped<ActionSettings>(FileName, UserActionsFileName, action => action.ActionID);
         }
 
         /// <summary>The action with this id, or null.</summary>

@@ -2,6 +2,7 @@ using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 
 namespace GingerEx.Utilities
 {
@@ -16,6 +17,23 @@ namespace GingerEx.Utilities
         {
             string path = Path.Combine(PlannerAddIn.BE.Common.GetStoragePath(), fileName);
             return File.Exists(path) ? JsonConvert.DeserializeObject<List<T>>(File.ReadAllText(path)) ?? new List<T>() : new List<T>();
+        }
+
+        /// <summary>
+        /// A catalogue that ships beside the program (a JSON list), with the user's items of the
+        /// storage folder standing over the shipped ones of the same id (any case).
+        /// </summary>
+        internal static List<T> LoadOverShipped<T>(string shippedFileName, string userFileName, Func<T, string> idOf)
+        {
+            List<T> items = JsonConvert.DeserializeObject<List<T>>(File.ReadAllText(Path.Combine(StringResolver.ExecutingPath, shippedFileName)));
+            List<T> userItems;
+            lock (typeof(T))
+            {
+                userItems = Load<T>(userFileName);
+            }
+            items.RemoveAll(item => userItems.Any(userItem => string.Equals(idOf(userItem), idOf(item), StringComparison.OrdinalIgnoreCase)));
+            items.AddRange(userItems);
+            return items;
         }
 
         /// <summary>Adds the item, or puts it in place of the first stored one that is the same.</summary>

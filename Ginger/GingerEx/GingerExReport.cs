@@ -2,7 +2,6 @@ using GingerEx.Utilities;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 
@@ -60,15 +59,7 @@ namespace GingerEx
         /// <summary>The shipped reports, with the user's reports standing over those of the same id.</summary>
         public static List<GingerExReport> Load()
         {
-            List<GingerExReport> reports = JsonConvert.DeserializeObject<List<GingerExReport>>(File.ReadAllText(Path.Combine(StringResolver.ExecutingPath, FileName)));
-            List<GingerExReport> userReports;
-            lock (typeof(GingerExReport))
-            {
-                userReports = JsonStore.Load<GingerExReport>(UserReportsFileName);
-            }
-            reports.RemoveAll(report => userReports.Any(userReport => IsReport(userReport, report.ReportID)));
-            reports.AddRange(userReports);
-            return reports;
+            return JsonStore.LoadOverShipped<GingerExReport>(FileName, UserReportsFileName, report => report.ReportID);
         }
 
         /// <summary>The report with this id, or null.</summary>
