@@ -24,6 +24,7 @@ using GingerExLib.GExManagement.Planner;
 using ValtaDex.Planner;
 using ValtaDex.Planner.UtilityUI;
 using ValtaDex.UtilityUI;
+using ActionPerformer = ValtaDex.UtilityUI.ActionPerformer;
 
 
 namespace ValtaDex
@@ -69,7 +70,7 @@ namespace ValtaDex
                     if (!scope.OrganizationName.Equals(PlannerLib.Consent.GraphApi.LoginInfo.OrganizationName, StringComparison.OrdinalIgnoreCase))
                     {
                         System.Windows.Forms.MessageBox.Show("You are currently logged in the Planner Scope by the name '" + scope.OrganizationName +
-                            "' and requested it in '" + PlannerAddIn.Consent.TaskApi.WebSetting.TenantDomain +
+                            "' and requested it in '" + PlannerLib.Consent.GraphApi.LoginInfo.OrganizationName +
                             "'.\r\nPlease sign-in to the Planner by the same Scope you wish to perform this action and try again.\r\n", "Scope Mismatch",
                             System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Information);
                         return actionTaken;
@@ -124,7 +125,7 @@ namespace ValtaDex
                                 List<Dictionary<string, string>> selObjects = importWin.GetSelectedObj();
                                 if (selObjects.Count > 0)
                                 {
-                                    PlannerAction.UpdateTask(scope, actionSettings, selObjects, new List<object>());
+                                    PlannerAction.UpdateTask(scope, ActionSettings.GetActionSetting("Import-Tasks"), selObjects, new List<object>());
                                     actionTaken = true;
                                 }
                             }
@@ -428,7 +429,7 @@ namespace ValtaDex
                                         List<Dictionary<string, string>> selObjects = win.GetSelectedObj();
                                         if (selObjects.Count > 0)
                                         {
-                                            PlannerAction.UpdateTask(scope, actionSettings, selObjects, new List<object>());
+                                            PlannerAction.UpdateTask(scope, ActionSettings.GetActionSetting("Import-Tasks"), selObjects, new List<object>());
                                             actionTaken = true;
                                         }
                                     }
@@ -491,7 +492,7 @@ namespace ValtaDex
                                             List<Dictionary<string, string>> selObjects = win.GetSelectedObj();
                                             if (selObjects.Count > 0)
                                             {
-                                                PlannerAction.UpdateTask(scope, actionSettings, selObjects, new List<object>());
+                                                PlannerAction.UpdateTask(scope, ActionSettings.GetActionSetting("Import-Tasks"), selObjects, new List<object>());
                                                 actionTaken = true;
                                             }
                                         }
@@ -679,13 +680,13 @@ namespace ValtaDex
                     if (win.TemplateTasks.Count > 0)
                     {
                         // Template tasks are pushed with settings built here rather than the
-                        // caller's "Add Plan" settings. This way the performer runs the "Import
-                        // Template" action for the new plan's tasks.
+                        // caller's "Add Plan" settings. This way the performer runs the task
+                        // import ("Import-Tasks") for the new plan's tasks.
                         ActionSettings actionSettings2 = new ActionSettings()
                         {
-                            ActionName = "Import Template",
+                            ActionName = "Import-Tasks",
                             Feature = GingerEx.Utilities.Feature.Planner,
-                            PSModule = PowershellModule.PlannerScript
+                            PSModule = PowershellModule.Planner
                         };
                         UpdateTask(scope, actionSettings2, win.TemplateTasks, new List<object>());
                     }
@@ -711,7 +712,7 @@ namespace ValtaDex
                     actionTaken = true;
                     // The performer's outcome is not checked; the action counts as taken once a
                     // name is entered.
-                    ActionPerformer win0 = new ActionPerformer(scope, actionSettings, selectedObjects, new List<object>() { inputHelper.Result });
+                    ActionPerformer win0 = new ActionPerformer(scope, ActionSettings.GetActionSetting("AddNewBucket"), selectedObjects, new List<object>() { inputHelper.Result });
                     win0.ShowDialog();
                 }
             }
@@ -753,7 +754,7 @@ namespace ValtaDex
                 if (winResult != null && (bool)winResult)
                 {
                     actionTaken = true;
-                    ActionPerformer win0 = new ActionPerformer(scope, actionSettings, selectedObjects, win.SelectedObjects);
+                    ActionPerformer win0 = new ActionPerformer(scope, ActionSettings.GetActionSetting("AddOrRemovePlanMember"), selectedObjects, win.SelectedObjects);
                     win0.ShowDialog();
                 }
             }

@@ -10,9 +10,8 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using GingerExLib;
-using PlannerLib.UI.UIUtil;
+using static PlannerLib.UI.UIUtil;
 using Telerik.Windows.Controls;
-using PlannerAddIn.BE.Manager;
 using GingerEx.ExchAudit;
 using GingerEx.Settings;
 using GingerEx.Database;
@@ -62,7 +61,7 @@ namespace ValtaDex
         {
             try
             {
-                ActionUpdateDelegate callbackFnc = new ActionUpdateDelegate(SetActionResult);
+                PlannerAddIn.BE.ActionUpdateDelegate callbackFnc = new PlannerAddIn.BE.ActionUpdateDelegate(SetActionResult);
                 ActionCallBackInfo callbackInfo = new ActionCallBackInfo { ActionUpdateDelegate = callbackFnc, JobId = actionData.JobId };
                 actionData.ProcessInfo = callbackInfo;
                 actionData.IsProgress = true;
@@ -79,7 +78,7 @@ namespace ValtaDex
                     actionData.ProgressMessage = "Action Exception: " + ex.Message;
                     Dictionary<string, object> taskResult = new Dictionary<string, object>();
                     taskResult[ConstsPlnr.ActionResult] = ConstsPlnr.GeneralErrorGuid;
-                    taskResult[ConstsPlnr.ExtendedActionResult] = Common.GetDetailedMsg(ex);
+                    taskResult[ConstsPlnr.ExtendedActionResult] = PlannerAddIn.BE.Common.GetDetailedMsg(ex);
 
                     // This single general-error row has no ResultTaskId, so the revert step finds
                     // no match for any task and restores every old row.

@@ -1,5 +1,6 @@
 using PlannerAddIn.BE;
 using PlannerLib.Consent;
+using System.Collections.Generic;
 
 namespace GingerEx.Settings
 {
@@ -11,6 +12,13 @@ namespace GingerEx.Settings
         {
             O365AuthInfo loginInfo = GraphApi.LoginInfo;
             return loginInfo == null ? null : new ScopeConfig { OrganizationName = loginInfo.OrganizationName, Office365Account = loginInfo.Office365Account };
+        }
+
+        /// <summary>The Planner scopes: the signed-in account's, or none.</summary>
+        public static List<ScopeConfig> Load()
+        {
+            ScopeConfig scope = GetCurrentScope();
+            return scope == null ? new List<ScopeConfig>() : new List<ScopeConfig> { scope };
         }
 
         /// <summary>Signs in to Planner (the interactive sign-in) and keeps the sign-in.</summary>

@@ -1,8 +1,10 @@
 using GingerEx;
 using GingerEx.Database;
+using GingerEx.ExchAudit;
 using GingerEx.Reports;
 using GingerEx.Settings;
 using GingerEx.Utilities;
+using GingerExLib;
 using GingerExLib.GExManagement;
 using GingerExLib.GExManagement.Planner;
 using GingerExLib.Reports.Planner;
@@ -20,6 +22,8 @@ using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Threading;
 using Xunit;
 
 namespace ValtaDex.Tests
@@ -105,6 +109,42 @@ namespace ValtaDex.Tests
         }
 
         [Fact]
+        public void ReportPageAction_ChangesTheRowsAtOnce_RevertsThoseThatFailed()
+        {
+            Plan plan = PlannerStandIn.NewPlan("Move", out PlannerBucket todo);
+            PlannerBucket done = GraphApi.AddBucket(new PlannerBucket { Name = "Done", PlanId = plan.PlanId, OrderHint = " !" });
+            PlannerTask2 paint = PlannerStandIn.NewTask(plan, todo, "Paint"), sand = PlannerStandIn.NewTask(plan, todo, "Sand");
+            PlannerReporter.UpdateSelectedTaskWs(PlannerStandIn.Scope, new[] { paint, sand }.Select(t => new Dictionary<string, object> { [Constants_Headers.ResultHeader] = t }).ToList());
+            GraphApi.DeleteTask(GraphApi.GetTaskById(sand.Id));
+            List<Dictionary<string, string>> rows = new[] { paint, sand }.Select(t => new Dictionary<string, string> { ["TaskId"] = t.Id, [Constants_Headers.PlanIdHeader] = plan.PlanId, [Constants_Headers.TaskIdHeader] = t.Id }).ToList();
+
+            // RunAction's steps (its wait cursor needs WPF): the rows change before Planner answers,
+            // then PlannerManager runs the menu's action and the rows it did not change go back.
+            var actionData = new ActionData { ActionName = ConstsPlnr.Bucket, JobId = Guid.NewGuid().ToString(), Action = new ActionSettings { ActionName = ConstsPlnr.Bucket }, Objects = rows, Parameters = new List<object> { done } };
+            actionData.OldData = DBInfoUtil.GetTaskDetailsAsDic(PlannerStandIn.Scope, rows.Select(r => r["TaskId"]).ToList(), new List<string>());
+            Step("UpdateOfflineDBData", PlannerStandIn.Scope, actionData.ActionName, actionData.OldData, actionData.Parameters);
+            Assert.Equal(new[] { "Done", "Done" }, Buckets(paint, sand));
+            PlannerActionUtil.ActionStatusModel.AddActionData(actionData);
+            Step("RunActionAsync", PlannerStandIn.Scope, actionData);
+            for (int i = 0; i < 100 && !actionData.ProgressMessage.StartsWith("Successfully"); i++)
+                Thread.Sleep(100);
+
+            Assert.Equal("Successfully completed, Success:1, failed:0", actionData.ProgressMessage);
+            Assert.Equal(done.Id, GraphApi.GetTaskById(paint.Id).BucketId);
+            Assert.Equal(new[] { "Done", "Build" }, Buckets(paint, sand));
+        }
+
+        private static void Step(string method, params object[] arguments)
+        {
+            typeof(PlannerActionUtil).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, arguments);
+        }
+
+        private static IEnumerable<string> Buckets(params PlannerTask2[] tasks)
+        {
+            return tasks.Select(t => (string)DBManager.GetDataAsDic("GingerEx", "SELECT BucketName FROM PlannerTask WHERE TaskId = '" + t.Id + "'").Single()["BucketName"]);
+        }
+
+        [Fact]
         public void PlanTemplate_MadeFromAPlanAppliedToAnotherAndDeleted_ExcelTemplateKeptAndCopied()
         {
             Plan source = PlannerStandIn.NewPlan("Fair", out PlannerBucket bucket);
@@ -151,6 +191,15 @@ namespace ValtaDex.Tests
             OneDriveManager.ValidateOneDriveCredentials(oneDrive, "megan@contoso.com", "secret", oneDrive + "/Reports");
             Assert.Throws<Exception>(() => OneDriveManager.ValidateOneDriveCredentials(oneDrive, "adele@contoso.com", "secret", "Reports"));
             Assert.Throws<Exception>(() => OneDriveManager.ValidateOneDriveCredentials(oneDrive, "megan@contoso.com", "secret", "Missing"));
+
+            // The Share window's file: the tasks as DBInfoUtil reads them from the report rows.
+            Plan plan = PlannerStandIn.NewPlan("Share", out PlannerBucket bucket);
+            PlannerTask2 task = PlannerStandIn.NewTask(plan, bucket, "Print", PlannerStandIn.NewTask(plan, bucket, "Layout"));
+            PlannerReporter.UpdateSelectedTaskWs(PlannerStandIn.Scope, new List<Dictionary<string, object>> { new Dictionary<string, object> { [Constants_Headers.ResultHeader] = task } });
+            PlannerTaskInfo shared = DBInfoUtil.GetTaskDetailsFromDB(PlannerStandIn.Scope, new List<string> { task.Id }).Single();
+            Assert.Equal(new[] { "Share", "Build", "Layout", "Not started" }, new[] { shared.PlanName, shared.Bucket, shared.ParentTask, shared.Progress });
+            Assert.Equal("Layout-" + shared.ParentTaskId, shared.Attachments.Single().Key);
+            System.IO.File.WriteAllText(file, JsonConvert.SerializeObject(new[] { shared }));
 
             string link = OneDriveManager.UploadAndShareOneDriveFile(oneDrive, "megan@contoso.com", "secret", file, new List<string>());
             Assert.StartsWith("http://127.0.0.1:18743/s/", link);

@@ -1,4 +1,3 @@
-using GingerExLib.Support;
 using Microsoft.Graph;
 using PlannerAddIn.Consent;
 using PlannerLib.UI;

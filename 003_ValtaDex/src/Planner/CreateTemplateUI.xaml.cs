@@ -4,7 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Threading;
-using Ginger;
+using PlannerLib;
 using GingerExLib.GExManagement.Planner;
 using GingerEx.Utilities;
 using ElreVan.Utilities;
@@ -182,7 +182,7 @@ namespace ValtaDex.Planner
                 // height.
                 ShowProgressBar(false);
                 Tracer.LogException(ex);
-                MessageBox.Show(Common.GetDetailedMsg(ex), "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                MessageBox.Show(PlannerAddIn.BE.Common.GetDetailedMsg(ex), "Error", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 

@@ -1,10 +1,8 @@
 using GingerExLib;
-using GingerExLib.ExterenlExecutionEngine.Client;
-using GingerExLib.GeneralLib;
 using PlannerAddIn.UI;
-using PlannerAddIn.UI.Reports;
 using PlannerLib;
-using PlannerLib.UI.BL;
+using PlannerAddIn.BE;
+using GingerEx;
 using PlannerLib.UI.Utility;
 using System;
 using System.Collections.Generic;
@@ -43,27 +41,27 @@ namespace ValtaDex.Planner
         ComboBox cmbReports = new ComboBox();
 
         /// <summary>
-        /// Fixed target fields, one grid column each, in this order. GetSelectedObj reads values by
+        /// The task import's fields (PlannerManager.ImportTasks reads them), one grid column each, in this order. GetSelectedObj reads values by
         /// position in this order, so reordering this list changes which value lands under which
         /// key.
         /// </summary>
         readonly List<string> SupportedColumns = new List<string>
         {
-            General.TaskItem.Description,
-            General.TaskItem.Id,
-            "Name",
-            "Module",
-            General.TaskItem.EstimatedEndDate,
-            General.TaskItem.ActualEndDate,
-            General.TaskItem.Dependency,
-            General.TaskItem.DevOwner,
-            General.TaskItem.Release,
-            General.TaskItem.EstimatedCompletion,
-            General.TaskItem.AOGoals,
-            General.TaskItem.DevDescription,
-            General.TaskItem.AOAppArea,
-            General.TaskItem.ParentId,
-            General.TaskItem.AlmId
+            Constants_Headers.PlanHeader,
+            Constants_Headers.PlanIdHeader,
+            Constants_Headers.BucketHeader,
+            Constants_Headers.TaskHeader,
+            Constants_Headers.TaskIdHeader,
+            Constants_Headers.TaskDescriptionHeader,
+            Constants_Headers.AssignToHeader,
+            Constants_Headers.StartDateHeader,
+            Constants_Headers.DueDateHeader,
+            Constants_Headers.PercentCompleteHeader,
+            Constants_Headers.PriorityHeader,
+            Constants_Headers.CategoriesHeader,
+            Constants_Headers.ChecklistHeader,
+            Constants_Headers.AttachmentsHeader,
+            Constants_Headers.ShowOnCardHeader
         };
 
         /// <summary>
@@ -72,9 +70,9 @@ namespace ValtaDex.Planner
         /// </summary>
         readonly List<string> RequiredColumns = new List<string>
         {
-            General.TaskItem.Description,
-            General.TaskItem.Id,
-            "Name"
+            Constants_Headers.PlanHeader,
+            Constants_Headers.BucketHeader,
+            Constants_Headers.TaskHeader
         };
 
         /// <summary>
@@ -369,11 +367,11 @@ namespace ValtaDex.Planner
                     Headers = new List<string>();
                     if (PM_AdvancedSettings.Load().UseNativeExcelLibrary)
                     {
-                        UserObjects = ExcelInterop.GetDataFromExcel(tbBrowse.Text, General.TaskExcel.DefaultSheetName, true, ref Headers);
+                        UserObjects = ExcelInterop.GetDataFromExcel(tbBrowse.Text, General.TaskExcel.DefaultSheetName, true, out Headers);
                     }
                     else
                     {
-                        UserObjects = EPPlus.GetDataFromExcel(tbBrowse.Text, General.TaskExcel.DefaultSheetName, true, ref Headers);
+                        UserObjects = EPPlus.GetDataFromExcel(tbBrowse.Text, General.TaskExcel.DefaultSheetName, true, out Headers);
                     }
                 }
 
@@ -667,13 +665,13 @@ namespace ValtaDex.Planner
             List<string> columns = new List<string>();
 
             // cardDetails
-            List<Dictionary<string, string>> cardDetails = ExcelHelper.GetDataFromExcel(filePath, General.TrelloExcel.CardDetailsSheet, false, ref columns);
+            List<Dictionary<string, string>> cardDetails = ExcelHelper.GetDataFromExcel(filePath, General.TrelloExcel.CardDetailsSheet, false, out columns);
 
             // cardActivities
-            List<Dictionary<string, string>> cardActivities = ExcelHelper.GetDataFromExcel(filePath, General.TrelloExcel.CardActivitiesSheet, false, ref columns);
+            List<Dictionary<string, string>> cardActivities = ExcelHelper.GetDataFromExcel(filePath, General.TrelloExcel.CardActivitiesSheet, false, out columns);
 
             // cardComments
-            List<Dictionary<string, string>> cardComments = ExcelHelper.GetDataFromExcel(filePath, General.TaskItem.DevDescription, false, ref columns);
+            List<Dictionary<string, string>> cardComments = ExcelHelper.GetDataFromExcel(filePath, General.TaskItem.DevDescription, false, out columns);
 
             // Cards, activities and comments are combined into one dictionary per card.
             return TrelloExcel.ResolveTrelloCards(cardDetails, cardActivities, cardComments);

@@ -1,6 +1,8 @@
 using MahApps.Metro.Controls;
 using System;
 using PlannerLib.Consent;
+using PlannerLib;
+using PlannerAddIn.Consent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;

@@ -1,4 +1,3 @@
-using ValtaDex.UtilityFunctions;
 using MahApps.Metro.Controls;
 using System.Collections.Generic;
 using System.Data;

@@ -62,6 +62,8 @@ namespace PlannerAddIn.BE
         public int Progress { get; set; } = -1;
         public DateTime? StartDate { get; set; }
         public DateTime? DueDate { get; set; }
+        /// <summary>Whether anything is to be sent: a title, a progress or a date.</summary>
+        public bool IsChanged => !string.IsNullOrEmpty(Title) || Progress != -1 || StartDate.HasValue || DueDate.HasValue;
     }
 
     /// <summary>What is known of one plan while its tasks are resolved or copied.</summary>

@@ -62,7 +62,7 @@ namespace PlannerAddIn.BE
         }
 
         /// <summary>The message of the exception and of each inner exception, one per line.</summary>
-        public static string GetDetailedMsg(Exception ex)
+        public static string GetDetailedMsg(this Exception ex)
         {
             var messages = new List<string>();
             for (Exception e = ex; e != null; e = e.InnerException)

@@ -1,4 +1,3 @@
-using GingerExLib.DataSource;
 using ElreVan.Utilities;
 using System;
 using System.Collections.Generic;

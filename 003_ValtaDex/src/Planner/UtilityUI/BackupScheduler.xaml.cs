@@ -8,6 +8,8 @@ using GingerEx.Utilities;
 using GingerExLib.Scheduler;
 using Newtonsoft.Json;
 using GingerExLib.Settings;
+using PlannerLib;
+using PlannerAddIn.Consent;
 using System.Threading.Tasks;
 using System.Windows.Controls;
 

@@ -9,7 +9,6 @@ using System.Windows.Data;
 using System.Windows.Media;
 using System.Text.RegularExpressions;
 using PlannerAddIn.Consent;
-using PlannerAddIn.BL;
 using PlannerLib.Consent;
 using System.Net.Http;
 using Microsoft.Graph;
@@ -128,7 +127,7 @@ namespace ValtaDex.Planner.UtilityUI
                 // Runs off the UI thread, so everything it needs (group data and members) was read
                 // from the controls beforehand. The result string comes back filled with messages
                 // whether the call succeeds or fails, and NewPlan stays null on failure.
-                NewPlan = PlannerManager.CreatePlan(groupInfo, members.Select(a => (Microsoft.Graph.User)a).ToList(), null, ref result);
+                NewPlan = PlannerManager.CreatePlan(groupInfo, members.Select(a => (Microsoft.Graph.User)a).ToList(), null, out result);
 
                 MahApps.Metro.Controls.Extensions.BeginInvoke(this, () =>
                 {

@@ -1,6 +1,7 @@
 using MahApps.Metro.Controls;
 using Microsoft.Graph;
 using PlannerAddIn.Consent;
+using PlannerLib;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -172,7 +173,7 @@ namespace ValtaDex.Planner.UtilityUI
                 }
                 
                 string membersInfo = string.Empty;
-                string result2 = PlannerAddIn.BE.PlannerManager.UpdatePlanMembers(this.selectedPlanId, currentGroup.Id, OldMembers.Select(k => (User)k).ToList(), _allMembers.Where(k => k.Assigned).Select(k => (User)k).ToList(), ref membersInfo);
+                string result2 = PlannerAddIn.BE.PlannerManager.UpdatePlanMembers(this.selectedPlanId, currentGroup.Id, OldMembers.Select(k => (User)k).ToList(), _allMembers.Where(k => k.Assigned).Select(k => (User)k).ToList(), out membersInfo);
 
                 this.Dispatcher.BeginInvoke(new Action(() =>
                 {

@@ -4,12 +4,10 @@ using GingerEx.Settings;
 using GingerEx.Utilities;
 using GingerExLib.Reports.Planner;
 using ValtaDex.UtilityUI;
-using ValtaDex.Planner.Import;
 using MahApps.Metro.Controls;
 using PlannerAddIn.BE;
 using PlannerAddIn.Consent;
-using PlannerLib.ProcessLib;
-using PlannerLib.UI.UIUtil;
+using static PlannerLib.UI.UIUtil;
 using PlannerLib.UI.Utility;
 using System;
 using System.Collections.Generic;
@@ -207,7 +205,7 @@ namespace ValtaDex.Planner.UtilityUI
                     // "" for Title and -1 for Progress mean unchanged. The save step relies on
                     // these markers.
                     task_change.Title = (oTask.Title.Equals(cTask.Title) ? "" : cTask.Title);
-                    task_change.Progress = (oTask.Progress.Equals(cTask.Progress) ? -1 : cTask.Progress);
+                    task_change.Progress = (oTask.Progress.Equals(cTask.Progress) ? -1 : (int)cTask.Progress);
                     // A task that was loaded with one date shows a made-up date for the missing
                     // one. Any date change therefore sends both Start and Due together, so the
                     // service ends up with both set.
@@ -622,22 +620,22 @@ namespace ValtaDex.Planner.UtilityUI
                      
                     GingerEx.ExchAudit.ActionSettings actionSettings = new GingerEx.ExchAudit.ActionSettings
                     {
-                        ActionName = "UpdateTaskStatus_Progress_StartEnd",
+                        ActionName = "Update-Task-Changes",
                         Feature = Feature.Planner,
                         PSModule = PowershellModule.Planner
                     };
                     ActionPerformer window = new ActionPerformer(Scope, actionSettings, new List<Dictionary<string, string>>(), args);
                     window.ShowDialog();
-                    DBSettings.Load().TargetDetails.Where(a => a.TargetName.Equals(Target.Planner.ToString())).FirstOrDefault().OrganisationName = Scope.OrganizationName;
+                    DBSettings.Load().TargetDetails.Where(a => a.TargetName.Equals(Target.PlannerTask.ToString())).FirstOrDefault().OrganisationName = Scope.OrganizationName;
                     if (window.actionResults != null)
                     {
                         foreach (Dictionary<string, object> updateTask in window.actionResults)
                         {
-                            // Only tasks the service returned in UpdatedTask are updated locally.
+                            // Only tasks the service returned in its result are updated locally.
                             // Others keep their edited state only in the discarded clones.
-                            if (updateTask.ContainsKey("UpdatedTask") && updateTask["UpdatedTask"] != null)
+                            if (updateTask.ContainsKey(Constants_Headers.ResultHeader) && updateTask[Constants_Headers.ResultHeader] != null)
                             {
-                                Microsoft.Graph.PlannerTask taskW = (Microsoft.Graph.PlannerTask)updateTask["UpdatedTask"];
+                                Microsoft.Graph.PlannerTask taskW = (Microsoft.Graph.PlannerTask)updateTask[Constants_Headers.ResultHeader];
 
                                 //Update View of Specfic Record
                                 MyGanttTask currTask = AllTasks.FirstOrDefault(a => a.TaskId.Equals(taskW.Id));
@@ -718,7 +716,7 @@ namespace ValtaDex.Planner.UtilityUI
                 using (new WaitCursor())
                 {
                     //Get Work Book path and type
-                    string File_Name = Path.Combine(Common.GetTorneMexTempStoragePath(), "Template.xlsx");
+                    string File_Name = Path.Combine(GingerEx.Utilities.Common.GetAppsProTempStoragePath(), "Template.xlsx");
 
                     // The workbook is filled from the database for all loaded tasks, not from the
                     // chart, so unsaved edits do not appear in it.

@@ -1,10 +1,7 @@
 #pragma warning disable
-using AppsExcelAddInUtil;
-using GingerEx.Actions;
 using GingerEx.Settings;
 using GingerExLib.GExManagement;
 using ValtaDex.Planner;
-using ValtaDex.Planner.GanttView;
 using ElreVan.Utilities;
 using MahApps.Metro.Controls;
 using Microsoft.Graph;
@@ -13,6 +10,7 @@ using PlannerAddIn.BE;
 using PlannerAddIn.Consent;
 using PlannerLib.Consent;
 using PlannerLib.UI.Utility;
+using PlannerLib;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -150,13 +148,13 @@ namespace ValtaDex.Planner.UtilityUI
 
                 string linkForShare = string.Empty;
 
-                var tempFilepath = Path.Combine(Common.GetTorneMexTempStoragePath(), tbShareName.Text.Trim() + ".txt");
+                var tempFilepath = Path.Combine(GingerEx.Utilities.Common.GetAppsProTempStoragePath(), tbShareName.Text.Trim() + ".txt");
                 // peoples is only filled when "Specific people" is chosen, and the click handler
                 // requires at least one assigned member, so this choice follows the combo box.
                 if (peoples.Count > 0)
                 {
                     // When sharing with specific people, create excel
-                    tempFilepath = Path.Combine(Common.GetTorneMexTempStoragePath(), tbShareName.Text.Trim() + ".xlsx");
+                    tempFilepath = Path.Combine(GingerEx.Utilities.Common.GetAppsProTempStoragePath(), tbShareName.Text.Trim() + ".xlsx");
                     var dt = ConvertTasksToDataTable(tasks);
                     ExcelHelper.LoadGanttExcelAddInData(tempFilepath, dt);
                     linkForShare = await Task.Run(() => OneDriveManager.UploadAndShareOneDriveFile(oneDriveLink, username, pwd, tempFilepath, peoples));
@@ -264,7 +262,7 @@ namespace ValtaDex.Planner.UtilityUI
                                         // temp folder.
                                         var tempFilePath = plan.GroupId + "_" + fileName;
                                         // download file
-                                        var tempPath = Path.Combine(Common.GetTorneMexTempStoragePath(), tempFilePath);
+                                        var tempPath = Path.Combine(GingerEx.Utilities.Common.GetAppsProTempStoragePath(), tempFilePath);
                                         GraphApi.DownloadGroupFile(plan.GroupId, fileName, tempPath);
 
                                         // upload file to one drive

@@ -2,6 +2,8 @@ using MahApps.Metro.Controls;
 using MahApps.Metro.Controls.Dialogs;
 using PlannerLib;
 using PlannerLib.BE;
+using PlannerAddIn.Consent;
+using GingerEx;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,11 +1,9 @@
-using ValtaDex.Planner.UtilityUI.AddInControlUtilitiesUI;
 using PlannerAddIn.BE;
 using PlannerAddIn.Consent;
 using ElreVan.Utilities;
 using PlannerLib;
 using PlannerLib.BE;
 using PlannerLib.Consent;
-using PlannerLib.DataContracts;
 using MahApps.Metro.Controls;
 using MahApps.Metro.Controls.Dialogs;
 using Microsoft.Graph;

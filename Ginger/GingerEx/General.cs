@@ -1,0 +1,40 @@
+namespace GingerEx
+{
+    /// <summary>Names the import window and the reports share.</summary>
+    public static class General
+    {
+        /// <summary>The fields of a work item of the task lists (their names as written).</summary>
+        public static class TaskItem
+        {
+            public const string Description = "Description";
+            public const string Id = "Id";
+            public const string EstimatedEndDate = "EstimatedEndDate";
+            public const string ActualEndDate = "ActualEndDate";
+            public const string Dependency = "Dependency";
+            public const string DevOwner = "DevOwner";
+            public const string Release = "Release";
+            public const string EstimatedCompletion = "EstimatedCompletion";
+            public const string AOGoals = "AOGoals";
+            public const string DevDescription = "DevDescription";
+            public const string AOAppArea = "AOAppArea";
+            public const string ParentId = "ParentId";
+            public const string AlmId = "AlmId";
+        }
+
+        /// <summary>The task workbook the import reads: the sheet the Planner export writes (ExportForm).</summary>
+        public static class TaskExcel
+        {
+            public const string ImportGingerExcel = "ImportGingerExcel";
+            public const string DefaultSheetName = "TasksTemplate";
+        }
+
+        /// <summary>The Trello imports and the sheets of a Trello workbook.</summary>
+        public static class TrelloExcel
+        {
+            public const string TrelloJsonImport = "TrelloJsonImport";
+            public const string TrelloExcelImport = "TrelloExcelImport";
+            public const string CardDetailsSheet = "Cards";
+            public const string CardActivitiesSheet = "Checklists";
+        }
+    }
+}
