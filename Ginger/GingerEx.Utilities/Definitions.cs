@@ -22,7 +22,9 @@ namespace GingerEx.Utilities
         SharePtSetgsProperty1,
         SharePtSetgsProperty2,
         SharePtSetgsProperty3,
-        SharePtSetgsProperty4
+        SharePtSetgsProperty4,
+        SharePtSetgsSQLAuth,
+        SharePtSetgsSQLWinAuth
     }
 
     public static class Definitions
@@ -47,7 +49,9 @@ namespace GingerEx.Utilities
             { EnvironmentUTCal.SharePtSetgsProperty1, "Data Source" },
             { EnvironmentUTCal.SharePtSetgsProperty2, "Initial Catalog" },
             { EnvironmentUTCal.SharePtSetgsProperty3, "User ID" },
-            { EnvironmentUTCal.SharePtSetgsProperty4, "Password" }
+            { EnvironmentUTCal.SharePtSetgsProperty4, "Password" },
+            { EnvironmentUTCal.SharePtSetgsSQLAuth, "SQL Server Authentication" },
+            { EnvironmentUTCal.SharePtSetgsSQLWinAuth, "Windows Authentication" }
         };
     }
 }
