@@ -129,6 +129,7 @@ namespace ValtaDex {
         /// </summary>
         private GingerExReport GetCurrentReport() {
             GingerExReport report = new GingerExReport() {
+                ReportID = IsEdit ? EditreportID : null,
                 ReportName = tbReportName.Text,
                 Category = tbCategory.Text,
                 SubCategory = tbSubCategory.Text,

@@ -27,6 +27,7 @@ namespace ValtaDex
             dgItems = new List<DataGridItems>();
             InitializeComponent();
             InitilizdDataGrid();
+            PopulateGridView();
             IsReportsUpdated = false;
         }
         private void InitilizdDataGrid()

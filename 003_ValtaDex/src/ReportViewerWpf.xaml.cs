@@ -1,9 +1,10 @@
+using GingerEx;
 using GingerEx.ExchAudit;
 using GingerEx.Utilities;
 using ValtaDex.Filters;
 using ValtaDex.Planner.UtilityUI;
 using ValtaDex.UtilityUI;
-using ValtaDex.UtilityUI.ActionUI;
+//TMP using ValtaDex.UtilityUI.ActionUI;
 using ElreVan.Reports;
 using ElreVan.Utilities;
 using Microsoft.Win32;
@@ -745,7 +746,7 @@ namespace ValtaDex
         private void llActionHelp_Click(object sender, EventArgs e)
         {
             Image lb = (Image)sender;
-            GingerEx.UtilityUI.HelpTextControl help = new GingerEx.UtilityUI.HelpTextControl(Path.Combine(GingerEx.Utilities.StringResolver.ExecutingPath, "Settings\\HelpText_") + "Plan\\" + lb.Tag.ToString());
+            ValtaDex.UtilityUI.HelpTextControl help = new ValtaDex.UtilityUI.HelpTextControl(Path.Combine(GingerEx.Utilities.StringResolver.ExecutingPath, "Settings\\HelpText_") + "Plan\\" + lb.Tag.ToString());
             help.ShowDialog();
         }
 
@@ -1106,7 +1107,7 @@ namespace ValtaDex
             }
             else if (notExisting.Count > 0)
             {
-                GingerEx.UtilityUI.ActionUI.MessageListDialog wnd = new GingerEx.UtilityUI.ActionUI.MessageListDialog(notExisting);
+                ValtaDex.UtilityUI.ActionUI.MessageListModal wnd = new ValtaDex.UtilityUI.ActionUI.MessageListModal(notExisting);
                 wnd.ShowDialog();
             }
         }

@@ -17,9 +17,9 @@ namespace GingerEx.Reports
         public const string TableNameMacro = "{TableName}";
 
         /// <summary>
-        /// Runs the report's query, with each argument bound as the parameter its Macro names
-        /// (e.g. "@PlanId") and {ViewName}/{TableName} standing for the scope's view and table of
-        /// the target. The target's table is created when missing, so a target never synced
+        /// Runs the report's query, with each argument's macro (an input macro "{...}" of the query)
+        /// replaced by its value, as the report windows give it (e.g. quoted dates, a "('a','b')"
+        /// list), and {ViewName}/{TableName} standing for the scope's view and table of the target. The target's table is created when missing, so a target never synced
         /// gives no rows; IsSyncNow syncs the target's data first. A non-empty column list keeps
         /// only those of its columns that the data has, in the list's order.
         /// </summary>
@@ -32,7 +32,11 @@ namespace GingerEx.Reports
                 ExchangeData.UpdateExchangeData(scope, targetDetail, options);
             }
             string query = report.Query.Replace(ViewNameMacro, targetDetail.ViewName).Replace(TableNameMacro, targetDetail.TableName);
-            DataTable data = DBManager.GetData(targetDetail.DatabaseName, query, arguments?.ToDictionary(a => a.Macro, a => (object)a.Value));
+            foreach (GExArgument argument in arguments ?? new List<GExArgument>())
+            {
+                query = query.Replace(argument.Macro, argument.Value);
+            }
+            DataTable data = DBManager.GetData(targetDetail.DatabaseName, query);
             if (columns != null && columns.Count > 0)
             {
                 data = new DataView(data).ToTable(false, columns.Where(c => data.Columns.Contains(c)).Distinct().ToArray());

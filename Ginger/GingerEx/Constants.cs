@@ -9,5 +9,12 @@ namespace GingerEx
 
         /// <summary>The title of a plan's settings task, whose description holds the plan's custom fields (CustomFieldsConfig).</summary>
         public const string DescriptionSettingTaskTitle = "A4P Custom Fields";
+
+        /// <summary>The report viewer's (ReportViewerWpf) row count before data, toolbar buttons and its note while no report is shown.</summary>
+        public const string text_NoOfRecords = "Total Items : 0";
+        public const string text_Actions = "Actions";
+        public const string text_ImportCSVbutton = "Select from CSV";
+        public const string text_ImportButton = "Import";
+        public const string text_ReloadReport = "Please generate the report first, then try again.";
     }
 }

@@ -3,6 +3,11 @@ namespace GingerEx
     /// <summary>Names the import window and the reports share.</summary>
     public static class General
     {
+        /// <summary>What a line break inside a value becomes in a printed report.</summary>
+        public const string REPROT_NEW_LINE_REPLACE_CHAR = "; ";
+        /// <summary>A JIRA report whose query holds this (an SQL comment) also gets the Gantt, share, calendar and scheduler buttons.</summary>
+        public const string Jira_Report_GantChart_Query = "/*GanttChart*/";
+
         /// <summary>The fields of a work item of the task lists (their names as written).</summary>
         public static class TaskItem
         {

@@ -1,5 +1,5 @@
 // Stand-in for Telerik UI for WPF's grid columns, rows and cells (GridViewColumn,
-// GridViewDataColumn, GridViewRow, GridViewCell, GridViewGroupRow ...): DataGrid columns and rows
+// GridViewDataColumn, GridViewSelectColumn, GridViewRow, GridViewCell, GridViewGroupRow ...): DataGrid columns and rows
 // with the members ValtaDex calls. Own code written from those callers.
 using System;
 using System.ComponentModel;
@@ -141,6 +141,27 @@ namespace Telerik.Windows.Controls
 
     public class GridViewDataColumn : GridViewBoundColumnBase
     {
+    }
+
+    /// <summary>A column of check boxes that show and set whether each row is selected.</summary>
+    public class GridViewSelectColumn : GridViewColumn
+    {
+        public GridViewSelectColumn()
+        {
+            CanUserSort = false;
+            HeaderTemplate = new DataTemplate();
+        }
+
+        internal override FrameworkElement CreateCellElement(bool editing)
+        {
+            var box = new CheckBox { HorizontalAlignment = HorizontalAlignment.Center };
+            box.SetBinding(ToggleButton.IsCheckedProperty, new Binding(nameof(DataGridRow.IsSelected))
+            {
+                RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor, typeof(DataGridRow), 1),
+                Mode = BindingMode.TwoWay,
+            });
+            return box;
+        }
     }
 
     public class GridViewColumnCollection : ObservableCollection<GridViewColumn>

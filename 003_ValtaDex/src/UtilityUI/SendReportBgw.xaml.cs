@@ -19,8 +19,8 @@ namespace ValtaDex.UtilityUI
         BackgroundWorker bgw1;
         DataTable dataToSend;
         /// <summary>
-        /// Holds one error message per failing recipient address; a repeated address keeps only its
-        /// last message.
+        /// Holds the outcome per recipient address: "1" when the mail went, else its error message;
+        /// a repeated address keeps only its last outcome.
         /// </summary>
         Dictionary<string, string> lastRunStatus = new Dictionary<string, string>();
         string errorMsg = string.Empty;
@@ -97,6 +97,7 @@ namespace ValtaDex.UtilityUI
                             try
                             {
                                 sendReportUtil.SendReports(sendReportDetails.MailIDList[i], sendReportDetails.IsSendReportAsAttachement);
+                                lastRunStatus[sendReportDetails.MailIDList[i]] = "1";
                             }
                             catch (Exception ex)
                             {

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Windows;
 using GingerEx.Settings;
 using MahApps.Metro.Controls;
-using GingerUITemp.UserControls;
 
 namespace ValtaDex.UtilityUI
 {
