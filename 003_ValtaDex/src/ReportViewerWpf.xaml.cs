@@ -4,7 +4,7 @@ using GingerEx.Utilities;
 using ValtaDex.Filters;
 using ValtaDex.Planner.UtilityUI;
 using ValtaDex.UtilityUI;
-//TMP using ValtaDex.UtilityUI.ActionUI;
+using ValtaDex.UtilityUI.ActionUI;
 using ElreVan.Reports;
 using ElreVan.Utilities;
 using Microsoft.Win32;

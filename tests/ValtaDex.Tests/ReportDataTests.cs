@@ -80,6 +80,10 @@ namespace ValtaDex.Tests
 
             ReportDetailData shared = ReportGenerator.GetReportData(scope, GingerExReport.GetReport("SharedMailboxes"), new List<GExArgument>(), new List<string>(), new ReportOptions { IsSyncNow = true });
             Assert.Equal("Info", shared.Data.Rows.Cast<DataRow>().Single()["DisplayName"]);
+            // A report's input macro takes the value the report's input window gives (ReportInputUI, O365ReportsItem).
+            GingerExReport byType = new GingerExReport { Target = "Mailbox", Query = "SELECT * FROM [dbo].[{ViewName}] WHERE [RecipientTypeDetails] IN ({Types_MultiDBSelect})" };
+            List<GExArgument> types = new List<GExArgument> { new GExArgument { Macro = "{Types_MultiDBSelect}", Value = StringResolver.GetSqlQueryForListValues(new List<string> { "SharedMailbox" }) } };
+            Assert.Equal("Info", ReportGenerator.GetReportData(scope, byType, types, null, null).Data.Rows.Cast<DataRow>().Single()["DisplayName"]);
             Assert.Equal(3, DBManager.GetData(mailboxes.DatabaseName, "SELECT * FROM [dbo].[vw_contoso_com_Mailbox]").Rows.Count);
 
             // A Hybrid scope of the same organisation also reads the on-premises Exchange's mailboxes.
