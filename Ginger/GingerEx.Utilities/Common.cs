@@ -18,6 +18,15 @@ namespace GingerEx.Utilities
             { "Location", "UsageLocation" }
         };
 
+        /// <summary>The comparisons a report input's date condition offers (shown text, SQL operator).</summary>
+        public static readonly Dictionary<string, string> RelationalOperators = new Dictionary<string, string>
+        {
+            { "Equal To", "=" }, { "Greater Than Or Equal To", ">=" }, { "Greater Than", ">" }, { "Less Than Or Equal To", "<=" }, { "Less Than", "<" }, { "Not Equal To", "<>" }
+        };
+
+        /// <summary>The joins of a report input's two date conditions (shown text, SQL operator).</summary>
+        public static readonly Dictionary<string, string> LogicalOperators = new Dictionary<string, string> { { "OR", "OR" }, { "AND", "AND" } };
+
         /// <summary>The Windows service that runs the schedules (GingerExService's ServiceBase name), and its shown name.</summary>
         public const string ServiceName = "GExService";
         public const string ServiceDisplayName = "Ginger.Ex Service";

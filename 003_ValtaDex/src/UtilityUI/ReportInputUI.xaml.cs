@@ -14,6 +14,8 @@ using Microsoft.Win32;
 using System.DirectoryServices;
 using ObjectPicker;
 using System.Linq;
+using PlannerLib;
+using PlannerAddIn.Consent;
 
 namespace ValtaDex.UtilityUI
 {
