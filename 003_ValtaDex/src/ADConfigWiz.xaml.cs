@@ -1,6 +1,5 @@
 using GingerEx.GExManager;
 using GingerEx.Settings;
-using GingerEx.UserModel;
 using GingerEx.Utilities;
 using ValtaDex.UtilityUI;
 using MahApps.Metro.Controls;

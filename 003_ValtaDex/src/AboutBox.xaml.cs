@@ -22,7 +22,7 @@ namespace ValtaDex
         {
             get
             {
-                return Resources.GingerExTitle;
+                return Properties.Resources.GingerExTitle;
             }
         }
 
@@ -40,7 +40,7 @@ namespace ValtaDex
         {
             get
             {
-                return Resources.GingerExDescription;
+                return Properties.Resources.GingerExDescription;
             }
         }
 
@@ -48,7 +48,7 @@ namespace ValtaDex
         {
             get
             {
-                return Resources.GingerExTitle;
+                return Properties.Resources.GingerExTitle;
             }
         }
 
@@ -56,7 +56,7 @@ namespace ValtaDex
         {
             get
             {
-                return Resources.CopyRight;
+                return Properties.Resources.CopyRight;
             }
         }
 

@@ -207,7 +207,7 @@ namespace ValtaDex
         private void ConnectRemotePowershellHelp()
         {
             // The help file is expected beside the executable under this exact name.
-            GingerEx.UtilityUI.HelpTextControl helpTextControl = new GingerEx.UtilityUI.HelpTextControl(Path.Combine(GingerEx.Utilities.StringResolver.ExecutingPath, "Connect to Remote PowerShell.txt"));
+            ValtaDex.UtilityUI.HelpTextControl helpTextControl = new ValtaDex.UtilityUI.HelpTextControl(Path.Combine(GingerEx.Utilities.StringResolver.ExecutingPath, "Connect to Remote PowerShell.txt"));
             helpTextControl.ShowDialog();
         }
     }

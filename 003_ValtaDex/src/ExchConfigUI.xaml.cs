@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Documents;
-using ValtaDex.ExtensionMethods;
 using GingerEx.UtilityUI;
 using GingerEx.Utilities;
 using ElreVan.Utilities;

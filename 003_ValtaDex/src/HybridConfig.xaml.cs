@@ -3,9 +3,8 @@
 using GingerEx;
 using GingerEx.GExManager;
 using GingerEx.Settings;
-using GingerEx.UtilityUI;
+using ValtaDex.UtilityUI;
 using GingerEx.Utilities;
-using GingerExLib.GeneralLib;
 using ElreVan.Utilities;
 using MahApps.Metro.Controls;
 using System;

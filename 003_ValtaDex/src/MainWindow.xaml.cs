@@ -1,5 +1,4 @@
 using GingerEx.Database;
-using GingerEx.IO;
 using GingerEx.Settings;
 using GingerEx.Utilities;
 using ValtaDex.UtilityUI;
@@ -204,7 +203,7 @@ namespace ValtaDex
         }
         private void MI_Scheduler_Click(object sender, RoutedEventArgs e)
         {
-            GingerEx.Requester.CheckServiceStatus();
+            SchedulerApi.CheckServiceStatus();
             var windowsFormsHost = new GingerEx.SchedulingForm();
             windowsFormsHost.ShowDialog();
         }

@@ -1,4 +1,3 @@
-using GingerEx.IO;
 using GingerEx.Utilities;
 using MahApps.Metro.Controls;
 using System.Collections.Generic;

@@ -1,8 +1,4 @@
 using MahApps.Metro.Controls;
-using GingerExLib.GeneralLib;
-using GingerExLib.Reflection;
-using GingerExLib.UIlib;
-using GingerExLib.WizardLib;
 using GingerEx.GExManager;
 using GingerEx.Utilities;
 using System.Collections.Generic;

@@ -1,6 +1,4 @@
 #pragma warning disable
-using ElreVan.Helpers;
-using PlannerLib.UI.Server;
 using System.Security.Authentication;
 
 namespace ValtaDex

@@ -178,7 +178,7 @@ namespace ValtaDex
         }
         private void RpShell_Click(object sender, RoutedEventArgs e)
         {
-            GingerEx.UtilityUI.HelpTextControl windowHelp = new GingerEx.UtilityUI.HelpTextControl(System.IO.Path.Combine(StringResolver.ExecutingPath, Definitions.ScepificConfigr[EnvironmentUTCal.SharePtSetgsHelpfulpath]));
+            ValtaDex.UtilityUI.HelpTextControl windowHelp = new ValtaDex.UtilityUI.HelpTextControl(System.IO.Path.Combine(StringResolver.ExecutingPath, Definitions.ScepificConfigr[EnvironmentUTCal.SharePtSetgsHelpfulpath]));
             windowHelp.ShowDialog();
         }
 

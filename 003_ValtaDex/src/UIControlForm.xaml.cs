@@ -161,7 +161,7 @@ namespace ValtaDex
                         textBox.MinWidth = 100;
                         wrapPanel.Children.Add(textBox);
                         break;
-                    case nameof(SplitButton):
+                    case nameof(MahApps.Metro.Controls.SplitButton):
                         SplitButton SplitButton = new SplitButton();
                         SplitButton.DisplayMemberPath = "Title";
                         SplitButton.MinWidth = 100;
@@ -210,7 +210,7 @@ namespace ValtaDex
                     case nameof(TextBox):
                         MacrosData[item.Tag.ToString()] = (item as System.Windows.Controls.TextBox).Text;
                         break;
-                    case nameof(SplitButton):
+                    case nameof(MahApps.Metro.Controls.SplitButton):
                         MacrosData[item.Tag.ToString()] = (item as SplitButton).SelectedItem;
                         break;
                     case nameof(DateTimePicker):

@@ -1,6 +1,8 @@
+using GingerEx.ExchAudit;
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 
 namespace GingerEx.Utilities
 {
@@ -33,6 +35,16 @@ namespace GingerEx.Utilities
 
         /// <summary>The units a maintenance task's interval is given in.</summary>
         public static readonly List<TimeFormat> TimeFormatTypes1 = new List<TimeFormat> { TimeFormat.Hours, TimeFormat.Days };
+
+        /// <summary>
+        /// The ids of the actions the admin tiles show in their Bulk group, and in no other: the actions
+        /// of the Bulk category (GingerDicser's Bulk term).
+        /// </summary>
+        public static List<string> DefaultActions()
+        {
+            string bulk = GingerDicser.GetTermResValue(GingerDicser.eTermResKey.Bulk);
+            return ActionSettings.Load().Where(a => string.Equals(a.Category, bulk, StringComparison.OrdinalIgnoreCase)).Select(a => a.ActionID).ToList();
+        }
 
         /// <summary>A folder for files that live only until they are handed on.</summary>
         public static string GetAppsProTempStoragePath()

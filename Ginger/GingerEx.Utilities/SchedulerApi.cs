@@ -2,6 +2,7 @@ using GingerExLib.Scheduler;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Net.Http;
@@ -39,10 +40,31 @@ namespace GingerEx.Utilities
         public static void Save(ScheduleTaskInfo taskInfo)
         {
             ScheduleTaskInfo.Save(taskInfo);
-            using (HttpResponseMessage response = client.PostAsync(BaseAddress + "Scheduler/AddorUpdateScheduleTask", new StringContent(JsonConvert.SerializeObject(taskInfo, settings), Encoding.UTF8, "application/json")).GetAwaiter().GetResult())
-            {
-                response.EnsureSuccessStatusCode();
-            }
+            Post("Scheduler/AddorUpdateScheduleTask", JsonConvert.SerializeObject(taskInfo, settings));
+        }
+
+        /// <summary>The report schedules the service keeps, with their state.</summary>
+        public static List<GExScheduleInfo> AllSchedules()
+        {
+            return Get<List<GExScheduleInfo>>("Scheduler/AllSchedules");
+        }
+
+        /// <summary>Has the service store the report schedule (a new one, or the one of the same id) and run it on its trigger.</summary>
+        public static void AddorUpdateSchedule(GExScheduleInfo schedule)
+        {
+            Post("Scheduler/AddorUpdateSchedule", JsonConvert.SerializeObject(schedule, settings));
+        }
+
+        /// <summary>Has the service stop and remove the report schedule.</summary>
+        public static void RemoveSchedule(string scheduleName)
+        {
+            Post("Scheduler/Remove?scheduleName=" + Uri.EscapeDataString(scheduleName), string.Empty);
+        }
+
+        /// <summary>Runs the report schedule at once (the call returns when it has run); false when it did not run.</summary>
+        public static bool RunScheduleNow(string scheduleName)
+        {
+            return Get<bool>("Scheduler/RunScheduleNow?scheduleName=" + Uri.EscapeDataString(scheduleName));
         }
 
         /// <summary>Makes sure the service runs: installs it when it is missing, starts it when it is stopped.</summary>
@@ -102,6 +124,14 @@ namespace GingerEx.Utilities
                 ServiceUtility.RunServiceControl("stop " + Common.ServiceName);
             }
             ServiceUtility.RunServiceControl("delete " + Common.ServiceName);
+        }
+
+        private static void Post(string route, string json)
+        {
+            using (HttpResponseMessage response = client.PostAsync(BaseAddress + route, new StringContent(json, Encoding.UTF8, "application/json")).GetAwaiter().GetResult())
+            {
+                response.EnsureSuccessStatusCode();
+            }
         }
 
         private static T Get<T>(string route)
