@@ -34,8 +34,9 @@ namespace ValtaDex
             {
                 return;
             }
-            // An action that needs no report rows reads its objects from its first input (a CSV's rows).
-            if (!actionSettings.IsInputRequired && requiredInputs[0] is List<Dictionary<string, string>> inputObjects)
+            // An action that needs no report rows reads its objects from its first input (a CSV's rows), as
+            // does one whose window picks them when none were picked here (the video upload's channels).
+            if ((!actionSettings.IsInputRequired || selectedObjects.Count == 0) && requiredInputs[0] is List<Dictionary<string, string>> inputObjects)
             {
                 selectedObjects = inputObjects;
             }

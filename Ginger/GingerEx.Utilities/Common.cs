@@ -46,6 +46,20 @@ namespace GingerEx.Utilities
             return ActionSettings.Load().Where(a => string.Equals(a.Category, bulk, StringComparison.OrdinalIgnoreCase)).Select(a => a.ActionID).ToList();
         }
 
+        /// <summary>The columns an action's picked objects get from the scope instead of their source (ActionSource).</summary>
+        public static readonly List<string> RemoveColumn = new List<string> { ActionProperties.TicketId, ActionProperties.OrganizationName };
+
+        /// <summary>An open-file dialog's filter for the extensions ("csv", "xlsx"), then all files.</summary>
+        public static string GetFileFilter(List<string> extensions)
+        {
+            return string.Join("|", extensions.Select(e => e.Trim().TrimStart('*', '.')).Where(e => e.Length > 0).Select(e => e.ToUpper() + " files (*." + e + ")|*." + e).Concat(new[] { "All files (*.*)|*.*" }));
+        }
+
+        public static bool FileOrDirectoryExists(string path)
+        {
+            return File.Exists(path) || Directory.Exists(path);
+        }
+
         /// <summary>A folder for files that live only until they are handed on.</summary>
         public static string GetAppsProTempStoragePath()
         {

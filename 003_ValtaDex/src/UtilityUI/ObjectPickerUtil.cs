@@ -126,7 +126,7 @@ namespace ValtaDex.UtilityUI
 
 
 
-        public static List<Dictionary<string, string>> GetSelectedObjectsWithSearchColumn(ScopeConfig scope, string target, List<string> retutnCol, List<string> searchColumns, bool isMultiSelect)
+        public static List<Dictionary<string, string>> GetSelectedObjectsWithSearchColumn(ScopeConfig scope, string target, List<string> retutnCol, List<string> searchColumns, bool isMultiSelect = true)
         {
             List<Dictionary<string, string>> results = new List<Dictionary<string, string>>();
             // The return columns are merged into the caller's list, and Distinct then removes

@@ -1,3 +1,4 @@
+using GingerEx;
 using GingerEx.Database;
 using GingerEx.ExchAudit;
 using GingerEx.Reports;
@@ -5,7 +6,6 @@ using GingerEx.Settings;
 using GingerEx.UtilityUI.ActionUI;
 using GingerEx.UtilityUI.CustomAction;
 using GingerEx.Utilities;
-using GingerEx.Utilities.UtilitiesLog;
 using ValtaDex.UtilityUI.ActionUI.O365Video;
 using System;
 using System.Collections.Generic;
@@ -48,8 +48,8 @@ namespace ValtaDex.UtilityUI.ActionUI
                     case GingerEx.ExchAudit.Action.AddPermissions:
                         if (selectedObjects.Count == 1)
                         {
-                            GingerEx.UtilityUI.ActionUI.EditPermissions editPermissions = new GingerEx.UtilityUI.ActionUI.EditPermissions(scope, selectedObjects[0]);
-                            if (editPermissions.ShowDialog() == DialogResult.OK)
+                            EditPremissions editPermissions = new EditPremissions(scope, selectedObjects[0]);
+                            if (editPermissions.ShowDialog() == true)
                             {
                                 newInputs.Add(editPermissions.Settings);
                             }
@@ -178,13 +178,6 @@ namespace ValtaDex.UtilityUI.ActionUI
                         if (editMailbox.ShowDialog() == true)
                         {
                             newInputs.Add(editMailbox.Settings);
-                        }
-                        break;
-                    case (GingerEx.ExchAudit.Action.CreateUser):
-                        CreateUser createUser = new CreateUser(scope);
-                        if (createUser.ShowDialog() == true)
-                        {
-                            newInputs.AddRange(createUser.Settings);
                         }
                         break;
                     case (GingerEx.ExchAudit.Action.CreateBulkUsers):

@@ -3,7 +3,7 @@ using GingerEx.Settings;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
-using GingerEx.UtilityUI.ActionUI.LicenseDetails;
+using static GingerEx.UtilityUI.ActionUI.LicenseDetails;
 
 namespace ValtaDex.UtilityUI.ActionUI
 {

@@ -4,7 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
-using GingerEx.UtilityUI.ActionUI.LicenseDetails;
+using static GingerEx.UtilityUI.ActionUI.LicenseDetails;
 
 namespace ValtaDex.UtilityUI.ActionUI
 {

@@ -8,13 +8,10 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
 
-using GingerExLib.WizardLib;
 using GingerExLib;
-using GingerExLib.GeneralLib;
 using System.Management.Automation;
 
 using GingerEx;
-using ValtaDex.AnalyzerLib;
 
 using static GingerEx.UtilityUI.ActionUI.LicenseDetails;
 using static GingerEx.Reports.ExchangeData;
@@ -24,7 +21,6 @@ using System.Windows.Threading;
 using GingerEx.ExchAudit;
 using GingerEx.Database;
 using System.Data;
-using GingerExLib.AnalyzerLib;
 using System.Threading;
 using System.Management.Automation.Runspaces;
 using GingerEx.GExManager;

@@ -1,6 +1,5 @@
 using GingerEx;
 using GingerEx.ExchAudit;
-using GingerEx.Extensions;
 using GingerEx.Settings;
 using GingerEx.Utilities;
 using GingerEx.UtilityUI.CustomAction;
@@ -14,6 +13,7 @@ using System.DirectoryServices;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using ObjectPicker;
 
 namespace ValtaDex.UtilityUI.CustomAction
 {
@@ -481,7 +481,7 @@ namespace ValtaDex.UtilityUI.CustomAction
                 var config = ScopeConfig.GetExchConfigDetail(cmbScope.SelectedItem.ToString());
                 // autoSelectOnZeroResults is passed through to the search, and the search columns
                 // come from the page macro segment.
-                selectedObjDictionaries = ObjectPickerUtil.GetSelectedObjectsWithSearchColumn(config: config, objectName: targetDetails.TargetName, displayColumns: Column, searchColumns: searchCol, autoSelectOnZeroResults: true);
+                selectedObjDictionaries = ObjectPickerUtil.GetSelectedObjectsWithSearchColumn(config, targetDetails.TargetName, Column, searchCol, true);
 
                 selectedObjDictionaries = ResolveObjectsColumn(selectedObjDictionaries, removedcol, config);
             }

@@ -6,7 +6,6 @@ using GingerEx.Reports;
 using GingerEx.Settings;
 using GingerEx.Utilities;
 using ValtaDex;
-using ValtaDex.Utilities;
 using MahApps.Metro.Controls;
 using Microsoft.Win32;
 using Newtonsoft.Json;
