@@ -142,7 +142,8 @@ namespace GingerEx.ExchAudit
                     string script = actionSettings.ActionQuery.Replace("{0}", Quote(id));
                     foreach (string input in actionSettings.GetReportInputs())
                     {
-                        script = script.Replace("{" + input + "}", Quote(values.ContainsKey(input) ? values[input] : string.Empty));
+                        // An input that says where the objects were picked from is no value.
+                        script = script.Replace("{" + input + "}", ActionProperties.IsObjectMacro(input) ? string.Empty : Quote(values.ContainsKey(input) ? values[input] : string.Empty));
                     }
                     ps.Commands.Clear();
                     ps.AddScript(script);

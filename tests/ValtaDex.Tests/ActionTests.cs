@@ -6,6 +6,7 @@ using GingerEx.GExManager;
 using GingerEx.Reports;
 using GingerEx.Settings;
 using GingerEx.Utilities;
+using GingerEx.UtilityUI.CustomAction;
 using GingerExLib.GExManagement.GraphApi;
 using GraphStandIn;
 using Newtonsoft.Json;
@@ -185,6 +186,22 @@ namespace ValtaDex.Tests
                 ActionSettings.Remove("Move to department");
             }
             Assert.DoesNotContain(ActionSettings.Load(), a => a.IsCustomAction);
+        }
+
+        [Fact]
+        public void CustomObjectSource_OffersTheTargetsRowsInTheMacrosColumns_TheActionRunsOnThem()
+        {
+            // ActionSource's custom source (CustomObjectsPicker): the macro's columns of the target it names, synced when the scope has none yet.
+            ActionSettings action = new ActionSettings { ActionName = "Move to Legal", PSModule = PowershellModule.MSOnline, ObjectIDColumn = "UserPrincipalName",
+                ActionQuery = "Set-MsolUser -UserPrincipalName {0} -Department 'Legal' {PickObjectsFromMacro(UserPrincipalName,Department;Users;Users)}" };
+            DataTable offered = CustomObjectsPicker.GetObjects(action, scope);
+            Assert.Equal(new[] { "UserPrincipalName", "Department" }, offered.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
+            Dictionary<string, string> alex = CustomObjectsPicker.ToObject(offered.Rows.Cast<DataRow>().Single(r => "alex@contoso.com".Equals(r["UserPrincipalName"])));
+            Assert.Equal("alex@contoso.com", alex[ListBoxItemObject.TextColumnDefault]);
+
+            // The macro is no value of the action's script.
+            Assert.Equal("Success", ActionManager.ExecuteAction(scope, action, new List<Dictionary<string, string>> { alex }, new List<object> { new Dictionary<string, string>() }).Single()["Status"]);
+            Assert.Equal("Legal", Read(PowershellModule.MSOnline, "Get-MsolUser", "UserPrincipalName", "alex@contoso.com", "Department"));
         }
 
         /// <summary>Runs the catalogue's action as ActionPerformer does, with the inputs its window gave; every object must succeed.</summary>
