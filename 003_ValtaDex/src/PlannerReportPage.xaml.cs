@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using GingerEx;
-using DesktopBridge.Helpers;
 using GingerEx.Database;
 using GingerEx.UtilityUI;
 using GingerEx.Utilities;

@@ -14,7 +14,6 @@ using ElreVan.Utilities;
 using GingerEx;
 using ValtaDex.Filters;
 using GingerEx.Reports;
-using GingerExLib.Functions;
 using GingerExLib;
 using GingerEx.ExchAudit;
 using static GingerEx.ExchAudit.ActionSettings;
@@ -26,12 +25,6 @@ namespace ValtaDex
     /// </summary>
     public partial class ReportViewer : UserControl
     {
-        private GingerExReport CurrentReport { get; set; }
-        public ReportViewerModel RV_Model { get; set; }
-        private ReportDetailData reportData;
-        private DataView dgvReportData;
-        private List<IGroup> expandedGroups = new List<IGroup>();
-
         private void btSetDefaultView_Click(object sender, RoutedEventArgs e)
         {
             if (lvViews.SelectedItem != null)

@@ -2,7 +2,6 @@ using GingerEx.ExchAudit;
 using MahApps.Metro.Controls;
 using Microsoft.Win32;
 using PlannerAddIn.BE;
-using PlannerAddIn.BIZ.Interfaces;
 using System;
 using System.Collections.Generic;
 using System.Data;
