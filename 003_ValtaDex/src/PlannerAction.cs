@@ -164,16 +164,16 @@ namespace ValtaDex
 
                         case "Add Label":
                         case "Remove Label":
-                            // Both label actions share this branch. The picker gets the action
-                            // name, and the prompt switches between add and remove by exact match
-                            // on "Add Label".
+                            // Both label actions share this branch. The label picker gives the
+                            // labels, and the prompt switches between add and remove by exact
+                            // match on "Add Label".
                             if (selectedObjects.Count > 0)
                             {
-                                SelectObject winSel = new SelectObject(actionSettings.ActionName);
+                                SelectObject winSel = new SelectObject(GetPlanLabels(selectedObjects));
                                 bool? resultSel = winSel.ShowDialog();
                                 if (resultSel != null && (bool)resultSel)
                                 {
-                                    List<object> selArgs = winSel.SelectedObject as List<object>;
+                                    List<object> selArgs = new List<object> { winSel.SelectedObject };
                                     string confirmMessage = "You are about to " + (actionSettings.ActionName.Equals("Add Label") ? "add" : "remove") + " the selected labels for " + selectedObjects.Count + " " +
                                         "tasks, Do you wish to Continue?";
                                     // Trial builds update only the first half of the selection,
@@ -341,53 +341,7 @@ namespace ValtaDex
                         case "Update Category":
                             if (selectedObjects.Count > 0)
                             {
-                                // validate that all selected items for the same plan
-                                string[] selPlans = selectedObjects.Select(d => d["Id"]).ToList().Distinct().ToArray();
-                                // Unlike buckets and members, categories are still offered when
-                                // the selection spans plans. In that case planDetail stays null
-                                // and only the default names are shown.
-                                PlannerPlanDetails2 planDetail = null;
-                                if (selPlans.Count() == 1)
-                                {
-                                    System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.WaitCursor;
-                                    planDetail = PlannerLib.Consent.GraphApi.GetProjectDetails(selPlans[0]);
-                                    System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.Default;
-                                }
-
-                                // List order ties Id "0" to "24" to category1 to category25, so Id
-                                // is always the category number minus one. Any edit must keep Id,
-                                // Map and the matching CategoryDescriptions property in step. Name
-                                // falls back to the default Text when plan details were not
-                                // fetched or the plan left that description empty. Every entry
-                                // starts unselected.
-                                SelectObject win = new SelectObject(new List<TaskCategory>()
-                                {
-                                    new TaskCategory() { Id="0", Map="category1", Text="Red category", Name = planDetail == null || String.IsNullOrEmpty(planDetail.CategoryDescriptions.Category1) ? "Red category" : planDetail.CategoryDescriptions.Category1, Status = false,  BgColor= new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(251, 221, 240))},
-                                    new TaskCategory() { Id="1", Map="category2", Text="Purple category", Name = planDetail == null || String.IsNullOrEmpty(planDetail.CategoryDescriptions.Category2) ? "Purple category" : planDetail.CategoryDescriptions.Category2, Status = false,  BgColor= new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(233, 199, 205))},
-                                    new TaskCategory() { Id="2", Map="category3", Text="Yellow category", Name = planDetail == null || String.IsNullOrEmpty(planDetail.CategoryDescriptions.Category3) ? "Yellow category" : planDetail.CategoryDescriptions.Category3, Status = false, BgColor= new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(245, 237, 206))},
-                                    new TaskCategory() { Id="3", Map="category4", Text="Green category", Name = planDetail == null || String.IsNullOrEmpty(planDetail.CategoryDescriptions.Category4) ? "Green category" : planDetail.CategoryDescriptions.Category4, Status = false, BgColor= new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(189, 218, 155))},
-                                    new TaskCategory() { Id="4", Map="category5", Text="Blue category", Name = planDetail == null || String.IsNullOrEmpty(planDetail.CategoryDescriptions.Category5) ? "Blue category" : planDetail.CategoryDescriptions.Category5, Status = false, BgColor= new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(208, 231, 248))},
-                                    new TaskCategory() { Id="5", Map="category6", Text="Magenta category", Name = planDetail == null || String.IsNullOrEmpty(planDetail.CategoryDescriptions.Category6) ? "Magenta category" : planDetail.CategoryDescriptions.Category6, Status = false, BgColor= new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(216, 204, 231))},
-                                    new TaskCategory() { Id="6", Map="category7", Text="Beige category", Name = planDetail == null || String.IsNullOrEmpty(planDetail.CategoryDescriptions.Category7) ? "Beige category" : planDetail.CategoryDescriptions.Category7, Status = false,  BgColor= new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(241, 217, 204))},
-                                    new TaskCategory() { Id="7", Map="category8", Text="Green category", Name = planDetail == null || String.IsNullOrEmpty(planDetail.CategoryDescriptions.Category8) ? "Green category" : planDetail.CategoryDescriptions.Category8, Status = false,  BgColor= new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(229, 242, 211))},
-                                    new TaskCategory() { Id="8", Map="category9", Text="Teal category", Name = planDetail == null || String.IsNullOrEmpty(planDetail.CategoryDescriptions.Category9) ? "Teal category" : planDetail.CategoryDescriptions.Category9, Status = false,  BgColor= new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(194, 231, 231))},
-                                    new TaskCategory() { Id="9", Map="category10", Text="Gray category", Name = planDetail == null || String.IsNullOrEmpty(planDetail.CategoryDescriptions.Category10) ? "Gray category" : planDetail.CategoryDescriptions.Category10, Status = false,  BgColor= new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(229, 228, 227))},
-                                    new TaskCategory() { Id="10", Map="category11", Text="Sky category", Name = planDetail == null || String.IsNullOrEmpty(planDetail.CategoryDescriptions.Category11) ? "Sky category" : planDetail.CategoryDescriptions.Category11, Status = false,  BgColor= new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(234, 238, 239))},
-                                    new TaskCategory() { Id="11", Map="category12", Text="Brown category", Name = planDetail == null || String.IsNullOrEmpty(planDetail.CategoryDescriptions.Category12) ? "Brown category" : planDetail.CategoryDescriptions.Category12, Status = false,  BgColor= new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(226, 209, 203))},
-                                    new TaskCategory() { Id="12", Map="category13", Text="Red category", Name = planDetail == null || String.IsNullOrEmpty(planDetail.CategoryDescriptions.Category13) ? "Red category" : planDetail.CategoryDescriptions.Category13, Status = false,  BgColor= new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(197, 15, 31))},
-                                    new TaskCategory() { Id="13", Map="category14", Text="Orange category", Name = planDetail == null || String.IsNullOrEmpty(planDetail.CategoryDescriptions.Category14) ? "Orange category" : planDetail.CategoryDescriptions.Category14, Status = false,  BgColor= new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(218, 59, 1))},
-                                    new TaskCategory() { Id="14", Map="category15", Text="Dark Orange category", Name = planDetail == null || String.IsNullOrEmpty(planDetail.CategoryDescriptions.Category15) ? "Dark Orange category" : planDetail.CategoryDescriptions.Category15, Status = false,  BgColor= new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(255, 140, 0))},
-                                    new TaskCategory() { Id="15", Map="category16", Text="Gold category", Name = planDetail == null || String.IsNullOrEmpty(planDetail.CategoryDescriptions.Category16) ? "Gold category" : planDetail.CategoryDescriptions.Category16, Status = false,  BgColor= new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(234, 163, 0))},
-                                    new TaskCategory() { Id="16", Map="category17", Text="Green category", Name = planDetail == null || String.IsNullOrEmpty(planDetail.CategoryDescriptions.Category17) ? "Green category" : planDetail.CategoryDescriptions.Category17, Status = false,  BgColor= new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(19, 161, 14))},
-                                    new TaskCategory() { Id="17", Map="category18", Text="Dark Green category", Name = planDetail == null || String.IsNullOrEmpty(planDetail.CategoryDescriptions.Category18) ? "Dark Green category" : planDetail.CategoryDescriptions.Category18, Status = false,  BgColor= new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(11, 106, 11))},
-                                    new TaskCategory() { Id="18", Map="category19", Text="Teal category", Name = planDetail == null || String.IsNullOrEmpty(planDetail.CategoryDescriptions.Category19) ? "Teal category" : planDetail.CategoryDescriptions.Category19, Status = false,  BgColor= new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(0, 183, 195))},
-                                    new TaskCategory() { Id="19", Map="category20", Text="Light Blue category", Name = planDetail == null || String.IsNullOrEmpty(planDetail.CategoryDescriptions.Category20) ? "Light Blue category" : planDetail.CategoryDescriptions.Category20, Status = false,  BgColor= new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(52, 136, 200))},
-                                    new TaskCategory() { Id="20", Map="category21", Text="Blue category", Name = planDetail == null || String.IsNullOrEmpty(planDetail.CategoryDescriptions.Category21) ? "Blue category" : planDetail.CategoryDescriptions.Category21, Status = false,  BgColor= new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(0, 57, 102))},
-                                    new TaskCategory() { Id="21", Map="category22", Text="Purple category", Name = planDetail == null || String.IsNullOrEmpty(planDetail.CategoryDescriptions.Category22) ? "Purple category" : planDetail.CategoryDescriptions.Category22, Status = false,  BgColor= new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(113, 96, 235))},
-                                    new TaskCategory() { Id="22", Map="category23", Text="Magenta category", Name = planDetail == null || String.IsNullOrEmpty(planDetail.CategoryDescriptions.Category23) ? "Magenta category" : planDetail.CategoryDescriptions.Category23, Status = false,  BgColor= new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(119, 0, 77))},
-                                    new TaskCategory() { Id="23", Map="category24", Text="Beige category", Name = planDetail == null || String.IsNullOrEmpty(planDetail.CategoryDescriptions.Category24) ? "Beige category" : planDetail.CategoryDescriptions.Category24, Status = false,  BgColor= new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(122, 117, 11))},
-                                    new TaskCategory() { Id="24", Map="category25", Text="Gray category", Name = planDetail == null || String.IsNullOrEmpty(planDetail.CategoryDescriptions.Category25) ? "Gray category" : planDetail.CategoryDescriptions.Category25, Status = false,  BgColor= new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(57, 65, 70))}
-                                });
+                                SelectObject win = new SelectObject(GetPlanLabels(selectedObjects));
                                 bool? result = win.ShowDialog();
                                 if (result != null && (bool)result)
                                 {
@@ -608,6 +562,62 @@ namespace ValtaDex
             }
             return actionTaken;
         }
+
+        /// <summary>
+        /// The 25 labels of the label pickers (Update Category, Add Label, Remove Label), with the
+        /// names the tasks' plan gives them.
+        /// </summary>
+        private static List<TaskCategory> GetPlanLabels(List<Dictionary<string, string>> selectedObjects)
+        {
+            // validate that all selected items for the same plan
+            string[] selPlans = selectedObjects.Select(d => d["Id"]).ToList().Distinct().ToArray();
+            // Unlike buckets and members, categories are still offered when
+            // the selection spans plans. In that case planDetail stays null
+            // and only the default names are shown.
+            PlannerPlanDetails2 planDetail = null;
+            if (selPlans.Count() == 1)
+            {
+                System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.WaitCursor;
+                planDetail = PlannerLib.Consent.GraphApi.GetProjectDetails(selPlans[0]);
+                System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.Default;
+            }
+
+            // List order ties Id "0" to "24" to category1 to category25, so Id
+            // is always the category number minus one. Any edit must keep Id,
+            // Map and the matching CategoryDescriptions property in step. Name
+            // falls back to the default Text when plan details were not
+            // fetched or the plan left that description empty. Every entry
+            // starts unselected.
+            return new List<TaskCategory>()
+            {
+                new TaskCategory() { Id="0", Map="category1", Text="Red category", Name = planDetail == null || String.IsNullOrEmpty(planDetail.CategoryDescriptions.Category1) ? "Red category" : planDetail.CategoryDescriptions.Category1, Status = false,  BgColor= new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(251, 221, 240))},
+                new TaskCategory() { Id="1", Map="category2", Text="Purple category", Name = planDetail == null || String.IsNullOrEmpty(planDetail.CategoryDescriptions.Category2) ? "Purple category" : planDetail.CategoryDescriptions.Category2, Status = false,  BgColor= new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(233, 199, 205))},
+                new TaskCategory() { Id="2", Map="category3", Text="Yellow category", Name = planDetail == null || String.IsNullOrEmpty(planDetail.CategoryDescriptions.Category3) ? "Yellow category" : planDetail.CategoryDescriptions.Category3, Status = false, BgColor= new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(245, 237, 206))},
+                new TaskCategory() { Id="3", Map="category4", Text="Green category", Name = planDetail == null || String.IsNullOrEmpty(planDetail.CategoryDescriptions.Category4) ? "Green category" : planDetail.CategoryDescriptions.Category4, Status = false, BgColor= new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(189, 218, 155))},
+                new TaskCategory() { Id="4", Map="category5", Text="Blue category", Name = planDetail == null || String.IsNullOrEmpty(planDetail.CategoryDescriptions.Category5) ? "Blue category" : planDetail.CategoryDescriptions.Category5, Status = false, BgColor= new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(208, 231, 248))},
+                new TaskCategory() { Id="5", Map="category6", Text="Magenta category", Name = planDetail == null || String.IsNullOrEmpty(planDetail.CategoryDescriptions.Category6) ? "Magenta category" : planDetail.CategoryDescriptions.Category6, Status = false, BgColor= new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(216, 204, 231))},
+                new TaskCategory() { Id="6", Map="category7", Text="Beige category", Name = planDetail == null || String.IsNullOrEmpty(planDetail.CategoryDescriptions.Category7) ? "Beige category" : planDetail.CategoryDescriptions.Category7, Status = false,  BgColor= new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(241, 217, 204))},
+                new TaskCategory() { Id="7", Map="category8", Text="Green category", Name = planDetail == null || String.IsNullOrEmpty(planDetail.CategoryDescriptions.Category8) ? "Green category" : planDetail.CategoryDescriptions.Category8, Status = false,  BgColor= new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(229, 242, 211))},
+                new TaskCategory() { Id="8", Map="category9", Text="Teal category", Name = planDetail == null || String.IsNullOrEmpty(planDetail.CategoryDescriptions.Category9) ? "Teal category" : planDetail.CategoryDescriptions.Category9, Status = false,  BgColor= new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(194, 231, 231))},
+                new TaskCategory() { Id="9", Map="category10", Text="Gray category", Name = planDetail == null || String.IsNullOrEmpty(planDetail.CategoryDescriptions.Category10) ? "Gray category" : planDetail.CategoryDescriptions.Category10, Status = false,  BgColor= new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(229, 228, 227))},
+                new TaskCategory() { Id="10", Map="category11", Text="Sky category", Name = planDetail == null || String.IsNullOrEmpty(planDetail.CategoryDescriptions.Category11) ? "Sky category" : planDetail.CategoryDescriptions.Category11, Status = false,  BgColor= new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(234, 238, 239))},
+                new TaskCategory() { Id="11", Map="category12", Text="Brown category", Name = planDetail == null || String.IsNullOrEmpty(planDetail.CategoryDescriptions.Category12) ? "Brown category" : planDetail.CategoryDescriptions.Category12, Status = false,  BgColor= new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(226, 209, 203))},
+                new TaskCategory() { Id="12", Map="category13", Text="Red category", Name = planDetail == null || String.IsNullOrEmpty(planDetail.CategoryDescriptions.Category13) ? "Red category" : planDetail.CategoryDescriptions.Category13, Status = false,  BgColor= new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(197, 15, 31))},
+                new TaskCategory() { Id="13", Map="category14", Text="Orange category", Name = planDetail == null || String.IsNullOrEmpty(planDetail.CategoryDescriptions.Category14) ? "Orange category" : planDetail.CategoryDescriptions.Category14, Status = false,  BgColor= new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(218, 59, 1))},
+                new TaskCategory() { Id="14", Map="category15", Text="Dark Orange category", Name = planDetail == null || String.IsNullOrEmpty(planDetail.CategoryDescriptions.Category15) ? "Dark Orange category" : planDetail.CategoryDescriptions.Category15, Status = false,  BgColor= new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(255, 140, 0))},
+                new TaskCategory() { Id="15", Map="category16", Text="Gold category", Name = planDetail == null || String.IsNullOrEmpty(planDetail.CategoryDescriptions.Category16) ? "Gold category" : planDetail.CategoryDescriptions.Category16, Status = false,  BgColor= new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(234, 163, 0))},
+                new TaskCategory() { Id="16", Map="category17", Text="Green category", Name = planDetail == null || String.IsNullOrEmpty(planDetail.CategoryDescriptions.Category17) ? "Green category" : planDetail.CategoryDescriptions.Category17, Status = false,  BgColor= new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(19, 161, 14))},
+                new TaskCategory() { Id="17", Map="category18", Text="Dark Green category", Name = planDetail == null || String.IsNullOrEmpty(planDetail.CategoryDescriptions.Category18) ? "Dark Green category" : planDetail.CategoryDescriptions.Category18, Status = false,  BgColor= new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(11, 106, 11))},
+                new TaskCategory() { Id="18", Map="category19", Text="Teal category", Name = planDetail == null || String.IsNullOrEmpty(planDetail.CategoryDescriptions.Category19) ? "Teal category" : planDetail.CategoryDescriptions.Category19, Status = false,  BgColor= new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(0, 183, 195))},
+                new TaskCategory() { Id="19", Map="category20", Text="Light Blue category", Name = planDetail == null || String.IsNullOrEmpty(planDetail.CategoryDescriptions.Category20) ? "Light Blue category" : planDetail.CategoryDescriptions.Category20, Status = false,  BgColor= new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(52, 136, 200))},
+                new TaskCategory() { Id="20", Map="category21", Text="Blue category", Name = planDetail == null || String.IsNullOrEmpty(planDetail.CategoryDescriptions.Category21) ? "Blue category" : planDetail.CategoryDescriptions.Category21, Status = false,  BgColor= new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(0, 57, 102))},
+                new TaskCategory() { Id="21", Map="category22", Text="Purple category", Name = planDetail == null || String.IsNullOrEmpty(planDetail.CategoryDescriptions.Category22) ? "Purple category" : planDetail.CategoryDescriptions.Category22, Status = false,  BgColor= new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(113, 96, 235))},
+                new TaskCategory() { Id="22", Map="category23", Text="Magenta category", Name = planDetail == null || String.IsNullOrEmpty(planDetail.CategoryDescriptions.Category23) ? "Magenta category" : planDetail.CategoryDescriptions.Category23, Status = false,  BgColor= new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(119, 0, 77))},
+                new TaskCategory() { Id="23", Map="category24", Text="Beige category", Name = planDetail == null || String.IsNullOrEmpty(planDetail.CategoryDescriptions.Category24) ? "Beige category" : planDetail.CategoryDescriptions.Category24, Status = false,  BgColor= new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(122, 117, 11))},
+                new TaskCategory() { Id="24", Map="category25", Text="Gray category", Name = planDetail == null || String.IsNullOrEmpty(planDetail.CategoryDescriptions.Category25) ? "Gray category" : planDetail.CategoryDescriptions.Category25, Status = false,  BgColor= new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(57, 65, 70))}
+            };
+        }
+
         /// <summary>
         /// Runs a bulk action through the performer window, then refreshes the stored task report
         /// with its results. args carries the action's extra inputs, such as the chosen labels.

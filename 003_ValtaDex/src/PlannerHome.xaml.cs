@@ -280,8 +280,8 @@ namespace ValtaDex
                 // scheduler below does the same.
                 SchedulerApi.CheckServiceStatus();
                
-                OneDriveSchedule ods = new OneDriveSchedule(PlannerScope.GetCurrentScope());
-                ods.ShowDialog();
+                // OneDriveSchedule stays out of the build (README: its texts go through a string decoder).
+                MessageBox.Show("The OneDrive schedule window is not part of this build.", "Info", MessageBoxButton.OK, MessageBoxImage.Information);
             }
         }
 

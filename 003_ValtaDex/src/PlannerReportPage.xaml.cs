@@ -20,6 +20,7 @@ using System.Windows.Media.Imaging;
 using System.DirectoryServices;
 using GingerEx.Reports;
 using PlannerLib;
+using PlannerAddIn.Consent;
 using Telerik.Windows.Controls.GridView;
 using Telerik.Windows.Data;
 using System.Windows.Threading;
@@ -745,7 +746,7 @@ namespace ValtaDex
                     reportOptions.CallBackInfo = reportCallBackInfo;
                     // The worker reads this list back by position: 0 scope, 1 query, 2
                     // descriptions, 3 report, 4 isRefresh, 5 reportOptions, 7 arguments, 8
-                    // isKeepView. GenerateReport never reads Home.UtilityFeatures at slot 6, but
+                    // isKeepView. GenerateReport never reads StringResolver.UtilityFeatures at slot 6, but
                     // it keeps the later slots in place. Add, remove or reorder entries here only
                     // together with the casts in GenerateReport.
                     inputs.Add(scopeDetail);
@@ -754,7 +755,7 @@ namespace ValtaDex
                     inputs.Add(selectedReport);
                     inputs.Add(isRefresh);
                     inputs.Add(reportOptions);
-                    inputs.Add(Home.UtilityFeatures);
+                    inputs.Add(StringResolver.UtilityFeatures);
                     inputs.Add(arguments);
                     inputs.Add(isKeepView);
 

@@ -14,6 +14,7 @@ using GingerEx.Settings;
 using GingerEx.Utilities;
 using System.Collections.Generic;
 using PlannerAddIn.BE;
+using PlannerLib;
 using Telerik.Windows.Data;
 using ValtaDex.UtilityUI;
 using ElreVan.Utilities;
@@ -497,7 +498,7 @@ namespace ValtaDex
                         }
                         catch (Exception ex)
                         {
-                            MessageBox.Show(Common.GetDetailedMsg(ex), "Failed to find Gantt Chart.", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
+                            MessageBox.Show(PlannerAddIn.BE.Common.GetDetailedMsg(ex), "Failed to find Gantt Chart.", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
                         }
                     }
                 }
@@ -519,7 +520,7 @@ namespace ValtaDex
                     }
                     catch (Exception ex)
                     {
-                        MessageBox.Show(Common.GetDetailedMsg(ex), "Failed to find Gantt Chart.", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
+                        MessageBox.Show(PlannerAddIn.BE.Common.GetDetailedMsg(ex), "Failed to find Gantt Chart.", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
                     }
                 }
                 else if (action == "Planner")
@@ -540,7 +541,7 @@ namespace ValtaDex
                     }
                     catch (Exception ex)
                     {
-                        MessageBox.Show(Common.GetDetailedMsg(ex), "Failed to find Gantt Chart.", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
+                        MessageBox.Show(PlannerAddIn.BE.Common.GetDetailedMsg(ex), "Failed to find Gantt Chart.", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
                     }
                 }
                 else
@@ -633,7 +634,7 @@ namespace ValtaDex
             Image llActionHelp = (Image)sender;
             // The help file path is ExecutingPath\Metadata followed by "/WebHelpFiles/" and the
             // image Tag.
-            GingerEx.UtilityUI.HelpTextControl HTC = new GingerEx.UtilityUI.HelpTextControl(System.IO.Path.Combine(StringResolver.ExecutingPath, "Metadata") + @"/WebHelpFiles/" + llActionHelp.Tag.ToString());
+            HelpTextControl HTC = new HelpTextControl(System.IO.Path.Combine(StringResolver.ExecutingPath, "Metadata") + @"/WebHelpFiles/" + llActionHelp.Tag.ToString());
             HTC.ShowDialog();
         }
 

@@ -29,6 +29,7 @@ using ElreVan.Utilities;
 using Application = System.Windows.Application;
 using KeyEventArgs = System.Windows.Input.KeyEventArgs;
 using Newtonsoft.Json;
+using ActionPerformer = ValtaDex.UtilityUI.ActionPerformer;
 using Telerik.Windows.Controls.RibbonView;
 
 namespace ValtaDex

@@ -146,12 +146,22 @@ namespace ValtaDex
         #endregion
 
         #region View
+        /// <summary>
+        /// Shows the data GenerateReport read (reportData) in the grid, keeping the current view when
+        /// asked, then reloads the saved views.
+        /// </summary>
+        private void UpdateViewSource(bool isKeepView)
+        {
+            SetReportData(Scope, reportData, new List<string> { CurrentReport.Description }, false, isKeepView);
+            UpdateViewSource();
+        }
+
         private void UpdateViewSource()
         {
             List<ReportViewInfo> a = ReportViewInfo.LoadViews(CurrentReport.ReportID);
             // Views are projected to anonymous objects, so the filter and apply code read Name
             // through dynamic; renaming Name here breaks both.
-            lvViews.ItemsSource = a.Select(s => new { Name = s.ViewName, Shared = s.SaveForUser ? "Share with all users" : "Only visible to Owner", IsDefault = (s.DefaultView == "eX") ? true : false }).ToList();
+            lvViews.ItemsSource = a.Select(s => new { Name = s.Name, Shared = s.IsReportView ? "Share with all users" : "Only visible to Owner", IsDefault = s.IsDefaultView }).ToList();
             // The filter must be reattached on every call because ItemsSource is replaced with a
             // new list each time.
             CollectionViewSource.GetDefaultView(lvViews.ItemsSource).Filter = UserFilter;

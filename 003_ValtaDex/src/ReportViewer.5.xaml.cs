@@ -14,6 +14,7 @@ using ElreVan.Utilities;
 using GingerEx;
 using ValtaDex.Filters;
 using GingerEx.Reports;
+using GingerExLib.Functions;
 using GingerExLib;
 using GingerEx.ExchAudit;
 using static GingerEx.ExchAudit.ActionSettings;

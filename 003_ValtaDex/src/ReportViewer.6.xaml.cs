@@ -1,5 +1,6 @@
 using GingerEx;
 using GingerEx.ExchAudit;
+using GingerEx.ReportExport;
 using GingerEx.Utilities;
 using ValtaDex.Planner;
 using ValtaDex.UtilityUI;
@@ -313,26 +314,26 @@ namespace ValtaDex
         {
             // BeginInvoke queues the handler onto the dispatcher's thread without blocking the
             // caller.
-            dispatcher.BeginInvoke(new Action(OnReportGenerationStart));
+            dispatcher.BeginInvoke(new System.Action(OnReportGenerationStart));
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void BeginReportGenerationUpdate()
         {
-            dispatcher.BeginInvoke(new Action(OnReportGeneration));
+            dispatcher.BeginInvoke(new System.Action(OnReportGeneration));
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void BeginReportGenerationStop()
         {
-            dispatcher.BeginInvoke(new Action(OnReportGenerationStop));
+            dispatcher.BeginInvoke(new System.Action(OnReportGenerationStop));
         }
         
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void BeginReportGenerationAbort()
         {
             // Aborting runs the same UI handler as a normal stop.
-            dispatcher.BeginInvoke(new Action(OnReportGenerationStop));
+            dispatcher.BeginInvoke(new System.Action(OnReportGenerationStop));
         }
     }
 }

@@ -448,7 +448,7 @@ namespace ValtaDex
                 inputs.Add(CurrentReport);
                 inputs.Add(rsoptions.Refresh);
                 inputs.Add(BULKeditdata);
-                inputs.Add(GingerEx.Home.UtilityFeatures);
+                inputs.Add(GingerEx.Utilities.StringResolver.UtilityFeatures);
                 inputs.Add(ReportInput);
                 inputs.Add(rsoptions.KeepView);
 
@@ -473,8 +473,8 @@ namespace ValtaDex
             {
                 // Both calls are queued from the worker thread at the same priority, so they run
                 // on the UI thread in order: Starting, then Generating.
-                dispatcher.BeginInvoke(new Action(OnReportGenerationStart), DispatcherPriority.Send);
-                dispatcher.BeginInvoke(new Action(OnReportGeneration), DispatcherPriority.Send);
+                dispatcher.BeginInvoke(new System.Action(OnReportGenerationStart), DispatcherPriority.Send);
+                dispatcher.BeginInvoke(new System.Action(OnReportGeneration), DispatcherPriority.Send);
                 // This field is written on the worker thread and read on the UI thread by
                 // UpdateViewSource once the Background callback runs.
                 reportData = new GingerEx.Reports.ReportDetailData();
@@ -493,7 +493,7 @@ namespace ValtaDex
                 if (sr.IsPowershellReport == false)
                 {
                     List<ReportViewInfo> viewsOfThisReport = ReportViewInfo.LoadViews(sr.ReportID);
-                    List<String> selectedAttrs = viewsOfThisReport.SelectMany(x => x.GridAttributes.Select(y => y.Name)).ToList();
+                    List<String> selectedAttrs = viewsOfThisReport.SelectMany(x => x.ColumnDetails.Select(y => y.Name)).ToList();
 
                     // View attributes are supplemented only when views define any. The report's
                     // own columns come first, and Union drops duplicates.
@@ -515,9 +515,9 @@ namespace ValtaDex
 
                 // This is queued at Send priority and the view update below at Background, so the
                 // status bar is reset before the grid is rebound with the new data.
-                dispatcher.BeginInvoke(new Action(OnReportGenerationStop), DispatcherPriority.Send);
+                dispatcher.BeginInvoke(new System.Action(OnReportGenerationStop), DispatcherPriority.Send);
                 // Set the source of the view in the context on the UI thread.
-                MahApps.Metro.Controls.Extensions.BeginInvoke(this, new Action(() => UpdateViewSource(isKeepView)), DispatcherPriority.Background);
+                MahApps.Metro.Controls.Extensions.BeginInvoke(this, new System.Action(() => UpdateViewSource(isKeepView)), DispatcherPriority.Background);
             }
             catch (ThreadAbortException)
             {
@@ -533,7 +533,7 @@ namespace ValtaDex
                 // reporting the error are only logged.
                 try
                 {
-                    dispatcher.BeginInvoke(new Action(OnReportGenerationStop), DispatcherPriority.Send);
+                    dispatcher.BeginInvoke(new System.Action(OnReportGenerationStop), DispatcherPriority.Send);
                     MessageBox.Show(Common.GetDetailedMsg(ex), GingerEx.Constants.Error, MessageBoxButton.OK, MessageBoxImage.Error);
                 }
                 catch (Exception ex1)

@@ -6,9 +6,9 @@ using System;
 namespace GingerEx.Reports
 {
     /// <summary>
-    /// Syncs a target's data into its table (made by DBTableCreator.CreateExchangeDBTable): each
-    /// target reads its source in its own method, in the file of its kind (Planner:
-    /// ExchangeData.Planner.cs; the targets read through PowerShell: ExchangeData.Directory.cs).
+    /// Syncs a target's data into its table (made by DBTableCreator.CreateExchangeDBTable) and records
+    /// when (GEReportTask): each target reads its source in its own method, in the file of its kind
+    /// (Planner: ExchangeData.Planner.cs; the targets read through PowerShell: ExchangeData.Directory.cs).
     /// </summary>
     public static partial class ExchangeData
     {
@@ -30,6 +30,7 @@ namespace GingerEx.Reports
             {
                 throw new NotImplementedException();
             }
+            GEReportTask.SetReportTaskSyncTime(scope?.OrganizationName ?? targetDetail.OrganisationName, targetDetail.TargetName);
         }
     }
 }

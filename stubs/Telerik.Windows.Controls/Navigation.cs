@@ -49,6 +49,11 @@ namespace Telerik.Windows.Controls
     {
     }
 
+    /// <summary>A captioned group of a ribbon tab's buttons.</summary>
+    public class RadRibbonGroup : GroupBox
+    {
+    }
+
     public class RadRibbonView : RadTabControl
     {
         public static readonly DependencyProperty IsMinimizedProperty = DependencyProperty.Register(

@@ -52,6 +52,11 @@ namespace Planner.Tests
             Assert.Equal(done.Id, saved.BucketId);
             Assert.Equal(50, saved.PercentComplete);
             Assert.Equal(new List<int> { 1, 3 }, saved.GetAppliedCategories());
+
+            // Adding and removing labels changes only the picked ones.
+            PlannerManager.UpdateTaskActions("Add Label", rows, new List<object> { new List<TaskCategory> { new TaskCategory { Id = "4", Status = true } } }, callBack);
+            PlannerManager.UpdateTaskActions("Remove Label", rows, new List<object> { new List<TaskCategory> { new TaskCategory { Id = "0", Status = true } } }, callBack);
+            Assert.Equal(new List<int> { 3, 5 }, GraphApi.GetTaskById(task.Id).GetAppliedCategories());
         }
 
         [Fact]

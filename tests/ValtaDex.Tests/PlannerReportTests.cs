@@ -86,6 +86,7 @@ namespace ValtaDex.Tests
 
             // The report page's sync, then the rows the Gantt chart and the calendar read.
             DataTable rows = ReportGenerator.GetReportData(PlannerStandIn.Scope, GingerExReport.GetReport("MyPlannerTasks"), null, null, new ReportOptions { IsSyncNow = true }).Data;
+            Assert.True(GEReportTask.GetReportTaskSyncTime(PlannerStandIn.Scope.OrganizationName, Target.PlannerTask.ToString()) > DateTime.UtcNow.AddMinutes(-1));
             DataRow designRow = rows.Select("TaskId = '" + design.Id + "'").Single();
             Assert.Equal(new DateTime(2030, 3, 1), ((DateTime)designRow[PlannerReporter.TaskStartDateAttributes]).Date);
             Assert.Equal(new DateTime(2030, 3, 5), ((DateTime)designRow[PlannerReporter.TaskEnddateAttributes]).Date);

@@ -300,8 +300,9 @@ namespace ValtaDex.Planner
                         object obj = rp_Model.CurrentReportTab.ReportViewer.DoRibbonAction(tag);
 
                         // For a copy, the result is a list. Item 0 is the copied report, and item
-                        // 1, when present, is the report that was selected.
-                        if (tag.StartsWith("R_Copy_Report")) // i.e.Ribbon commmand is copy report
+                        // 1, when present, is the report that was selected. DoRibbonAction's "Save"
+                        // command saves the current view as a report, which is the copy.
+                        if (tag.StartsWith("Save")) // i.e.Ribbon commmand is copy report
                         {
                             if (obj != null)
                             {
@@ -389,8 +390,8 @@ namespace ValtaDex.Planner
                         if (CheckSignInStatus())
                         {
                             SchedulerApi.CheckServiceStatus();
-                            OneDriveSchedule ods = new OneDriveSchedule(PlannerScope.GetCurrentScope());
-                            ods.ShowDialog();
+                            // OneDriveSchedule stays out of the build (README: its texts go through a string decoder).
+                            MessageBox.Show("The OneDrive schedule window is not part of this build.", "Info", MessageBoxButton.OK, MessageBoxImage.Information);
                         }
                         break;
 
@@ -407,8 +408,8 @@ namespace ValtaDex.Planner
                         if (CheckSignInStatus())
                         {
                             SchedulerApi.CheckServiceStatus();
-                            SyncSettingsUI ss = new SyncSettingsUI(PlannerScope.GetCurrentScope());
-                            ss.ShowDialog();
+                            // SyncSettingsUI stays out of the build (README: its captions come from a language table not in the tree).
+                            MessageBox.Show("The Planner sync settings window is not part of this build.", "Info", MessageBoxButton.OK, MessageBoxImage.Information);
                         }
                         break;
                     case "License":

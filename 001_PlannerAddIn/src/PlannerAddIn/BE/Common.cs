@@ -61,6 +61,21 @@ namespace PlannerAddIn.BE
             return string.IsNullOrEmpty(value) ? defaultValue : value;
         }
 
+        /// <summary>
+        /// After the program has been updated, tells once which version (build) now runs; the version
+        /// last seen is kept in LastVersion.json (a first start only records it).
+        /// </summary>
+        public static void CheckAndShow_NewVersionInfo()
+        {
+            string version = System.Reflection.Assembly.GetEntryAssembly()?.GetName().Version.ToString();
+            string lastVersion = ReadSettings<string>("LastVersion.json");
+            if (version == null || version == lastVersion)
+                return;
+            WriteSettings("LastVersion.json", version);
+            if (lastVersion != null)
+                System.Windows.MessageBox.Show("You are now running version " + version + " (previously " + lastVersion + ").", "New version", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Information);
+        }
+
         /// <summary>The message of the exception and of each inner exception, one per line.</summary>
         public static string GetDetailedMsg(this Exception ex)
         {

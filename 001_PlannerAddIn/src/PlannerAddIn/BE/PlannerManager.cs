@@ -11,6 +11,7 @@ using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
 using log4net;
+using Newtonsoft.Json.Linq;
 
 namespace PlannerAddIn.BE
 {
@@ -1207,9 +1208,10 @@ namespace PlannerAddIn.BE
 			// The shape of args depends on the action. Copy and move use the target plan, an
 			// optional bucket and two flags. Bucket uses a PlannerBucket, progress an int,
 			// assignee a user list, dates a TaskPeriodInfo, and category a TaskCategory list whose
-			// IDs are the label numbers less one. An unknown action name returns an empty list. The
-			// report actions name them with spaces ("Update Bucket", "Update Percentile", "Update
-			// Member", "Update Due Date", "Update Category").
+			// IDs are the label numbers less one (so do the labels to add or remove), and opening
+			// takes none. An unknown action name returns an empty list. The report actions name them
+			// with spaces ("Update Bucket", "Update Percentile", "Update Member", "Update Due Date",
+			// "Update Category", "Add Label", "Remove Label", "Open Task").
 			actionName = actionName.Replace(' ', '_');
 			switch (actionName)
 			{
@@ -1245,6 +1247,19 @@ namespace PlannerAddIn.BE
 				case "Update_Category":
 					// Update Category Action
 					rslt = UpdateCategories(taskWrappers, (args[0] as List<TaskCategory>).Select(c => Convert.ToInt32(c.Id) + 1).ToList(), _callbackInfo);
+					break;
+				case "Add_Label":
+				case "Remove_Label":
+					// Only the picked labels change (added or removed); a task's other labels stay.
+					rslt = UpdateCategories(taskWrappers, (args[0] as List<TaskCategory>).Select(c => Convert.ToInt32(c.Id) + 1).ToList(), _callbackInfo, actionName == "Add_Label");
+					break;
+				case "Open_Task":
+					// Each task's page opens in the browser.
+					foreach (PlannerTask2 taskw in taskWrappers)
+					{
+						System.Diagnostics.Process.Start(PlannerLib.Consent.GraphApi.LoginInfo.UrlPrefix + "Task/" + taskw.Id);
+						rslt.Add(new Dictionary<string, object> { { Constants_Headers.IdHeader, taskw.Id }, { Constants_Headers.TaskHeader, taskw.Title }, { Constants_Headers.StatusHeader, "Success" } });
+					}
 					break;
 
 			}
@@ -1682,7 +1697,7 @@ namespace PlannerAddIn.BE
 		#region Update Category
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		public static List<Dictionary<string, object>> UpdateCategories(List<PlannerTask2> tasks, List<int> categories, ActionCallBackInfo _callbackInfo)
+		public static List<Dictionary<string, object>> UpdateCategories(List<PlannerTask2> tasks, List<int> categories, ActionCallBackInfo _callbackInfo, bool? labelsApplied = null)
 		{
 			Log.Info((tasks.Count));
 
@@ -1708,7 +1723,10 @@ namespace PlannerAddIn.BE
 
 						PlannerTask2 updatedTask = new PlannerTask2();
 
-						updatedTask.UpdateCategories(categories);
+						if (labelsApplied == null)
+							updatedTask.UpdateCategories(categories);
+						else // only these labels are set (or cleared)
+							updatedTask.AppliedCategories = new JObject(categories.Select(c => new JProperty("category" + c, labelsApplied))).ToObject<PlannerAppliedCategories2>();
 
 						PlannerTask2 taskWrapper = PlannerLib.Consent.GraphApi.UpdateTask(taskw, updatedTask, false);
 						taskStat[Constants_Headers.ResultHeader] = taskWrapper;

@@ -58,7 +58,7 @@ namespace Planner.UtilityUI
         {
             get
             {
-                return Resources.CopyRight;
+                return ValtaDex.Properties.Resources.CopyRight;
             }
         }
 
