@@ -1138,7 +1138,7 @@ namespace ValtaDex.UtilityUI
                     if (DBManager.IsThisTableExists(targetDetail.TableName, targetDetail.DatabaseName))
                     {
                         string SqlQuery = InputMacro.SqlQuery + textProp + Delimiters.ListSeperator + valueProp +
-                                            " FROM " + targetDetail.ViewName + InputMacro.InputMacroBraceClose;
+                                            " FROM " + targetDetail.ViewName;
 
                         var items = DBManager.GetDataAsDic(targetDetail.DatabaseName, SqlQuery);
                         foreach (Dictionary<string, object> item in items)
