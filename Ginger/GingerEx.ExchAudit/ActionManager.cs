@@ -48,7 +48,7 @@ namespace GingerEx.ExchAudit
                     Dictionary<string, object> result = new Dictionary<string, object> { { ObjectColumn, id } };
                     try
                     {
-                        List<string> output = RunForObject(ps, actionSettings, id, targetObjects ?? new List<object>());
+                        List<string> output = RunForObject(ps, actionSettings, id, actionObject, targetObjects ?? new List<object>());
                         result[StatusColumn] = "Success";
                         result[DetailColumn] = output.Count > 0 ? string.Join(Environment.NewLine, output) : "Success";
                     }
@@ -66,7 +66,7 @@ namespace GingerEx.ExchAudit
         }
 
         /// <summary>The commands of the action for one object; what they wrote.</summary>
-        private static List<string> RunForObject(PowerShell ps, ActionSettings actionSettings, string id, List<object> inputs)
+        private static List<string> RunForObject(PowerShell ps, ActionSettings actionSettings, string id, Dictionary<string, string> actionObject, List<object> inputs)
         {
             List<string> output = new List<string>();
             switch (actionSettings.ActionID)
@@ -137,6 +137,51 @@ namespace GingerEx.ExchAudit
                     Run(ps, "Set-DistributionGroup", "Identity", id, "AcceptMessagesOnlyFromSendersOrMembers", accepted.Count > 0 ? accepted : null,
                         "RejectMessagesFromSendersOrMembers", rejected.Count > 0 ? rejected : null, "RequireSenderAuthenticationEnabled", inputs[3]);
                     break;
+                case Action.CreateBulkUsers:
+                    // The object is a row of the users' CSV file (CreateBulkUsers): its columns give the new user ("License" its licence).
+                    parameters = new List<object>();
+                    foreach (KeyValuePair<string, string> column in actionObject.Where(c => NewUserColumns.Contains(c.Key, StringComparer.OrdinalIgnoreCase) && !string.IsNullOrEmpty(c.Value)))
+                    {
+                        parameters.AddRange(new object[] { column.Key.Equals("License", StringComparison.OrdinalIgnoreCase) ? "LicenseAssignment" : column.Key, column.Value });
+                    }
+                    Run(ps, "New-MsolUser", parameters.ToArray());
+                    break;
+                case Action.AssingOWAPolicy:
+                    Run(ps, "Set-CASMailbox", "Identity", id, "OwaMailboxPolicy", inputs[0]);
+                    break;
+                case Action.ManageMembership:
+                    // The inputs: whether the members are added, then the members.
+                    foreach (string member in (List<string>)inputs[1])
+                    {
+                        Run(ps, ((bool)inputs[0] ? "Add" : "Remove") + "-DistributionGroupMember", "Identity", id, "Member", member, "Confirm", false);
+                    }
+                    break;
+                case Action.EditMailAddresses:
+                    // The input: the addresses to add ("Add") and to remove ("Remove").
+                    foreach (KeyValuePair<string, List<string>> change in (Dictionary<string, List<string>>)inputs[0])
+                    {
+                        foreach (string mailAddress in change.Value)
+                        {
+                            Run(ps, "Set-Mailbox", "Identity", id, "EmailAddresses", new Hashtable { { change.Key, mailAddress } });
+                        }
+                    }
+                    break;
+                case Action.EditGroupPermission:
+                    // The inputs: who may send as (or on behalf of) the group, then whether they are given or taken that right.
+                    PermissionSettings groupPermission = (PermissionSettings)inputs[0];
+                    string groupVerb = (bool)inputs[1] ? "Add" : "Remove";
+                    foreach (UserDetails user in groupPermission.Objects)
+                    {
+                        if (groupPermission.Permission == Permission.SendOnBehalf)
+                        {
+                            Run(ps, "Set-DistributionGroup", "Identity", id, "GrantSendOnBehalfTo", new Hashtable { { groupVerb, user.Identity } });
+                        }
+                        else
+                        {
+                            Run(ps, groupVerb + "-RecipientPermission", "Identity", id, "Trustee", user.Identity, "AccessRights", "SendAs", "Confirm", false);
+                        }
+                    }
+                    break;
                 default:
                     Dictionary<string, string> values = inputs.OfType<Dictionary<string, string>>().FirstOrDefault() ?? new Dictionary<string, string>();
                     string script = actionSettings.ActionQuery.Replace("{0}", Quote(id));
@@ -152,6 +197,9 @@ namespace GingerEx.ExchAudit
             }
             return output;
         }
+
+        /// <summary>The columns of the bulk users' file that New-MsolUser takes.</summary>
+        private static readonly string[] NewUserColumns = { "UserPrincipalName", "DisplayName", "FirstName", "LastName", "Password", "UsageLocation", "Department", "Title", "License" };
 
         /// <summary>A mailbox permission: full access, send as, send on behalf, or a calendar role.</summary>
         private static void ChangePermission(PowerShell ps, string mailbox, PermissionSettings permission, string user)

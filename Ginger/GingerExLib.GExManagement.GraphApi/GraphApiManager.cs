@@ -13,9 +13,9 @@ namespace GingerExLib.GExManagement.GraphApi
     /// <summary>
     /// Runs the video actions through Microsoft Graph (as the account signed in to GraphApi). A
     /// video channel is the Microsoft 365 group of its name: its videos are the group's files, its
-    /// roles its members, and a new channel is a new group. The second input gives, per channel,
+    /// roles its members, and a new channel is a new group. The last input gives, per channel,
     /// the files to upload (UploadVideo: "Original", CSV: "File") or the role changes
-    /// (PermissionSettings). Each file or user gives one row ("Channel", "Object", "Status",
+    /// (PermissionSettings; the channel role windows give only that input). Each file or user gives one row ("Channel", "Object", "Status",
     /// "SessionID"), handed to the callback; a cancel (ActionThreadCancelled) stops the run before
     /// the next one.
     /// </summary>
@@ -28,8 +28,8 @@ namespace GingerExLib.GExManagement.GraphApi
             List<Dictionary<string, object>> results = new List<Dictionary<string, object>>();
             bool isUpload = actionSettings.ActionID == GingerEx.ExchAudit.Action.UploadVideo || actionSettings.ActionID == GingerEx.ExchAudit.Action.VideoUploadCSV;
             IEnumerable<KeyValuePair<string, List<object>>> channels = isUpload
-                ? ((Dictionary<string, List<Dictionary<string, string>>>)targetObjects[1]).Select(c => new KeyValuePair<string, List<object>>(c.Key, c.Value.Cast<object>().ToList()))
-                : ((Dictionary<string, List<PermissionSettings>>)targetObjects[1]).Select(c => new KeyValuePair<string, List<object>>(c.Key, c.Value.SelectMany(p => p.Objects.Select(u => (object)Tuple.Create(p, u))).ToList()));
+                ? ((Dictionary<string, List<Dictionary<string, string>>>)targetObjects.Last()).Select(c => new KeyValuePair<string, List<object>>(c.Key, c.Value.Cast<object>().ToList()))
+                : ((Dictionary<string, List<PermissionSettings>>)targetObjects.Last()).Select(c => new KeyValuePair<string, List<object>>(c.Key, c.Value.SelectMany(p => p.Objects.Select(u => (object)Tuple.Create(p, u))).ToList()));
             foreach (KeyValuePair<string, List<object>> channel in channels)
             {
                 Group group = Graph.SearchGroups(channel.Key).FirstOrDefault(g => string.Equals(g.DisplayName, channel.Key, StringComparison.OrdinalIgnoreCase));

@@ -94,6 +94,18 @@ namespace System.Management.Automation
             ["Set-MsolUserPassword"] = c => Change(c, c.MsolUser(), "UserPrincipalName", "NewPassword", "Password"),
             ["Set-MsolUserPrincipalName"] = c => Change(c, c.MsolUser(), "UserPrincipalName", "NewUserPrincipalName", "UserPrincipalName"),
             ["Set-MsolUserLicense"] = c => SetLicenses(c, c.MsolUser()),
+            ["New-MsolUser"] = c =>
+            {
+                string upn = c.Text("UserPrincipalName");
+                if (!string.Equals(StandInDirectory.Domain(upn), c.Tenant("MSOnline"), StringComparison.OrdinalIgnoreCase))
+                    throw new RuntimeException("The domain portion of the userPrincipalName property is invalid. You must use one of the verified domain names in your company.");
+                if (c.Directory.FindUser(upn) != null)
+                    throw new RuntimeException("A user with the UserPrincipalName " + upn + " already exists.");
+                Bag user = Make("UserPrincipalName", upn);
+                Change(c, user, "UserPrincipalName", "LicenseAssignment", "Licenses");
+                c.Directory.Users.Add(user);
+                return new[] { UserView(user) };
+            },
             ["New-MsolLicenseOptions"] = c => new[] { Make("AccountSkuId", c.Text("AccountSkuId"), "DisabledPlans", c.List("DisabledPlans")) },
             ["Get-MsolUserRole"] = c => StandInDirectory.GetList(c.MsolUser() ?? StandInDirectory.NewBag(), "Roles").Select(r => Make("Name", r)),
             ["Add-MsolRoleMember"] = c => EditList(c.Target(c.TenantUsers(c.Tenant("MSOnline")), "RoleMemberEmailAddress"), "Roles", c.Text("RoleName"), true),
@@ -102,8 +114,9 @@ namespace System.Management.Automation
             ["Set-MailboxAutoReplyConfiguration"] = c => Change(c, c.Mailbox(), "Identity"),
             ["Add-MailboxPermission"] = c => EditList(c.Mailbox(), c.Text("AccessRights"), c.Text("User"), true),
             ["Remove-MailboxPermission"] = c => EditList(c.Mailbox(), c.Text("AccessRights"), c.Text("User"), false),
-            ["Add-RecipientPermission"] = c => EditList(c.Mailbox(), c.Text("AccessRights"), c.Text("Trustee"), true),
-            ["Remove-RecipientPermission"] = c => EditList(c.Mailbox(), c.Text("AccessRights"), c.Text("Trustee"), false),
+            ["Add-RecipientPermission"] = c => EditList(c.Recipient(), c.Text("AccessRights"), c.Text("Trustee"), true),
+            ["Remove-RecipientPermission"] = c => EditList(c.Recipient(), c.Text("AccessRights"), c.Text("Trustee"), false),
+            ["Set-CASMailbox"] = c => Change(c, c.Mailbox(), "Identity"),
             ["Add-MailboxFolderPermission"] = c => EditList(c.Mailbox(), "CalendarPermissions", c.Text("User") + ":" + c.Text("AccessRights"), true),
             ["Remove-MailboxFolderPermission"] = c => EditList(c.Mailbox(), "CalendarPermissions", c.Text("User") + ":" + c.Text("AccessRights"), false),
             ["New-Mailbox"] = c =>
@@ -115,6 +128,8 @@ namespace System.Management.Automation
                 return None;
             },
             ["Set-DistributionGroup"] = c => Change(c, c.Group(), "Identity"),
+            ["Add-DistributionGroupMember"] = c => EditList(c.Group(), "Members", Member(c), true),
+            ["Remove-DistributionGroupMember"] = c => EditList(c.Group(), "Members", Member(c), false),
             ["Remove-DistributionGroup"] = c => { Bag group = c.Group(); if (group != null) c.Directory.Groups.Remove(group); return None; },
         };
 
@@ -209,6 +224,15 @@ namespace System.Management.Automation
             if (call.Value("LicenseOptions") is Bag options)
                 user["DisabledPlans"] = StandInDirectory.GetList(options, "DisabledPlans");
             return None;
+        }
+
+        /// <summary>The group member a command names (-Member): the user's UPN; a terminating error for one the directory lacks.</summary>
+        private static string Member(Call call)
+        {
+            Bag user = call.Directory.FindUser(call.Text("Member"));
+            if (user == null)
+                throw new RuntimeException("Couldn't find object \"" + call.Text("Member") + "\". Please make sure that it was spelled correctly or specify a different object.");
+            return StandInDirectory.Get(user, "UserPrincipalName");
         }
 
         private static Bag UserView(Bag user)
@@ -602,10 +626,15 @@ namespace System.Management.Automation
 
             public Bag Group() => Target(Directory.Groups.Where(g => InTenant(g, ExchangeDomain())), "Identity", GroupView);
 
+            /// <summary>The group or else the mailbox the identity parameter names (a recipient's permissions).</summary>
+            public Bag Recipient() => Directory.Groups.Where(g => InTenant(g, ExchangeDomain())).FirstOrDefault(g => IsNamed(GroupView(g), Text("Identity", 0))) ?? Mailbox();
+
+            private static bool IsNamed(Bag view, string identity) => view.Any(p => p.Value != null && new[] { "UserPrincipalName", "Identity", "Alias", "DisplayName", "PrimarySmtpAddress", "ObjectId", "Guid" }.Contains(p.Key, StringComparer.OrdinalIgnoreCase)
+                && string.Equals(Shell.Text(p.Value), identity, StringComparison.OrdinalIgnoreCase));
+
             private List<Bag> Find(IEnumerable<Bag> items, string identity, Func<Bag, Bag> view)
             {
-                List<Bag> found = items.Where(i => view(i).Any(p => p.Value != null && new[] { "UserPrincipalName", "Identity", "Alias", "DisplayName", "PrimarySmtpAddress", "ObjectId", "Guid" }.Contains(p.Key, StringComparer.OrdinalIgnoreCase)
-                    && string.Equals(Shell.Text(p.Value), identity, StringComparison.OrdinalIgnoreCase))).ToList();
+                List<Bag> found = items.Where(i => IsNamed(view(i), identity)).ToList();
                 if (found.Count == 0)
                     errors.Add(new ErrorRecord(new RuntimeException("The operation couldn't be performed because object '" + identity + "' couldn't be found."), "ObjectNotFound," + command.CommandText, ErrorCategory.ObjectNotFound, identity));
                 return found;

@@ -6,6 +6,7 @@ using GingerEx.GExManager;
 using GingerEx.Reports;
 using GingerEx.Settings;
 using GingerEx.Utilities;
+using GingerEx.UtilityUI.ActionUI;
 using GingerEx.UtilityUI.CustomAction;
 using GingerExLib.GExManagement.GraphApi;
 using GraphStandIn;
@@ -85,6 +86,10 @@ namespace ValtaDex.Tests
                 Assert.Equal("Success", created.Single()["Status"]);
                 string channel = GraphApi.SearchGroups("Training").Single().Id;
                 Assert.Equal("adele@contoso.com", GraphApi.GetGroupMembers(channel).Single().UserPrincipalName);
+                // ChannelPermissions (one channel): only the channels' role changes.
+                Dictionary<string, List<PermissionSettings>> taken = ChannelPermissions.GetChannelRoles(new List<string> { "Training" }, Permission.VideoChannelRole_Owner, false, new List<string> { "adele@contoso.com" });
+                Assert.Equal("Success", GraphApiManager.ExecuteAction(scope, ActionSettings.GetActionSetting(Action.AssignVideoPermission), rows, new List<object> { taken }, null).Single()["Status"]);
+                Assert.Empty(GraphApi.GetGroupMembers(channel));
 
                 // VideoUpload: the channels, then per channel the files.
                 string video = Path.Combine(Path.GetTempPath(), "welcome.mp4");
@@ -141,6 +146,37 @@ namespace ValtaDex.Tests
             // UpdateUPN: the user name and the domain.
             Run(Action.UpdateUserUPN, Objects("UserPrincipalName", "alex@contoso.com"), "alex.wilber", "contoso.com");
             Assert.Equal("Alex Wilber", Read(PowershellModule.MSOnline, "Get-MsolUser", "UserPrincipalName", "alex.wilber@contoso.com", "DisplayName"));
+        }
+
+        [Fact]
+        public void GroupMailboxAndBulkUserWindowsSettings_BecomeTheActionsCommands()
+        {
+            // MembersManagement: added or not, then the members; GroupPermission: the right and its users, then given or taken.
+            List<Dictionary<string, string>> sales = Objects("Guid", Read(PowershellModule.Exchange_Online, "Get-DistributionGroup", "Identity", "Sales", "Guid"));
+            Run(Action.ManageMembership, sales, true, new List<string> { "alex@contoso.com" });
+            Run(Action.ManageMembership, sales, false, new List<string> { "admin@contoso.com" });
+            Run(Action.EditGroupPermission, sales, new PermissionSettings { Permission = Permission.SendAs, Objects = { new UserDetails("Alex", "alex@contoso.com", "alex@contoso.com") } }, true);
+            PSObject group = ReadObject(PowershellModule.Exchange_Online, "Get-DistributionGroup", "Identity", "Sales");
+            Assert.Equal("adele@contoso.com, alex@contoso.com", string.Join(", ", ReadList(PowershellModule.Exchange_Online, "Get-DistributionGroupMember", "Identity", "Sales", "UserPrincipalName")));
+            Assert.Equal("alex@contoso.com", Text(group, "SendAs"));
+
+            // EditMailAddresses: the addresses added and removed; ManageOWAPolicy: the policy.
+            List<Dictionary<string, string>> adele = Objects("Guid", Read(PowershellModule.Exchange_Online, "Get-Mailbox", "Identity", "adele", "Guid"));
+            Run(Action.EditMailAddresses, adele, new Dictionary<string, List<string>> { { "Add", new List<string> { "adele.vance@contoso.com" } }, { "Remove", new List<string>() } });
+            Run(Action.AssingOWAPolicy, adele, "OwaMailboxPolicy-Restricted");
+            PSObject mailbox = ReadObject(PowershellModule.Exchange_Online, "Get-Mailbox", "Identity", "adele");
+            Assert.Contains("adele.vance@contoso.com", Text(mailbox, "EmailAddresses"));
+            Assert.Equal("OwaMailboxPolicy-Restricted", Text(mailbox, "OwaMailboxPolicy"));
+
+            // CreateBulkUsers: the CSV file's rows are the objects, each a new (licensed) user; a row of another domain fails.
+            string file = Path.GetTempFileName();
+            File.WriteAllText(file, "UserPrincipalName,DisplayName,Password,UsageLocation,License,Manager\nnestor@contoso.com,Nestor Wilke,N3w@pass,US,contoso:ENTERPRISEPACK,adele\nlee@fabrikam.com,Lee Gu,,,,\n");
+            string message = string.Empty;
+            List<Dictionary<string, string>> users = CreateBulkUsers.ReadUsers(file, ref message);
+            File.Delete(file);
+            List<Dictionary<string, object>> results = ActionManager.ExecuteAction(scope, ActionSettings.GetActionSetting(Action.CreateBulkUsers), users, new List<object> { users });
+            Assert.Equal(new[] { "Success", "Failed" }, results.Select(r => r["Status"]));
+            Assert.Equal("contoso:ENTERPRISEPACK", Read(PowershellModule.MSOnline, "Get-MsolUser", "UserPrincipalName", "nestor@contoso.com", "Licenses"));
         }
 
         [Fact]
@@ -222,6 +258,14 @@ namespace ValtaDex.Tests
             using (PowerShell ps = PSRunspaceUtil.OpenSession(scope, module))
             {
                 return PSRunspaceUtil.Run(ps, command, null, identityParameter, identity).FirstOrDefault();
+            }
+        }
+
+        private List<string> ReadList(PowershellModule module, string command, string identityParameter, string identity, string property)
+        {
+            using (PowerShell ps = PSRunspaceUtil.OpenSession(scope, module))
+            {
+                return PSRunspaceUtil.Run(ps, command, null, identityParameter, identity).Select(o => Text(o, property)).OrderBy(v => v).ToList();
             }
         }
 
