@@ -499,7 +499,7 @@ namespace ValtaDex
             }
             else if (skippedActions.Count > 0)
             {
-                MessageListDialog messageListDialog = new GingerEx.UtilityUI.ActionUI.MessageListDialog(skippedActions);
+                MessageListModal messageListDialog = new MessageListModal(skippedActions);
                 messageListDialog.ShowDialog();
             }
         }

@@ -7,6 +7,8 @@ namespace GingerEx.Utilities
     /// Exchange (custom reports) is a Report; MS_Sentinel and EXCHANGE_GINGER_AUDIT are the admin
     /// actions; Office365_Report is the videos page's Office365Reports; O365_Planner is the
     /// Planner page's PlannerAddIn; SHAREPOINT_WORKBENCH is the SharePoint actions' Sharepoint.
+    /// The report viewers hand the Planner area's actions to PlannerAction under their own names:
+    /// JIRA_Report (ReportViewerWpf) and ETW (ReportViewer).
     /// </summary>
     public enum Feature
     {
@@ -21,6 +23,8 @@ namespace GingerEx.Utilities
         Office365_Report = Office365Reports,
         PlannerAddIn,
         O365_Planner = PlannerAddIn,
+        JIRA_Report = PlannerAddIn,
+        ETW = PlannerAddIn,
         Sharepoint,
         SHAREPOINT_WORKBENCH = Sharepoint,
         MANAGE_LICENSE,
@@ -32,8 +36,6 @@ namespace GingerEx.Utilities
         ReportAction,
         FUNCTION,
         E3_Report,
-        Test_Manager,
-        JIRA_Report,
-        ETW
+        Test_Manager
     }
 }
