@@ -92,6 +92,9 @@ namespace ValtaDex.Tests
             Assert.Equal(new DateTime(2030, 3, 5), ((DateTime)designRow[PlannerReporter.TaskEnddateAttributes]).Date);
             Assert.Equal(new object[] { "Design", "Launch", "Build", "Adele Vance", "Not started", "Sketch it", "12" },
                 new[] { PlannerReporter.TaskTitleAttributes, "PlanTitle", "BucketName", "AssignedToTaskBoardFormat", "PercentCompleted", "Description", "[CF]Cost" }.Select(c => designRow[c]));
+            // The task menus' actions go to PlannerAction (the viewers' JIRA_Report area) and read the row's plan and task ids.
+            Assert.All(GingerExReport.GetReport("MyPlannerTasks").SupportedActions, a => Assert.Equal(Feature.JIRA_Report, ActionSettings.GetActionSetting(a).Feature));
+            Assert.Equal(new object[] { plan.PlanId, design.Id }, new[] { "Hidden.Id", "Hidden.InternalId" }.Select(c => designRow[c]));
             DataRow detailRow = rows.Select("TaskId = '" + detail.Id + "'").Single();
             Assert.Equal(new object[] { "Design", design.Id, DBNull.Value }, new[] { "ParentTask", "ParentTaskId", PlannerReporter.TaskStartDateAttributes }.Select(c => detailRow[c]));
 
