@@ -161,6 +161,7 @@ namespace ValtaDex.UtilityUI.ActionUI.O365Video
             {
                 availableFormats += "*" + format + ";";
             }
+            availableFormats += ")|" + availableFormats.Substring(availableFormats.IndexOf('(') + 1);
             OpenFileDialog FileBrowser = new OpenFileDialog();
             FileBrowser.Filter = availableFormats;
             FileBrowser.Multiselect = true;
