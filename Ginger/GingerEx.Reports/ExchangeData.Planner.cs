@@ -24,6 +24,19 @@ namespace GingerEx.Reports
             DBManager.UpdateExistingData(targetDetail, targetDetail.IdentityColumn, rows);
         }
 
+        /// <summary>
+        /// The video channels: the Microsoft 365 groups the signed-in account's Graph lists (a
+        /// channel is the group of its name, GraphApiManager), one row each by ChannelId.
+        /// </summary>
+        private static void UpdateVideoChannels(TargetDetail targetDetail)
+        {
+            DBTableCreator.CreateExchangeDBTable(targetDetail);
+            DBManager.UpdateExistingData(targetDetail, targetDetail.IdentityColumn, GraphApi.SearchGroups(string.Empty).Select(g => new Dictionary<string, object>
+            {
+                { "ChannelId", g.Id }, { "ChannelName", g.DisplayName }, { "DisplayName", g.DisplayName }, { "Mail", g.Mail }, { "Description", g.Description }
+            }).ToList());
+        }
+
         /// <summary>The plans of the signed-in account, one row each by PlanId (the table is made when missing).</summary>
         private static void UpdatePlannerPlans(TargetDetail targetDetail)
         {

@@ -22,6 +22,10 @@ namespace GingerEx.Reports
             {
                 UpdatePlannerPlans(targetDetail);
             }
+            else if (targetDetail.TargetName == Target.O365Channel.ToString())
+            {
+                UpdateVideoChannels(targetDetail);
+            }
             else if (targetDetail.PSModule != null || targetDetail.CloudPSModule != null)
             {
                 UpdateDirectoryData(scope, targetDetail, options, null);

@@ -21,7 +21,8 @@ namespace GingerEx.Reports
         /// replaced by its value, as the report windows give it (e.g. quoted dates, a "('a','b')"
         /// list), and {ViewName}/{TableName} standing for the scope's view and table of the target. The target's table is created when missing, so a target never synced
         /// gives no rows; IsSyncNow syncs the target's data first. A non-empty column list keeps
-        /// only those of its columns that the data has, in the list's order.
+        /// only those of its columns that the data has, in the list's order, and the hidden
+        /// columns ("Hidden." + name: what an action is given of a row).
         /// </summary>
         public static ReportDetailData GetReportData(ScopeConfig scope, GingerExReport report, List<GExArgument> arguments, List<string> columns, ReportOptions options)
         {
@@ -39,7 +40,7 @@ namespace GingerEx.Reports
             DataTable data = DBManager.GetData(targetDetail.DatabaseName, query);
             if (columns != null && columns.Count > 0)
             {
-                data = new DataView(data).ToTable(false, columns.Where(c => data.Columns.Contains(c)).Distinct().ToArray());
+                data = new DataView(data).ToTable(false, columns.Where(c => data.Columns.Contains(c)).Concat(data.Columns.Cast<DataColumn>().Select(c => c.ColumnName).Where(c => c.StartsWith(ReportConstants.RealName))).Distinct().ToArray());
             }
             return new ReportDetailData { Report = report, Data = data };
         }

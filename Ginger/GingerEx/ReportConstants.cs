@@ -17,8 +17,8 @@ namespace GingerEx
         public const string PipeSeperator = "|";
         public const string commandseperator = ",";
         public const string UnderScoreSeperator = "_";
-        /// <summary>A hidden column of a report: its value goes by the name after the prefix.</summary>
-        public const string RealName = "RealName_";
+        /// <summary>Starts a hidden column of a report (as in the report viewer): its value goes by the name after the prefix.</summary>
+        public const string RealName = "Hidden.";
         /// <summary>Ends the query that fills a list from a target's view.</summary>
         public const string SQCommand = " ORDER BY 1";
 

@@ -85,6 +85,9 @@ namespace ValtaDex.Tests
                 List<Dictionary<string, object>> created = GraphApiManager.ExecuteAction(scope, ActionSettings.GetActionSetting(Action.CSVVideoChannelCreation), rows, new List<object> { rows, roles }, null);
                 Assert.Equal("Success", created.Single()["Status"]);
                 string channel = GraphApi.SearchGroups("Training").Single().Id;
+                // The channels the video windows pick from (and the Video channels report lists) are the account's groups.
+                ExchangeData.UpdateExchangeData(scope, TargetDetail.GetTargetDetail(Target.O365Channel.ToString(), scope.OrganizationName));
+                Assert.Contains("Training", ReportGenerator.GetReportData(scope, GingerExReport.GetReport("VideoChannels"), null, null, null).Data.Rows.Cast<DataRow>().Select(r => r["ChannelName"]));
                 Assert.Equal("adele@contoso.com", GraphApi.GetGroupMembers(channel).Single().UserPrincipalName);
                 // ChannelPermissions (one channel): only the channels' role changes.
                 Dictionary<string, List<PermissionSettings>> taken = ChannelPermissions.GetChannelRoles(new List<string> { "Training" }, Permission.VideoChannelRole_Owner, false, new List<string> { "adele@contoso.com" });
@@ -127,6 +130,12 @@ namespace ValtaDex.Tests
         [Fact]
         public void UserWindowsSettings_BecomeTheActionsCommands()
         {
+            // The users report gives the windows the keys they read (the UPN window's USER) as hidden columns, beside the columns shown.
+            ExchangeData.UpdateExchangeData(scope, TargetDetail.GetTargetDetail("Users", scope.OrganizationName));
+            GingerExReport report = GingerExReport.GetReport("O365Users");
+            DataTable rows = ReportGenerator.GetReportData(scope, report, null, AttributeInfo.GetReportColumns(report.ReportID, report.Target), null).Data;
+            Assert.Equal("adele@contoso.com", rows.Select("[UserPrincipalName] = 'adele@contoso.com'").Single()["Hidden.USER"]);
+
             List<Dictionary<string, string>> adele = Objects("UserPrincipalName", "adele@contoso.com");
             Run(Action.ResetPassword, adele, "N3w@pass", true);
             ScopeConfig asAdele = new ScopeConfig(scope) { Office365Account = "adele@contoso.com", Office365Password = "N3w@pass" };
