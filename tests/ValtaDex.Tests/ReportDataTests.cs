@@ -112,10 +112,10 @@ namespace ValtaDex.Tests
         [Fact]
         public void ReportColumns_UserChoiceOverTheTargetsColumns()
         {
-            Assert.Equal(TargetDetail.GetTargetDetail("Users", null).Columns.Keys, AttributeInfo.GetReportColumns("O365Users", "Users"));
-            UserReportColumn.SavedReportColumns("O365Users", new List<string> { "DisplayName", "Department" });
-            Assert.Equal(new[] { "DisplayName", "Department" }, AttributeInfo.GetReportColumns("O365Users", "Users"));
-            UserReportColumn.SavedReportColumns("O365Users", new List<string>());
+            Assert.Equal(TargetDetail.GetTargetDetail("MicrosoftOffice365License", null).Columns.Keys, AttributeInfo.GetReportColumns("LicenceUsage", "MicrosoftOffice365License"));
+            UserReportColumn.SavedReportColumns("LicenceUsage", new List<string> { "AccountSkuId", "ActiveUnits" });
+            Assert.Equal(new[] { "AccountSkuId", "ActiveUnits" }, AttributeInfo.GetReportColumns("LicenceUsage", "MicrosoftOffice365License"));
+            UserReportColumn.SavedReportColumns("LicenceUsage", new List<string>());
         }
 
         [Fact]
