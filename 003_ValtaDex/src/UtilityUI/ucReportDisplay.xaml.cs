@@ -95,10 +95,10 @@ namespace ValtaDex.UtilityUI
                     foreach (DataRowView dr in dataGrid1.SelectedItems)
                     {
                         List<string> rowItems = new List<string>();
-                        foreach (string s in dr.Row.ItemArray)
+                        foreach (object s in dr.Row.ItemArray)
                         {
 #pragma warning disable CS8604 // Possible null reference argument.
-                            rowItems.Add(s);
+                            rowItems.Add(s.ToString());
 #pragma warning restore CS8604 // Possible null reference argument.
                         }
                         newDT.Rows.Add(rowItems.ToArray());
@@ -109,9 +109,9 @@ namespace ValtaDex.UtilityUI
                     foreach (DataRowView dr in dataGrid1.Items)
                     {
                         List<string> rowItems = new List<string>();
-                        foreach (string s in dr.Row.ItemArray)
+                        foreach (object s in dr.Row.ItemArray)
                         {
-                            rowItems.Add(s);
+                            rowItems.Add(s.ToString());
                         }
                         newDT.Rows.Add(rowItems.ToArray());
                     }
