@@ -30,7 +30,7 @@ namespace ValtaDex
         {
             Tracer.LogEntrace();
             DataTable table = new DataTable();
-            table = GingerEx.Utilities.DataGridViewHelper.GetDataAsDataTable(GetStringCollectionData(dataGrid, resolveColumn, newLineChar));
+            table = GingerEx.Utilities.DataUtil.GetDataAsDataTable(GetStringCollectionData(dataGrid, resolveColumn, newLineChar));
             Tracer.LogExit(table.Rows.Count);
             return table;
         }
