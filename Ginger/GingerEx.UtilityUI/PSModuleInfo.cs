@@ -8,7 +8,14 @@ namespace GingerEx.UtilityUI
     /// </summary>
     public class PSModuleInfo : Form
     {
-        public PSModuleInfo()
+        public PSModuleInfo() : this("Office 365 and Hybrid scopes need the MSOnline and AzureAD PowerShell modules. " +
+                                     "Install them from an administrator's PowerShell, then add the scope again:\r\n\r\n" +
+                                     "Install-Module MSOnline\r\nInstall-Module AzureAD")
+        {
+        }
+
+        /// <summary>The dialog with another module's message.</summary>
+        protected PSModuleInfo(string message)
         {
             Text = "PowerShell modules required";
             Width = 480;
@@ -21,9 +28,7 @@ namespace GingerEx.UtilityUI
                 Dock = DockStyle.Fill,
                 Multiline = true,
                 ReadOnly = true,
-                Text = "Office 365 and Hybrid scopes need the MSOnline and AzureAD PowerShell modules. " +
-                       "Install them from an administrator's PowerShell, then add the scope again:\r\n\r\n" +
-                       "Install-Module MSOnline\r\nInstall-Module AzureAD"
+                Text = message
             });
             Controls.Add(btnOk);
             AcceptButton = btnOk;
