@@ -37,5 +37,14 @@ namespace ValtaDex.Tests
             SchedulerApi.RemoveSchedule("Plans daily");
             Assert.DoesNotContain(SchedulerApi.AllSchedules(), s => s.ScheduleName == "Plans daily");
         }
+
+        [Fact]
+        public void Resources_BitmapsWithOddNamesAndTextsLoad()
+        {
+            // The tiles, menus and about box read these; the resource names hold spaces and brackets.
+            Assert.Equal(16, Properties.Resources.bookmark_plus.Width);
+            Assert.NotNull(Properties.Resources.ResourceManager.GetObject("help2 (2)"));
+            Assert.Equal("GingerEx", Properties.Resources.GingerExTitle);
+        }
     }
 }
