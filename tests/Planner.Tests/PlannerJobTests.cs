@@ -14,17 +14,8 @@ namespace Planner.Tests
     [Collection("Planner")]
     public class PlannerJobTests
     {
-        private static Dictionary<string, string> Row(Plan plan, PlannerTask task) =>
-            new Dictionary<string, string> { [Constants_Headers.PlanIdHeader] = plan.PlanId, [Constants_Headers.TaskIdHeader] = task.Id };
-
         private static ActionCallBackInfo CallBack(List<ActionResultInfo> updates) =>
             new ActionCallBackInfo { ActionUpdateDelegate = updates.Add, JobId = "job" };
-
-        private static PlannerTask2 NewTask(Plan plan, string bucket, string title)
-        {
-            PlannerBucket newBucket = GraphApi.AddBucket(new PlannerBucket { Name = bucket, PlanId = plan.PlanId, OrderHint = " !" });
-            return GraphApi.AddTask(new PlannerTask2 { PlanId = plan.PlanId, BucketId = newBucket.Id, Title = title });
-        }
 
         [Fact]
         public void SignInIsKeptReadAgainWhenClearedAndRenewedWhenExpired()
@@ -61,10 +52,10 @@ namespace Planner.Tests
         public void TaskActionsUpdateProgressPostTheCommentRenameAndDelete()
         {
             Plan plan = StandIn.NewPlan("Release");
-            PlannerTask2 task = NewTask(plan, "To do", "Ship it");
+            PlannerTask2 task = StandIn.NewTask(plan, "Ship it");
             var updates = new List<ActionResultInfo>();
 
-            var rows = PlannerManager.UpdateTaskActions("Update_Progress", new List<Dictionary<string, string>> { Row(plan, task) }, new List<object> { 100 }, CallBack(updates));
+            var rows = PlannerManager.UpdateTaskActions("Update_Progress", StandIn.Rows(plan, task), new List<object> { 100 }, CallBack(updates));
             Assert.Equal("Success", rows.Single()[Constants_Headers.StatusHeader]);
             PlannerTask2 done = GraphApi.GetTaskById(task.Id);
             Assert.Equal(100, done.PercentComplete);
@@ -77,7 +68,7 @@ namespace Planner.Tests
             Assert.Equal("Shipped", renamed.Title);
             Assert.Equal(100, renamed.PercentComplete);
 
-            PlannerManager.UpdateTaskActions("Delete_Task", new List<Dictionary<string, string>> { Row(plan, task) }, new List<object>(), CallBack(updates));
+            PlannerManager.UpdateTaskActions("Delete_Task", StandIn.Rows(plan, task), new List<object>(), CallBack(updates));
             Assert.Null(GraphApi.GetTaskById(task.Id));
             Assert.Equal("job", updates.Last().JobId);
         }
@@ -86,7 +77,7 @@ namespace Planner.Tests
         public void CopyTaskToAnotherPlanCopiesDetailsAttachmentAndConversation()
         {
             Plan source = StandIn.NewPlan("Source"), target = StandIn.NewPlan("Target");
-            PlannerTask2 task = NewTask(source, "Design", "Sketch");
+            PlannerTask2 task = StandIn.NewTask(source, "Sketch", "Design");
             string file = Path.Combine(Path.GetTempPath(), "sketch.txt");
             System.IO.File.WriteAllText(file, "lines and boxes");
             DriveItem upload = GraphApi.UploadAttachment(source.GroupId, file);
@@ -96,7 +87,7 @@ namespace Planner.Tests
             GraphApi.UpdateTaskDetails(GraphApi.GetTaskDetailForNewTask(task.Id), details);
             PlannerManager.PostMail(source.GroupId, ref task, "Looks good");
 
-            var rows = PlannerManager.UpdateTaskActions("Copy_Task", new List<Dictionary<string, string>> { Row(source, task) }, new List<object> { target, null, true, true }, CallBack(new List<ActionResultInfo>()));
+            var rows = PlannerManager.UpdateTaskActions("Copy_Task", StandIn.Rows(source, task), new List<object> { target, null, true, true }, CallBack(new List<ActionResultInfo>()));
 
             Assert.Equal("Copy task succeeded", rows.Single()[Constants_Headers.StatusHeader]);
             PlannerTask2 copy = GraphApi.GetTasks(target.PlanId, null).Single();

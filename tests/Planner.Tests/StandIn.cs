@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using GraphStandIn;
 using Microsoft.Graph;
+using PlannerAddIn.BE;
 using PlannerAddIn.Consent;
 using PlannerLib.Consent;
 using Xunit;
@@ -30,6 +32,20 @@ namespace Planner.Tests
             Assert.True(plan != null, result);
             return plan;
         }
+
+        /// <summary>A new task of the plan, in a new bucket; task may carry more values to create it with.</summary>
+        public static PlannerTask2 NewTask(Plan plan, string title, string bucket = "To do", PlannerTask2 task = null)
+        {
+            task = task ?? new PlannerTask2();
+            task.PlanId = plan.PlanId;
+            task.BucketId = GraphApi.AddBucket(new PlannerBucket { Name = bucket, PlanId = plan.PlanId, OrderHint = " !" }).Id;
+            task.Title = title;
+            return GraphApi.AddTask(task);
+        }
+
+        /// <summary>The report row of the task, as the task actions read it.</summary>
+        public static List<Dictionary<string, string>> Rows(Plan plan, PlannerTask task) =>
+            new List<Dictionary<string, string>> { new Dictionary<string, string> { [Constants_Headers.PlanIdHeader] = plan.PlanId, [Constants_Headers.TaskIdHeader] = task.Id } };
 
         public void Dispose() => Server.Dispose();
     }

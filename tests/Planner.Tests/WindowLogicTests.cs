@@ -18,15 +18,6 @@ namespace Planner.Tests
     [Collection("Planner")]
     public class WindowLogicTests
     {
-        private static PlannerTask2 NewTask(Plan plan, string title, PlannerTask2 task = null)
-        {
-            task = task ?? new PlannerTask2();
-            task.PlanId = plan.PlanId;
-            task.BucketId = GraphApi.AddBucket(new PlannerBucket { Name = "To do", PlanId = plan.PlanId, OrderHint = " !" }).Id;
-            task.Title = title;
-            return GraphApi.AddTask(task);
-        }
-
         private static void WaitFor(Func<bool> condition)
         {
             for (int i = 0; i < 50 && !condition(); i++)
@@ -38,9 +29,9 @@ namespace Planner.Tests
         public void ReportActionsReachTheirHandlersUnderTheMenuNames()
         {
             Plan plan = StandIn.NewPlan("Menu");
-            PlannerTask2 task = NewTask(plan, "Paint");
+            PlannerTask2 task = StandIn.NewTask(plan, "Paint");
             PlannerBucket done = GraphApi.AddBucket(new PlannerBucket { Name = "Done", PlanId = plan.PlanId, OrderHint = " !" });
-            var rows = new List<Dictionary<string, string>> { new Dictionary<string, string> { [Constants_Headers.PlanIdHeader] = plan.PlanId, [Constants_Headers.TaskIdHeader] = task.Id } };
+            var rows = StandIn.Rows(plan, task);
             var callBack = new ActionCallBackInfo { ActionUpdateDelegate = r => { } };
 
             PlannerManager.UpdateTaskActions("Update Bucket", rows, new List<object> { done }, callBack);
@@ -66,7 +57,7 @@ namespace Planner.Tests
             User adele = StandIn.User("Adele"), alex = StandIn.User("Alex");
             var added = new PlannerTask2();
             added.SetAssignments(null, new List<string> { adele.Id });
-            PlannerTask2 loaded = GraphApi.GetTaskById(NewTask(plan, "Draft", added).Id);
+            PlannerTask2 loaded = GraphApi.GetTaskById(StandIn.NewTask(plan, "Draft", task: added).Id);
 
             // As the edit window's save builds it: the new values, the assignees as now chosen.
             var edit = new PlannerTask2 { PercentComplete = 100 };
@@ -93,9 +84,9 @@ namespace Planner.Tests
             Plan plan = StandIn.NewPlan("Fields");
             var settings = new PlannerCustomSettings();
             settings.plannerTemplate.CustomFields.Add(new CustomField { Id = "cost", DisplayName = "Cost", FieldSetting = new FieldSetting { FieldType = "int" } });
-            PlannerTask2 settingsTask = NewTask(plan, "A4P Custom Fields");
+            PlannerTask2 settingsTask = StandIn.NewTask(plan, "A4P Custom Fields");
             GraphApi.UpdateTaskDetails(GraphApi.GetTaskDetailForNewTask(settingsTask.Id), new PlannerTaskDetails { Description = PlannerCustomSettings.GetDescriptionForCustomSettings(settings) });
-            PlannerTask2 task = NewTask(plan, "Buy paint");
+            PlannerTask2 task = StandIn.NewTask(plan, "Buy paint");
 
             // The windows find the plan's fields in its settings task ...
             string setting = PMUtil.GetColumnSettingsFromDescription(GraphApi.SearchTask(plan.PlanId, "searchCustomField").Description);
@@ -115,7 +106,7 @@ namespace Planner.Tests
         public void ChecklistEditsAreSentAsOneChangeOfTheDetails()
         {
             Plan plan = StandIn.NewPlan("Checklist");
-            PlannerTask2 task = NewTask(plan, "Pack");
+            PlannerTask2 task = StandIn.NewTask(plan, "Pack");
             var details = new PlannerTaskDetails { Checklist = new PlannerChecklistItems() };
             details.Checklist.AddChecklistItem("Tent");
             details.Checklist.AddChecklistItem("Stove");
@@ -137,7 +128,7 @@ namespace Planner.Tests
         public async System.Threading.Tasks.Task TaskDetailViewSendsEachEditAfterLoading()
         {
             Plan plan = StandIn.NewPlan("Details");
-            PlannerTask2 task = NewTask(plan, "Hike", new PlannerTask2 { StartDateTime = new DateTimeOffset(2030, 5, 1, 12, 0, 0, TimeSpan.Zero) });
+            PlannerTask2 task = StandIn.NewTask(plan, "Hike", task: new PlannerTask2 { StartDateTime = new DateTimeOffset(2030, 5, 1, 12, 0, 0, TimeSpan.Zero) });
             var vm = new TaskDetailViewModel { TaskId = task.Id };
             await vm.LoadTask();
             Assert.Equal("megan", vm.CreatedBy);
