@@ -18,12 +18,7 @@ namespace GingerExLib.Policy
         /// <summary>Records the summary of a run.</summary>
         public static void AddPolicyDetail(PolicyDetail policyDetail)
         {
-            lock (typeof(SummaryViewer))
-            {
-                List<PolicyDetail> policyDetails = JsonStore.Load<PolicyDetail>(FileName);
-                policyDetails.Add(policyDetail);
-                JsonStore.Save(FileName, policyDetails);
-            }
+            JsonStore.AddOrReplace(FileName, policyDetail, p => false);
         }
     }
 }

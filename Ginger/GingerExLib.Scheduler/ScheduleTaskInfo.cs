@@ -44,13 +44,7 @@ namespace GingerExLib.Scheduler
         /// <summary>Adds the task or replaces the stored one with the same id.</summary>
         public static void Save(ScheduleTaskInfo task)
         {
-            lock (typeof(ScheduleTaskInfo))
-            {
-                List<ScheduleTaskInfo> tasks = JsonStore.Load<ScheduleTaskInfo>(FileName);
-                tasks.RemoveAll(t => t.TaskId == task.TaskId);
-                tasks.Add(task);
-                JsonStore.Save(FileName, tasks);
-            }
+            JsonStore.AddOrReplace(FileName, task, t => t.TaskId == task.TaskId);
         }
 
         public static void UpdateIsEnable(string taskId, bool isEnabled)

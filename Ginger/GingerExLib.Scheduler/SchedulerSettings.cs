@@ -15,7 +15,7 @@ namespace GingerExLib.Scheduler
 
         public static List<GExScheduleInfo> GetAllSchedulerDetails()
         {
-            lock (typeof(SchedulerSettings))
+            lock (typeof(GExScheduleInfo))
             {
                 return JsonStore.Load<GExScheduleInfo>(FileName);
             }
@@ -30,30 +30,12 @@ namespace GingerExLib.Scheduler
         /// <summary>Adds the schedule or replaces the stored one with the same id.</summary>
         public static void Save(GExScheduleInfo schedule)
         {
-            lock (typeof(SchedulerSettings))
-            {
-                List<GExScheduleInfo> schedules = JsonStore.Load<GExScheduleInfo>(FileName);
-                int index = schedules.FindIndex(s => s.ScheduleId == schedule.ScheduleId);
-                if (index < 0)
-                {
-                    schedules.Add(schedule);
-                }
-                else
-                {
-                    schedules[index] = schedule;
-                }
-                JsonStore.Save(FileName, schedules);
-            }
+            JsonStore.AddOrReplace(FileName, schedule, s => s.ScheduleId == schedule.ScheduleId);
         }
 
         public static void Remove(string scheduleIdOrName)
         {
-            lock (typeof(SchedulerSettings))
-            {
-                List<GExScheduleInfo> schedules = JsonStore.Load<GExScheduleInfo>(FileName);
-                schedules.RemoveAll(s => IsSchedule(s, scheduleIdOrName));
-                JsonStore.Save(FileName, schedules);
-            }
+            JsonStore.Remove<GExScheduleInfo>(FileName, s => IsSchedule(s, scheduleIdOrName));
         }
 
         private static bool IsSchedule(GExScheduleInfo schedule, string scheduleIdOrName)
