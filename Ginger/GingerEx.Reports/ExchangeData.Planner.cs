@@ -12,10 +12,11 @@ namespace GingerEx.Reports
         /// <summary>
         /// The tasks of every plan of the signed-in account (GraphApi), one row each by TaskId, as
         /// PlannerReporter builds them (custom fields as "[CF]" + name columns); rows of tasks no
-        /// longer in Planner stay.
+        /// longer in Planner stay. The table is made when missing.
         /// </summary>
         private static void UpdatePlannerTasks(TargetDetail targetDetail)
         {
+            DBTableCreator.CreateExchangeDBTable(targetDetail);
             List<Dictionary<string, object>> rows = new List<Dictionary<string, object>>();
             foreach (Plan plan in GraphApi.GetMyPlans(true))
             {

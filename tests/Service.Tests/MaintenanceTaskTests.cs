@@ -102,6 +102,24 @@ namespace Service.Tests
             }
         }
 
+        [Fact]
+        public void PlannerTaskSync_IntoANewDatabase_MakesTheTable()
+        {
+            PlannerTask2 task = GraphApi.AddTask(new PlannerTask2 { PlanId = standIn.Plan.Id, Title = "First sync" });
+            TargetDetail target = TargetDetail.GetTargetDetail(GingerEx.Utilities.Target.PlannerTask.ToString(), null);
+            target.DatabaseName = "GingerExSyncTests";
+            try
+            {
+                GingerEx.Reports.ExchangeData.UpdateExchangeData(null, target);
+                Assert.Contains("First sync", DBManager.GetData(target.DatabaseName, "SELECT Title FROM PlannerTask").Rows.Cast<DataRow>().Select(r => r["Title"]));
+            }
+            finally
+            {
+                GraphApi.DeleteTask(task);
+                foreach (string file in Directory.GetFiles(PlannerAddIn.BE.Common.GetStoragePath(), "GingerExSyncTests.db*")) File.Delete(file);
+            }
+        }
+
         [Theory]
         [InlineData(ScheduleTaskType.ExportData)]
         [InlineData(ScheduleTaskType.BackupData)]
