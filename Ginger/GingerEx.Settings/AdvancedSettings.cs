@@ -1,8 +1,5 @@
 using ElreVan.Utilities;
-using GingerEx.Utilities;
 using System;
-using System.Collections.Generic;
-using System.Linq;
 
 namespace GingerEx.Settings
 {
@@ -40,18 +37,12 @@ namespace GingerEx.Settings
         /// <summary>The stored settings, or the defaults when none are stored.</summary>
         public static AdvancedSettings Load()
         {
-            lock (typeof(AdvancedSettings))
-            {
-                return JsonStore.Load<AdvancedSettings>(FileName).FirstOrDefault() ?? new AdvancedSettings();
-            }
+            return PlannerAddIn.BE.Common.ReadSettings<AdvancedSettings>(FileName) ?? new AdvancedSettings();
         }
 
         public static void Save(AdvancedSettings settings)
         {
-            lock (typeof(AdvancedSettings))
-            {
-                JsonStore.Save(FileName, new List<AdvancedSettings> { settings });
-            }
+            PlannerAddIn.BE.Common.WriteSettings(FileName, settings);
         }
 
         /// <summary>The level the tracer logs at now (Info when it is one that LogLevel does not name).</summary>

@@ -1,7 +1,3 @@
-using GingerEx.Utilities;
-using System.Collections.Generic;
-using System.Linq;
-
 namespace GingerEx.Settings
 {
     /// <summary>
@@ -25,17 +21,14 @@ namespace GingerEx.Settings
         /// <summary>The stored settings, or empty settings when none are stored.</summary>
         public static MailServerSettings Load()
         {
-            lock (typeof(MailServerSettings))
-            {
-                return JsonStore.Load<MailServerSettings>(FileName).FirstOrDefault() ?? new MailServerSettings();
-            }
+            return PlannerAddIn.BE.Common.ReadSettings<MailServerSettings>(FileName) ?? new MailServerSettings();
         }
 
         public static void Save(MailServerSettings settings)
         {
             lock (typeof(MailServerSettings))
             {
-                JsonStore.Save(FileName, new List<MailServerSettings> { settings });
+                PlannerAddIn.BE.Common.WriteSettings(FileName, settings);
             }
         }
 
