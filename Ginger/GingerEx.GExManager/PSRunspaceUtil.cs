@@ -121,21 +121,7 @@ namespace GingerEx.GExManager
         /// <summary>Reaches the scope's domain controller (DCName) with its account.</summary>
         public static bool CheckADServerConnection(ScopeConfig scope, ref string message)
         {
-            try
-            {
-                using (PowerShell ps = OpenSession(scope, PowershellModule.Active_Directory))
-                {
-                    Run(ps, "Get-ADDomainController", null, "Server", scope.DCName, "Credential", GetCredential(scope.UserName, scope.Password));
-                    message = "Connected to domain controller " + scope.DCName + ".";
-                    return true;
-                }
-            }
-            catch (Exception ex)
-            {
-                Tracer.LogException(ex);
-                message = ex.Message;
-                return false;
-            }
+            return Check(scope, PowershellModule.Active_Directory, "Get-ADDomainController", "Connected to domain controller " + scope.DCName + ".", ref message, "Server", scope.DCName, "Credential", GetCredential(scope.UserName, scope.Password));
         }
 
         /// <summary>Opens a remote session to the scope's SharePoint server and reads its farm.</summary>
@@ -144,13 +130,13 @@ namespace GingerEx.GExManager
             return Check(scope, PowershellModule.Sharepoint, "Get-SPFarm", "Connected to SharePoint server " + scope.SharePointServer + ".", ref message);
         }
 
-        private static bool Check(ScopeConfig scope, PowershellModule module, string command, string success, ref string message)
+        private static bool Check(ScopeConfig scope, PowershellModule module, string command, string success, ref string message, params object[] parameters)
         {
             try
             {
                 using (PowerShell ps = OpenSession(scope, module))
                 {
-                    Run(ps, command, null);
+                    Run(ps, command, null, parameters);
                     message = ps.HadErrors ? ps.Streams.Error.First().ToString() : success;
                     return !ps.HadErrors;
                 }
