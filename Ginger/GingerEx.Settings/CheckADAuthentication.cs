@@ -19,13 +19,12 @@ namespace GingerEx.Settings
         /// </summary>
         public static bool IsAuthenticatedADScope(ref string organizationName, ref string dcName, ref string userName, string password, ref string message)
         {
-            PSObject domain = GetDomain(dcName, userName, password, ref message);
+            PSObject domain = GetDomain(ref dcName, userName, password, ref message);
             if (domain == null)
             {
                 return false;
             }
             organizationName = domain.Properties["DNSRoot"].Value.ToString();
-            dcName = GetHostName(dcName, userName, password);
             if (!string.IsNullOrEmpty(userName))
             {
                 userName = domain.Properties["NetBIOSName"].Value + "\\" + StringResolver.GetDomainResolvedUserName(userName);
@@ -37,13 +36,12 @@ namespace GingerEx.Settings
         /// <summary>Signs in to the domain at the global catalog server, which becomes its host name; the domain names the organisation.</summary>
         public static bool IsAuthenticatedExchScope(ref string globalCatalogServer, string userName, string password, ref string organizationName, ref string message)
         {
-            PSObject domain = GetDomain(globalCatalogServer, userName, password, ref message);
+            PSObject domain = GetDomain(ref globalCatalogServer, userName, password, ref message);
             if (domain == null)
             {
                 return false;
             }
             organizationName = domain.Properties["DNSRoot"].Value.ToString();
-            globalCatalogServer = GetHostName(globalCatalogServer, userName, password);
             message = "Signed in to " + organizationName + ".";
             return true;
         }
@@ -54,14 +52,18 @@ namespace GingerEx.Settings
             return IsAuthenticatedExchScope(ref scope.GlobalCatalogServer, scope.UserName, scope.Password, ref scope.OrganizationName, ref message);
         }
 
-        private static PSObject GetDomain(string server, string userName, string password, ref string message)
+        /// <summary>The server's domain, read in one session with the server's host name, which takes the server's place; null, with why, when either fails.</summary>
+        private static PSObject GetDomain(ref string server, string userName, string password, ref string message)
         {
             try
             {
                 using (PowerShell ps = PowerShell.Create())
                 {
+                    PSCredential credential = PSRunspaceUtil.GetCredential(userName, password);
                     PSRunspaceUtil.Run(ps, "Import-Module", "ActiveDirectory");
-                    return PSRunspaceUtil.Run(ps, "Get-ADDomain", null, "Server", server, "Credential", PSRunspaceUtil.GetCredential(userName, password)).First();
+                    PSObject domain = PSRunspaceUtil.Run(ps, "Get-ADDomain", null, "Server", server, "Credential", credential).First();
+                    server = PSRunspaceUtil.Run(ps, "Get-ADDomainController", null, "Server", server, "Credential", credential).First().Properties["HostName"].Value.ToString();
+                    return domain;
                 }
             }
             catch (Exception ex)
@@ -69,15 +71,6 @@ namespace GingerEx.Settings
                 Tracer.LogException(ex);
                 message = ex.Message;
                 return null;
-            }
-        }
-
-        private static string GetHostName(string server, string userName, string password)
-        {
-            using (PowerShell ps = PowerShell.Create())
-            {
-                PSRunspaceUtil.Run(ps, "Import-Module", "ActiveDirectory");
-                return PSRunspaceUtil.Run(ps, "Get-ADDomainController", null, "Server", server, "Credential", PSRunspaceUtil.GetCredential(userName, password)).First().Properties["HostName"].Value.ToString();
             }
         }
     }
