@@ -384,7 +384,7 @@ namespace System.Management.Automation
                     for (int i = 1; i < tokens.Count; i++)
                     {
                         Token token = tokens[i];
-                        if (!token.Quoted && token.Text.StartsWith("-") && token.Text.Length > 1 && !char.IsDigit(token.Text[1]))
+                        if (IsParameter(token))
                         {
                             string name = token.Text.Substring(1);
                             object value = true;
