@@ -11,15 +11,7 @@ namespace GingerEx
         /// <summary>The fields of a work item of the task lists (their names as written).</summary>
         public static class TaskItem
         {
-            public const string Description = "Description";
-            public const string Id = "Id";
-            public const string EstimatedEndDate = "EstimatedEndDate";
-            public const string ActualEndDate = "ActualEndDate";
             public const string Dependency = "Dependency";
-            public const string DevOwner = "DevOwner";
-            public const string Release = "Release";
-            public const string EstimatedCompletion = "EstimatedCompletion";
-            public const string AOGoals = "AOGoals";
             public const string DevDescription = "DevDescription";
             public const string AOAppArea = "AOAppArea";
             public const string ParentId = "ParentId";
