@@ -20,6 +20,7 @@ namespace Planner.Tests
         public void WorkbookRowsImportAsTasks()
         {
             Plan plan = StandIn.NewPlan("Import");
+            GraphApi.UpdateProjectDetails(GraphApi.GetProjectDetails(plan.PlanId), new PlannerPlanDetails { CategoryDescriptions = new PlannerCategoryDescriptions { Category1 = "Vendor" } });
             string notes = Path.Combine(Path.GetTempPath(), "notes.txt");
             System.IO.File.WriteAllText(notes, "notes");
             string path = Path.Combine(Path.GetTempPath(), "import.xlsx");
@@ -29,7 +30,7 @@ namespace Planner.Tests
                 string[] headers = { Constants_Headers.PlanHeader, Constants_Headers.BucketHeader, Constants_Headers.TaskHeader, Constants_Headers.TaskDescriptionHeader, Constants_Headers.AssignToHeader,
                     Constants_Headers.StartDateHeader, Constants_Headers.DueDateHeader, Constants_Headers.PercentCompleteHeader, Constants_Headers.PriorityHeader, Constants_Headers.CategoriesHeader,
                     Constants_Headers.ChecklistHeader, Constants_Headers.AttachmentsHeader, Constants_Headers.ShowOnCardHeader };
-                object[] values = { "Import", "Design", "Draft spec", "Write the first draft", "Adele Vance", new DateTime(2024, 5, 1), new DateTime(2024, 5, 10), "In Progress", "Urgent", "\"Category 2\"",
+                object[] values = { "Import", "Design", "Draft spec", "Write the first draft", "Adele Vance", new DateTime(2024, 5, 1), new DateTime(2024, 5, 10), "In Progress", "Urgent", "\"Category 2\", \"Vendor\"",
                     "\"Buy paper\" <True>, \"Print\" <False>", "\"Spec\" <https://example.com/spec.docx>, \"Notes\" <" + new Uri(notes) + ">", "Checklist" };
                 for (int i = 0; i < headers.Length; i++)
                 {
@@ -53,7 +54,8 @@ namespace Planner.Tests
             Assert.Equal(50, task.PercentComplete);
             Assert.Equal(1, task.Priority);
             Assert.Equal(new DateTime(2024, 5, 10), task.DueDateTime.Value.Date);
-            Assert.True(task.AppliedCategories.Category2);
+            // A label is given by its number or by its name on the plan ("Vendor" is label 1).
+            Assert.Equal(new List<int> { 1, 2 }, task.GetAppliedCategories());
             PlannerTaskDetails details = GraphApi.GetTaskDetail(task.Id, true);
             Assert.Equal("Write the first draft", details.Description);
             Assert.Equal(new[] { "Buy paper:True", "Print:False" }, details.Checklist.Select(c => c.Value.Title + ":" + c.Value.IsChecked).OrderBy(t => t));

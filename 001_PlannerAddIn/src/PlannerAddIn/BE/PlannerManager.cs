@@ -722,10 +722,10 @@ namespace PlannerAddIn.BE
 					// update the new category values utilising the old category index values
 					foreach (string value in values)
 					{
-						int index = oldPlanWrapperCategoryNames.IndexOf(value);
+						int index = oldPlanWrapperCategoryNames.IndexOf(value) + 1;
 
 						// if its a new category, check if it is overriding an existing category name, these will need to be reset to the ordinal categroy name
-						if (index == -1)
+						if (index == 0)
 						{
 							try
 							{
@@ -751,7 +751,7 @@ namespace PlannerAddIn.BE
 						}
 
 						// collect the category column indexes so we do not have to resolve the same ones twice
-						if (index >= 0)
+						if (index > 0)
 						{
 							catusedindex.Add(index);
 						}
