@@ -30,6 +30,8 @@ namespace ValtaDex
 
         string _prTitle = string.Empty;
         bool _shown;
+        // "planner": the Planner window opens instead of this one once the licence check passes.
+        bool _startPlanner;
 
         /// <summary>
         /// Startup order is table structure, then the PowerShell policy, then WinForms styling,
@@ -69,6 +71,7 @@ namespace ValtaDex
                 _NavigationFrame.Navigate(o365Videos);
                 this.Icon = ImageConverter.convertBitToBitmap(Properties.Resources.O365Video);
             }               
+            _startPlanner = args[0].Equals("planner", StringComparison.OrdinalIgnoreCase);
             SetProductTitle();
         }
 
@@ -131,6 +134,12 @@ namespace ValtaDex
             if (ScopeConfig.Load().Count == 0)
             {
                 ManageScopes();
+            }
+
+            if (_startPlanner)
+            {
+                new PlannerHome().Show();
+                Hide();
             }
         }
 

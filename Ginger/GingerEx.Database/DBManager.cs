@@ -30,12 +30,12 @@ namespace GingerEx.Database
             using (OpenConnection(DefaultDatabaseName)) { }
         }
 
-        /// <summary>Gives the existing table of each target (each scope's, for a per-organisation one) the columns it has gained since.</summary>
+        /// <summary>Gives the existing table of each target (each scope's, for a per-organisation one; a view over another target's data has none) the columns it has gained since.</summary>
         public static void ManageDBTableStructure()
         {
             List<string> organisations = Settings.ScopeConfig.Load().Select(s => s.OrganizationName).ToList();
             IEnumerable<TargetDetail> tables = DBSettings.Load().TargetDetails.SelectMany(t => t.IsPerOrganisation ? organisations.Select(o => TargetDetail.GetTargetDetail(t.TargetName, o)) : new[] { t });
-            foreach (TargetDetail targetDetail in tables.Where(t => IsThisTableExists(t.TableName, t.DatabaseName)))
+            foreach (TargetDetail targetDetail in tables.Where(t => t.SyncTarget == null && IsThisTableExists(t.TableName, t.DatabaseName)))
             {
                 using (SqliteConnection connection = OpenConnection(targetDetail.DatabaseName))
                 {

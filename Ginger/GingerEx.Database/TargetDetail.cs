@@ -13,7 +13,9 @@ namespace GingerEx.Database
     /// is not a letter or digit as "_"), so each scope has its own table. A target synced from
     /// PowerShell names the command that lists its objects on premises (PSModule, PSCommand) and
     /// in Office 365 (CloudPSModule, CloudPSCommand), and the command's parameter that picks one
-    /// object (IdentityParameter, given the IdentityColumn's value).
+    /// object (IdentityParameter, given the IdentityColumn's value). A target that is a view over
+    /// another target's data names that target (SyncTarget, whose sync fills it) and its query
+    /// (ViewQuery); the view stands under its TableName.
     /// </summary>
     public class TargetDetail
     {
@@ -46,6 +48,8 @@ namespace GingerEx.Database
         public PowershellModule? CloudPSModule { get; set; }
         public string CloudPSCommand { get; set; }
         public string IdentityParameter { get; set; }
+        public string SyncTarget { get; set; }
+        public string ViewQuery { get; set; }
 
         /// <summary>Whether each scope has its own table of the target.</summary>
         public bool IsPerOrganisation => tableName != null && tableName.Contains("{0}");

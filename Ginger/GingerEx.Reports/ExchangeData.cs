@@ -8,13 +8,20 @@ namespace GingerEx.Reports
     /// <summary>
     /// Syncs a target's data into its table (made by DBTableCreator.CreateExchangeDBTable) and records
     /// when (GEReportTask): each target reads its source in its own method, in the file of its kind
-    /// (Planner: ExchangeData.Planner.cs; the targets read through PowerShell: ExchangeData.Directory.cs).
+    /// (Planner: ExchangeData.Planner.cs; the targets read through PowerShell: ExchangeData.Directory.cs);
+    /// a view over another target's data (TargetDetail.SyncTarget) syncs that target.
     /// </summary>
     public static partial class ExchangeData
     {
         public static void UpdateExchangeData(ScopeConfig scope, TargetDetail targetDetail, ReportOptions options = null)
         {
-            if (targetDetail.TargetName == Target.PlannerTask.ToString())
+            if (targetDetail.SyncTarget != null)
+            {
+                // A view over another target's data: that target's sync fills it.
+                DBTableCreator.CreateExchangeDBTable(targetDetail);
+                UpdateExchangeData(scope, TargetDetail.GetTargetDetail(targetDetail.SyncTarget, scope?.OrganizationName ?? targetDetail.OrganisationName), options);
+            }
+            else if (targetDetail.TargetName == Target.PlannerTask.ToString())
             {
                 UpdatePlannerTasks(targetDetail);
             }

@@ -113,6 +113,30 @@ namespace ValtaDex.Tests
         }
 
         [Fact]
+        public void PlannerWindow_CatalogueOffersTheReportsAndActionsItsCodeKeysOn()
+        {
+            Assert.True(StringResolver.IsSupportedUtilityFeature(new[] { "planner" }));
+            Plan plan = PlannerStandIn.NewPlan("Fit-out", out PlannerBucket bucket);
+            PlannerTask2 wire = PlannerStandIn.NewTask(plan, bucket, "Wire", task: new PlannerTask2 { StartDateTime = new DateTimeOffset(2030, 4, 1, 0, 0, 0, TimeSpan.Zero), DueDateTime = new DateTimeOffset(2030, 4, 3, 0, 0, 0, TimeSpan.Zero) });
+
+            // The window's report tiles (ucTileViewer's first entry); the viewer's Gantt, Share and
+            // calendar buttons (target and query marker) read the rows' columns; TurboSync's report
+            // shows the sync time of its first required target.
+            List<GingerExReport> reports = GingerExReport.GetReportsForThisCategory(Feature.PlannerAddIn, "Available actions");
+            GingerExReport timeline = reports.Single(r => r.Target == Target.JiraItems.ToString() && r.Query.Contains(General.Jira_Report_GantChart_Query));
+            GingerExReport synced = reports.Single(r => r.Target == Target.MicrosoftPlanner.ToString());
+            DataRow row = ReportGenerator.GetReportData(PlannerStandIn.Scope, timeline, null, AttributeInfo.GetReportColumns(timeline.ReportID, timeline.Target), new ReportOptions { IsSyncNow = true }).Data.Select("TaskId = '" + wire.Id + "'").Single();
+            Assert.Equal(new object[] { "Wire", new DateTime(2030, 4, 1), "Not started", plan.PlanId, "Fit-out", "Build", wire.Id, plan.PlanId },
+                new[] { "Title", "StartDateTime", "PercentCompleted", "PlanId", "PlanName", "Bucket", "Key", "Hidden.Id" }.Select(c => row[c] is DateTime d ? d.Date : row[c]));
+            Assert.True(GEReportTask.GetReportTaskSyncTime(PlannerStandIn.Scope.OrganizationName, synced.RequiredTargets[0]) > DateTime.UtcNow.AddMinutes(-1));
+            Assert.Equal(wire.Id, ReportGenerator.GetReportData(PlannerStandIn.Scope, synced, null, null, null).Data.Select("TaskId = '" + wire.Id + "'").Single()["Hidden.InternalId"]);
+            Assert.All(timeline.SupportedActions.Concat(synced.SupportedActions), a => Assert.Equal(Feature.JIRA_Report, ActionSettings.GetActionSetting(a).Feature));
+
+            // The action tiles (the tile builder's actions of the window) are PlannerAction's actions that take no report row.
+            Assert.Equal(new[] { "Add Plan", "Import Task", "Import Template", "Export Plan", "Export Task" }, ActionSettings.Load().Where(a => a.Feature == Feature.MANAGE_LICENSE).Select(a => a.ActionName));
+        }
+
+        [Fact]
         public void ReportPageAction_ChangesTheRowsAtOnce_RevertsThoseThatFailed()
         {
             Plan plan = PlannerStandIn.NewPlan("Move", out PlannerBucket todo);
