@@ -353,7 +353,11 @@ namespace PlannerAddIn
                 CustomFields.ToList().ForEach(cf => cf.UnitValue = ((cf.ResolvedUnitValue == null || cf.ResolvedUnitValue.GetCFValueForComparision().ToString() != cf.UnitValue.GetCFValueForComparision().ToString()) ? cf.UnitValue : cf.ResolvedUnitValue));
                 ResolvedTaskWrapper rtw = GetResolvedTaskWrapper(plan, uiTw, taskVM.CurrentTdw);
                 rtw.Actualized = taskVM.IsActualized;
-                UpdateProjectDetailChanges();
+                PlannerLib.Consent.GraphApi.UpdateProjectDetails(projectDetails,
+                    new PlannerPlanDetails
+                    {
+                        CategoryDescriptions = projectDetails.GetCategoryDescriptions()
+                    });
                 taskVM.CurrentTwf = await GraphApi.UpdateTaskFormat(rtw, taskVM.CurrentTwf, taskVM.CurrentTw);
                 // A null format result also resets IsActualized to null.
                 if (taskVM.CurrentTwf == null)

@@ -538,6 +538,12 @@ namespace PlannerAddIn.BE {
             currentTw.CategoryDescriptions.Category6 = newCategoryNames[5];
         }
 
+        /// <summary>The plan's label names, to send back with a change of its details.</summary>
+        public static PlannerCategoryDescriptions GetCategoryDescriptions(this PlannerPlanDetails tw)
+        {
+            return tw.CategoryDescriptions;
+        }
+
         #endregion
 
 
