@@ -19,6 +19,9 @@ namespace ValtaDex.Planner
     public partial class BulkEditTask : UserControl
     {
         BulkEditTaskModel BulkEditModel { get; set; }
+        public static readonly DependencyProperty BulkEditResultProperty = DependencyProperty.Register(nameof(BulkEditResult), typeof(object), typeof(BulkEditTask));
+        /// <summary>The bulk edit's outcome as the report viewer binds it.</summary>
+        public object BulkEditResult { get => GetValue(BulkEditResultProperty); set => SetValue(BulkEditResultProperty, value); }
         List<TaskInfo> AllTaks;
         
         public BulkEditTask()

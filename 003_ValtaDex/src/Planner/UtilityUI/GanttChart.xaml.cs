@@ -168,6 +168,30 @@ namespace ValtaDex.Planner.UtilityUI
             RefreshControls();
         }
 
+        /// <summary>Opens the double-clicked task in the task window; what it saves shows in the chart.</summary>
+        private void ganttView_MouseDoubleClick(object sender, System.Windows.Input.MouseButtonEventArgs e)
+        {
+            MyGanttTask shown = ganttView.SelectedItem as MyGanttTask;
+            MyGanttTask loaded = AllTasks.FirstOrDefault(a => shown != null && a.TaskId == shown.TaskId);
+            // A group row is no task.
+            if (loaded == null)
+                return;
+            var actionSettings = new GingerEx.ExchAudit.ActionSettings { ActionName = "PlannerData", Feature = Feature.PlannerData, PSModule = PowershellModule.Planner };
+            var saved = PlannerAction.EditCurrentTask(Scope, actionSettings, loaded.PlanId, loaded.TaskId);
+            if (saved == null)
+                return;
+            foreach (MyGanttTask task in new[] { loaded, shown })
+            {
+                task.Title = saved.Title;
+                task.Progress = saved.PercentComplete ?? task.Progress;
+                task.Start = saved.StartDateTime?.DateTime.Date ?? task.Start;
+                task.End = saved.DueDateTime?.DateTime.Date ?? task.End;
+                // As loaded: a task of one day ends at 23:00, so that its bar has width.
+                if (task.End == task.Start)
+                    task.End = task.End.AddHours(23.00);
+            }
+        }
+
         private void CheckChanges(MyGanttTask cTask)
         {
             if (!cTask.IsSummary)
