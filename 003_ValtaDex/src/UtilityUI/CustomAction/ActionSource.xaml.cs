@@ -479,9 +479,10 @@ namespace ValtaDex.UtilityUI.CustomAction
                 }
 
                 var config = ScopeConfig.GetExchConfigDetail(cmbScope.SelectedItem.ToString());
-                // autoSelectOnZeroResults is passed through to the search, and the search columns
-                // come from the page macro segment.
-                selectedObjDictionaries = ObjectPickerUtil.GetSelectedObjectsWithSearchColumn(config, targetDetails.TargetName, Column, searchCol, true);
+                // The one flag passed through to the search is isMultiSelect (the search has no
+                // other): several objects may be picked. The search columns come from the page
+                // macro segment.
+                selectedObjDictionaries = ObjectPickerUtil.GetSelectedObjectsWithSearchColumn(config, targetDetails.TargetName, Column, searchCol, isMultiSelect: true);
 
                 selectedObjDictionaries = ResolveObjectsColumn(selectedObjDictionaries, removedcol, config);
             }
