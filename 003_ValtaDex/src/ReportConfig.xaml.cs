@@ -27,6 +27,7 @@ namespace ValtaDex
             dgItems = new List<DataGridItems>();
             InitializeComponent();
             InitilizdDataGrid();
+            // The stored reports are listed on open: their rows hold the edit, delete and export buttons.
             PopulateGridView();
             IsReportsUpdated = false;
         }

@@ -87,6 +87,8 @@ namespace GingerExService.Controller
             try
             {
                 ElreVanScheduler.RemoveSchedule(scheduleName);
+                // The stored schedule goes too: AllSchedules lists the stored ones (the Scheduler
+                // window's Remove) and a start registers each of them again.
                 SchedulerHelper.RemoveScheduler(scheduleName);
             }
             catch (Exception ex)
