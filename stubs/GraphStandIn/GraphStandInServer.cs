@@ -56,6 +56,8 @@ namespace GraphStandIn
         private readonly Dictionary<string, List<JObject>> posts = new Dictionary<string, List<JObject>>();
         /// <summary>Files by drive ("groups/{id}" or "users/{id}"), then by name.</summary>
         private readonly Dictionary<string, Dictionary<string, DriveFile>> drives = new Dictionary<string, Dictionary<string, DriveFile>>();
+        /// <summary>The ids given to folders as they are read, to "{drive}/{path}".</summary>
+        private readonly Dictionary<string, string> folders = new Dictionary<string, string>();
 
         public string Address { get; }
 
@@ -438,14 +440,19 @@ namespace GraphStandIn
             // Drive files
             const string drive = "(groups/[^/]+|me)/drive";
             On("GET", "me/drive", (p, me, r, b) => Ok(new JObject { ["id"] = me["id"], ["driveType"] = "business", ["webUrl"] = Address + "files/users/" + me["id"] }));
-            On("GET", drive + "/root/children", (p, me, r, b) => List(Drive(p, me).Values.Select(f => f.Item)));
-            On("GET", drive + "/items/" + id + "/children", (p, me, r, b) => List(new JObject[0]));
+            On("GET", drive + "/root/children", (p, me, r, b) => Children(p, me, string.Empty));
+            On("GET", drive + "/items/" + id + "/children", (p, me, r, b) =>
+            {
+                string key = DriveKey(p, me) + "/";
+                return folders.TryGetValue(p.Groups[2].Value, out string folder) && folder.StartsWith(key)
+                    ? Children(p, me, folder.Substring(key.Length)) : throw new KeyNotFoundException("Item " + p.Groups[2].Value);
+            });
             On("GET", drive + "/root:/([^:]+)", (p, me, r, b) =>
             {
                 // A folder is there while a file is in it.
                 string folder = Uri.UnescapeDataString(p.Groups[2].Value).Trim('/');
                 if (Drive(p, me).Keys.Any(n => n.StartsWith(folder + "/")))
-                    return Ok(new JObject { ["name"] = folder.Split('/').Last(), ["folder"] = new JObject(), ["webUrl"] = Address + "files/" + DriveKey(p, me) + "/" + Uri.EscapeDataString(folder) });
+                    return Ok(Folder(p, me, folder));
                 DriveFile file = File(p, me);
                 JObject item = (JObject)file.Item.DeepClone();
                 if ((r.QueryString["$expand"] ?? "").Contains("versions"))
@@ -458,7 +465,7 @@ namespace GraphStandIn
                 string name = Uri.UnescapeDataString(p.Groups[2].Value);
                 var files = Drive(p, me);
                 if (!files.TryGetValue(name, out DriveFile file))
-                    files[name] = file = new DriveFile { Item = new JObject { ["id"] = NewId(), ["name"] = name, ["webUrl"] = Address + "files/" + DriveKey(p, me) + "/" + Uri.EscapeDataString(name), ["file"] = new JObject(), ["createdDateTime"] = Now } };
+                    files[name] = file = new DriveFile { Item = new JObject { ["id"] = NewId(), ["name"] = name.Split('/').Last(), ["webUrl"] = Address + "files/" + DriveKey(p, me) + "/" + Uri.EscapeDataString(name), ["file"] = new JObject(), ["createdDateTime"] = Now } };
                 file.Content = rawBody;
                 file.Item["size"] = file.Content.Length;
                 file.Item["lastModifiedDateTime"] = Now;
@@ -554,6 +561,26 @@ namespace GraphStandIn
             if (!drives.TryGetValue(key, out var files))
                 drives[key] = files = new Dictionary<string, DriveFile>();
             return files;
+        }
+
+        /// <summary>What is in a folder ("" the root): its files, and a folder item for each folder in it.</summary>
+        private Answer Children(Match path, JObject me, string folder)
+        {
+            string prefix = folder.Length == 0 ? string.Empty : folder + "/";
+            var files = Drive(path, me);
+            var names = files.Keys.Where(n => n.StartsWith(prefix)).Select(n => n.Substring(prefix.Length)).ToList();
+            return List(names.Where(n => !n.Contains("/")).Select(n => files[prefix + n].Item)
+                .Concat(names.Where(n => n.Contains("/")).Select(n => n.Split('/')[0]).Distinct().Select(n => Folder(path, me, prefix + n))));
+        }
+
+        /// <summary>A folder's item, with the id it keeps.</summary>
+        private JObject Folder(Match path, JObject me, string folder)
+        {
+            string key = DriveKey(path, me) + "/" + folder;
+            string folderId = folders.FirstOrDefault(f => f.Value == key).Key;
+            if (folderId == null)
+                folders[folderId = NewId()] = key;
+            return new JObject { ["id"] = folderId, ["name"] = folder.Split('/').Last(), ["folder"] = new JObject(), ["webUrl"] = Address + "files/" + DriveKey(path, me) + "/" + Uri.EscapeDataString(folder) };
         }
 
         private DriveFile File(Match path, JObject me)
