@@ -340,26 +340,25 @@ namespace ValtaDex.Planner
 
                 if (fileType == General.TrelloExcel.TrelloJsonImport)
                 {
-                    // Trello JSON supplies no Dependency, ParentId, AlmId or AOAppArea, so those
-                    // are not offered as sources.
-                    Headers = new List<string>(SupportedColumns);
+                    UserObjects = TrelloBoard.GetDataFromJson(tbBrowse.Text);
+                    // The sources offered are the reader's keys (taskName, bucketName ...). Trello
+                    // JSON supplies no Dependency, ParentId, AlmId or AOAppArea.
+                    Headers = UserObjects.SelectMany(x => x.Keys).Distinct().ToList();
                     Headers.Remove(General.TaskItem.Dependency);
                     Headers.Remove(General.TaskItem.ParentId);
                     Headers.Remove(General.TaskItem.AlmId);
                     Headers.Remove(General.TaskItem.AOAppArea);
-
-                    UserObjects = TrelloBoard.GetDataFromJson(tbBrowse.Text);
                 }
                 else if (fileType == General.TrelloExcel.TrelloExcelImport)
                 {
+                    UserObjects = GetDataFromTrelloExcel(tbBrowse.Text);
                     // Trello Excel also drops "Module" compared with the JSON import.
-                    Headers = new List<string>(SupportedColumns);
+                    Headers = UserObjects.SelectMany(x => x.Keys).Distinct().ToList();
                     Headers.Remove(General.TaskItem.Dependency);
                     Headers.Remove("Module");
                     Headers.Remove(General.TaskItem.ParentId);
                     Headers.Remove(General.TaskItem.AlmId);
                     Headers.Remove(General.TaskItem.AOAppArea);
-                    UserObjects = GetDataFromTrelloExcel(tbBrowse.Text);
                 }
                 else
                 {
