@@ -403,7 +403,7 @@ namespace PlannerAddIn
                     CreatedDateTime = tp.LastModifiedTime
                 });
             }
-            var members = _allMembers.Select(m => new Microsoft.Graph.User { Id = m.Id }).ToList();
+            var members = _allMembers.Select(m => (Microsoft.Graph.User)m).ToList();
 
             ResolvedTaskWrapper rtw = PlannerLib.BE.PMUtil.GetResolvedTask(pd, task, taskDetail,
                 members, comments);
