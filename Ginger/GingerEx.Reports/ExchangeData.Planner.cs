@@ -12,7 +12,7 @@ namespace GingerEx.Reports
         /// <summary>
         /// The tasks of every plan of the signed-in account (GraphApi), one row each by TaskId, as
         /// PlannerReporter builds them (custom fields as "[CF]" + name columns); rows of tasks no
-        /// longer in Planner stay. The table is made when missing.
+        /// longer in Planner go. The table is made when missing.
         /// </summary>
         private static void UpdatePlannerTasks(TargetDetail targetDetail)
         {
@@ -22,6 +22,7 @@ namespace GingerEx.Reports
             {
                 rows.AddRange(PlannerReporter.GetTaskRows(plan));
             }
+            DBManager.RunQuery(targetDetail.DatabaseName, "DELETE FROM " + DBManager.QuoteName(targetDetail.TableName));
             DBManager.UpdateExistingData(targetDetail, targetDetail.IdentityColumn, rows);
         }
 

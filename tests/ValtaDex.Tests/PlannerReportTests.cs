@@ -97,6 +97,10 @@ namespace ValtaDex.Tests
             Assert.Equal(new object[] { plan.PlanId, design.Id }, new[] { "Hidden.Id", "Hidden.InternalId" }.Select(c => designRow[c]));
             DataRow detailRow = rows.Select("TaskId = '" + detail.Id + "'").Single();
             Assert.Equal(new object[] { "Design", design.Id, DBNull.Value }, new[] { "ParentTask", "ParentTaskId", PlannerReporter.TaskStartDateAttributes }.Select(c => detailRow[c]));
+            // A task deleted in Planner loses its row at the next sync.
+            GraphApi.DeleteTask(GraphApi.GetTaskById(detail.Id));
+            rows = ReportGenerator.GetReportData(PlannerStandIn.Scope, GingerExReport.GetReport("MyPlannerTasks"), null, null, new ReportOptions { IsSyncNow = true }).Data;
+            Assert.Empty(rows.Select("TaskId = '" + detail.Id + "'"));
 
             // An action's results (PlannerManager's rows) rewrite the rows of the tasks they changed.
             PlannerTask2 done = GraphApi.UpdateTask(GraphApi.GetTaskById(design.Id), new PlannerTask2 { PercentComplete = 100 }, false);
