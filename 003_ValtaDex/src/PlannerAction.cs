@@ -532,6 +532,12 @@ namespace ValtaDex
                     }
                 }
             }
+            else if (win.ResultData.Count == 2)
+            {
+                // The window deleted the task: its row goes, as with the Delete Task action.
+                PlannerReporter.DeleteTaskRows(scope, new List<string> { taskId });
+                actionTaken = true;
+            }
 
             return actionTaken;
         }

@@ -173,7 +173,7 @@ namespace GingerExLib.GExManagement.Planner
             return targetDetail;
         }
 
-        private static void Delete(TargetDetail targetDetail, string column, List<string> values)
+        internal static void Delete(TargetDetail targetDetail, string column, List<string> values)
         {
             if (DBManager.IsThisTableExists(targetDetail.TableName, targetDetail.DatabaseName) && values.Count > 0)
             {

@@ -1,6 +1,7 @@
 using GingerEx.Database;
 using GingerEx.Settings;
 using GingerEx.Utilities;
+using GingerExLib.GExManagement.Planner;
 using Microsoft.Graph;
 using PlannerAddIn;
 using PlannerAddIn.BE;
@@ -49,6 +50,12 @@ namespace GingerExLib.Reports.Planner
                 rows.AddRange(GetTaskRows(GraphApi.GetPlanW(plan.Key), plan.Select(t => t.Id).ToList()));
             }
             Write(Target.PlannerTask, scope, rows);
+        }
+
+        /// <summary>Removes the rows of tasks deleted from Planner (the task window's Delete).</summary>
+        public static void DeleteTaskRows(ScopeConfig scope, List<string> taskIds)
+        {
+            PlanTemplateUtil.Delete(TargetDetail.GetTargetDetail(Target.PlannerTask.ToString(), scope?.OrganizationName), "TaskId", taskIds);
         }
 
         /// <summary>Writes the row of a plan that the Create Plan window made.</summary>

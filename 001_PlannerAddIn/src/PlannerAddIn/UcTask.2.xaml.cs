@@ -200,6 +200,8 @@ namespace PlannerAddIn
                     // After deletion the plan selection is cleared and the hosting window is
                     // closed before the confirmation is shown.
                     GraphApi.DeleteTask(taskVM.CurrentTw);
+                    // The deleted task goes back without a resolved row: its caller removes the row.
+                    ResultData = new List<object> { ddbtnPlans.SelectedItem, taskVM.CurrentTw };
                     ddbtnPlans.SelectedItem = null;
                     ((this.Parent as MetroWindow) ?? this).Close();
 

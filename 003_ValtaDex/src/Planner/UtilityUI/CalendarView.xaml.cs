@@ -214,6 +214,11 @@ namespace ValtaDex.Planner.UtilityUI
                     }
                 }
             }
+            else if (appTaskWin.ResultData.Count == 2)
+            {
+                // The editor deleted the task: its row goes.
+                PlannerReporter.DeleteTaskRows(scope, new List<string> { taskId });
+            }
 
             return selectedPlannerTask;
         }
