@@ -1183,7 +1183,7 @@ namespace ValtaDex
                     MessageBox.Show(msg, "Ginger", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 }
 
-                SaveFileDialog saveFileDialog = new SaveFileDialog() { Filter = "Microsoft Office Excel 97-2003 file (*.xls)|*.xls", DefaultExt = ".xls" };
+                SaveFileDialog saveFileDialog = new SaveFileDialog() { Filter = "Excel Workbook (*.xlsx)|*.xlsx", DefaultExt = ".xlsx" };
                 saveFileDialog.FileName = CurrentReport.ReportName;
 
                 if (saveFileDialog.ShowDialog().Value)
