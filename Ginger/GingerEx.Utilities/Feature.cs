@@ -7,6 +7,8 @@ namespace GingerEx.Utilities
     /// Exchange (custom reports) is a Report; MS_Sentinel and EXCHANGE_GINGER_AUDIT are the admin
     /// actions; Office365_Report is the videos page's Office365Reports; O365_Planner is the
     /// Planner page's PlannerAddIn; SHAREPOINT_WORKBENCH is the SharePoint actions' Sharepoint.
+    /// The tile builder lists the actions of the SharePoint category by SHAREPOINT_WORKBENCH and
+    /// those of every other category by MANAGE_LICENSE, which the catalogue's actions carry.
     /// The report viewers hand the Planner area's actions to PlannerAction under their own names:
     /// JIRA_Report (ReportViewerWpf) and ETW (ReportViewer).
     /// </summary>

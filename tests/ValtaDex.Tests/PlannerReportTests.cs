@@ -136,8 +136,8 @@ namespace ValtaDex.Tests
             Assert.Equal(wire.Id, ReportGenerator.GetReportData(PlannerStandIn.Scope, synced, null, null, null).Data.Select("TaskId = '" + wire.Id + "'").Single()["Hidden.InternalId"]);
             Assert.All(timeline.SupportedActions.Concat(synced.SupportedActions), a => Assert.Equal(Feature.JIRA_Report, ActionSettings.GetActionSetting(a).Feature));
 
-            // The action tiles (the tile builder's actions of the window) are PlannerAction's actions that take no report row.
-            Assert.Equal(new[] { "Add Plan", "Import Task", "Import Template", "Export Plan", "Export Task" }, ActionSettings.Load().Where(a => a.Feature == Feature.MANAGE_LICENSE).Select(a => a.ActionName));
+            // Of the action tiles (the tile builder's actions, on every page that lists them), the Planner ones are PlannerAction's actions that take no report row.
+            Assert.Equal(new[] { "Add Plan", "Import Task", "Import Template", "Export Plan", "Export Task" }, ActionSettings.Load().Where(a => a.Feature == Feature.MANAGE_LICENSE && a.PSModule == PowershellModule.Planner).Select(a => a.ActionName));
         }
 
         [Fact]
