@@ -1,9 +1,12 @@
 // Stand-in for the Active Directory object picker (the Windows dialog IDsObjectPicker behind
 // ObjectPicker.DsObjectPicker), which exists only on Windows: a plain Windows Forms dialog in which
-// the objects are named, one per line; each becomes a DSObject under the given LDAP path.
+// the objects are named, one per line; each becomes a DSObject under the given LDAP path, with a
+// GUID that its name gives.
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
 using System.Windows.Forms;
 
 namespace ObjectPicker
@@ -74,10 +77,18 @@ namespace ObjectPicker
                 {
                     string root = path.StartsWith("LDAP://", StringComparison.OrdinalIgnoreCase) ? path.TrimEnd('/') : "LDAP:/";
                     SelectedObjects = names.Lines.Select(n => n.Trim()).Where(n => n.Length > 0).Take(isMultiSelect ? int.MaxValue : 1)
-                        .Select(n => new DSObject { Name = n, ADsPath = root + "/CN=" + n, ObjectGuid = string.Empty }).ToList();
+                        .Select(n => new DSObject { Name = n, ADsPath = root + "/CN=" + n, ObjectGuid = GuidOf(n) }).ToList();
                 }
                 return result;
             }
+        }
+
+        /// <summary>The same GUID for the same name (in any case), as the PowerShell stand-in's
+        /// organisation gives its objects from their sign-in or mail address.</summary>
+        private static string GuidOf(string name)
+        {
+            using (MD5 md5 = MD5.Create())
+                return new Guid(md5.ComputeHash(Encoding.UTF8.GetBytes(name.ToLowerInvariant()))).ToString();
         }
     }
 }
