@@ -80,7 +80,7 @@ namespace System.Management.Automation
                     ? c.Directory.Servers.Where(s => s.HasRole("Exchange")).Select(s => Make("Name", s.Name, "DNSHostName", s.Fqdn ?? s.Name, "ObjectClass", "msExchExchangeServer", "DistinguishedName", "CN=" + s.Name + ",CN=Servers,CN=Exchange Administrative Group"))
                     : None;
             },
-            ["Get-SPFarm"] = c => { c.SharePoint(); return new[] { Make("Name", "SharePoint_Config", "BuildVersion", "16.0.10337.12109", "Status", "Online") }; },
+            ["Get-SPFarm"] = c => new[] { Make("BuildVersion", c.SharePoint().BuildVersion) },
             ["Get-SPContentDatabase"] = c =>
             {
                 StandInDirectory.Server server = c.SharePoint();

@@ -152,6 +152,8 @@ namespace System.Management.Automation
             public List<string> Roles { get; set; } = new List<string>();
             /// <summary>A SharePoint server's content database connection string.</summary>
             public string ContentDatabase { get; set; }
+            /// <summary>The build of a SharePoint server's farm.</summary>
+            public string BuildVersion { get; set; }
 
             internal bool HasRole(string role) => Roles.Contains(role, StringComparer.OrdinalIgnoreCase);
         }
