@@ -277,11 +277,12 @@ namespace Telerik.Windows.Controls.GanttView
         }
     }
 
-    // The gantt view has no dragging, resizing or linking: behaviours only answer what they allow.
-    public class GanttDragDependenciesBehavior
+    // The gantt view has no dragging, resizing or linking: a behaviour says what it allows, and the
+    // view asks none.
+    public abstract class GanttDragDependenciesBehavior
     {
-        protected virtual bool CanStartLink(SchedulingLinkState state) => true;
-        protected virtual bool CanLink(SchedulingLinkState state) => true;
+        protected abstract bool CanStartLink(SchedulingLinkState state);
+        protected abstract bool CanLink(SchedulingLinkState state);
     }
 }
 
@@ -306,11 +307,13 @@ namespace Telerik.Windows.Controls.Scheduling
     public class SchedulingDragDropState
     {
         public bool IsReorderOperation { get; internal set; }
+        public object DraggedItem { get; internal set; }
     }
 
     public class SchedulingDragDropBehavior
     {
-        protected virtual bool CanStartDrag(SchedulingDragDropState state) => true;
+        /// <summary>A task can be dragged.</summary>
+        protected virtual bool CanStartDrag(SchedulingDragDropState state) => state.DraggedItem is IGanttTask;
     }
 
     public class SchedulingResizeState
@@ -320,7 +323,8 @@ namespace Telerik.Windows.Controls.Scheduling
 
     public class SchedulingResizeBehavior
     {
-        protected virtual bool CanResize(SchedulingResizeState state) => true;
+        /// <summary>A task can be resized.</summary>
+        protected virtual bool CanResize(SchedulingResizeState state) => state.ResizedItem is IGanttTask;
     }
 
     public class SchedulingLinkState

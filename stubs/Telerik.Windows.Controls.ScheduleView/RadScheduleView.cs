@@ -190,17 +190,17 @@ namespace Telerik.Windows.Controls
         }
     }
 
-    // The schedule view has no drag and drop: behaviours only answer what they allow.
+    // The schedule view has no drag and drop: a behaviour says what it allows, and the view asks none.
     public class DragDropState
     {
     }
 
-    public class ScheduleViewDragDropBehavior
+    public abstract class ScheduleViewDragDropBehavior
     {
-        public virtual bool CanStartDrag(DragDropState state) => true;
-        public virtual bool CanDrop(DragDropState state) => true;
-        public virtual bool CanStartResize(DragDropState state) => true;
-        public virtual bool CanResize(DragDropState state) => true;
+        public abstract bool CanStartDrag(DragDropState state);
+        public abstract bool CanDrop(DragDropState state);
+        public abstract bool CanStartResize(DragDropState state);
+        public abstract bool CanResize(DragDropState state);
     }
 }
 
