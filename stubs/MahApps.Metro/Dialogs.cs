@@ -1,7 +1,6 @@
 // Stand-in for the MahApps.Metro 1.x dialogs (MahApps.Metro.Controls.Dialogs). Instead of overlays inside
 // the MetroWindow, each dialog is a plain WPF window owned by it: ShowMessageAsync is a MessageBox,
-// ShowProgressAsync a small non-modal window driven by its controller, ShowMetroDialogAsync shows a
-// CustomDialog modally. Each runs after the caller has yielded (as the real overlays do), so a Closing
+// ShowMetroDialogAsync shows a CustomDialog modally. Each runs after the caller has yielded (as the real overlays do), so a Closing
 // handler that sets Cancel and awaits a dialog works.
 using System;
 using System.Threading.Tasks;
@@ -46,11 +45,6 @@ namespace MahApps.Metro.Controls.Dialogs
                 MessageBox.Show(window, message, title, buttons) == MessageBoxResult.OK ? MessageDialogResult.Affirmative : MessageDialogResult.Negative).Task;
         }
 
-        public static Task<ProgressDialogController> ShowProgressAsync(this MetroWindow window, string title, string message, bool isCancelable = false)
-        {
-            return window.Dispatcher.InvokeAsync(() => new ProgressDialogController(window, title, message, isCancelable)).Task;
-        }
-
         /// <summary>Shows the dialog modally over the window; completes when it is hidden or closed.</summary>
         public static Task<bool?> ShowMetroDialogAsync(this MetroWindow window, CustomDialog dialog)
         {
@@ -93,67 +87,10 @@ namespace MahApps.Metro.Controls.Dialogs
         }
     }
 
-    /// <summary>Drives a progress window shown by ShowProgressAsync. Its methods may be called from any thread.</summary>
+    /// <summary>A progress dialog's controller, which the task windows' Cancel handlers close. No
+    /// code in the build shows a progress dialog, so there is none to close.</summary>
     public class ProgressDialogController
     {
-        private readonly Window window;
-        private readonly TextBlock title = new TextBlock { FontWeight = FontWeights.Bold, Margin = new Thickness(0, 0, 0, 6) };
-        private readonly TextBlock message = new TextBlock { TextWrapping = TextWrapping.Wrap, MaxWidth = 400 };
-        private readonly ProgressBar bar = new ProgressBar { Height = 6, Margin = new Thickness(0, 10, 0, 10), Maximum = 1 };
-        private readonly Button cancel = new Button { Content = "Cancel", MinWidth = 80, HorizontalAlignment = HorizontalAlignment.Right };
-        private bool cancelable;
-        private bool closing;
-
-        internal ProgressDialogController(MetroWindow owner, string titleText, string messageText, bool isCancelable)
-        {
-            window = DialogManager.DialogWindow(owner, titleText);
-            window.MinWidth = 320;
-            var panel = new StackPanel { Margin = new Thickness(16) };
-            panel.Children.Add(title);
-            panel.Children.Add(message);
-            panel.Children.Add(bar);
-            panel.Children.Add(cancel);
-            window.Content = panel;
-            title.Text = titleText;
-            message.Text = messageText;
-            SetCancelable(isCancelable);
-            cancel.Click += (sender, e) => Canceled?.Invoke(this, EventArgs.Empty);
-            window.Closing += (sender, e) =>
-            {
-                if (closing)
-                    return;
-                e.Cancel = true;
-                if (cancelable)
-                    Canceled?.Invoke(this, EventArgs.Empty);
-            };
-            window.Show();
-        }
-
-        /// <summary>Raised when the user presses Cancel (or closes the window) while the dialog is cancelable.</summary>
-        public event EventHandler Canceled;
-
-        public void SetIndeterminate() => OnWindow(() => bar.IsIndeterminate = true);
-
-        public void SetTitle(string text) => OnWindow(() => title.Text = text);
-
-        public void SetMessage(string text) => OnWindow(() => message.Text = text);
-
-        public void SetCancelable(bool value) => OnWindow(() =>
-        {
-            cancelable = value;
-            cancel.Visibility = value ? Visibility.Visible : Visibility.Collapsed;
-        });
-
-        public Task CloseAsync()
-        {
-            OnWindow(() =>
-            {
-                closing = true;
-                window.Close();
-            });
-            return Task.CompletedTask;
-        }
-
-        private void OnWindow(Action action) => window.Dispatcher.Invoke(action);
+        public Task CloseAsync() => Task.CompletedTask;
     }
 }

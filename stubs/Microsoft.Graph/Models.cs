@@ -24,8 +24,6 @@ namespace Microsoft.Graph
     public class Entity
     {
         public string Id { get; set; }
-        [JsonProperty("@odata.type")]
-        public string ODataType { get; set; }
         [JsonExtensionData]
         public IDictionary<string, object> AdditionalData { get; set; } = new Dictionary<string, object>();
     }
@@ -154,7 +152,6 @@ namespace Microsoft.Graph
         public string BucketId { get; set; }
         public string Title { get; set; }
         public string OrderHint { get; set; }
-        public string AssigneePriority { get; set; }
         public int? PercentComplete { get; set; }
         public int? Priority { get; set; }
         public DateTimeOffset? StartDateTime { get; set; }
@@ -163,7 +160,6 @@ namespace Microsoft.Graph
         public DateTimeOffset? CompletedDateTime { get; set; }
         public IdentitySet CreatedBy { get; set; }
         public IdentitySet CompletedBy { get; set; }
-        public bool? HasDescription { get; set; }
         public PlannerPreviewType? PreviewType { get; set; }
         public int? ReferenceCount { get; set; }
         public int? ChecklistItemCount { get; set; }
@@ -183,11 +179,8 @@ namespace Microsoft.Graph
 
     public class PlannerAssignedToTaskBoardTaskFormat : Entity
     {
-        public string UnassignedOrderHint { get; set; }
         public PlannerOrderHintsByAssignee OrderHintsByAssignee { get; set; }
     }
-
-    public class PlannerUser : Entity { }
 
     public class PlannerAssignment
     {
@@ -205,8 +198,6 @@ namespace Microsoft.Graph
         public string Title { get; set; }
         public bool? IsChecked { get; set; }
         public string OrderHint { get; set; }
-        public IdentitySet LastModifiedBy { get; set; }
-        public DateTimeOffset? LastModifiedDateTime { get; set; }
     }
 
     public class PlannerExternalReference
@@ -216,8 +207,6 @@ namespace Microsoft.Graph
         public string Alias { get; set; }
         public string Type { get; set; }
         public string PreviewPriority { get; set; }
-        public IdentitySet LastModifiedBy { get; set; }
-        public DateTimeOffset? LastModifiedDateTime { get; set; }
     }
 
     /// <summary>
@@ -362,22 +351,18 @@ namespace Microsoft.Graph
         public Recipient Sender { get; set; }
         public DateTimeOffset? CreatedDateTime { get; set; }
         public string ConversationThreadId { get; set; }
-        public string ConversationId { get; set; }
     }
 
     public class File
     {
-        public string MimeType { get; set; }
     }
 
     public class Folder
     {
-        public int? ChildCount { get; set; }
     }
 
     public class DriveItemVersion : Entity
     {
-        public DateTimeOffset? LastModifiedDateTime { get; set; }
         public long? Size { get; set; }
     }
 
@@ -393,7 +378,6 @@ namespace Microsoft.Graph
         public string WebUrl { get; set; }
         public long? Size { get; set; }
         public DateTimeOffset? CreatedDateTime { get; set; }
-        public DateTimeOffset? LastModifiedDateTime { get; set; }
         public File File { get; set; }
         public Folder Folder { get; set; }
         public DriveItemVersionsCollectionPage Versions { get; set; }

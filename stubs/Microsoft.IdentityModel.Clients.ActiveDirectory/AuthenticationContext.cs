@@ -30,7 +30,6 @@ namespace Microsoft.IdentityModel.Clients.ActiveDirectory
         public string AccessToken { get; internal set; }
         public string RefreshToken { get; internal set; }
         public DateTimeOffset ExpiresOn { get; internal set; }
-        public string TenantId { get; internal set; }
     }
 
     public class AdalException : Exception
@@ -44,10 +43,7 @@ namespace Microsoft.IdentityModel.Clients.ActiveDirectory
 
         public AuthenticationContext(string authority, bool validateAuthority, TokenCache tokenCache)
         {
-            Authority = authority;
         }
-
-        public string Authority { get; }
 
         public AuthenticationResult AcquireToken(string resource, string clientId, Uri redirectUri, PromptBehavior promptBehavior)
         {
@@ -89,8 +85,7 @@ namespace Microsoft.IdentityModel.Clients.ActiveDirectory
             {
                 AccessToken = Base64Url("{\"alg\":\"none\",\"typ\":\"JWT\"}") + "." + Base64Url(payload) + ".",
                 RefreshToken = "rt." + Convert.ToBase64String(Encoding.UTF8.GetBytes(account)),
-                ExpiresOn = expiresOn,
-                TenantId = tenantId
+                ExpiresOn = expiresOn
             };
         }
 

@@ -64,8 +64,6 @@ namespace Microsoft.Office.Interop.Excel
 
         public Range Cells => new Range(_sheet.Range(1, 1, XLHelper.MaxRowNumber, XLHelper.MaxColumnNumber));
 
-        public Range get_Range(object Cell1, object Cell2 = null) => new Range(_sheet.Range(Cell1 + ":" + (Cell2 ?? Cell1)));
-
         public Range Range => Cells;
     }
 

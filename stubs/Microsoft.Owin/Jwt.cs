@@ -25,8 +25,6 @@ namespace Microsoft.Owin.Security.DataHandler.Encoder
 {
     public class Base64UrlTextEncoder
     {
-        public string Encode(byte[] data) => Convert.ToBase64String(data).TrimEnd('=').Replace('+', '-').Replace('/', '_');
-
         public byte[] Decode(string text)
         {
             string s = text.Replace('-', '+').Replace('_', '/');

@@ -71,13 +71,6 @@ namespace System.Management.Automation
             return this;
         }
 
-        /// <summary>Ends the pipeline: the next command starts a new statement.</summary>
-        public PowerShell AddStatement()
-        {
-            Commands.AddStatement();
-            return this;
-        }
-
         /// <summary>
         /// Runs the statements; the output of the last one is returned. A terminating error (an
         /// unknown command, a failed sign-in, no session) throws; others go to Streams.Error.
@@ -165,23 +158,17 @@ namespace System.Management.Automation
 
     public class ErrorRecord
     {
-        public ErrorRecord(Exception exception, string errorId, ErrorCategory errorCategory, object targetObject)
+        public ErrorRecord(Exception exception, object targetObject)
         {
             Exception = exception;
-            FullyQualifiedErrorId = errorId;
-            CategoryInfo = errorCategory;
             TargetObject = targetObject;
         }
 
         public Exception Exception { get; }
-        public string FullyQualifiedErrorId { get; }
-        public ErrorCategory CategoryInfo { get; }
         public object TargetObject { get; }
 
         public override string ToString() => Exception.Message;
     }
-
-    public enum ErrorCategory { NotSpecified, ObjectNotFound, InvalidArgument, AuthenticationError, ResourceUnavailable, InvalidOperation }
 
     public class RuntimeException : Exception
     {

@@ -33,9 +33,6 @@ namespace System.Management.Automation.Runspaces
         public string ShellUri { get; }
         public PSCredential Credential { get; }
         public AuthenticationMechanism AuthenticationMechanism { get; set; }
-        public bool SkipCACheck { get; set; }
-        public bool SkipCNCheck { get; set; }
-        public int MaximumConnectionRedirectionCount { get; set; }
     }
 
     public static class RunspaceFactory

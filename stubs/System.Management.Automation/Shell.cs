@@ -43,11 +43,9 @@ namespace System.Management.Automation
             ["Connect-MsolService"] = c => Connect(c, "MSOnline"),
             ["Connect-AzureAD"] = c => Connect(c, "AzureAD"),
             ["Connect-ExchangeOnline"] = c => Connect(c, "ExchangeOnline"),
-            ["Get-MsolCompanyInformation"] = c => new[] { Make("DisplayName", c.Tenant("MSOnline"), "InitialDomain", c.Tenant("MSOnline")) },
             ["Get-MsolUser"] = c => c.Pick(c.TenantUsers(c.Tenant("MSOnline")), "UserPrincipalName", UserView),
             ["Get-AzureADUser"] = c => c.Pick(c.TenantUsers(c.Tenant("AzureAD")), "ObjectId", UserView),
             ["Get-MsolAccountSku"] = c => c.Directory.Skus.Select(s => SkuView(c, s)),
-            ["Get-MsolGroup"] = c => c.Directory.Groups.Where(g => c.InTenant(g, c.Tenant("MSOnline"))).Select(GroupView),
             ["Get-OrganizationConfig"] = c => new[] { Make("Name", c.ExchangeDomain(), "DisplayName", c.ExchangeDomain()) },
             ["Get-Mailbox"] = c => c.Pick(c.ExchangeUsers().Where(u => StandInDirectory.Get(u, "RecipientTypeDetails") != null), "Identity", MailboxView)
                 .Where(u => c.Text("RecipientTypeDetails") == null || c.List("RecipientTypeDetails").Contains(StandInDirectory.Get(u, "RecipientTypeDetails"), StringComparer.OrdinalIgnoreCase)),
@@ -57,8 +55,6 @@ namespace System.Management.Automation
                 Bag group = c.Pick(c.Directory.Groups.Where(g => c.InTenant(g, c.ExchangeDomain())), "Identity").FirstOrDefault();
                 return group == null ? None : StandInDirectory.GetList(group, "Members").Select(c.Directory.FindUser).Where(u => u != null).Select(MailboxView);
             },
-            ["Get-ExchangeServer"] = c => c.Directory.Servers.Where(s => s.HasRole("Exchange") && s.Domain.Equals(c.ExchangeDomain(), StringComparison.OrdinalIgnoreCase))
-                .Select(s => Make("Name", s.Name, "Fqdn", s.Fqdn, "Domain", s.Domain, "ServerRole", "Mailbox", "AdminDisplayVersion", "Version 15.2")),
             ["Get-ADDomain"] = c =>
             {
                 StandInDirectory.Server server = c.DomainController();
@@ -88,7 +84,6 @@ namespace System.Management.Automation
             },
             ["Select-Object"] = SelectObject,
             ["Where-Object"] = WhereObject,
-            ["Sort-Object"] = c => c.Has("Descending") ? c.Input.OrderByDescending(o => Text(Property(o, c.Text("Property", 0)))) : c.Input.OrderBy(o => Text(Property(o, c.Text("Property", 0)))),
             // The admin actions' commands: they change the organisation.
             ["Set-MsolUser"] = c => Change(c, c.MsolUser(), "UserPrincipalName"),
             ["Set-MsolUserPassword"] = c => Change(c, c.MsolUser(), "UserPrincipalName", "NewPassword", "Password"),
@@ -636,7 +631,7 @@ namespace System.Management.Automation
             {
                 List<Bag> found = items.Where(i => IsNamed(view(i), identity)).ToList();
                 if (found.Count == 0)
-                    errors.Add(new ErrorRecord(new RuntimeException("The operation couldn't be performed because object '" + identity + "' couldn't be found."), "ObjectNotFound," + command.CommandText, ErrorCategory.ObjectNotFound, identity));
+                    errors.Add(new ErrorRecord(new RuntimeException("The operation couldn't be performed because object '" + identity + "' couldn't be found."), identity));
                 return found;
             }
 
