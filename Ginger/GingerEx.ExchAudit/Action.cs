@@ -15,7 +15,6 @@ namespace GingerEx.ExchAudit
         public const string UpdateSPOUserProfile = "Update SPO User Profile";
         public const string EditMailbox = "Edit Mailbox";
         public const string EditMailAddresses = "Edit Mail Addresses";
-        public const string CreateUser = "Create User";
         public const string CreateBulkUsers = "Create Bulk Users";
         public const string CreateSharedMailBox = "Create Shared Mailbox";
         public const string CreateOneDriveForUsers = "Create OneDrive For Users";

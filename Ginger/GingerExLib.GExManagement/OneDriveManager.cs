@@ -33,25 +33,6 @@ namespace GingerExLib.GExManagement
         }
 
         /// <summary>
-        /// Checks that the account signs in with the password, that oneDriveUrl is that account's
-        /// OneDrive and that the folder storageLocation is in it; throws with the reason otherwise.
-        /// </summary>
-        public static void ValidateOneDriveCredentials(string oneDriveUrl, string userName, string password, string storageLocation)
-        {
-            string token = AuthenticationHelper.GetTokenForUser(userName, password).AccessToken;
-            string driveUrl = (string)Send(token, HttpMethod.Get, "me/drive", null)["webUrl"];
-            if (!string.Equals(driveUrl.TrimEnd('/'), oneDriveUrl.TrimEnd('/'), StringComparison.OrdinalIgnoreCase))
-            {
-                throw new Exception("The OneDrive " + oneDriveUrl + " is not the OneDrive of " + userName + ".");
-            }
-            string folder = GetFolderPath(oneDriveUrl, storageLocation);
-            if (folder.Length > 0)
-            {
-                Send(token, HttpMethod.Get, "me/drive/root:/" + Uri.EscapeUriString(folder), null);
-            }
-        }
-
-        /// <summary>
         /// Uploads the file into the root of the user's OneDrive (oneDriveUrl) and shares it: with
         /// the people (mail addresses) when there are any, giving the file's address, else by a
         /// view link for anyone, giving the link. The signed-in account's token stands for the

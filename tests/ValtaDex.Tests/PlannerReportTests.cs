@@ -213,16 +213,15 @@ namespace ValtaDex.Tests
         }
 
         [Fact]
-        public void OneDrive_CredentialsValidated_FileSharedWithAnyoneOrWithPeople()
+        public void OneDrive_FileUploadedIntoFolder_SharedWithAnyoneOrWithPeople()
         {
             string oneDrive = GraphApi.GetCurrentUserOneDriveUrl();
             string file = Path.Combine(Path.GetTempPath(), "Gantt data.txt");
             System.IO.File.WriteAllText(file, "[]");
             OneDriveManager.UploadFileIntoOneDrive(oneDrive, "Reports", "megan@contoso.com", "secret", file);
 
-            OneDriveManager.ValidateOneDriveCredentials(oneDrive, "megan@contoso.com", "secret", oneDrive + "/Reports");
-            Assert.Throws<Exception>(() => OneDriveManager.ValidateOneDriveCredentials(oneDrive, "adele@contoso.com", "secret", "Reports"));
-            Assert.Throws<Exception>(() => OneDriveManager.ValidateOneDriveCredentials(oneDrive, "megan@contoso.com", "secret", "Missing"));
+            var reports = GraphApi.GetOneDriveDocuments(null).Single(d => d.Name == "Reports");
+            Assert.Equal("Gantt data.txt", GraphApi.GetOneDriveDocuments(reports.Id).Single().Name);
 
             // The Share window's file: the tasks as DBInfoUtil reads them from the report rows.
             Plan plan = PlannerStandIn.NewPlan("Share", out PlannerBucket bucket);

@@ -74,7 +74,6 @@ namespace PlannerAddIn.BE
         public string GroupID { get; set; }
         public List<PlannerBucket> Buckets { get; set; } = new List<PlannerBucket>();
         public PlannerPlanDetails ProjectDetail { get; set; }
-        public PlannerPlanDetails2 ProjectDetail2 { get; set; }
         public List<CustomField> CustomFields { get; set; } = new List<CustomField>();
         public List<PlannerTask2> AllTasks { get; set; } = new List<PlannerTask2>();
         public List<PlannerTaskDetails> AllTaskDetails { get; set; } = new List<PlannerTaskDetails>();

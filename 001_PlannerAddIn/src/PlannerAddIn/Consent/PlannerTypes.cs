@@ -130,7 +130,6 @@ namespace PlannerAddIn.Consent
     public class UserDetails
     {
         public string Id { get; set; }
-        public string ExternalId { get; set; }
     }
 
     /// <summary>Task details of the cookie-session planning service: the assignee ids.</summary>
