@@ -1,5 +1,6 @@
 using ElreVan.Reports;
 using GingerEx.Settings;
+using PlannerLib.UI.Utility;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -49,8 +50,18 @@ namespace GingerEx.Utilities
             string extension = details.ReportFileType == FileType.Excel ? ".xlsx" : details.ReportFileType == FileType.WordDocument ? ".docx" : "." + details.ReportFileType.ToString().ToLowerInvariant();
             string folder = Directory.CreateDirectory(Path.Combine(Common.GetAppsProTempStoragePath(), Guid.NewGuid().ToString())).FullName;
             reportFile = Path.Combine(folder, (string.IsNullOrEmpty(details.ReportFileName) ? details.CurrentReportType : details.ReportFileName) + extension);
-            ReportUtil.Export(data, reportFile, details.CurrentReportType, description, null, null);
+            if (details.ReportFileType == FileType.Excel)
+            {
+                ExcelHelper.ExportExcel(reportFile, data);
+            }
+            else
+            {
+                ReportUtil.Export(data, reportFile, details.CurrentReportType, description, null, null);
+            }
         }
+
+        /// <summary>The file GenerateReportsAsFile wrote, or null.</summary>
+        public string ReportFile => reportFile;
 
         /// <summary>Takes the mail server of this sending, else the stored one; there must be one.</summary>
         public void ConnectMailServer()

@@ -146,10 +146,6 @@ namespace Service.Tests
                 Assert.Contains("Generated for test", word.MainDocumentPart.Document.InnerText);
                 Assert.Contains("Plan \"A\", <draft>", word.MainDocumentPart.Document.InnerText);
             }
-            using (XLWorkbook workbook = new XLWorkbook(Export(".xlsx")))
-            {
-                Assert.Equal("Second", workbook.Worksheet("data").Cell(3, 1).GetString());
-            }
             Directory.Delete(folder, true);
         }
     }

@@ -1,4 +1,3 @@
-using ClosedXML.Excel;
 using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Wordprocessing;
@@ -18,8 +17,8 @@ namespace ElreVan.Reports
 {
     /// <summary>
     /// Writes report data to a file of the type its extension names: .csv, .html/.htm, .pdf,
-    /// .docx/.doc (Word), .xlsx/.xls (Excel); any other extension gets CSV. The name and the
-    /// description lines head the HTML, PDF and Word files.
+    /// .docx/.doc (Word); any other extension gets CSV (Excel files are PlannerLib's
+    /// ExcelHelper.ExportExcel). The name and the description lines head the HTML, PDF and Word files.
     /// </summary>
     public static class ReportUtil
     {
@@ -48,14 +47,6 @@ namespace ElreVan.Reports
                 case ".docx":
                 case ".doc":
                     WriteWord(filePath, headers, rows, reportName, description);
-                    break;
-                case ".xlsx":
-                case ".xls":
-                    using (XLWorkbook workbook = new XLWorkbook())
-                    {
-                        workbook.Worksheets.Add(data, "data");
-                        workbook.SaveAs(filePath);
-                    }
                     break;
                 default:
                     File.WriteAllLines(filePath, new[] { headers }.Concat(rows).Select(cells => string.Join(",", cells.Select(GetCsvField))), Encoding.UTF8);
