@@ -42,7 +42,13 @@ namespace GingerEx.Reports
             {
                 data = new DataView(data).ToTable(false, columns.Where(c => data.Columns.Contains(c)).Concat(data.Columns.Cast<DataColumn>().Select(c => c.ColumnName).Where(c => c.StartsWith(ReportConstants.RealName))).Distinct().ToArray());
             }
-            return new ReportDetailData { Report = report, Data = data };
+            return new ReportDetailData { Report = report, Data = data, LicenseMessage = GetLicenseMessage(scope) };
+        }
+
+        /// <summary>The trial's message when no full licence covers the scope (the report viewers' rule), else null.</summary>
+        private static string GetLicenseMessage(ScopeConfig scope)
+        {
+            return LicenseUtil.IsTrialVersion(scope, true) ? LicenseUtil.TrialMessage : null;
         }
 
         /// <summary>
@@ -76,7 +82,7 @@ namespace GingerEx.Reports
                     throw new RuntimeException(ps.Streams.Error.First().ToString());
                 }
             }
-            return new ReportDetailData { Report = report, Data = data };
+            return new ReportDetailData { Report = report, Data = data, LicenseMessage = GetLicenseMessage(scope) };
         }
 
         /// <summary>Syncs all the data the report reads (its required targets, else its target) again.</summary>

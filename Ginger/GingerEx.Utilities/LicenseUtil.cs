@@ -20,6 +20,9 @@ namespace GingerEx.Utilities
     /// </summary>
     public static class LicenseUtil
     {
+        /// <summary>What a trial's report data tells (ReportDetailData.LicenseMessage).</summary>
+        public const string TrialMessage = "Trial version: the results are a preview; exported, printed and sent reports keep the first half of the records.";
+
         /// <summary>Set by the service: the licence checks are those of the Planner module.</summary>
         public static bool IsPlannerModule;
 
@@ -137,7 +140,7 @@ namespace GingerEx.Utilities
             bool isTrial = !GetLicensesInForce(ref reason).Any(l => !l.IsTrialLicense && Covers(l, scope?.OrganizationName));
             if (isTrial && showMessage)
             {
-                Tracer.Log("Trial version: the results are a preview.");
+                Tracer.Log(TrialMessage);
             }
             return isTrial;
         }

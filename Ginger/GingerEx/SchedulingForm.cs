@@ -1,4 +1,5 @@
 using GExService.Scheduler;
+using GingerEx.Settings;
 using GingerEx.Utilities;
 using GingerExLib.Scheduler;
 using System;
@@ -10,9 +11,9 @@ namespace GingerEx
 {
     /// <summary>
     /// The report schedules of the schedules service (the app's Settings › Scheduler), in plain form: the
-    /// stored schedules with their state, and below them the chosen schedule's settings: its report, the
-    /// file it is written as, when it runs and whom it is mailed to. Save has the service store and
-    /// schedule it; Remove and Run now go to the service too.
+    /// stored schedules with their state, and below them the chosen schedule's settings: its report and the
+    /// saved scope whose data it reads, the file it is written as, when it runs and whom it is mailed to.
+    /// Save has the service store and schedule it; Remove and Run now go to the service too.
     /// </summary>
     public class SchedulingForm : Form
     {
@@ -21,6 +22,7 @@ namespace GingerEx
         private readonly TextBox tbDescription = new TextBox();
         private readonly CheckBox cbEnable = new CheckBox { Text = "Enabled", Checked = true };
         private readonly ComboBox cmbReport = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, DisplayMember = "ReportName" };
+        private readonly ComboBox cmbScope = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList };
         private readonly ComboBox cmbFileType = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList };
         private readonly ComboBox cmbScheduleType = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList };
         private readonly DateTimePicker dtpStart = new DateTimePicker { Format = DateTimePickerFormat.Custom, CustomFormat = "dd/MM/yyyy HH:mm" };
@@ -46,6 +48,8 @@ namespace GingerEx
             lvSchedules.SelectedIndexChanged += (s, e) => ShowSchedule(SelectedSchedule());
 
             cmbReport.Items.AddRange(GingerExReport.Load().ToArray());
+            cmbScope.Items.Add(string.Empty);
+            cmbScope.Items.AddRange(ScopeConfig.Load().Select(scope => scope.OrganizationName).ToArray<object>());
             cmbFileType.Items.AddRange(Enum.GetNames(typeof(FileType)));
             cmbScheduleType.Items.AddRange(new object[] { ScheduleType.Once.ToString(), ScheduleType.Daily.ToString(), ScheduleType.Weekly.ToString(), ScheduleType.Monthly.ToString(), ScheduleType.Interval.ToString() });
 
@@ -56,6 +60,7 @@ namespace GingerEx
             AddField(fields, "Description", tbDescription);
             AddField(fields, string.Empty, cbEnable);
             AddField(fields, "Report", cmbReport);
+            AddField(fields, "Scope (none: the Planner sign-in's)", cmbScope);
             AddField(fields, "File type", cmbFileType);
             AddField(fields, "Runs", cmbScheduleType);
             AddField(fields, "Starting (local time)", dtpStart);
@@ -132,6 +137,7 @@ namespace GingerEx
             cbEnable.Checked = schedule?.Enable ?? true;
             string reportId = detail.SelectedReports.Select(r => r.ReportID).FirstOrDefault();
             cmbReport.SelectedItem = cmbReport.Items.Cast<GingerExReport>().FirstOrDefault(r => r.ReportID == reportId);
+            cmbScope.SelectedItem = detail.SelectedReports.Select(r => r.Scope).FirstOrDefault() ?? string.Empty;
             cmbFileType.SelectedItem = detail.fileType.ToString();
             cmbScheduleType.SelectedItem = trigger.scheduleType.ToString();
             dtpStart.Value = trigger.startTimeUTC == DateTime.MinValue ? DateTime.Now : trigger.startTimeUTC.ToLocalTime();
@@ -183,7 +189,7 @@ namespace GingerEx
                 ScheduleDetail = new GExScheduleDetail
                 {
                     fileType = (FileType)Enum.Parse(typeof(FileType), (string)cmbFileType.SelectedItem ?? FileType.Excel.ToString()),
-                    SelectedReports = { new ReportInfo { ReportID = report.ReportID, ReportName = report.ReportName, Category = report.Category } },
+                    SelectedReports = { new ReportInfo { ReportID = report.ReportID, ReportName = report.ReportName, Category = report.Category, Scope = (string)cmbScope.SelectedItem } },
                     SendEmailNotificationAddress = tbMailTo.Text.Split(new[] { ';', ',' }, StringSplitOptions.RemoveEmptyEntries).Select(a => a.Trim()).ToList(),
                     sendReportSubject = tbSubject.Text,
                     sendReportPlainText = tbMailText.Text,

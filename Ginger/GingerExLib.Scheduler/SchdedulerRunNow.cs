@@ -1,4 +1,3 @@
-using ElreVan.Reports;
 using ElreVan.Utilities;
 using GExService.Scheduler;
 using GingerEx;
@@ -6,29 +5,30 @@ using GingerEx.Reports;
 using GingerEx.Settings;
 using GingerEx.Utilities;
 using GingerExLib.Policy;
-using PlannerLib.UI.Utility;
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Linq;
-using System.Net.Mail;
+using System.Net;
 
 namespace GingerExLib.Scheduler
 {
     /// <summary>
-    /// Runs one report schedule, step by step: generates each selected report as a file of the
-    /// schedule's file type, mails the reports to the notification addresses (attached, or in
-    /// the body when asked), stores the files in the storage folder under
-    /// Reports\{schedule name}, mails that folder, and records the run in the summaries
-    /// (SummaryViewer). A trial licence keeps the first half of each report's rows.
+    /// Runs one report schedule, step by step: generates each selected report, from the data of
+    /// the scope it was scheduled for, as a file of the schedule's file type, mails the reports to
+    /// the notification addresses (attached, or in the body when asked) through SendReportUtil,
+    /// stores the files in the storage folder under Reports\{schedule name}, mails that folder,
+    /// and records the run in the summaries (SummaryViewer). As in the report viewers, the hidden
+    /// key columns are left out and a trial keeps the first half of each report's rows.
     /// </summary>
     public class SchdedulerRunNow
     {
         private readonly GExScheduleInfo scheduleInfo;
         private readonly string scheduleName;
         private readonly DateTime runTime = DateTime.Now;
-        private readonly List<GeneratedReport> reports = new List<GeneratedReport>();
+        private readonly List<SendReportUtil> reports = new List<SendReportUtil>();
+        private readonly List<string> storedFiles = new List<string>();
         private readonly List<string> mailErrors = new List<string>();
         private string storagePath;
 
@@ -42,9 +42,6 @@ namespace GingerExLib.Scheduler
 
         public void GenerateReports()
         {
-            string tempPath = Directory.CreateDirectory(Path.Combine(Common.GetAppsProTempStoragePath(), scheduleInfo.ScheduleId)).FullName;
-            ScopeConfig scope = PlannerScope.GetCurrentScope();
-            bool isTrial = LicenseUtil.IsTrialLicense(scope?.Office365Account, false);
             foreach (ReportInfo reportInfo in Detail.SelectedReports)
             {
                 GingerExReport report = GingerExReport.GetReport(reportInfo.ReportID) ?? GingerExReport.GetReportByName(reportInfo.ReportName);
@@ -52,60 +49,68 @@ namespace GingerExLib.Scheduler
                 {
                     throw new InvalidOperationException("The report " + (reportInfo.ReportName ?? reportInfo.ReportID) + " is not in the catalogue.");
                 }
-                GeneratedReport generated = new GeneratedReport { Name = report.ReportName, Description = new List<string> { "Generated for " + runTime + " on " + scheduleName } };
-                generated.Data = ReportGenerator.GetReportData(scope, report, new List<GExArgument>(), new List<string>(), new ReportOptions { IsServiceSync = true }).Data;
-                if (isTrial && generated.Data.Rows.Count > 2)
+                ReportDetailData reportData = ReportGenerator.GetReportData(GetScope(reportInfo), report, new List<GExArgument>(), new List<string>(), new ReportOptions { IsServiceSync = true });
+                DataTable data = new DataView(reportData.Data).ToTable(false, reportData.Data.Columns.Cast<DataColumn>().Select(c => c.ColumnName).Where(c => !c.StartsWith(ReportConstants.RealName)).ToArray());
+                List<string> description = new List<string> { "Generated for " + runTime + " on " + scheduleName };
+                // The report data's licence message is the viewers' trial check (LicenseUtil.IsTrialVersion).
+                if (reportData.LicenseMessage != null && data.Rows.Count > 2)
                 {
-                    generated.Description.Add("Trial version result records ( " + (generated.Data.Rows.Count / 2) + " of " + generated.Data.Rows.Count + " ) have been cut to hide client identity.");
-                    generated.Data = generated.Data.Rows.Cast<DataRow>().Take(generated.Data.Rows.Count / 2).CopyToDataTable();
+                    description.Add("Trial version result records ( " + (data.Rows.Count / 2) + " of " + data.Rows.Count + " ) have been cut to hide client identity.");
+                    data = data.Rows.Cast<DataRow>().Take(data.Rows.Count / 2).CopyToDataTable();
                 }
-                generated.FilePath = Path.Combine(tempPath, report.ReportName + "_" + runTime.ToString("yyyyMMddHHmmss") + GetExtension(Detail.fileType));
-                if (Detail.fileType == FileType.Excel)
+                SendReportUtil sendReportUtil = new SendReportUtil(new SendReportDetails
                 {
-                    ExcelHelper.ExportExcel(generated.FilePath, generated.Data);
-                }
-                else
-                {
-                    ReportUtil.Export(generated.Data, generated.FilePath, generated.Name, generated.Description, null, null);
-                }
-                reports.Add(generated);
+                    MailSubject = string.IsNullOrEmpty(Detail.sendReportSubject) ? scheduleName : Detail.sendReportSubject,
+                    // SendReportUtil sends an HTML mail when the text holds a tag.
+                    MailBody = Detail.isSendReportInHTML ? "<p>" + WebUtility.HtmlEncode(Detail.sendReportPlainText) + "</p>" : Detail.sendReportPlainText,
+                    ReportFileType = Detail.fileType,
+                    ReportFileName = report.ReportName + "_" + runTime.ToString("yyyyMMddHHmmss"),
+                    ReportDescription = string.Join("\n", description),
+                    CurrentReportType = report.ReportName
+                }, data);
+                sendReportUtil.GenerateReportsAsFile();
+                reports.Add(sendReportUtil);
             }
         }
 
         public void SendReports(string scheduleName)
         {
-            string body = Detail.sendReportPlainText ?? string.Empty;
-            if (Detail.isSendReportInEmailBody)
+            if (!Detail.IsSendEmail)
             {
-                // Each report as an HTML table in an HTML mail, as CSV text in a plain one.
-                foreach (GeneratedReport report in reports)
-                {
-                    string textPath = Path.ChangeExtension(report.FilePath, Detail.isSendReportInHTML ? ".body.html" : ".body.csv");
-                    ReportUtil.Export(report.Data, textPath, report.Name, report.Description, null, null);
-                    body += (Detail.isSendReportInHTML ? "<br/>" : Environment.NewLine + Environment.NewLine) + File.ReadAllText(textPath);
-                    File.Delete(textPath);
-                }
+                return;
             }
-            SendMail(string.IsNullOrEmpty(Detail.sendReportSubject) ? scheduleName : Detail.sendReportSubject, body, Detail.isSendReportInHTML, Detail.isSendReportInEmailBody ? new List<string>() : reports.Select(r => r.FilePath).ToList());
+            foreach (SendReportUtil report in reports)
+            {
+                if (Detail.isSendReportInEmailBody)
+                {
+                    report.GenerateReportsWithMailBody();
+                }
+                report.AddAttachmentFile();
+                SendMail(report, !Detail.isSendReportInEmailBody);
+            }
         }
 
         public void StoreReports()
         {
             storagePath = Directory.CreateDirectory(Path.Combine(PlannerAddIn.BE.Common.GetStoragePath(), "Reports", scheduleName)).FullName;
-            foreach (GeneratedReport report in reports)
+            foreach (SendReportUtil report in reports)
             {
-                string storedPath = Path.Combine(storagePath, Path.GetFileName(report.FilePath));
-                File.Copy(report.FilePath, storedPath, true);
-                File.Delete(report.FilePath);
-                report.FilePath = storedPath;
+                string storedPath = Path.Combine(storagePath, Path.GetFileName(report.ReportFile));
+                File.Copy(report.ReportFile, storedPath, true);
+                Directory.Delete(Path.GetDirectoryName(report.ReportFile), true);
+                storedFiles.Add(storedPath);
             }
         }
 
         public void SendPath(string scheduleName)
         {
+            if (!Detail.IsSendEmail)
+            {
+                return;
+            }
             string body = "The reports of the schedule " + scheduleName + " are stored in " + storagePath + ":" + Environment.NewLine
-                + string.Join(Environment.NewLine, reports.Select(r => Path.GetFileName(r.FilePath)));
-            SendMail(scheduleName + " - reports stored", body, false, new List<string>());
+                + string.Join(Environment.NewLine, storedFiles.Select(Path.GetFileName));
+            SendMail(new SendReportUtil(new SendReportDetails { MailSubject = scheduleName + " - reports stored", MailBody = body }, new DataTable()), false);
         }
 
         public void UpdateScheduleStatus(string scheduleName)
@@ -120,31 +125,28 @@ namespace GingerExLib.Scheduler
             });
         }
 
-        /// <summary>
-        /// Mails each notification address through the stored mail server, when the schedule
-        /// sends mail. A failed address is logged and recorded, and the others still get mail.
-        /// </summary>
-        private void SendMail(string subject, string body, bool isBodyHtml, List<string> attachments)
+        /// <summary>The saved scope the report was scheduled for; a report with none reads the Planner sign-in's.</summary>
+        private static ScopeConfig GetScope(ReportInfo reportInfo)
         {
-            if (!Detail.IsSendEmail)
+            if (string.IsNullOrEmpty(reportInfo.Scope))
             {
-                return;
+                return PlannerScope.GetCurrentScope();
             }
-            MailServerSettings settings = MailServerSettings.Load();
+            return ScopeConfig.GetExchConfigDetail(reportInfo.Scope) ?? throw new InvalidOperationException("The scope " + reportInfo.Scope + " of the report " + reportInfo.ReportName + " is not among the saved scopes.");
+        }
+
+        /// <summary>
+        /// Mails each notification address through the stored mail server. A failed address is
+        /// logged and recorded, and the others still get mail.
+        /// </summary>
+        private void SendMail(SendReportUtil mail, bool isAttachment)
+        {
             foreach (string address in Detail.SendEmailNotificationAddress)
             {
                 try
                 {
-                    using (SMTPMailClient client = new SMTPMailClient(settings.UserName, settings.Password, settings.ServerName, settings.Port, address, settings.UserName, settings.UseSSL))
-                    {
-                        client.TimeOut = settings.TimeOut;
-                        client.Message.Subject = subject;
-                        client.Message.Body = body;
-                        client.Message.IsBodyHtml = isBodyHtml;
-                        client.Message.Priority = settings.isHighPriority ? MailPriority.High : MailPriority.Normal;
-                        attachments.ForEach(file => client.Message.Attachments.Add(new Attachment(file)));
-                        client.SendMail(settings.UserName);
-                    }
+                    mail.ConnectMailServer();
+                    mail.SendReports(address, isAttachment);
                 }
                 catch (Exception ex)
                 {
@@ -153,31 +155,6 @@ namespace GingerExLib.Scheduler
                     mailErrors.Add(address + ": " + ex.Message);
                 }
             }
-        }
-
-        private static string GetExtension(FileType fileType)
-        {
-            switch (fileType)
-            {
-                case FileType.Csv:
-                    return ".csv";
-                case FileType.Html:
-                    return ".html";
-                case FileType.Pdf:
-                    return ".pdf";
-                case FileType.WordDocument:
-                    return ".docx";
-                default:
-                    return ".xlsx";
-            }
-        }
-
-        private class GeneratedReport
-        {
-            public string Name;
-            public DataTable Data;
-            public List<string> Description;
-            public string FilePath;
         }
     }
 }

@@ -79,7 +79,8 @@ namespace Service.Tests
                     IXLWorksheet sheet = workbook.Worksheet(1);
                     Assert.Equal("Gantt", sheet.Name);
                     List<string> titles = sheet.Column(sheet.FirstRow().Cells().First(c => c.GetString() == "Title").Address.ColumnNumber).CellsUsed().Select(c => c.GetString()).ToList();
-                    Assert.Equal(new[] { "oneoff_test task 1", "oneoff_test task 2", "oneoff_test task 3" }, titles.Where(t => t.StartsWith("oneoff_test")));
+                    // No licence: a trial's half of the 3 rows.
+                    Assert.Single(titles, t => t.StartsWith("oneoff_test"));
                 }
                 // The report, attached, then where it is stored.
                 Assert.Equal(2, sink.Messages.Count);
@@ -95,12 +96,24 @@ namespace Service.Tests
         }
 
         [Fact]
-        public void RunScheduleNowRoute_RunsStoredScheduleWithReportInMailBody_SavesStatus()
+        public void RunScheduleNowRoute_ReadsTheReportsScopeAsATrialWithoutHiddenColumns_MailsItInTheBody_SavesStatus()
         {
+            TargetDetail users = TargetDetail.GetTargetDetail("Users", "runnow.example"), otherUsers = TargetDetail.GetTargetDetail("Users", "other.example");
+            DBTableCreator.CreateExchangeDBTable(users);
+            DBTableCreator.CreateExchangeDBTable(otherUsers);
+            DBManager.UpdateExistingData(users, "UserPrincipalName", Enumerable.Range(1, 4).Select(i => new Dictionary<string, object> { { "UserPrincipalName", "user" + i + "@runnow.example" }, { "DisplayName", "Runnow user " + i } }).ToList());
+            DBManager.UpdateExistingData(otherUsers, "UserPrincipalName", new List<Dictionary<string, object>> { new Dictionary<string, object> { { "UserPrincipalName", "user1@other.example" }, { "DisplayName", "Other user" } } });
+            ScopeConfig.Save(new ScopeConfig { OrganizationName = "runnow.example", ScopeType = ScopeType.Office365 });
+            GExScheduleInfo runNow = ReportSchedule("runnow_test", true, FileType.Html, true);
+            runNow.ScheduleDetail.SelectedReports[0] = new ReportInfo { ReportID = "O365Users", ReportName = "Office 365 users", Scope = "runnow.example" };
             using (SmtpSink sink = new SmtpSink())
-            using (FillPlannerTasks("runnow_test", "runnow_test"))
+            using (new Cleanup(() =>
             {
-                SchedulerSettings.Save(ReportSchedule("runnow_test", true, FileType.Html, true));
+                Directory.Delete(Path.Combine(PlannerAddIn.BE.Common.GetStoragePath(), "Reports", "runnow_test"), true);
+                new[] { users, otherUsers }.ToList().ForEach(t => DBManager.RunQuery(t.DatabaseName, "DELETE FROM [" + t.TableName + "]"));
+            }))
+            {
+                SchedulerSettings.Save(runNow);
                 DateTime before = DateTime.Now;
 
                 Assert.True(service.Get<bool>("Scheduler/RunScheduleNow?scheduleName=runnow_test"));
@@ -109,13 +122,20 @@ namespace Service.Tests
                 SchedulerSettings.Remove("runnow_test");
                 Assert.Equal("Sucess", schedule.Status);
                 Assert.True(schedule.LastRunTime >= before);
-                string html = File.ReadAllText(Directory.GetFiles(Path.Combine(PlannerAddIn.BE.Common.GetStoragePath(), "Reports", "runnow_test"), "MyPlannerTasks_*.html").Single());
-                Assert.Contains("<td>runnow_test task 3</td>", html);
+                string html = File.ReadAllText(Directory.GetFiles(Path.Combine(PlannerAddIn.BE.Common.GetStoragePath(), "Reports", "runnow_test"), "Office 365 users_*.html").Single());
                 // The report is the mail's HTML body, with nothing attached.
                 string mail = sink.Messages[0];
                 Assert.Contains("text/html", mail);
                 Assert.DoesNotContain("filename=", mail);
-                Assert.Contains("<td>runnow_test task 3</td>", mail);
+                foreach (string text in new[] { html, mail })
+                {
+                    // No licence: the first half of the scope's 4 users, with the trial note.
+                    Assert.Contains("<td>Runnow user 2</td>", text);
+                    Assert.DoesNotContain("Runnow user 3", text);
+                    Assert.DoesNotContain("Other user", text);
+                    Assert.Contains("Trial version result records ( 2 of 4 )", text);
+                    Assert.DoesNotContain("Hidden.", text);
+                }
             }
         }
     }

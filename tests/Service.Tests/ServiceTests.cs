@@ -26,7 +26,7 @@ namespace Service.Tests
         public const string TaskId = "svc_test_task";
         public readonly DateTime Started = DateTime.Now;
         public readonly HttpClient Client = new HttpClient { BaseAddress = new Uri(ConfigurationManager.AppSettings["baseAddress"]) };
-        private readonly Dictionary<string, string> stores = new[] { "SchedulerSettings.json", "ScheduleTasks.json", "SummaryViewer.json", "MailServerSettings.json" }
+        private readonly Dictionary<string, string> stores = new[] { "SchedulerSettings.json", "ScheduleTasks.json", "SummaryViewer.json", "MailServerSettings.json", "ScopeConfig.json" }
             .Select(f => Path.Combine(PlannerAddIn.BE.Common.GetStoragePath(), f)).ToDictionary(f => f, f => File.Exists(f) ? File.ReadAllText(f) : null);
 
         public ServiceFixture()
