@@ -34,7 +34,14 @@ namespace ValtaDex
 
                 // Arguments go to MainWindow only when there are some and StringResolver accepts
                 // them. Otherwise the window opens with no arguments.
-                if (Enumerable.Count(e.Args) > 0 && StringResolver.IsSupportedUtilityFeature(e.Args))
+                if (Enumerable.Count(e.Args) > 0 && e.Args[0].StartsWith("--sssservice_"))
+                {
+                    // The run as an administrator that SchedulerApi.CheckUAC starts does its
+                    // service action (install, start or remove) and ends.
+                    Planner.PlannerHomeNew.StartRunAsAdminAction(e.Args[0]);
+                    Shutdown();
+                }
+                else if (Enumerable.Count(e.Args) > 0 && StringResolver.IsSupportedUtilityFeature(e.Args))
                 {
                     MainWindow mainWindow = new MainWindow(e.Args);
                     mainWindow.Show();

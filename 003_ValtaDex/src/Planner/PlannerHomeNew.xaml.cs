@@ -750,7 +750,7 @@ namespace ValtaDex.Planner
             }
         }
 
-        void StartRunAsAdminAction(string action)
+        internal static void StartRunAsAdminAction(string action)
         {
             try
             {
