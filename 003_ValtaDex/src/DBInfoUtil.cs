@@ -41,8 +41,9 @@ namespace ValtaDex
             // list is returned.
             if(DBManager.IsThisTableExists(target.TableName, target.DatabaseName))
             { 
-            // Rows are read from the target's view, not from the table checked above.
-            string sqlquery = "select  * from [dbo].[" + target.ViewName + "]";
+            // Rows are read from the view named "vw_" plus ViewName, not from the table checked
+            // above.
+            string sqlquery = "select  * from [dbo].[vw_" + target.ViewName + "]";
 
             var tasksData = DBManager.GetDataAsDic(target.DatabaseName, sqlquery);
 
@@ -63,13 +64,13 @@ namespace ValtaDex
         public static List<PlannerTaskInfo> GetTaskDetailsFromDB(ScopeConfig scope,List<string> taskIds)
         {
             List<PlannerTaskInfo> tasksInfo = new List<PlannerTaskInfo>();            
-            var target = TargetDetail.GetTargetDetail(Target.PlannerTask.ToString(), scope.OrganizationName);           
+            var target = TargetDetail.GetTargetDetail(Target.Tasks.ToString(), scope.OrganizationName);           
             if (DBManager.IsThisTableExists(target.TableName, target.DatabaseName))
             {
                 // The ids are queried in chunks from Split(5), with one query per chunk.
                 foreach (var taskIdList in taskIds.Split(5))
                 {
-                    string sqlquery = "select  * from [dbo].[" + target.ViewName + "] where taskid in (" + StringResolver.GetSqlQueryForListValues(taskIdList.ToList()) + ")";
+                    string sqlquery = "select  * from [dbo].[vw_" + target.ViewName + "] where taskid in (" + StringResolver.GetSqlQueryForListValues(taskIdList.ToList()) + ")";
 
                     var tasksData = DBManager.GetDataAsDic(target.DatabaseName, sqlquery);
                     foreach (var taskData in tasksData)
@@ -77,22 +78,22 @@ namespace ValtaDex
                         PlannerTaskInfo task = new PlannerTaskInfo
                         {
                             PlanId = taskData["PlanId"].ToString(),
-                            PlanName = taskData["PlanTitle"].ToString(),
+                            PlanName = taskData["PlanName"].ToString(),
 
                             TaskId = taskData["TaskId"].ToString(),
                             Title = taskData["Title"].ToString(),
 
-                            Bucket = (taskData["BucketName"] != null ? taskData["BucketName"].ToString() : ""),
-                            Progress = (taskData["PercentCompleted"] != null ? taskData["PercentCompleted"].ToString() : ""),
-                            AssignedTo = (taskData["AssignedToTaskBoardFormat"] != null ? taskData["AssignedToTaskBoardFormat"].ToString() : ""),
-                            ParentTask = (taskData["ParentTask"] != null ? taskData["ParentTask"].ToString() : ""),
+                            Bucket = (taskData["Bucket"] != null ? taskData["Bucket"].ToString() : ""),
+                            Progress = (taskData["PercentComplete"] != null ? taskData["PercentComplete"].ToString() : ""),
+                            AssignedTo = (taskData["AssignedTo"] != null ? taskData["AssignedTo"].ToString() : ""),
+                            ParentTask = (taskData["ParentTitle"] != null ? taskData["ParentTitle"].ToString() : ""),
                             ParentTaskId = (taskData["ParentTaskId"] != null ? taskData["ParentTaskId"].ToString() : ""),
                         };
 
                         // A null date column leaves the task's existing value. A non-null value
                         // must be a DateTime for the cast to succeed.
-                        task.StartDate = taskData["StartDateTime"] != null ? (DateTime?)taskData["StartDateTime"] : task.StartDate;
-                        task.DueDate = taskData["DueDateTime"] != null ? (DateTime?)taskData["DueDateTime"] : task.DueDate;
+                        task.StartDate = taskData["StartDate"] != null ? (DateTime?)taskData["StartDate"] : task.StartDate;
+                        task.DueDate = taskData["DueDate"] != null ? (DateTime?)taskData["DueDate"] : task.DueDate;
 
                         task.Attachments = new Dictionary<string, string>();
                         if (taskData["Attachments"]!= null)
@@ -138,7 +139,7 @@ namespace ValtaDex
         public static List<Dictionary<string,object>> GetTaskDetailsAsDic(ScopeConfig scope, List<string> taskIds, List<string> columnsToLoad)
         {
             List<Dictionary<string, object>> tasksDataDic = new List<Dictionary<string, object>>();            
-            var target = TargetDetail.GetTargetDetail(Target.PlannerTask.ToString(), scope.OrganizationName);
+            var target = TargetDetail.GetTargetDetail(Target.Tasks.ToString(), scope.OrganizationName);
             if (DBManager.IsThisTableExists(target.TableName, target.DatabaseName))
             {                
                 // A null or empty column list selects every column. Given names are joined into
@@ -152,7 +153,7 @@ namespace ValtaDex
                 // Uses chunks of 10 ids per query, while GetTaskDetailsFromDB uses chunks of 5.
                 foreach (var taskIdList in taskIds.Split(10))
                 {
-                    string sqlquery = "select " + taskDetails + " from [dbo].[" + target.ViewName + "] where taskid in (" + StringResolver.GetSqlQueryForListValues(taskIdList.ToList()) + ")";
+                    string sqlquery = "select " + taskDetails + " from [dbo].[vw_" + target.ViewName + "] where taskid in (" + StringResolver.GetSqlQueryForListValues(taskIdList.ToList()) + ")";
                     var taskList = DBManager.GetDataAsDic(target.DatabaseName, sqlquery);
                     tasksDataDic.AddRange(taskList);
                 }

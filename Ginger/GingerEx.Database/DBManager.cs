@@ -83,7 +83,8 @@ namespace GingerEx.Database
         /// <summary>
         /// Writes each row into the target's table: the row whose keyColumn holds the row's key
         /// gets the row's values, other columns keep theirs; a row with a new key is added.
-        /// Columns the table lacks are added first, with the target's type for the column if it has one.
+        /// A column the table lacks is added first when the target names it (with its type) or it is a
+        /// custom field ("[CF]" + name); other values, such as those a view gives under other names, are not written.
         /// </summary>
         public static void UpdateExistingData(TargetDetail targetDetail, string keyColumn, List<Dictionary<string, object>> rows)
         {
@@ -92,11 +93,11 @@ namespace GingerEx.Database
             // main database and as "dbo".
             using (SqliteTransaction transaction = connection.BeginTransaction(true))
             {
-                AddMissingColumns(connection, targetDetail.TableName, rows.SelectMany(r => r.Keys).Distinct(StringComparer.OrdinalIgnoreCase).ToDictionary(c => c, c => targetDetail.Columns.ContainsKey(c) ? targetDetail.Columns[c] : string.Empty));
+                List<string> tableColumns = AddMissingColumns(connection, targetDetail.TableName, rows.SelectMany(r => r.Keys).Distinct(StringComparer.OrdinalIgnoreCase).Where(c => targetDetail.Columns.ContainsKey(c) || c.StartsWith("[CF]")).ToDictionary(c => c, c => targetDetail.Columns.ContainsKey(c) ? targetDetail.Columns[c] : string.Empty));
                 foreach (Dictionary<string, object> row in rows)
                 {
-                    Dictionary<string, object> parameters = row.Keys.Select((column, i) => new { column, i }).ToDictionary(c => "@p" + c.i, c => row[c.column]);
-                    List<string> columns = row.Keys.ToList();
+                    List<string> columns = row.Keys.Where(c => tableColumns.Contains(c, StringComparer.OrdinalIgnoreCase)).ToList();
+                    Dictionary<string, object> parameters = columns.Select((column, i) => new { column, i }).ToDictionary(c => "@p" + c.i, c => row[c.column]);
                     string update = "UPDATE " + QuoteName(targetDetail.TableName) + " SET " + string.Join(", ", columns.Select((c, i) => QuoteName(c) + " = @p" + i))
                         + " WHERE " + QuoteName(keyColumn) + " = @p" + columns.FindIndex(c => c.Equals(keyColumn, StringComparison.OrdinalIgnoreCase));
                     using (SqliteCommand command = CreateCommand(connection, update, parameters))
@@ -159,7 +160,8 @@ namespace GingerEx.Database
             return command;
         }
 
-        private static void AddMissingColumns(SqliteConnection connection, string tableName, Dictionary<string, string> columns)
+        /// <summary>Adds the columns the table lacks; gives the table's columns.</summary>
+        private static List<string> AddMissingColumns(SqliteConnection connection, string tableName, Dictionary<string, string> columns)
         {
             List<string> existing = new List<string>();
             using (SqliteCommand command = CreateCommand(connection, "PRAGMA table_info(" + QuoteName(tableName) + ")", null))
@@ -176,7 +178,9 @@ namespace GingerEx.Database
                 {
                     command.ExecuteNonQuery();
                 }
+                existing.Add(column.Key);
             }
+            return existing;
         }
     }
 }

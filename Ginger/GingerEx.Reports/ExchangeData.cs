@@ -25,7 +25,7 @@ namespace GingerEx.Reports
             {
                 UpdatePlannerTasks(targetDetail);
             }
-            else if (targetDetail.TargetName == Target.Plans.ToString())
+            else if (targetDetail.TargetName == Target.PlannerPlan.ToString())
             {
                 UpdatePlannerPlans(targetDetail);
             }

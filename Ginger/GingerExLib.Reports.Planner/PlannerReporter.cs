@@ -16,7 +16,7 @@ namespace GingerExLib.Reports.Planner
     /// <summary>
     /// The Planner report data in the local database: a row per task in the PlannerTask target's
     /// table (read by the Planner reports, the Gantt chart and the calendar), a row per plan in the
-    /// Plans target's. The sync (ExchangeData) writes them for every plan of the signed-in account;
+    /// PlannerPlan target's. The sync (ExchangeData) writes them for every plan of the signed-in account;
     /// the screens write the rows of what they changed.
     /// </summary>
     public static class PlannerReporter
@@ -61,7 +61,7 @@ namespace GingerExLib.Reports.Planner
         /// <summary>Writes the row of a plan that the Create Plan window made.</summary>
         public static void UpdateSelectedPlanInDB(ScopeConfig scope, Plan plan)
         {
-            Write(Target.Plans, scope, new List<Dictionary<string, object>> { GetPlanRow(plan) });
+            Write(Target.PlannerPlan, scope, new List<Dictionary<string, object>> { GetPlanRow(plan) });
         }
 
         internal static Dictionary<string, object> GetPlanRow(Plan plan)

@@ -100,11 +100,11 @@ namespace ValtaDex.Planner.UtilityUI
             string endDate = PlannerReporter.TaskEnddateAttributes;
             string dueDate = PlannerReporter.TaskDueDateAttributes;
             string subject = PlannerReporter.TaskTitleAttributes;
-            string taskId = "TaskId";
-            string bucket = "BucketName";
-            string assignTo = "AssignedToTaskBoardFormat";
-            string planName = "PlanTitle";
-            string planId = "PlanId";
+            string taskId = PlannerLib.PlannerEntities.DashboardWorkItem.eAttrbuteName.EntityId.ToString();
+            string bucket = PlannerLib.PlannerEntities.DashboardWorkItem.eAttrbuteName.Bucket.ToString();
+            string assignTo = PlannerLib.PlannerEntities.DashboardWorkItem.eAttrbuteName.AssignedPersonFriendlyName.ToString();
+            string planName = PlannerLib.PlannerEntities.DashboardWorkItem.eAttrbuteName.PlanName.ToString();
+            string planId = PlannerLib.PlannerEntities.DashboardWorkItem.eAttrbuteName.PlanId.ToString();
             List<MyAppointment> myAppointmentList = new List<MyAppointment>();
             foreach (DataRowView drv in dataGrid.Items)
             {
@@ -157,12 +157,12 @@ namespace ValtaDex.Planner.UtilityUI
                 PlannerTask updatedTask = ShowEditTask(Scope, actionSettings, task.PlanId, task.TaskId);
                 if (updatedTask != null)
                 {
-                    GingerEx.Database.TargetDetail target = GingerEx.Database.DBSettings.Load().TargetDetails.Where(a => a.TargetName.Equals(GingerEx.Utilities.Target.PlannerTask.ToString())).FirstOrDefault();
+                    GingerEx.Database.TargetDetail target = GingerEx.Database.DBSettings.Load().TargetDetails.Where(a => a.TargetName.Equals("Power BI")).FirstOrDefault();
                     target.OrganisationName = Scope.OrganizationName;
                     List<Dictionary<string, object>> result = new List<Dictionary<string, object>>();
                     if (GingerEx.Database.DBManager.IsThisTableExists(target.TableName, target.DatabaseName))
                     {
-                        string whereClause = "SELECT * FROM " + target.ViewName + " WHERE " + "planId" + " = '" + updatedTask.PlanId?.Replace("'", "''") + "' AND " + "TaskId" + " = '" + updatedTask.Id?.Replace("'", "''") + "'";
+                        string whereClause = "SELECT * FROM " + target.ViewName + " WHERE " + "planId" + " = '" + updatedTask.PlanId?.Replace("'", "''") + "' AND " + "Id" + " = '" + updatedTask.Id?.Replace("'", "''") + "'";
                         result = GingerEx.Database.DBManager.GetDataAsDic(target.DatabaseName, whereClause);
                         // First throws if no shown item has this TaskId.
                         MyAppointment appointment = this.calendarVM.Appointments.First((MyAppointment a) => a.TaskId.Equals(task.TaskId));
@@ -175,8 +175,8 @@ namespace ValtaDex.Planner.UtilityUI
                         // a row for this plan and task.
                         if (result.Count > 0)
                         {
-                            appointment.Bucket = result[0]["BucketName"].ToString();
-                            appointment.AssignedTo = result[0]["AssignedToTaskBoardFormat"].ToString();
+                            appointment.Bucket = result[0]["Bucket"].ToString();
+                            appointment.AssignedTo = result[0]["assignedPersonFriendlyName"].ToString();
                         }
                         this.calendarVM.UpdatePropertyChanges();
                     }

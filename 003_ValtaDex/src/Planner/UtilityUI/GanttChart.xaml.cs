@@ -650,7 +650,7 @@ namespace ValtaDex.Planner.UtilityUI
                     };
                     ActionPerformer window = new ActionPerformer(Scope, actionSettings, new List<Dictionary<string, string>>(), args);
                     window.ShowDialog();
-                    DBSettings.Load().TargetDetails.Where(a => a.TargetName.Equals(Target.PlannerTask.ToString())).FirstOrDefault().OrganisationName = Scope.OrganizationName;
+                    DBSettings.Load().TargetDetails.Where(a => a.TargetName.Equals(Target.Planner.ToString())).FirstOrDefault().OrganisationName = Scope.OrganizationName;
                     if (window.actionResults != null)
                     {
                         foreach (Dictionary<string, object> updateTask in window.actionResults)
