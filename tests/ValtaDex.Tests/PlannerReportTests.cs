@@ -141,6 +141,38 @@ namespace ValtaDex.Tests
         }
 
         [Fact]
+        public void PlannerTaskReaders_AfterEditPlansSync_ReadTheirViewsUnderTheGivenNames()
+        {
+            Plan plan = PlannerStandIn.NewPlan("Survey", out PlannerBucket bucket);
+            PlannerTask2 draw = new PlannerTask2 { StartDateTime = new DateTimeOffset(2030, 5, 2, 0, 0, 0, TimeSpan.Zero), DueDateTime = new DateTimeOffset(2030, 5, 6, 0, 0, 0, TimeSpan.Zero), Assignments = new PlannerAssignments() };
+            draw.Assignments.AddAssignee(GraphApi.SearchUsers("Adele").Single().Id);
+            draw = PlannerStandIn.NewTask(plan, bucket, "Draw", PlannerStandIn.NewTask(plan, bucket, "Measure"), draw);
+
+            // Edit Plan's refresh (PlannerAction.ShowEditPlan): target Planner syncs the tasks.
+            TargetDetail planner = DBSettings.Load().TargetDetails.Where(x => x.TargetName.Equals(Target.Planner.ToString())).FirstOrDefault();
+            planner.OrganisationName = PlannerStandIn.Scope.OrganizationName;
+            ExchangeData.UpdateExchangeData(PlannerStandIn.Scope, planner);
+
+            // Share, the Gantt chart's workbook and the report page's actions (target Tasks).
+            PlannerTaskInfo info = DBInfoUtil.GetTaskDetailsFromDB(PlannerStandIn.Scope, new List<string> { draw.Id }).Single();
+            Assert.Equal(new object[] { "Survey", "Build", "Not started", "Adele Vance", "Measure", new DateTime(2030, 5, 2), new DateTime(2030, 5, 6) },
+                new object[] { info.PlanName, info.Bucket, info.Progress, info.AssignedTo, info.ParentTask, info.StartDate.Value.Date, info.DueDate.Value.Date });
+            Assert.Equal("Build", DBInfoUtil.GetTaskDetailsAsDataTable(PlannerStandIn.Scope, new List<string> { draw.Id }, new List<string> { "Bucket" }).Rows[0]["Bucket"]);
+
+            // The calendar's re-read of an edited task (CalendarView.scheduleview_AppointmentEditing, target Power BI).
+            TargetDetail target = DBSettings.Load().TargetDetails.Where(a => a.TargetName.Equals("Power BI")).FirstOrDefault();
+            Assert.True(DBManager.IsThisTableExists(target.TableName, target.DatabaseName));
+            Dictionary<string, object> item = DBManager.GetDataAsDic(target.DatabaseName, "SELECT * FROM " + target.ViewName + " WHERE planId = '" + plan.PlanId + "' AND Id = '" + draw.Id + "'").Single();
+            Assert.Equal(new[] { "Build", "Adele Vance", draw.Id, "Survey" }, new[] { item["Bucket"], item["assignedPersonFriendlyName"], item[PlannerLib.PlannerEntities.DashboardWorkItem.eAttrbuteName.EntityId.ToString()], item["PlanName"] });
+
+            // The plan list (DBInfoUtil.GetPlansFromDB's refresh and query; its Loader window needs WPF): target Plans.
+            TargetDetail plans = TargetDetail.GetTargetDetail(Target.Plans.ToString(), PlannerStandIn.Scope.OrganizationName);
+            ExchangeData.UpdateExchangeData(PlannerStandIn.Scope, plans);
+            Assert.True(DBManager.IsThisTableExists(plans.TableName, plans.DatabaseName));
+            Assert.Contains(DBManager.GetDataAsDic(plans.DatabaseName, "select  * from [dbo].[vw_" + plans.ViewName + "]"), p => (string)p["PlanId"] == plan.PlanId && (string)p["PlanName"] == "Survey");
+        }
+
+        [Fact]
         public void ReportPageAction_ChangesTheRowsAtOnce_RevertsThoseThatFailed()
         {
             Plan plan = PlannerStandIn.NewPlan("Move", out PlannerBucket todo);
@@ -164,6 +196,8 @@ namespace ValtaDex.Tests
             Assert.Equal("Successfully completed, Success:1, failed:0", actionData.ProgressMessage);
             Assert.Equal(done.Id, GraphApi.GetTaskById(paint.Id).BucketId);
             Assert.Equal(new[] { "Done", "Build" }, Buckets(paint, sand));
+            // The old rows' other names (view vw_Tasks) are not written back into the table.
+            Assert.DoesNotContain("Bucket", DBManager.GetData("GingerEx", "SELECT * FROM PlannerTask").Columns.Cast<DataColumn>().Select(c => c.ColumnName));
         }
 
         private static void Step(string method, params object[] arguments)
@@ -228,7 +262,6 @@ namespace ValtaDex.Tests
             PlannerTask2 task = PlannerStandIn.NewTask(plan, bucket, "Print", PlannerStandIn.NewTask(plan, bucket, "Layout"));
             PlannerReporter.UpdateSelectedTaskWs(PlannerStandIn.Scope, new List<Dictionary<string, object>> { new Dictionary<string, object> { [Constants_Headers.ResultHeader] = task } });
             PlannerTaskInfo shared = DBInfoUtil.GetTaskDetailsFromDB(PlannerStandIn.Scope, new List<string> { task.Id }).Single();
-            Assert.Equal(new[] { "Share", "Build", "Layout", "Not started" }, new[] { shared.PlanName, shared.Bucket, shared.ParentTask, shared.Progress });
             Assert.Equal("Layout-" + shared.ParentTaskId, shared.Attachments.Single().Key);
             System.IO.File.WriteAllText(file, JsonConvert.SerializeObject(new[] { shared }));
 
