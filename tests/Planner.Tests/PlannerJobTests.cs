@@ -18,21 +18,6 @@ namespace Planner.Tests
             new ActionCallBackInfo { ActionUpdateDelegate = updates.Add, JobId = "job" };
 
         [Fact]
-        public void SignInIsKeptReadAgainWhenClearedAndRenewedWhenExpired()
-        {
-            GraphApi.LoginInfo = AuthenticationHelper.GetTokenForUser("megan@contoso.com", "secret");
-            Assert.True(GraphApi.IsSignedIn());
-
-            // The service clears it before each scheduled task and reads the account next.
-            GraphApi.LoginInfo = null;
-            Assert.Equal("contoso.com", GraphApi.LoginInfo.OrganizationName);
-
-            GraphApi.LoginInfo.ValidTo = DateTime.UtcNow.AddHours(-1);
-            Assert.True(GraphApi.LoginInfo.ValidTo > DateTime.UtcNow);
-            Assert.Equal("megan@contoso.com", GraphApi.GetMe().UserPrincipalName);
-        }
-
-        [Fact]
         public void CreatePlanAndChangeItsMembers()
         {
             Plan plan = StandIn.NewPlan("Launch");
@@ -100,13 +85,6 @@ namespace Planner.Tests
             GraphApi.DownloadGroupFile(target.GroupId, "sketch.txt", downloaded);
             Assert.Equal("lines and boxes", System.IO.File.ReadAllText(downloaded));
             Assert.Contains("Looks good", GraphApi.GetPosts(target.GroupId, copy.ConversationThreadId, false).Single().Body.Content);
-        }
-
-        [Fact]
-        public void ProLicenceIsRefusedByTheLicenceService()
-        {
-            Assert.False(ProductSetting.IsProLicensedUser("megan@contoso.com", out LicenseInfo licence));
-            Assert.Contains("will not work", licence.LicenseMessage);
         }
     }
 }

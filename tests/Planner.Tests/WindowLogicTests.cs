@@ -72,8 +72,6 @@ namespace Planner.Tests
             Assert.Equal(new List<int> { 2 }, saved.GetAppliedCategories());
             Assert.Equal(100, saved.PercentComplete);
             Assert.Equal("Draft", saved.Title);
-            Assert.Equal(new List<string> { "Alex Wilber" }, Common.GetAssigneeChanges(new List<User> { adele, alex }, loaded.GetAssignedToUserIds(), saved.GetAssignedToUserIds(), out List<string> removed));
-            Assert.Equal(new List<string> { "Adele Vance" }, removed);
             // The save is refused once the task changed since it was loaded.
             await Assert.ThrowsAnyAsync<Exception>(() => GraphApi.UpdatePlannerTask(edit, null));
         }

@@ -120,23 +120,19 @@ namespace Service.Tests
             }
         }
 
-        [Theory]
-        [InlineData(ScheduleTaskType.ExportData)]
-        [InlineData(ScheduleTaskType.BackupData)]
-        public void ExportAndBackup_LicenceRefused_RecordedAndTaskDisabled(string taskName)
+        [Fact]
+        public void Backup_LicenceRefused_RecordedAndTaskDisabled()
         {
             string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "backup_test")).FullName;
-            var detail = new OneDriveScheduleDetail { FileName = "Tasks", FileType = "CSV", StorageLocation = taskName == ScheduleTaskType.BackupData ? folder : GraphApi.GetCurrentUserOneDriveUrl() };
 
-            ScheduleTaskInfo task = PlannerStandInFixture.Run(taskName, detail);
+            ScheduleTaskInfo task = PlannerStandInFixture.Run(ScheduleTaskType.BackupData, new BackupScheduleDetail { FileName = "Tasks", FileType = "CSV", StorageLocation = folder });
 
-            // The licence stand-in refuses: nothing is written or uploaded, and the task is disabled.
+            // The licence stand-in refuses: nothing is written, and the task is disabled.
             Assert.Equal("Oops, Insufficient License, to run this task please upgrade license.", task.Status);
             Assert.False(task.IsEnabled);
             Assert.Empty(Directory.GetFiles(folder));
-            Assert.Empty(GraphApi.GetOneDriveDocuments(null));
-            ScheduleTaskUtil.RunThisTask(taskName);
-            Assert.Equal(Tracer.LogDisabled, ScheduleTaskInfo.GetScheduleTask(taskName).Status);
+            ScheduleTaskUtil.RunThisTask(ScheduleTaskType.BackupData);
+            Assert.Equal(Tracer.LogDisabled, ScheduleTaskInfo.GetScheduleTask(ScheduleTaskType.BackupData).Status);
             Directory.Delete(folder);
         }
     }

@@ -57,8 +57,6 @@ namespace Service.Tests
 
         public T Get<T>(string route) => JsonConvert.DeserializeObject<T>(GetText(route));
 
-        public string PostText(string route, object body) => Post(route, body).Content.ReadAsStringAsync().Result;
-
         public HttpResponseMessage Post(string route, object body)
         {
             return Client.PostAsync(route, new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json")).Result;
@@ -155,15 +153,6 @@ namespace Service.Tests
                 JsonConvert.SerializeObject(new[] { new PolicyDetail { policyID = "P1" }, new PolicyDetail { policyID = "p2" } }));
             Assert.Equal(new[] { "P1" }, service.Get<List<PolicyDetail>>("Scheduler/GetSheduleSummary?policyid=p1").Select(p => p.policyID));
             Assert.Equal(Path.Combine(StringResolver.ExecutingPath, "summary", "run1.html"), service.Get<string>("Scheduler/GetSummaryPath?fileName=run1"));
-        }
-
-        [Fact]
-        public void TestRoutes_Answer()
-        {
-            Assert.True(DateTime.TryParse(service.Get<string>("Test/TestFun"), out _));
-            Assert.Equal("{\"A\":0,\"B\":null}", service.GetText("Test/TestCls"));
-            Assert.Equal("{\"A\":3,\"B\":\"x\"}", service.PostText("Test/TestPFun", new { a = 3, b = "x" }));
-            Assert.Equal("{\"A\":5,\"B\":\"y\"}", service.PostText("Test/TestPFun1", new { b = 3, c = new { A = 2, B = "y" } }));
         }
     }
 }

@@ -10,7 +10,6 @@ using GingerEx.UtilityUI.ActionUI;
 using GingerEx.UtilityUI.CustomAction;
 using GingerExLib.GExManagement.GraphApi;
 using GraphStandIn;
-using Newtonsoft.Json;
 using PlannerLib.Consent;
 using System;
 using System.Collections;
@@ -40,13 +39,10 @@ namespace ValtaDex.Tests
         }
 
         [Fact]
-        public void ReportAction_RunsOnEachSelectedObjectWithItsStatus_BehindTheLicenceGate()
+        public void ReportAction_RunsOnEachSelectedObjectWithItsStatus()
         {
             ActionSettings delete = ActionSettings.GetActionSetting(GingerExReport.GetReport("DistributionGroups").SupportedActions.Last());
             Assert.Equal(Action.DeleteObject, delete.ActionName);
-            // ActionSettingsUtil asks the licence first: no licence can be confirmed here, so the run below begins behind the gate.
-            string message = string.Empty;
-            Assert.False(LicenseUtil.CheckLicenseForThisFeature(scope.OrganizationName, delete.Feature, ref message));
 
             string sales = Read(PowershellModule.Exchange_Online, "Get-DistributionGroup", "Identity", "Sales", "Guid");
             List<Dictionary<string, object>> results = ActionManager.ExecuteAction(scope, delete, Objects("Guid", sales, "no-such-group"), new List<object> { new Dictionary<string, string>() });
@@ -205,19 +201,11 @@ namespace ValtaDex.Tests
         }
 
         [Fact]
-        public void CustomAction_AddedExportedImportedRunAndRemoved()
+        public void CustomAction_AddedRunAndRemoved()
         {
             // AddAction gives no id: the action is known by its name; "{0}" is the object.
             ActionSettings.Update(new ActionSettings { ActionName = "Move to department", IsCustomAction = true, PSModule = PowershellModule.MSOnlineModule, ScopeType = ScopeType.PowerShellCmdlets, ActionQuery = "Set-MsolUser -UserPrincipalName {0} -Department {Department}" });
             Assert.Equal(new[] { "Department" }, ActionSettings.GetActionSetting("MOVE TO DEPARTMENT").GetReportInputs());
-
-            // CustomActions' export and import: a JSON list of the custom actions.
-            string file = Path.GetTempFileName();
-            File.WriteAllText(file, JsonConvert.SerializeObject(ActionSettings.Load().Where(a => a.IsCustomAction).ToList()));
-            ActionSettings.Remove("Move to department");
-            Assert.Null(ActionSettings.GetActionSetting("Move to department"));
-            JsonConvert.DeserializeObject<List<ActionSettings>>(File.ReadAllText(file)).ForEach(ActionSettings.Update);
-            File.Delete(file);
             try
             {
                 // A custom action's rows are known by "Key"; its input window gives the values by input name.

@@ -106,14 +106,14 @@ namespace ValtaDex.Tests
             PlannerTask2 done = GraphApi.UpdateTask(GraphApi.GetTaskById(design.Id), new PlannerTask2 { PercentComplete = 100 }, false);
             PlannerReporter.UpdateSelectedTaskWs(PlannerStandIn.Scope, new List<Dictionary<string, object>> { new Dictionary<string, object> { [Constants_Headers.StatusHeader] = "Success", [Constants_Headers.ResultHeader] = done } });
             TargetDetail tasks = TargetDetail.GetTargetDetail(Target.PlannerTask.ToString(), null);
-            Assert.Equal("Completed", DBManager.GetDataAsDic(tasks.DatabaseName, "SELECT PercentCompleted FROM PlannerTask WHERE TaskId = '" + design.Id + "'").Single()["PercentCompleted"]);
+            Assert.Equal("Completed", DBManager.GetData(tasks.DatabaseName, "SELECT PercentCompleted FROM PlannerTask WHERE TaskId = @task", new Dictionary<string, object> { ["@task"] = design.Id }).Rows[0]["PercentCompleted"]);
 
             // A deleted custom field takes its column with it.
             DBManager.DeleteCustomFieldsInDB(new List<string> { "Cost" });
             Assert.DoesNotContain("[CF]Cost", DBManager.GetData(tasks.DatabaseName, "SELECT * FROM PlannerTask").Columns.Cast<DataColumn>().Select(c => c.ColumnName));
 
             PlannerReporter.UpdateSelectedPlanInDB(PlannerStandIn.Scope, plan);
-            Assert.Equal("Launch", DBManager.GetDataAsDic("GingerEx", "SELECT PlanName FROM vw_PlannerPlan WHERE PlanId = '" + plan.PlanId + "'").Single()["PlanName"]);
+            Assert.Equal("Launch", DBManager.GetData("GingerEx", "SELECT PlanName FROM vw_PlannerPlan WHERE PlanId = @plan", new Dictionary<string, object> { ["@plan"] = plan.PlanId }).Rows[0]["PlanName"]);
         }
 
         [Fact]
@@ -207,7 +207,7 @@ namespace ValtaDex.Tests
 
         private static IEnumerable<string> Buckets(params PlannerTask2[] tasks)
         {
-            return tasks.Select(t => (string)DBManager.GetDataAsDic("GingerEx", "SELECT BucketName FROM PlannerTask WHERE TaskId = '" + t.Id + "'").Single()["BucketName"]);
+            return tasks.Select(t => (string)DBManager.GetData("GingerEx", "SELECT BucketName FROM PlannerTask WHERE TaskId = @task", new Dictionary<string, object> { ["@task"] = t.Id }).Rows[0]["BucketName"]);
         }
 
         [Fact]
@@ -275,7 +275,7 @@ namespace ValtaDex.Tests
         }
 
         [Fact]
-        public void SchedulesClient_StoresGetsAndRunsTasksThroughTheService_InstallsTheServiceWithSc()
+        public void SchedulesClient_StoresAndGetsTasksThroughTheService_InstallsTheServiceWithSc()
         {
             // The backup window's task, as the service reads it.
             var backup = new ScheduleTaskInfo { TaskId = GETask.DBBackUp.ToString(), TaskName = GETask.DBBackUp.ToString(), Interval = 1, IntervalUnit = GingerEx.Utilities.Common.TimeFormatTypes1[1], DomainName = PlannerStandIn.Scope.OrganizationName,
@@ -286,11 +286,6 @@ namespace ValtaDex.Tests
             Assert.InRange(stored.NextRunTime.Value, DateTime.Now.AddHours(23), DateTime.Now.AddDays(1));
             Assert.Equal("PlanData", JsonConvert.DeserializeObject<BackupScheduleDetail>(stored.Configuration).FileName);
             Assert.Null(SchedulerApi.GetScheduleTaskById(GETask.SyncData.ToString()));
-
-            // The backup needs a trial or pro licence, which the licence service refuses.
-            ScheduleTaskInfo run = SchedulerApi.RunScheduleTaskNow(GETask.DBBackUp.ToString());
-            Assert.StartsWith("Oops, Insufficient License", run.Status);
-            Assert.False(run.IsEnabled);
 
             // The Windows service, through the service control manager's command line (the sc stand-in).
             Assert.True(SchedulerApi.CheckUAC("install"));

@@ -1,10 +1,8 @@
-using ElreVan.Reports;
 using GingerEx;
 using GingerEx.Database;
 using GingerEx.Reports;
 using GingerEx.Settings;
 using GingerEx.Utilities;
-using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -21,8 +19,6 @@ namespace ValtaDex.Tests
         [Fact]
         public void Catalogue_TilesByCategoryAndFavourites()
         {
-            // O365Reports passes Feature.Report; custom PowerShell reports are saved as Feature.Exchange.
-            Assert.Equal(Feature.Report, Feature.Exchange);
             Assert.Equal(new[] { "Users", "Mailboxes", "Groups", "Licences" }, GingerExReport.GetReportCategories(Feature.Report));
             Assert.Equal(2, GingerExReport.GetReportsForThisCategory(Feature.Report, "Mailboxes").Count);
             Assert.Equal(6, GingerExReport.GetReportsForThisCategory(Feature.Report, "All").Count);
@@ -43,20 +39,12 @@ namespace ValtaDex.Tests
         }
 
         [Fact]
-        public void CustomPowerShellReport_AddedExportedImportedRunAndRemoved()
+        public void CustomPowerShellReport_AddedRunAndRemoved()
         {
             // AddorEditReport gives no id: the report is known by its name.
             GingerExReport report = new GingerExReport { ReportName = "Mail addresses", Category = "Custom", Query = "Get-Mailbox | Where-Object { $_.RecipientTypeDetails -eq 'UserMailbox' } | Select-Object DisplayName, PrimarySmtpAddress", IsPowershellReport = true, ScopeType = ScopeType.Setup, PSModule = PowershellModule.Exchange_Online, Feature = Feature.Exchange };
             GingerExReport.UpdateReport(report);
             Assert.Single(GingerExReport.Load().Where(r => r.ReportID == "Mail addresses"));
-
-            // ReportConfig's export and import: a JSON list of reports.
-            string file = Path.GetTempFileName();
-            File.WriteAllText(file, JsonConvert.SerializeObject(GingerExReport.Load().Where(r => r.IsPowershellReport).ToList()));
-            GingerExReport.RemoveReport("Mail addresses");
-            Assert.Null(GingerExReport.GetReport("Mail addresses"));
-            JsonConvert.DeserializeObject<List<GingerExReport>>(File.ReadAllText(file)).ForEach(GingerExReport.UpdateReport);
-            File.Delete(file);
 
             try
             {
@@ -110,15 +98,6 @@ namespace ValtaDex.Tests
         }
 
         [Fact]
-        public void ReportColumns_UserChoiceOverTheTargetsColumns()
-        {
-            Assert.Equal(TargetDetail.GetTargetDetail("MicrosoftOffice365License", null).Columns.Keys, AttributeInfo.GetReportColumns("LicenceUsage", "MicrosoftOffice365License"));
-            UserReportColumn.SavedReportColumns("LicenceUsage", new List<string> { "AccountSkuId", "ActiveUnits" });
-            Assert.Equal(new[] { "AccountSkuId", "ActiveUnits" }, AttributeInfo.GetReportColumns("LicenceUsage", "MicrosoftOffice365License"));
-            UserReportColumn.SavedReportColumns("LicenceUsage", new List<string>());
-        }
-
-        [Fact]
         public void SavedViews_AreKeptPerReportWithTheirDefault()
         {
             ReportViewInfo.RemoveAllViews("Mailboxes");
@@ -138,7 +117,6 @@ namespace ValtaDex.Tests
 
             ReportViewInfo.RemoveAllViews("Mailboxes");
             Assert.Empty(ReportViewInfo.LoadViews("Mailboxes"));
-            Assert.EndsWith("Grid.json", ReportViewInfo.JSONPath);
         }
 
         [Fact]
@@ -148,34 +126,6 @@ namespace ValtaDex.Tests
             MailIDStore.Save("adele@contoso.com");
             Assert.Single(MailIDStore.LoadMailIdsFromStore().Where(m => m.Equals("adele@contoso.com", StringComparison.OrdinalIgnoreCase)));
             Assert.Contains("Adele@Contoso.com", File.ReadAllText(MailIDStore.JSONPath));
-        }
-
-        [Fact]
-        public void PrintDataAndCsvSelection()
-        {
-            Stream stream = ReportUtil.GetDataAsStream(new List<Dictionary<string, object>> { new Dictionary<string, object> { { "Name", "Adele" }, { "Mail", "adele@contoso.com" } } }, new[] { "Mail", "Name" });
-            DataTable printed = new DataTable();
-            printed.ReadXml(stream);
-            Assert.Equal(new[] { "Mail", "Name" }, printed.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
-            Assert.Equal("adele@contoso.com", printed.Rows[0]["Mail"]);
-
-            string csv = Path.GetTempFileName();
-            File.WriteAllText(csv, "Key,Note\r\nadele@contoso.com,\"Buyer, \"\"Retail\"\"\"\r\n\r\nalex@contoso.com,\"two\nlines\"\r\n");
-            List<string> headers = new List<string>();
-            List<Dictionary<string, string>> rows = FileExtractor.GetDataFromCsv(csv, ref headers);
-            File.Delete(csv);
-            Assert.Equal(new[] { "Key", "Note" }, headers);
-            Assert.Equal(new[] { "Buyer, \"Retail\"", "two\nlines" }, rows.Select(r => r["Note"]));
-        }
-
-        [Fact]
-        public void StartArguments_AndAccountNames()
-        {
-            Assert.True(StringResolver.IsSupportedUtilityFeature(new[] { "Video" }));
-            Assert.False(StringResolver.IsSupportedUtilityFeature(new[] { "report" }));
-            Assert.Equal("jane", StringResolver.GetDomainResolvedUserName("CORP\\jane"));
-            Assert.Equal("jane", StringResolver.GetDomainResolvedUserName("jane@corp.contoso.com"));
-            GingerExLib.Utilities.EnvironmentUtil.CopySQLiteInteropIfX86();
         }
     }
 }

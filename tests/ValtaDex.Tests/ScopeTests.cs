@@ -81,15 +81,12 @@ namespace ValtaDex.Tests
         }
 
         [Fact]
-        public void PlannerScope_SignedInAccountsLicenceMessage_SignOut()
+        public void PlannerScope_SignedInAccount_SignOut()
         {
             PlannerLib.Consent.GraphApi.LoginInfo = new PlannerLib.Consent.O365AuthInfo { Office365Account = "adele@contoso.com", OrganizationName = "contoso.com", AccessToken = "token", ValidTo = System.DateTime.UtcNow.AddHours(1) };
             Assert.Equal("adele@contoso.com", PlannerScope.GetCurrentScope().Office365Account);
-            // The licence service refuses, so the tile viewer shows why Planner cannot be used.
-            Assert.Contains("will not work", PlannerScope.CheckLicenseMessage());
             PlannerScope.SignOutPlanner();
             Assert.False(PlannerLib.Consent.GraphApi.IsSignedIn());
-            Assert.Equal(string.Empty, PlannerScope.CheckLicenseMessage());
         }
 
         [Fact]

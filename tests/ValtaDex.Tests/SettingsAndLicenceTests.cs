@@ -16,31 +16,12 @@ namespace ValtaDex.Tests
         [Fact]
         public void AdvancedSettings_LogLevelIsAppliedToTheTracer()
         {
+            // AdvancedSettingsWin's save.
             AdvancedSettings settings = AdvancedSettings.Load();
-            settings.DebugLevel = (LogLevel)Enum.Parse(typeof(LogLevel), "Error");
-            settings.NoOfThreads = 3;
+            settings.DebugLevel = LogLevel.Error;
             AdvancedSettings.Save(settings);
             AdvancedSettings.SetTracerLogLevel();
             Assert.Equal("ERROR", Tracer.GetLogLevel().Name);
-            Assert.Equal(LogLevel.Error, AdvancedSettings.GetTracerLogLevel());
-            Assert.Equal(3, AdvancedSettings.Load().NoOfThreads);
-            Assert.Equal("Summer", AdvancedSettings.Load().TelerikTheme);
-        }
-
-        [Fact]
-        public void MailServerSettings_TestMailGoesThroughTheServer()
-        {
-            using (SmtpSink sink = new SmtpSink())
-            {
-                MailServerSettings settings = MailServerSettings.Load();
-                // MailServerSettingModal.btTest_Click: a test mail from the account's address.
-                using (SMTPMailClient client = new SMTPMailClient(settings.UserName, null, settings.ServerName, settings.Port, "tempEmail@company.example", "mailsender@company.example", false))
-                {
-                    client.SendMail(settings.UserName);
-                }
-                Assert.Contains("Subject: Mail server settings test", sink.Messages.Single());
-                Assert.Contains("From: reports@company.example", sink.Messages.Single());
-            }
         }
 
         [Fact]

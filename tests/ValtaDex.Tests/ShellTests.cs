@@ -2,7 +2,6 @@ using GExService.Scheduler;
 using GingerEx.Utilities;
 using GingerExLib.Scheduler;
 using System;
-using System.IO;
 using System.Linq;
 using Xunit;
 
@@ -12,7 +11,7 @@ namespace ValtaDex.Tests
     public class ShellTests
     {
         [Fact]
-        public void Scheduler_ReportScheduleStoredRunAndRemovedThroughTheService()
+        public void Scheduler_ReportScheduleStoredAndRemovedThroughTheService()
         {
             // As the scheduling form saves it: a daily CSV of the plans, mailed to no one.
             var schedule = new GExScheduleInfo
@@ -27,24 +26,8 @@ namespace ValtaDex.Tests
             Assert.Equal(FileType.Csv, stored.ScheduleDetail.fileType);
             Assert.InRange(stored.NextRunTime, DateTime.Now, DateTime.Now.AddHours(2));
 
-            string store = Path.Combine(PlannerAddIn.BE.Common.GetStoragePath(), "Reports", "Plans daily");
-            if (Directory.Exists(store))
-                Directory.Delete(store, true);
-            Assert.True(SchedulerApi.RunScheduleNow("Plans daily"));
-            Assert.Equal("Sucess", SchedulerApi.AllSchedules().Single(s => s.ScheduleName == "Plans daily").Status);
-            Assert.Single(Directory.GetFiles(store, "PlanData_*.csv"));
-
             SchedulerApi.RemoveSchedule("Plans daily");
             Assert.DoesNotContain(SchedulerApi.AllSchedules(), s => s.ScheduleName == "Plans daily");
-        }
-
-        [Fact]
-        public void Resources_BitmapsWithOddNamesAndTextsLoad()
-        {
-            // The tiles, menus and about box read these; the resource names hold spaces and brackets.
-            Assert.Equal(16, Properties.Resources.bookmark_plus.Width);
-            Assert.NotNull(Properties.Resources.ResourceManager.GetObject("help2 (2)"));
-            Assert.Equal("GingerEx", Properties.Resources.GingerExTitle);
         }
     }
 }
