@@ -1,7 +1,8 @@
 using GingerEx.Utilities;
-using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 
 namespace GingerEx.Database
 {
@@ -15,9 +16,21 @@ namespace GingerEx.Database
 
         public List<TargetDetail> TargetDetails { get; set; } = new List<TargetDetail>();
 
+        /// <summary>The targets; one that serves under other names (OtherNames) is there under each of them.</summary>
         public static DBSettings Load()
         {
-            return JsonConvert.DeserializeObject<DBSettings>(File.ReadAllText(Path.Combine(StringResolver.ExecutingPath, FileName)));
+            JObject data = JObject.Parse(File.ReadAllText(Path.Combine(StringResolver.ExecutingPath, FileName)));
+            JArray targets = (JArray)data["TargetDetails"];
+            foreach (JObject target in targets.ToList())
+            {
+                foreach (JToken name in target["OtherNames"] ?? new JArray())
+                {
+                    JObject other = (JObject)target.DeepClone();
+                    other["TargetName"] = name;
+                    targets.Add(other);
+                }
+            }
+            return data.ToObject<DBSettings>();
         }
     }
 }

@@ -15,7 +15,9 @@ namespace GingerEx.Database
     /// in Office 365 (CloudPSModule, CloudPSCommand), and the command's parameter that picks one
     /// object (IdentityParameter, given the IdentityColumn's value). A target that is a view over
     /// another target's data names that target (SyncTarget, whose sync fills it) and its query
-    /// (ViewQuery); the view stands under its TableName.
+    /// (ViewQuery, {0} that target's table); the view stands under its TableName. A column may be
+    /// read from a property of another name (Properties), and a list property is joined by
+    /// ListSeparator. One target may serve under other names too (OtherNames).
     /// </summary>
     public class TargetDetail
     {
@@ -37,6 +39,9 @@ namespace GingerEx.Database
             set { viewName = value; }
         }
 
+        /// <summary>The table's name with the organisation only "-" as "_" (for a dotted name, a second name of a view target).</summary>
+        public string TableNameAsGiven => tableName == null ? null : string.Format(tableName, (OrganisationName ?? string.Empty).Replace("-", "_"));
+
         public string DatabaseName { get; set; }
         public string OrganisationName { get; set; }
         public string IdentityColumn { get; set; }
@@ -50,6 +55,9 @@ namespace GingerEx.Database
         public string IdentityParameter { get; set; }
         public string SyncTarget { get; set; }
         public string ViewQuery { get; set; }
+        public Dictionary<string, string> Properties { get; set; } = new Dictionary<string, string>();
+        public string ListSeparator { get; set; } = ", ";
+        public List<string> OtherNames { get; set; } = new List<string>();
 
         /// <summary>Whether each scope has its own table of the target.</summary>
         public bool IsPerOrganisation => tableName != null && tableName.Contains("{0}");

@@ -92,18 +92,23 @@ namespace GingerEx.Reports
             Tracer.Log(rows.Count + " " + targetDetail.Name + " of " + scope.OrganizationName + " synced.");
         }
 
-        /// <summary>The object's values of the target's columns; a list becomes "a, b".</summary>
+        /// <summary>
+        /// The object's values of the target's columns (each from its property, Properties naming
+        /// one of another name); a list becomes "a, b" (by the target's ListSeparator), a missing
+        /// value an empty text, as the readers of the rows take it; a truth value stays one in a
+        /// BOOLEAN column only.
+        /// </summary>
         private static Dictionary<string, object> ToRow(PSObject item, TargetDetail targetDetail)
         {
             Dictionary<string, object> row = new Dictionary<string, object>();
             foreach (string column in targetDetail.Columns.Keys)
             {
-                object value = item.Properties[column]?.Value;
+                object value = item.Properties[targetDetail.Properties.TryGetValue(column, out string property) ? property : column]?.Value ?? string.Empty;
                 if (value is IEnumerable list && !(value is string))
                 {
-                    value = string.Join(", ", list.Cast<object>());
+                    value = string.Join(targetDetail.ListSeparator, list.Cast<object>());
                 }
-                else if (value is Guid || value is bool)
+                else if (value is Guid || value is bool && targetDetail.Columns[column] != "BOOLEAN")
                 {
                     value = value.ToString();
                 }
