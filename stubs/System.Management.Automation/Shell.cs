@@ -237,8 +237,19 @@ namespace System.Management.Automation
             view["Licenses"] = StandInDirectory.GetList(user, "Licenses").ToArray();
             view["IsLicensed"] = StandInDirectory.GetList(user, "Licenses").Count > 0;
             view["BlockCredential"] = StandInDirectory.Get(user, "BlockCredential") == "True";
+            view["PasswordNeverExpires"] = StandInDirectory.Get(user, "PasswordNeverExpires") == "True";
+            // Each licence with the plans it leaves on: "sku|plan,plan;sku|plan".
+            List<string> disabled = StandInDirectory.GetList(user, "DisabledPlans");
+            view["LicensePlans"] = string.Join(";", StandInDirectory.GetList(user, "Licenses").Select(sku => sku + "|" + string.Join(",",
+                StandInDirectory.Current.Skus.Where(s => sku.Equals(StandInDirectory.Get(s, "AccountSkuId"), StringComparison.OrdinalIgnoreCase))
+                    .SelectMany(s => StandInDirectory.GetList(s, "ServicePlans")).Where(p => !disabled.Contains(p, StringComparer.OrdinalIgnoreCase)))));
             return view;
         }
+
+        /// <summary>A new Exchange Online mailbox's settings, until they are set.</summary>
+        private static readonly Bag MailboxDefaults = Make("IssueWarningQuota", "98 GB (105,226,698,752 bytes)", "ProhibitSendQuota", "99 GB (106,300,440,576 bytes)",
+            "ProhibitSendReceiveQuota", "100 GB (107,374,182,400 bytes)", "RulesQuota", "256 KB (262,144 bytes)", "MaxSendSize", "35 MB (36,700,160 bytes)",
+            "MaxReceiveSize", "36 MB (37,748,736 bytes)", "UseDatabaseQuotaDefaults", false, "DeliverToMailboxAndForward", false);
 
         private static Bag MailboxView(Bag user)
         {
@@ -250,6 +261,10 @@ namespace System.Management.Automation
             view["Identity"] = alias;
             view["PrimarySmtpAddress"] = StandInDirectory.Get(user, "PrimarySmtpAddress") ?? upn;
             view["Guid"] = StandInDirectory.IdOf(upn);
+            foreach (var setting in MailboxDefaults.Where(d => !view.ContainsKey(d.Key)))
+                view[setting.Key] = setting.Value;
+            if (!view.ContainsKey("EmailAddresses"))
+                view["EmailAddresses"] = new[] { "SMTP:" + view["PrimarySmtpAddress"] };
             return view;
         }
 
@@ -262,6 +277,10 @@ namespace System.Management.Automation
             view["Guid"] = StandInDirectory.IdOf(StandInDirectory.Get(group, "PrimarySmtpAddress") ?? StandInDirectory.Get(group, "DisplayName"));
             view["ObjectId"] = view["Guid"];
             view["MemberCount"] = StandInDirectory.GetList(group, "Members").Count;
+            string domain = StandInDirectory.Domain(StandInDirectory.Get(group, "PrimarySmtpAddress")) ?? StandInDirectory.Get(group, "Domain") ?? string.Empty;
+            view["DistinguishedName"] = "CN=" + view["Name"] + ",OU=Groups,DC=" + domain.Replace(".", ",DC=");
+            if (!view.ContainsKey("RequireSenderAuthenticationEnabled"))
+                view["RequireSenderAuthenticationEnabled"] = true;
             return view;
         }
 
