@@ -162,7 +162,7 @@ namespace ValtaDex.Tests
             // The calendar's re-read of an edited task (CalendarView.scheduleview_AppointmentEditing, target Power BI).
             TargetDetail target = DBSettings.Load().TargetDetails.Where(a => a.TargetName.Equals("Power BI")).FirstOrDefault();
             Assert.True(DBManager.IsThisTableExists(target.TableName, target.DatabaseName));
-            Dictionary<string, object> item = DBManager.GetDataAsDic(target.DatabaseName, "SELECT * FROM " + target.ViewName + " WHERE planId = '" + plan.PlanId + "' AND Id = '" + draw.Id + "'").Single();
+            DataRow item = DBManager.GetData(target.DatabaseName, "SELECT * FROM " + target.ViewName + " WHERE planId = @plan AND Id = @task", new Dictionary<string, object> { ["@plan"] = plan.PlanId, ["@task"] = draw.Id }).Rows.Cast<DataRow>().Single();
             Assert.Equal(new[] { "Build", "Adele Vance", draw.Id, "Survey" }, new[] { item["Bucket"], item["assignedPersonFriendlyName"], item[PlannerLib.PlannerEntities.DashboardWorkItem.eAttrbuteName.EntityId.ToString()], item["PlanName"] });
 
             // The plan list (DBInfoUtil.GetPlansFromDB's refresh and query; its Loader window needs WPF): target Plans.
