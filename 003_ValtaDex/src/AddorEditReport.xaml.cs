@@ -141,7 +141,10 @@ namespace ValtaDex {
                 SupportedActions = (from x in lsbActions.Items.Cast<ListBoxItemObject>() select x.Text).ToList(),
                 SupportedEditActions = (from x in lsbActions.Items.Cast<ListBoxItemObject>() select x.Text).ToList()
             };
-            // Only Setup reports get a Feature. Other scopes keep the default value.
+            // A PowerShell report reads no synced target: it stands as its own.
+            report.Target = report.ReportID;
+            report.RequiredTargets.Add(report.Target);
+            // Only Setup reports get a Feature. Other scopes keep the default value (the reports page).
             if (report.ScopeType == ScopeType.Setup)
                 report.Feature = Feature.Exchange;
 

@@ -4,7 +4,11 @@ namespace GingerEx.Utilities
     /// The kind of a scope (a configured organisation), and the kind of scope that a report or an
     /// action applies to. The scope windows save some kinds under one name and read them under
     /// another (AD/ActiveDirectory, SharePoint/OnpremiseSharePoint, External/Hybrid, All/YOURSELF):
-    /// those names stand for the same kind.
+    /// those names stand for the same kind. The custom report types of AddorEditReport name the
+    /// kind of scope they run on: Setup (the Exchange server's setup module) an on-premises
+    /// Exchange scope, Container (AD containers) an AD scope, Users_Groups_Query (AD subjects
+    /// through the AD, Exchange and Office 365 modules) a Hybrid scope, which has all of them,
+    /// and NotApplicable (metrics of the file system) any scope.
     /// </summary>
     public enum ScopeType
     {
@@ -24,10 +28,10 @@ namespace GingerEx.Utilities
         Organization,
         Domain,
         Server,
-        Setup,
-        Container,
-        Users_Groups_Query,
-        NotApplicable,
+        Setup = OnpremiseExchange,
+        Container = ActiveDirectory,
+        Users_Groups_Query = Hybrid,
+        NotApplicable = All,
         PowerShellAction,
         PowerShellCmdlets,
         PowerShellFunction,

@@ -43,7 +43,8 @@ namespace GingerEx
         public List<string> RequiredTargets { get; set; } = new List<string>();
         public string Query { get; set; }
         public string Office365Query { get; set; }
-        public Feature Feature { get; set; }
+        /// <summary>The page that lists the report; a new (custom) report is on the reports page.</summary>
+        public Feature Feature { get; set; } = Feature.Report;
         public ScopeType ScopeType { get; set; }
         public PowershellModule PSModule { get; set; }
         /// <summary>The columns shown first; empty shows the target's columns.</summary>
