@@ -28,10 +28,6 @@ namespace GingerEx.Utilities
         Organization,
         Domain,
         Server,
-        Setup = OnpremiseExchange,
-        Container = ActiveDirectory,
-        Users_Groups_Query = Hybrid,
-        NotApplicable = All,
         PowerShellAction,
         PowerShellCmdlets,
         PowerShellFunction,
@@ -39,6 +35,11 @@ namespace GingerEx.Utilities
         SharedMailbox,
         User,
         Contact,
-        DistributionGroup
+        DistributionGroup,
+        // Declared last, so that the kinds above keep their values.
+        Container = ActiveDirectory,
+        Setup = OnpremiseExchange,
+        NotApplicable = All,
+        Users_Groups_Query = Hybrid
     }
 }
