@@ -200,6 +200,28 @@ namespace ValtaDex.Tests
             Assert.DoesNotContain("Bucket", DBManager.GetData("GingerEx", "SELECT * FROM PlannerTask").Columns.Cast<DataColumn>().Select(c => c.ColumnName));
         }
 
+        [Fact]
+        public void BulkEdit_ReportRowsHoldTheEditorsColumns_ItsChangesAreSavedByTheHiddenAction()
+        {
+            Plan plan = PlannerStandIn.NewPlan("Bulk", out PlannerBucket bucket);
+            PlannerTask2 task = PlannerStandIn.NewTask(plan, bucket, "Hang the signs", task: new PlannerTask2 { StartDateTime = new DateTimeOffset(2032, 3, 1, 0, 0, 0, TimeSpan.Zero) });
+
+            // The bulk edit's report: the columns BulkEditTask.GetTasks reads of each row.
+            DataTable data = ReportGenerator.GetReportData(PlannerStandIn.Scope, GingerExReport.GetReport(GingerEx.Constants.BulkEditReportId), null, null, new ReportOptions { IsSyncNow = true }).Data;
+            DataRowView row = new DataView(data, "[Task ID] = '" + task.Id + "'", null, DataViewRowState.CurrentRows).Cast<DataRowView>().Single();
+            Assert.Equal(new object[] { plan.PlanId, "Bulk", "Build", "Hang the signs", "Not started", new DateTime(2032, 3, 1), DBNull.Value, DBNull.Value, DBNull.Value },
+                new[] { "Plan ID", "Plan", "Bucket", "Task Title", "Progress", "Start Date", "Due Date", "Assigned To", "Checklist" }.Select(c => row[c] is DateTime d ? d.Date : row[c]));
+
+            // Its OK: the changed tasks as FindChangedTasks gives them, run as ActionPerformer runs the "HiddenSetting" action.
+            ActionSettings action = ActionSettings.GetActionSetting("HiddenSetting");
+            Assert.Equal(new object[] { "Update-Tasks-Details", PowershellModule.Planner }, new object[] { action.ActionName, action.PSModule });
+            var changes = new Dictionary<string, string> { [Constants_Headers.PlanHeader] = "Bulk", [Constants_Headers.TaskHeader] = "Hang the big signs", [Constants_Headers.BucketHeader] = "Build", [Constants_Headers.PercentCompleteHeader] = "Completed",
+                [Constants_Headers.AssignToIdHeader] = GraphApi.SearchUsers("Adele").Single().Id, [Constants_Headers.PlanIdHeader] = plan.PlanId, [Constants_Headers.TaskIdHeader] = task.Id };
+            Assert.Equal("Task successfully updated", PlannerManager.UpdateTasks(new List<Dictionary<string, string>> { changes }, r => { }).Single()[Constants_Headers.StatusHeader]);
+            PlannerTask2 saved = GraphApi.GetTaskById(task.Id);
+            Assert.Equal(new object[] { "Hang the big signs", 100, GraphApi.SearchUsers("Adele").Single().Id }, new object[] { saved.Title, saved.PercentComplete, saved.Assignments.Single().Key });
+        }
+
         private static void Step(string method, params object[] arguments)
         {
             typeof(PlannerActionUtil).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, arguments);

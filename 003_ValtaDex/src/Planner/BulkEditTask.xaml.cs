@@ -1,4 +1,5 @@
 using Microsoft.Graph;
+using PlannerAddIn.BE;
 using PlannerAddIn.Consent;
 using PlannerLib.UI;
 using System;
@@ -209,9 +210,9 @@ namespace ValtaDex.Planner
 
 
         /// <summary>
-        /// Returns one dictionary per edited task. Plan, Title and Bucket are always present for
-        /// display. Changed fields, PlanId and TaskId are added only when something differs. Tasks
-        /// missing from the model are skipped.
+        /// Returns one dictionary per edited task, in the columns PlannerManager.UpdateTasks reads.
+        /// Plan, task and bucket names are always present. Changed fields, plan and task ids are
+        /// added only when something differs. Tasks missing from the model are skipped.
         /// </summary>
         public List<Dictionary<string, string>> FindChangedTasks()
         {
@@ -224,9 +225,9 @@ namespace ValtaDex.Planner
                 {
                     Dictionary<string, string> updatedTask = new Dictionary<string, string>();
 
-                    updatedTask["Plan"] = newTask.Plan;
-                    updatedTask["Title"] = newTask.Title;
-                    updatedTask["Bucket"] = newTask.Bucket;
+                    updatedTask[Constants_Headers.PlanHeader] = newTask.Plan;
+                    updatedTask[Constants_Headers.TaskHeader] = newTask.Title;
+                    updatedTask[Constants_Headers.BucketHeader] = newTask.Bucket;
 
                     bool taskEdited = false;
                     if (!oldTask.Title.Equals(newTask.Title))
@@ -237,7 +238,7 @@ namespace ValtaDex.Planner
                     if (!oldTask.Bucket.Equals(newTask.Bucket))
                     {
                         taskEdited = true;
-                        updatedTask["BucketId"] = newTask.BucketId;
+                        updatedTask[Constants_Headers.BucketIdHeader] = newTask.BucketId;
                     }
 
                     if (!oldTask.Progress.Equals(newTask.Progress))
@@ -251,13 +252,13 @@ namespace ValtaDex.Planner
                         taskEdited = true;
                         // An empty string means the date was cleared. Nullable Equals treats two
                         // nulls as equal.
-                        updatedTask["StartDate"] = newTask.StartDate.HasValue ? newTask.StartDate.Value.ToShortDateString() : string.Empty;
+                        updatedTask[Constants_Headers.StartDateHeader] = newTask.StartDate.HasValue ? newTask.StartDate.Value.ToShortDateString() : string.Empty;
                     }
 
                     if (!oldTask.DueDate.Equals(newTask.DueDate))
                     {
                         taskEdited = true;
-                        updatedTask["DueDate"] = newTask.DueDate.HasValue ? newTask.DueDate.Value.ToShortDateString() : string.Empty;
+                        updatedTask[Constants_Headers.DueDateHeader] = newTask.DueDate.HasValue ? newTask.DueDate.Value.ToShortDateString() : string.Empty;
                     }
                     if (!oldTask.Description.Equals(newTask.Description))
                     {
@@ -280,7 +281,7 @@ namespace ValtaDex.Planner
                             {
                                 taskEdited = true;
                                 updatedTask["AssignedTo"] = newTask.AssignedTo;
-                                updatedTask["AssignedToEmail"] = String.Join(" ; ", newTask.assignedUsers.Select(a => a.Id).ToList());
+                                updatedTask[Constants_Headers.AssignToIdHeader] = String.Join(";", newTask.assignedUsers.Select(a => a.Id).ToList());
                                 break;
                             }
                         }
@@ -293,7 +294,7 @@ namespace ValtaDex.Planner
                                 {
                                     taskEdited = true;
                                     updatedTask["AssignedTo"] = newTask.AssignedTo;
-                                    updatedTask["AssignedToEmail"] = String.Join(" ; ", newTask.assignedUsers.Select(a => a.Id).ToList());
+                                    updatedTask[Constants_Headers.AssignToIdHeader] = String.Join(";", newTask.assignedUsers.Select(a => a.Id).ToList());
                                     break;
                                 }
                             }
@@ -301,7 +302,7 @@ namespace ValtaDex.Planner
 
                     }
                     // This text check also runs when assignedUsers is null. On its own it sets
-                    // AssignedTo but not AssignedToEmail.
+                    // AssignedTo but not the assignees' ids.
                     if (!oldTask.AssignedTo.Equals(newTask.AssignedTo))
                     {
                         taskEdited = true;
@@ -315,8 +316,8 @@ namespace ValtaDex.Planner
 
                     if (taskEdited)
                     {
-                        updatedTask["PlanId"] = newTask.PlanId;
-                        updatedTask["TaskId"] = newTask.TaskId;
+                        updatedTask[Constants_Headers.PlanIdHeader] = newTask.PlanId;
+                        updatedTask[Constants_Headers.TaskIdHeader] = newTask.TaskId;
                         updatedTasks.Add(updatedTask);
                     }
                 }
