@@ -142,7 +142,7 @@ namespace PlannerAddIn.UI
                     System.Windows.MessageBox.Show(errortMsg, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                 }
                 else {
-                    System.Windows.MessageBox.Show("m_exportsucess", "Information", MessageBoxButton.OK, MessageBoxImage.Information);
+                    System.Windows.MessageBox.Show(Properties.Resources.m_exportsucess, "Information", MessageBoxButton.OK, MessageBoxImage.Information);
                 }
              
 
