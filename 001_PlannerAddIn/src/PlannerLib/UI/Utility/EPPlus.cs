@@ -133,6 +133,7 @@ namespace PlannerLib.UI.Utility
                             // "Start_B2".
                             InputDetail input = new InputDetail
                             {
+                                Id = inputs.Count.ToString(),
                                 Name = variableCol[wsRow.Start.Column].Replace("{{", "").Replace("}}", "").Replace("#", "").Replace("@", "") + "_" + cellAddress,
                                 Excel_CellAddress = cellAddress,
                                 Value = wsRow.Value,

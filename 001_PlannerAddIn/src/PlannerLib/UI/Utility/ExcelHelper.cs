@@ -139,6 +139,7 @@ namespace PlannerLib.UI.Utility
 							var cellRef = cell.Address.ColumnLetter + cell.Address.RowNumber.ToString();
 							var variableInput = new InputDetail
 							{
+								Id = inputDetails.Count.ToString(),
 								Name = colId_ColTitle[columnIdx].Replace("Step", "").Replace("Status", "").Replace("Variable", "").Replace("Osteps", "") + "_" + cellRef,
 								Excel_CellAddress = cellRef,
 								Value = cell.Value,

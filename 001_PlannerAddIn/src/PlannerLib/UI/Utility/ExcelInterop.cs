@@ -163,6 +163,7 @@ namespace PlannerLib.UI.Utility
                                 // Name - $B$3".
                                 InputDetail detail = new InputDetail
                                 {
+                                    Id = inputDetails.Count.ToString(),
                                     Name = headerDic[j].Replace("*", "").Replace("YYYY-MM-DD", "").Replace("$","").Replace("#", "") + " - " + addr,
                                     Excel_CellAddress = addr,
                                     Value = cell.Value,
