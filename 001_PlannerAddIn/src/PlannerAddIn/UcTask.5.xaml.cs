@@ -84,10 +84,10 @@ namespace PlannerAddIn
                     // link; only text after a non-empty title prefix counts.
                     if (item.Title.IndexOf(Properties.Resources.TaskLink) > 0)
                     {
-                        // The id follows the marker. For "Draft" + marker + "X1", title is "Draft"
-                        // and t_id is "X1".
-                        string t_id = item.Title.Substring(item.Title.IndexOf(Properties.Resources.TaskLink) + Properties.Resources.TaskLink.Length);
-                        string title = item.Title.Substring(0, item.Title.IndexOf(Properties.Resources.TaskLink));
+                        // The id follows the last marker. For "Ice-cream" + marker + "X1", title is
+                        // "Ice-cream" and t_id is "X1".
+                        string t_id = item.Title.Substring(item.Title.LastIndexOf(Properties.Resources.TaskLink) + Properties.Resources.TaskLink.Length);
+                        string title = item.Title.Substring(0, item.Title.LastIndexOf(Properties.Resources.TaskLink));
 
 
                         try
@@ -128,7 +128,7 @@ namespace PlannerAddIn
 
                     if (reference.Value.Alias.IndexOf(Properties.Resources.TaskLink) > 0)
                     {
-                        string pt_id = reference.Value.Alias.Substring(reference.Value.Alias.IndexOf(Properties.Resources.TaskLink) + Properties.Resources.TaskLink.Length);
+                        string pt_id = reference.Value.Alias.Substring(reference.Value.Alias.LastIndexOf(Properties.Resources.TaskLink) + Properties.Resources.TaskLink.Length);
 
                         try
                         {
