@@ -269,6 +269,24 @@ namespace ValtaDex.Tests
         }
 
         [Fact]
+        public void ImportTasksSamples_ShipBesideTheProgram_ReadAsTaskRows()
+        {
+            // Where the Import Tasks window's sample links copy them from, read as its import reads them.
+            string templates = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Planner", "Reports", "Templates");
+            List<Dictionary<string, string>> rows = PlannerLib.UI.Utility.EPPlus.GetDataFromExcel(Path.Combine(templates, "ImportTaskMapping_Sample.xlsx"), General.TaskExcel.DefaultSheetName, false, out List<string> headers);
+            Assert.Equal(15, headers.Count);
+            Plan plan = PlannerStandIn.NewPlan(rows.Single()[Constants_Headers.PlanHeader], out _);
+            Assert.Equal("Task successfully created", PlannerManager.ImportTasks(rows, r => { }).Single()[Constants_Headers.StatusHeader]);
+            Assert.Equal("Book the venue", GraphApi.GetTasks(plan.PlanId, null).Single().Title);
+
+            Assert.Contains("Preparation", PlannerLib.UI.Utility.TrelloBoard.GetDataFromJson(Path.Combine(templates, "TrelloJson_Sample.json")).Single().Values);
+            string trello = Path.Combine(templates, "Trello_Sample.xlsx");
+            List<Dictionary<string, string>> Sheet(string name) => PlannerLib.UI.Utility.ExcelHelper.GetDataFromExcel(trello, name, false, out _);
+            Dictionary<string, string> card = PlannerLib.UI.Utility.TrelloExcel.ResolveTrelloCards(Sheet(General.TrelloExcel.CardDetailsSheet), Sheet(General.TrelloExcel.CardActivitiesSheet), Sheet(General.TaskItem.DevDescription)).Single();
+            Assert.Subset(new HashSet<string>(card.Values), new HashSet<string> { "Book the venue", "Preparation", "\"Call three venues\"|\"_with_check\"" });
+        }
+
+        [Fact]
         public void OneDrive_FileUploadedIntoFolder_SharedWithAnyoneOrWithPeople()
         {
             string oneDrive = GraphApi.GetCurrentUserOneDriveUrl();

@@ -615,11 +615,11 @@ namespace ValtaDex.Planner
                 {
                     // Setting SelectedValue raises ComboBox_SelectionChanged, which copies that
                     // source column into the rows.
-                    combo.SelectedValue = selectedColumn.ToLower();
+                    combo.SelectedValue = Headers[index];
                 }
                 else
                 {
-                    combo.SelectedValue = "None".ToLower();
+                    combo.SelectedValue = "None";
                 }
             }
         }
