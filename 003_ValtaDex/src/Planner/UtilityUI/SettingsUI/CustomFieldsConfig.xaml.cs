@@ -374,16 +374,16 @@ namespace ValtaDex.Planner.UtilityUI.SettingsUI
 
         /// <summary>
         /// This maps a field type to a SQL column definition. The comparison is case-sensitive, and
-        /// any other value, such as "number", falls back to varchar(max) NULL.
+        /// any other value, such as "text", falls back to varchar(max) NULL.
         /// </summary>
         private string GetDBType(string filedType)
         {
             string type = "varchar(max) NULL";
-            if (filedType.Equals("Number"))
+            if (filedType.Equals("int"))
             {
                 type = "int NULL";
             }
-            else if (filedType.Equals("DateTime"))
+            else if (filedType.Equals("date"))
             {
                 type = "date NULL";
             }

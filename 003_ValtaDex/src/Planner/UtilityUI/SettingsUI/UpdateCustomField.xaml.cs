@@ -27,14 +27,14 @@ namespace ValtaDex.Planner.UtilityUI.SettingsUI
             {
                 List<string> li = new List<string>
                 {
-                    "long",
-                    "string",
+                    "text",
+                    "textarea",
+                    "int",
+                    "float",
                     "date",
-                    "bool",
-                    "dict",
-                    "json",
-                    "object",
-                    "options",
+                    "time",
+                    "assignee",
+                    "select",
                     "planner"
                 };
 
@@ -120,7 +120,7 @@ namespace ValtaDex.Planner.UtilityUI.SettingsUI
                 MessageBox.Show("Title can not be empty!!!", "Warning", MessageBoxButton.OK, MessageBoxImage.Information);
                 return;
             }
-            if (this.cmbFieldType.SelectedItem.ToString() == "options" && this.Options.Count <= 0)
+            if (this.cmbFieldType.SelectedItem.ToString() == "select" && this.Options.Count <= 0)
             {
                 MessageBox.Show("At least one option required!!!", "Warning", MessageBoxButton.OK, MessageBoxImage.Information);
                 return;
@@ -143,7 +143,7 @@ namespace ValtaDex.Planner.UtilityUI.SettingsUI
             CurrentField.FieldSetting.FieldType = this.cmbFieldType.SelectedItem.ToString();
             CurrentField.FieldSetting.IsRequired = this.cbIsRequired.IsChecked.Value;
 
-            if (this.cmbFieldType.SelectedItem.ToString() == "options")
+            if (this.cmbFieldType.SelectedItem.ToString() == "select")
             {
                 CurrentField.FieldSetting.Options = this.Options.ToList();
             }
@@ -165,7 +165,7 @@ namespace ValtaDex.Planner.UtilityUI.SettingsUI
             // "Required" is shown again for every type except "planner".
             this.cbIsRequired.Visibility = Visibility.Collapsed;
 
-            if (cmbFieldType.SelectedItem.ToString() == "options")
+            if (cmbFieldType.SelectedItem.ToString() == "select")
             {
                 this.Height = 380;
                 this.spOptions.Visibility = Visibility.Visible;
