@@ -17,7 +17,8 @@ namespace GingerEx.Database
     /// another target's data names that target (SyncTarget, whose sync fills it) and its query
     /// (ViewQuery, {0} that target's table); the view stands under its TableName. A column may be
     /// read from a property of another name (Properties), and a list property is joined by
-    /// ListSeparator. One target may serve under other names too (OtherNames).
+    /// ListSeparator. One target may serve under other names too
+    /// (OtherNames in DBSettings.json, which DBSettings.Load lists it under).
     /// </summary>
     public class TargetDetail
     {
@@ -57,7 +58,6 @@ namespace GingerEx.Database
         public string ViewQuery { get; set; }
         public Dictionary<string, string> Properties { get; set; } = new Dictionary<string, string>();
         public string ListSeparator { get; set; } = ", ";
-        public List<string> OtherNames { get; set; } = new List<string>();
 
         /// <summary>Whether each scope has its own table of the target.</summary>
         public bool IsPerOrganisation => tableName != null && tableName.Contains("{0}");
