@@ -374,7 +374,7 @@ namespace ValtaDex.Planner.UtilityUI.SettingsUI
 
         /// <summary>
         /// This maps a field type to a SQL column definition. The comparison is case-sensitive, and
-        /// any other value, such as "text", falls back to varchar(max) NULL.
+        /// any other value, such as "number", falls back to varchar(max) NULL.
         /// </summary>
         private string GetDBType(string filedType)
         {
