@@ -141,10 +141,11 @@ namespace ValtaDex.UtilityUI.ActionUI
                 private void GetAllLicenseDetails(List<LicenseData> retVal, TargetDetail targetDetail)
                 {
                         List<Dictionary<string, object>> result = new List<Dictionary<string, object>>();
-                        // One row per licence, read from the view made here when missing: the
-                        // inner query keeps each distinct licence/plan pair across all snapshots,
-                        // and Group_concat joins that licence's plans with commas. For example,
-                        // rows (E3, A), (E3, B), (E3, A) give Name "E3" and Plans "A,B".
+                        // One row per licence: the inner query keeps each distinct licence/plan
+                        // pair across all snapshots, and Group_concat joins that licence's plans
+                        // with commas. For example, rows (E3, A), (E3, B), (E3, A) give Name "E3"
+                        // and Plans "A,B".
+                        // The view, made here when missing, is then read.
                         string azureQuery = string.Format("CREATE VIEW IF NOT EXISTS {0} AS SELECT Name, Group_concat(Service_Plan_Name) AS Plans FROM(SELECT Name, Service_Plan_Name, MIN(snapshot_date), MAX(snapshot_date) FROM Office365Licences GROUP BY Name, Service_Plan_Name) GROUP BY Name", targetDetail.ViewName) + "; SELECT * FROM " + targetDetail.ViewName;
                         if (DBManager.IsThisTableExists(targetDetail.TableName, targetDetail.DatabaseName))
                         {
