@@ -1,7 +1,6 @@
 using GingerEx.Database;
 using GingerEx.Settings;
 using GingerEx.Utilities;
-using System;
 
 namespace GingerEx.Reports
 {
@@ -9,7 +8,8 @@ namespace GingerEx.Reports
     /// Syncs a target's data into its table (made by DBTableCreator.CreateExchangeDBTable) and records
     /// when (GEReportTask): each target reads its source in its own method, in the file of its kind
     /// (Planner: ExchangeData.Planner.cs; the targets read through PowerShell: ExchangeData.Directory.cs);
-    /// a view over another target's data (TargetDetail.SyncTarget) syncs that target.
+    /// a view over another target's data (TargetDetail.SyncTarget) syncs that target; a target with no source
+    /// (neither of those nor a PowerShell command) only gets its table.
     /// </summary>
     public static partial class ExchangeData
     {
@@ -39,7 +39,8 @@ namespace GingerEx.Reports
             }
             else
             {
-                throw new NotImplementedException();
+                // A target kept only here (PlanTemplate) has no source to read: its table is its data.
+                DBTableCreator.CreateExchangeDBTable(targetDetail);
             }
             GEReportTask.SetReportTaskSyncTime(scope?.OrganizationName ?? targetDetail.OrganisationName, targetDetail.TargetName);
         }

@@ -135,6 +135,12 @@ namespace ValtaDex.Tests
             Assert.True(GEReportTask.GetReportTaskSyncTime(PlannerStandIn.Scope.OrganizationName, synced.RequiredTargets[0]) > DateTime.UtcNow.AddMinutes(-1));
             Assert.Equal(wire.Id, ReportGenerator.GetReportData(PlannerStandIn.Scope, synced, null, null, null).Data.Select("TaskId = '" + wire.Id + "'").Single()["Hidden.InternalId"]);
             Assert.All(timeline.SupportedActions.Concat(synced.SupportedActions), a => Assert.Equal(Feature.JIRA_Report, ActionSettings.GetActionSetting(a).Feature));
+            // The viewer's Sync All: the toolbar action outside the Planner area, which ReportViewerWpf.RefreshData answers by syncing the report's targets again.
+            ActionSettings syncAll = ActionSettings.GetActionSetting("Sync All");
+            Assert.Equal(new object[] { ActionSettings.TOOLBAR_ACTION, false }, new object[] { syncAll.ActionName, syncAll.Feature == Feature.JIRA_Report });
+            PlannerTask2 cable = PlannerStandIn.NewTask(plan, bucket, "Cable");
+            ReportGenerator.ReloadExchangeData(PlannerStandIn.Scope, timeline, null);
+            Assert.Single(ReportGenerator.GetReportData(PlannerStandIn.Scope, timeline, null, null, null).Data.Select("TaskId = '" + cable.Id + "'"));
 
             // Of the action tiles (the tile builder's actions, on every page that lists them), the Planner ones are PlannerAction's actions that take no report row.
             Assert.Equal(new[] { "Add Plan", "Import Task", "Import Template", "Export Plan", "Export Task" }, ActionSettings.Load().Where(a => a.Feature == Feature.MANAGE_LICENSE && a.PSModule == PowershellModule.Planner).Select(a => a.ActionName));
@@ -255,7 +261,12 @@ namespace ValtaDex.Tests
             Assert.Equal(new object[] { "Build the stand", "Build", 1, true }, new object[] { copy.Title, GraphApi.GetBuckets(target.PlanId).Single(b => b.Id == copy.BucketId).Name, copy.Priority, copy.AppliedCategories.Category2 });
             Assert.Equal("Wood", GraphApi.GetTaskDetail(copy.Id, true).Checklist.Single().Value.Title);
 
-            PlanTemplateUtil.DeleteTemplates(PlannerStandIn.Scope, new List<string> { "Fair kit" });
+            // The Planner window's template report (its Sync has no source to read) gives PlannerAction's row actions the template's name; Manage Templates deletes by it.
+            GingerExReport report = GingerExReport.GetReportsForThisCategory(Feature.PlannerAddIn, "Available actions").Single(r => r.Target == "PlanTemplate");
+            Assert.All(report.SupportedActions, a => Assert.Equal(Feature.JIRA_Report, ActionSettings.GetActionSetting(a).Feature));
+            DataRow row = ReportGenerator.GetReportData(PlannerStandIn.Scope, report, null, null, new ReportOptions { IsSyncNow = true }).Data.Select("[Hidden.Id] = 'Fair kit'").Single();
+            Assert.Equal("Build the stand", row["Task Name"]);
+            PlanTemplateUtil.DeleteTemplates(PlannerStandIn.Scope, new List<string> { (string)row["Hidden.Id"] });
             Assert.DoesNotContain("Fair kit", PlanTemplateUtil.GetTemplateNames(PlannerStandIn.Scope, false));
 
             // Excel templates are kept by name; the import gets a copy, which it deletes.
