@@ -144,7 +144,7 @@ namespace ValtaDex {
             // A PowerShell report reads no synced target: it stands as its own.
             report.Target = report.ReportID;
             report.RequiredTargets.Add(report.Target);
-            // Only Setup reports get a Feature. Other scopes keep the default value (the reports page).
+            // Only Setup reports get a Feature. Other scopes keep the default value.
             if (report.ScopeType == ScopeType.Setup)
                 report.Feature = Feature.Exchange;
 
