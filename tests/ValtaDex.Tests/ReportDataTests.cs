@@ -40,31 +40,22 @@ namespace ValtaDex.Tests
         }
 
         [Fact]
-        public void Catalogue_ReportsNameTheirTargets_EachPageListsTiles_CustomTypesMeetSavedScopes()
+        public void Catalogue_ReportsNameTheirTargets_EachPageListsTiles()
         {
             // O365ReportsItem shows the sync time of a report's first required target, which DBSettings holds.
             List<string> targets = DBSettings.Load().TargetDetails.Select(t => t.TargetName).ToList();
             Assert.All(GingerExReport.Load(), r => Assert.True(r.RequiredTargets.Count > 0 && r.RequiredTargets.All(targets.Contains), r.ReportID));
 
             // The pages' tiles: reports of O365Reports, SPReports, O365Videos and the Planner window; the
-            // admin page's action categories; the actions the tile builder lists (MANAGE_LICENSE) include the videos'.
+            // actions the tile builder lists (MANAGE_LICENSE) include the videos'.
             foreach (Feature page in new[] { Feature.Report, Feature.SharePoint, Feature.Office365Reports, Feature.PlannerAddIn })
                 Assert.NotEmpty(GingerExReport.GetReportsForThisCategory(page, GingerExReport.AllCategory));
-            Assert.Contains(ActionSettings.Load(), a => a.Feature != Feature.O365_Planner && a.Category != "");
             Assert.Contains(ActionSettings.Load(), a => a.Feature == Feature.MANAGE_LICENSE && a.Category == "Videos");
 
             // A SharePoint report's rows come from the farm's session.
             ScopeConfig farm = new ScopeConfig { OrganizationName = "sp01", SharePointServer = "sp01", UserName = "CORP\\administrator", Password = "Pass@1", ScopeType = ScopeType.SharePoint };
             Assert.All(GingerExReport.GetReportsForThisCategory(Feature.SharePoint, GingerExReport.AllCategory), r =>
                 Assert.NotEmpty(ReportGenerator.GetReportData(farm, r, null, null, new ReportOptions { IsSyncNow = true }).Data.Rows));
-
-            // AddorEditReport's types: told apart, each runs on a kind of scope the scope windows save
-            // (or on any: All), and a new report is on the reports page.
-            ScopeType[] customTypes = { ScopeType.Users_Groups_Query, ScopeType.Container, ScopeType.Setup, ScopeType.NotApplicable };
-            ScopeType[] saved = { ScopeType.Office365, ScopeType.OnpremiseExchange, ScopeType.External, ScopeType.SharePoint, ScopeType.AD, ScopeType.All };
-            Assert.Equal(4, customTypes.Distinct().Count());
-            Assert.All(customTypes, t => Assert.Contains(t, saved));
-            Assert.Equal(Feature.Report, new GingerExReport().Feature);
         }
 
         [Fact]

@@ -39,9 +39,9 @@ namespace ValtaDex.Tests
             ExchangeData.UpdateSelectedObjects(scope, settings, new List<Dictionary<string, string>> { info }, null);
             string org = scope.OrganizationName.Replace("-", "_");
 
-            List<Dictionary<string, object>> permissions = DBManager.GetDataAsDic(settings.DatabaseName, string.Format(Transaction.ViewName, graph.ViewName, org, info["User Principal Name"]) + string.Format(@"And tblMg.identity = '{0}'", info["Identity"]));
+            IEnumerable<DataRow> permissions = Rows(settings.DatabaseName, string.Format(Transaction.ViewName, graph.ViewName, org, info["User Principal Name"]) + "And tblMg.identity = @p0", info["Identity"]);
             Assert.Equal(new[] { "FullAccess:adele@contoso.com", "SendAs:adele@contoso.com" }, permissions.Select(p => p["ApplicationPermission"] + ":" + p["AccessedDistinguishedName"]));
-            Dictionary<string, object> mailbox = DBManager.GetDataAsDic(settings.DatabaseName, string.Format(@"SELECT t.* FROM [{0}] t WHERE t.[User Principal Name] = '{1}'", settings.ViewName, info["User Principal Name"]) + string.Format(@" And t.Identity = '{0}'", info["Identity"])).Single();
+            DataRow mailbox = Rows(settings.DatabaseName, string.Format("SELECT t.* FROM [{0}] t WHERE t.[User Principal Name] = @p0 And t.Identity = @p1", settings.ViewName), info["User Principal Name"], info["Identity"]).Single();
             Assert.Equal("admin@contoso.com", mailbox["Send As"].ToString());
             // The names of the users listed, by the queries that name the recipients' view with the organisation as given.
             Dictionary<string, object> adele = DBManager.GetDataAsDic(graph.DatabaseName, string.Format(ObjectsPermissions.Other, org)).Single(r => r["UserPrincipleName"].ToString() == "adele@contoso.com");
@@ -55,14 +55,14 @@ namespace ValtaDex.Tests
             List<Dictionary<string, string>> adele = new List<Dictionary<string, string>> { Row("O365Users", "UserPrincipalName", "UserPrincipalName", "adele@contoso.com") };
             TargetDetail recipients = Target("Recipients");
             ExchangeData.UpdateSelectedObjects(scope, recipients, adele);
-            Dictionary<string, object> user = DBManager.GetDataAsDic(recipients.DatabaseName, string.Format("SELECT {0}.* FROM {0} WHERE Identity= '{1}'", recipients.ViewName, adele[0]["Identity"])).Single();
+            DataRow user = Rows(recipients.DatabaseName, string.Format("SELECT {0}.* FROM {0} WHERE Identity = @p0", recipients.ViewName), adele[0]["Identity"]).Single();
             Assert.Equal("Adele|Buyer|+1 425 555 0109|US|adele@contoso.com|False", string.Join("|", new[] { "FirstName", "Title", "OfficePhone", "Location", "Name", "PasswordNeverExpires" }.Select(c => user[c].ToString())));
             Assert.False((bool)user["AccountDisabled"]);
             Assert.Equal(string.Empty, user["cmbAlternateEmailAddresses"].ToString());
 
             TargetDetail roles = Target("RoleAssignmentPolicy");
             ExchangeData.UpdateSelectedObjects(scope, roles, adele);
-            Assert.Equal("Company Administrator", DBManager.GetDataAsDic(roles.DatabaseName, string.Format("SELECT {0}.* FROM {0} WHERE Identity= '{1}'", roles.TableName, "admin@contoso.com")).Single()["AdminRoleAssignments"]);
+            Assert.Equal("Company Administrator", Rows(roles.DatabaseName, string.Format("SELECT {0}.* FROM {0} WHERE Identity = @p0", roles.TableName), "admin@contoso.com").Single()["AdminRoleAssignments"]);
         }
 
         [Fact]
@@ -113,11 +113,10 @@ namespace ValtaDex.Tests
                     ExchangeData.UpdateExchangeData(scope, target, null);
                 }
                 string[] columns = search.Skip(2).ToArray();
-                DataTable found = DBManager.GetData(target.DatabaseName, "SELECT " + string.Join(",", columns) + " FROM " + target.ViewName + " WHERE " + string.Join(" OR ", columns.Select(c => "( " + c + " like '" + search[1] + "%' )")));
-                Assert.True(found.Rows.Count > 0, search[0]);
+                Assert.True(Rows(target.DatabaseName, "SELECT " + string.Join(",", columns) + " FROM " + target.ViewName + " WHERE " + string.Join(" OR ", columns.Select(c => "( " + c + " like @p0 )")), search[1] + "%").Any(), search[0]);
             }
-            Assert.Equal("CN=Sales,OU=Groups,DC=contoso,DC=com", DBManager.GetData(string.Empty, "SELECT DistinguishedName FROM " + Target("Grroup").ViewName + " WHERE Email = 'sales@contoso.com'").Rows[0][0]);
-            Dictionary<string, object> user = DBManager.GetDataAsDic(string.Empty, string.Format("SELECT identity,full_name,username FROM {0}_users WHERE username IN ('{1}')", scope.OrganizationName.Replace(".", "_"), "adele@contoso.com")).Single();
+            Assert.Equal("CN=Sales,OU=Groups,DC=contoso,DC=com", Rows(string.Empty, "SELECT DistinguishedName FROM " + Target("Grroup").ViewName + " WHERE Email = @p0", "sales@contoso.com").Single()[0]);
+            DataRow user = Rows(string.Empty, string.Format("SELECT identity,full_name,username FROM {0}_users WHERE username IN (@p0)", scope.OrganizationName.Replace(".", "_")), "adele@contoso.com").Single();
             Assert.Equal("adele@contoso.com|Adele Vance|adele@contoso.com", user["identity"] + "|" + user["full_name"] + "|" + user["username"]);
         }
 
@@ -129,12 +128,18 @@ namespace ValtaDex.Tests
             TargetDetail mailboxes = Target("Mailbox");
             List<Dictionary<string, string>> selected = new List<Dictionary<string, string>> { adele };
             ExchangeData.UpdateSelectedObjects(scope, mailboxes, selected);
-            string query = string.Format("SELECT * FROM [dbo].[{0}] where UserPrincipalName = '{1}' ", mailboxes.ViewName, selected[0]["UserPrincipalName"]) + string.Format(" AND {0} = '{1}'", ExchangeData.GUIDIdentifier, selected[0][ExchangeData.GUIDIdentifier]);
-            Dictionary<string, object> mailbox = DBManager.GetDataAsDic(mailboxes.DatabaseName, query).Single();
+            string query = string.Format("SELECT * FROM [dbo].[{0}] where UserPrincipalName = @p0 AND {1} = @p1", mailboxes.ViewName, ExchangeData.GUIDIdentifier);
+            DataRow mailbox = Rows(mailboxes.DatabaseName, query, selected[0]["UserPrincipalName"], selected[0][ExchangeData.GUIDIdentifier]).Single();
             Assert.Equal("50|98|256|35|admin@contoso.com", string.Join("|", new[] { "ProhibitSendQuota", "IssueWarningQuota", "RulesQuota", "MaxSendSize", "ForwardingAddress" }.Select(c => mailbox[c].ToString().Split(' ').First())));
             Assert.True((bool)mailbox["DeliverToMailboxAndForward"]);
             Assert.False((bool)mailbox["UseDatabaseQuotaDefaults"]);
             Assert.Equal("SMTP:adele@contoso.com", mailbox["EmailAddresses"]);
+        }
+
+        /// <summary>The rows of the window's query, with the values it reads by as parameters @p0, @p1 ...</summary>
+        private static IEnumerable<DataRow> Rows(string database, string query, params object[] values)
+        {
+            return DBManager.GetData(database, query, values.Select((value, i) => new KeyValuePair<string, object>("@p" + i, value)).ToDictionary(p => p.Key, p => p.Value)).Rows.Cast<DataRow>();
         }
 
         /// <summary>The window's lookup of its target, with the scope's organisation.</summary>
