@@ -50,7 +50,7 @@ namespace PlannerLib.UI
                         // With no preset value the field starts at 10. The Minimum of 0 keeps
                         // entries from going negative.
                         var val = 10;
-                        if (inputDetail.Value != null) val = (int)inputDetail.Value;
+                        if (inputDetail.Value != null) val = Convert.ToInt32(inputDetail.Value);
                         nd.Value = val;
                         wp.Children.Add(nd);
                         break;
