@@ -36,23 +36,21 @@ namespace GingerEx.Reports
         /// Runs the target's PowerShell command for the scope (the on-premises one for an Exchange
         /// or AD scope, the Office 365 one for an Office 365 scope, both for a Hybrid) and writes
         /// its objects' columns to the scope's table: all of them (replacing the table's rows), or
-        /// those of the given identities.
+        /// those of the given identities. An Exchange target's on-premises command runs on the
+        /// scope's Exchange server, which an AD domain or a SharePoint farm does not name: a scope
+        /// that holds no source of the target, like a target with no source, only gets its table.
         /// </summary>
         private static void UpdateDirectoryData(ScopeConfig scope, TargetDetail targetDetail, ReportOptions options, List<string> identities)
         {
             targetDetail.OrganisationName = scope.OrganizationName;
             List<Tuple<PowershellModule, string>> sources = new List<Tuple<PowershellModule, string>>();
-            if (scope.ScopeType != ScopeType.Office365 && targetDetail.PSModule != null)
+            if (scope.ScopeType != ScopeType.Office365 && targetDetail.PSModule != null && !(targetDetail.PSModule == PowershellModule.Exchange_On_Prem && string.IsNullOrEmpty(scope.ExchangeServer)))
             {
                 sources.Add(Tuple.Create(targetDetail.PSModule.Value, targetDetail.PSCommand));
             }
             if ((scope.ScopeType == ScopeType.Office365 || scope.ScopeType == ScopeType.Hybrid) && targetDetail.CloudPSModule != null)
             {
                 sources.Add(Tuple.Create(targetDetail.CloudPSModule.Value, targetDetail.CloudPSCommand));
-            }
-            if (sources.Count == 0)
-            {
-                throw new InvalidOperationException(targetDetail.Name + " cannot be read for a " + scope.ScopeType + " scope.");
             }
             DBTableCreator.CreateExchangeDBTable(targetDetail);
             List<Dictionary<string, object>> rows = new List<Dictionary<string, object>>();

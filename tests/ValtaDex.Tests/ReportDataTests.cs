@@ -56,6 +56,8 @@ namespace ValtaDex.Tests
             ScopeConfig farm = new ScopeConfig { OrganizationName = "sp01", SharePointServer = "sp01", UserName = "CORP\\administrator", Password = "Pass@1", ScopeType = ScopeType.SharePoint };
             Assert.All(GingerExReport.GetReportsForThisCategory(Feature.SharePoint, GingerExReport.AllCategory), r =>
                 Assert.NotEmpty(ReportGenerator.GetReportData(farm, r, null, null, new ReportOptions { IsSyncNow = true }).Data.Rows));
+            // The report page offers a report of ScopeType All (Mailboxes) on the farm too, which holds no Exchange server: its sync gives no rows.
+            Assert.Empty(ReportGenerator.GetReportData(farm, GingerExReport.GetReport("Mailboxes"), null, null, new ReportOptions { IsSyncNow = true }).Data.Rows);
         }
 
         [Fact]
