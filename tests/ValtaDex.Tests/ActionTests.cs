@@ -195,7 +195,7 @@ namespace ValtaDex.Tests
             TargetDetail mailboxes = DBSettings.Load().TargetDetails.First(t => t.TargetName.Equals(ActionSettings.GetActionSetting(Action.CreateSharedMailBox).UpdateTargets.Single()));
             mailboxes.OrganisationName = scope.OrganizationName;
             ExchangeData.UpdateExchangeData(scope, mailboxes, null);
-            DataTable found = DBManager.GetData(mailboxes.DatabaseName, "SELECT DisplayName,PrimarySmtpAddress,RecipientTypeDetails FROM " + mailboxes.ViewName + " WHERE ( DisplayName  like 'Help%' ) OR ( PrimarySmtpAddress  like 'Help%' ) ");
+            DataTable found = DBManager.GetData(mailboxes.DatabaseName, "SELECT DisplayName,PrimarySmtpAddress,RecipientTypeDetails FROM " + mailboxes.ViewName + " WHERE ( DisplayName  like @p0 ) OR ( PrimarySmtpAddress  like @p0 ) ", new Dictionary<string, object> { ["@p0"] = "Help%" });
             Assert.Equal(new object[] { "Help desk", "help@contoso.com", "SharedMailbox" }, found.Rows.Cast<DataRow>().Single().ItemArray);
             Assert.Equal("adele@contoso.com", Read(PowershellModule.Exchange_Online, "Get-Mailbox", "Identity", "help@contoso.com", "FullAccess"));
         }
