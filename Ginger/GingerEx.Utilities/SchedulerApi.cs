@@ -111,9 +111,13 @@ namespace GingerEx.Utilities
             StartService();
         }
 
+        /// <summary>Starts the service; one that already runs is left as it is.</summary>
         public static void StartService()
         {
-            ServiceUtility.RunServiceControl("start " + Common.ServiceName);
+            if (!ServiceUtility.IsServiceRunning(Common.ServiceName))
+            {
+                ServiceUtility.RunServiceControl("start " + Common.ServiceName);
+            }
         }
 
         /// <summary>Stops the service when it runs and removes it.</summary>

@@ -343,6 +343,8 @@ namespace ValtaDex.Tests
             if (ServiceUtility.IsServiceInstalled(GingerEx.Utilities.Common.ServiceName))
                 SchedulerApi.UnInstallService();
             SchedulerApi.InstallService();
+            // Service Settings' "Close" starts the service again: one that runs stays so.
+            SchedulerApi.StartService();
             Assert.True(ServiceUtility.IsServiceRunning(GingerEx.Utilities.Common.ServiceName));
             SchedulerApi.UnInstallService();
             Assert.False(ServiceUtility.IsServiceInstalled(GingerEx.Utilities.Common.ServiceName));
