@@ -2,6 +2,7 @@ using ElreVan.Utilities;
 using GingerEx.Settings;
 using GingerEx.Utilities;
 using System;
+using System.Collections;
 using System.Linq;
 using System.Management.Automation;
 using System.Management.Automation.Runspaces;
@@ -13,7 +14,7 @@ namespace GingerEx.GExManager
     /// PowerShell sessions to a scope's services, and the connection checks of the scope windows.
     /// Office 365 modules sign in with the scope's Office 365 account; the on-premises Exchange
     /// and SharePoint sessions are remote ones to the scope's server, with its account (none: the
-    /// program's own Windows account).
+    /// program's own Windows account); the AD cmdlets reach the scope's domain controller.
     /// </summary>
     public static class PSRunspaceUtil
     {
@@ -72,6 +73,12 @@ namespace GingerEx.GExManager
                         break;
                     case PowershellModule.Active_Directory:
                         Run(ps, "Import-Module", "ActiveDirectory");
+                        // The AD cmdlets reach the scope's domain controller (a Hybrid scope's global catalog) with its account.
+                        Run(ps, "Set-Variable", "PSDefaultParameterValues", "Value", new Hashtable
+                        {
+                            { "*-AD*:Server", string.IsNullOrEmpty(scope.DCName) ? scope.GlobalCatalogServer : scope.DCName },
+                            { "*-AD*:Credential", GetCredential(scope.UserName, scope.Password) }
+                        });
                         break;
                     case PowershellModule.Sharepoint:
                         WSManConnectionInfo sharePoint = new WSManConnectionInfo(new Uri("http://" + scope.SharePointServer + ":5985/wsman"), PowerShellShellUri, GetCredential(scope.UserName, scope.Password));

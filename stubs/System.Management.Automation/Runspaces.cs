@@ -58,6 +58,8 @@ namespace System.Management.Automation.Runspaces
         internal Dictionary<string, string> Sessions { get; } = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         internal HashSet<string> Modules { get; } = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
         internal string ExecutionPolicy { get; set; } = "Undefined";
+        /// <summary>The session's variables (Set-Variable), such as $PSDefaultParameterValues.</summary>
+        internal Dictionary<string, object> Variables { get; } = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
 
         /// <summary>
         /// Opens the runspace. A remote one needs a server of the organisation with the session's

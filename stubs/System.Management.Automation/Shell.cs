@@ -1,7 +1,8 @@
 // Stand-in for PowerShell's parser and the modules' cmdlets (see PowerShell.cs): a script is read
 // one statement a line (or between ';'), commands joined by '|', arguments as -Name value, quoted
-// strings, comma lists, $true/$false/$null and { $_.Property -eq 'value' } filters. Each cmdlet
-// reads or changes StandInDirectory.
+// strings, comma lists, $true/$false/$null and { $_.Property -eq 'value' } filters; a parameter not
+// given takes its value from $PSDefaultParameterValues (Set-Variable). Each cmdlet reads or changes
+// StandInDirectory.
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
@@ -22,6 +23,7 @@ namespace System.Management.Automation
             ["Get-ExecutionPolicy"] = c => c.Has("List")
                 ? new[] { "MachinePolicy", "UserPolicy", "Process", "CurrentUser", "LocalMachine" }.Select(s => Make("Scope", s, "ExecutionPolicy", s == "Process" ? c.Runspace.ExecutionPolicy : "Undefined"))
                 : new object[] { c.Runspace.ExecutionPolicy },
+            ["Set-Variable"] = c => { c.Runspace.Variables[c.Text("Name", 0)] = c.Value("Value", 1); return None; },
             ["Get-Module"] = c => (c.Has("ListAvailable") ? AvailableModules : c.Runspace.Modules.ToArray())
                 .Where(m => c.Text("Name", 0) == null || m.Equals(c.Text("Name", 0), StringComparison.OrdinalIgnoreCase))
                 .Select(m => Make("Name", m, "Version", "1.0.0", "ModuleType", "Script")),
@@ -574,7 +576,21 @@ namespace System.Management.Automation
                 if (named != null)
                     return named.Value;
                 List<object> positional = Positional;
-                return position >= 0 && position < positional.Count ? positional[position] : null;
+                return position >= 0 && position < positional.Count ? positional[position] : Default(name);
+            }
+
+            /// <summary>The value $PSDefaultParameterValues gives this command's parameter ("Command-Pattern:Parameter" keys), or null.</summary>
+            private object Default(string name)
+            {
+                if (!(Runspace.Variables.TryGetValue("PSDefaultParameterValues", out object values) && values is Collections.IDictionary defaults))
+                    return null;
+                foreach (object key in defaults.Keys)
+                {
+                    string[] part = key.ToString().Split(':');
+                    if (part.Length == 2 && part[1].Equals(name, StringComparison.OrdinalIgnoreCase) && Regex.IsMatch(command.CommandText, "^" + Regex.Escape(part[0]).Replace("\\*", ".*") + "$", RegexOptions.IgnoreCase))
+                        return defaults[key];
+                }
+                return null;
             }
 
             public string Text(string name, int position = -1)

@@ -78,6 +78,15 @@ namespace ValtaDex.Tests
             {
                 GingerExReport.RemoveReport("Mail addresses");
             }
+
+            // An AD Container report runs on an AD domain's controller, an AD Subject report on a Hybrid scope's global catalog, each with the scope's account.
+            GingerExReport domain = new GingerExReport { ReportName = "Domain", Query = "Get-ADDomain", IsPowershellReport = true, ScopeType = ScopeType.Container, PSModule = PowershellModule.Active_Directory };
+            ScopeConfig ad = new ScopeConfig { OrganizationName = "corp.contoso.com", DCName = "dc01.corp.contoso.com", UserName = "CORP\\administrator", Password = "Pass@1", ScopeType = ScopeType.AD };
+            ScopeConfig hybrid = new ScopeConfig { GlobalCatalogServer = "dc01.corp.contoso.com", UserName = "CORP\\administrator", Password = "Pass@1", ScopeType = ScopeType.External };
+            foreach (ScopeConfig scope in new[] { ad, hybrid })
+                Assert.Equal("corp.contoso.com", ReportGenerator.GetPSReportData(scope, domain, null, domain.Query).Data.Rows[0]["DNSRoot"]);
+            ad.Password = "guess";
+            Assert.Equal("The server has rejected the client credentials.", Assert.ThrowsAny<RuntimeException>(() => ReportGenerator.GetPSReportData(ad, domain, null, domain.Query)).Message);
         }
 
         [Fact]
