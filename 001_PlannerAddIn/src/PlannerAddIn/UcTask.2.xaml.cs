@@ -353,6 +353,8 @@ namespace PlannerAddIn
                 // Keeps the entered UnitValue when there is no resolved value or when the two
                 // differ in their comparison string form. Otherwise it takes the resolved value.
                 CustomFields.ToList().ForEach(cf => cf.UnitValue = ((cf.ResolvedUnitValue == null || cf.ResolvedUnitValue.GetCFValueForComparision().ToString() != cf.UnitValue.GetCFValueForComparision().ToString()) ? cf.UnitValue : cf.ResolvedUnitValue));
+                // The window's label names, when changed, go to the plan first.
+                UpdateProjectDetailChanges();
                 ResolvedTaskWrapper rtw = GetResolvedTaskWrapper(plan, uiTw, taskVM.CurrentTdw);
                 rtw.Actualized = taskVM.IsActualized;
                 PlannerLib.Consent.GraphApi.UpdateProjectDetails(projectDetails,
@@ -432,7 +434,7 @@ namespace PlannerAddIn
                     _allCategories.Select(t => t.Name).ToList()))
                 {
                     pd.UpdateCategoryNames(_allCategories.Select(t => t.Name).ToList());
-                    GraphApi.UpdateProjectDetails(projectDetails, pd);
+                    projectDetails = GraphApi.UpdateProjectDetails(projectDetails, pd);
                 }
 
             }
