@@ -16,8 +16,9 @@ namespace GingerExLib.Scheduler
 {
     /// <summary>
     /// Runs one report schedule, step by step: generates each selected report, from the data of
-    /// the scope it was scheduled for, as a file of the schedule's file type, mails the reports to
-    /// the notification addresses (attached, or in the body when asked) through SendReportUtil,
+    /// the scope it was scheduled for as synced at the run (as the report page's Sync does), as a
+    /// file of the schedule's file type, mails the reports to the notification addresses
+    /// (attached, or in the body when asked) through SendReportUtil,
     /// stores the files in the storage folder under Reports\{schedule name}, mails that folder,
     /// and records the run in the summaries (SummaryViewer). As in the report viewers, the hidden
     /// key columns are left out and a trial keeps the first half of each report's rows.
@@ -49,7 +50,7 @@ namespace GingerExLib.Scheduler
                 {
                     throw new InvalidOperationException("The report " + (reportInfo.ReportName ?? reportInfo.ReportID) + " is not in the catalogue.");
                 }
-                ReportDetailData reportData = ReportGenerator.GetReportData(GetScope(reportInfo), report, new List<GExArgument>(), new List<string>(), new ReportOptions { IsServiceSync = true });
+                ReportDetailData reportData = ReportGenerator.GetReportData(GetScope(reportInfo), report, new List<GExArgument>(), new List<string>(), new ReportOptions { IsSyncNow = true, IsServiceSync = true });
                 DataTable data = new DataView(reportData.Data).ToTable(false, reportData.Data.Columns.Cast<DataColumn>().Select(c => c.ColumnName).Where(c => !c.StartsWith(ReportConstants.RealName)).ToArray());
                 List<string> description = new List<string> { "Generated for " + runTime + " on " + scheduleName };
                 // The report data's licence message is the viewers' trial check (LicenseUtil.IsTrialVersion).

@@ -8,6 +8,8 @@ using GingerEx.Utilities;
 using GingerExLib.Policy;
 using GingerExLib.Scheduler;
 using Newtonsoft.Json;
+using PlannerAddIn.Consent;
+using PlannerLib.Consent;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -24,27 +26,6 @@ namespace Service.Tests
 {
     public partial class ServiceTests
     {
-        private static readonly TargetDetail PlannerTask = TargetDetail.GetTargetDetail(Target.PlannerTask.ToString(), null);
-
-        /// <summary>Adds tasks with the given id prefix to the PlannerTask table; the result removes them and the schedules' stored reports.</summary>
-        private static IDisposable FillPlannerTasks(string prefix, params string[] scheduleNames)
-        {
-            DBTableCreator.CreateExchangeDBTable(PlannerTask);
-            DBManager.UpdateExistingData(PlannerTask, "TaskId", Enumerable.Range(1, 3).Select(i => new Dictionary<string, object>
-            {
-                { "TaskId", prefix + i }, { "PlanId", prefix }, { "Title", prefix + " task " + i }, { "DueDateTime", new DateTime(2030, 1, i) }
-            }).ToList());
-            return new Cleanup(() =>
-            {
-                DBManager.RunQuery(PlannerTask.DatabaseName, "DELETE FROM PlannerTask WHERE PlanId = @plan", new Dictionary<string, object> { { "@plan", prefix } });
-                foreach (string name in scheduleNames)
-                {
-                    string folder = Path.Combine(PlannerAddIn.BE.Common.GetStoragePath(), "Reports", name);
-                    if (Directory.Exists(folder)) Directory.Delete(folder, true);
-                }
-            });
-        }
-
         private static GExScheduleInfo ReportSchedule(string name, bool enable, FileType fileType, bool reportInBody) => new GExScheduleInfo
         {
             ScheduleName = name,
@@ -68,8 +49,11 @@ namespace Service.Tests
         {
             string file = Path.GetTempFileName();
             using (SmtpSink sink = new SmtpSink())
-            using (FillPlannerTasks("oneoff_test", "oneoff_test", "oneoff_test_off"))
+            using (PlannerStandInFixture standIn = new PlannerStandInFixture())
+            using (new Cleanup(() => Directory.Delete(Path.Combine(PlannerAddIn.BE.Common.GetStoragePath(), "Reports", "oneoff_test"), true)))
             {
+                // The run syncs the signed-in account's tasks first.
+                Enumerable.Range(1, 3).ToList().ForEach(i => GraphApi.AddTask(new PlannerTask2 { PlanId = standIn.Plan.Id, Title = "oneoff_test task " + i }));
                 File.WriteAllText(file, JsonConvert.SerializeObject(new[] { ReportSchedule("oneoff_test", true, FileType.Excel, false), ReportSchedule("oneoff_test_off", false, FileType.Csv, false) }));
                 typeof(GingerExService.Scheduler.GExJob).Assembly.GetType("GingerExService.Program").GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { new[] { file } });
 
@@ -98,14 +82,13 @@ namespace Service.Tests
         [Fact]
         public void RunScheduleNowRoute_ReadsTheReportsScopeAsATrialWithoutHiddenColumns_MailsItInTheBody_SavesStatus()
         {
-            TargetDetail users = TargetDetail.GetTargetDetail("Users", "runnow.example"), otherUsers = TargetDetail.GetTargetDetail("Users", "other.example");
-            DBTableCreator.CreateExchangeDBTable(users);
+            // An Office 365 scope never synced here: the run first reads the stand-in tenant's 4 users.
+            TargetDetail users = TargetDetail.GetTargetDetail("Users", "contoso.com"), otherUsers = TargetDetail.GetTargetDetail("Users", "other.example");
             DBTableCreator.CreateExchangeDBTable(otherUsers);
-            DBManager.UpdateExistingData(users, "UserPrincipalName", Enumerable.Range(1, 4).Select(i => new Dictionary<string, object> { { "UserPrincipalName", "user" + i + "@runnow.example" }, { "DisplayName", "Runnow user " + i } }).ToList());
             DBManager.UpdateExistingData(otherUsers, "UserPrincipalName", new List<Dictionary<string, object>> { new Dictionary<string, object> { { "UserPrincipalName", "user1@other.example" }, { "DisplayName", "Other user" } } });
-            ScopeConfig.Save(new ScopeConfig { OrganizationName = "runnow.example", ScopeType = ScopeType.Office365 });
+            ScopeConfig.Save(new ScopeConfig { OrganizationName = "contoso.com", ScopeType = ScopeType.Office365, Office365Account = "admin@contoso.com", Office365Password = "Pass@1" });
             GExScheduleInfo runNow = ReportSchedule("runnow_test", true, FileType.Html, true);
-            runNow.ScheduleDetail.SelectedReports[0] = new ReportInfo { ReportID = "O365Users", ReportName = "Office 365 users", Scope = "runnow.example" };
+            runNow.ScheduleDetail.SelectedReports[0] = new ReportInfo { ReportID = "O365Users", ReportName = "Office 365 users", Scope = "contoso.com" };
             using (SmtpSink sink = new SmtpSink())
             using (new Cleanup(() =>
             {
@@ -129,9 +112,9 @@ namespace Service.Tests
                 Assert.DoesNotContain("filename=", mail);
                 foreach (string text in new[] { html, mail })
                 {
-                    // No licence: the first half of the scope's 4 users, with the trial note.
-                    Assert.Contains("<td>Runnow user 2</td>", text);
-                    Assert.DoesNotContain("Runnow user 3", text);
+                    // No licence: the first half of the scope's 4 users by name, with the trial note.
+                    Assert.Contains("<td>Alex Wilber</td>", text);
+                    Assert.DoesNotContain("Contoso Admin", text);
                     Assert.DoesNotContain("Other user", text);
                     Assert.Contains("Trial version result records ( 2 of 4 )", text);
                     Assert.DoesNotContain("Hidden.", text);
