@@ -313,6 +313,9 @@ namespace System.Management.Automation
             });
         }
 
+        /// <summary>A PowerShell wildcard pattern (* and ?) as a case-blind regex of the whole text.</summary>
+        private static Regex Wildcard(string pattern) => new Regex("^" + Regex.Escape(pattern).Replace("\\*", ".*").Replace("\\?", ".") + "$", RegexOptions.IgnoreCase);
+
         /// <summary>Where-Object { $_.Name -op 'value' } or Where-Object Name -op 'value' (-eq, -ne, -like, -notlike).</summary>
         private static IEnumerable<object> WhereObject(Call call)
         {
@@ -332,7 +335,7 @@ namespace System.Management.Automation
             }
             if (property == null || op == null)
                 throw new ParameterBindingException("Where-Object needs a property and a comparison (-eq, -ne, -like or -notlike).");
-            Regex like = new Regex("^" + Regex.Escape(value ?? string.Empty).Replace("\\*", ".*").Replace("\\?", ".") + "$", RegexOptions.IgnoreCase);
+            Regex like = Wildcard(value ?? string.Empty);
             return call.Input.Where(o =>
             {
                 string actual = Text(Property(o, property));
@@ -587,7 +590,7 @@ namespace System.Management.Automation
                 foreach (object key in defaults.Keys)
                 {
                     string[] part = key.ToString().Split(':');
-                    if (part.Length == 2 && part[1].Equals(name, StringComparison.OrdinalIgnoreCase) && Regex.IsMatch(command.CommandText, "^" + Regex.Escape(part[0]).Replace("\\*", ".*") + "$", RegexOptions.IgnoreCase))
+                    if (part.Length == 2 && part[1].Equals(name, StringComparison.OrdinalIgnoreCase) && Wildcard(part[0]).IsMatch(command.CommandText))
                         return defaults[key];
                 }
                 return null;
