@@ -576,6 +576,9 @@ namespace PlannerAddIn.BE {
                 }
             }
             if (newCklist != null) {
+                if (oldchecklistItems == null) {
+                    oldchecklistItems = new PlannerChecklistItems();
+                }
                 foreach (KeyValuePair<string, PlannerChecklistItem> itemInChecklist in newCklist) {
                     // Entries from the new list overwrite or add to the old collection in place,
                     // so oldchecklistItems itself becomes the task's checklist.
@@ -618,6 +621,9 @@ namespace PlannerAddIn.BE {
                 }
             }
             if (attachments != null) {
+                if (oldAttachments == null) {
+                    oldAttachments = new PlannerExternalReferences();
+                }
                 foreach (TaskAttachment itemInAttachments in attachments) {
                     // Each current attachment is written again with its Name as the alias,
                     // replacing any earlier entry under the same Address.
@@ -805,12 +811,12 @@ namespace PlannerAddIn.BE {
             Boolean result = true;
             try {
                 if (!string.IsNullOrEmpty(item1) && item2 != null) {
-                    // Splits on the character with code 44 and keeps only the last character of
-                    // each part as a digit, minus one. For example, a part ending in "3" yields 2,
-                    // and a part ending in "12" yields 1. A part whose last character is not a
+                    // Splits on the character with code 44 and keeps the trailing digits of
+                    // each part as a number, minus one. For example, a part ending in "3" yields 2,
+                    // and a part ending in "12" yields 11. A part whose last character is not a
                     // digit throws; the catch logs it and the method returns true, reporting the
                     // two as equal.
-                    List<int> item1Lst = item1.Split(Convert.ToChar(44)).Select(n => Convert.ToInt32(n[(n.Length) - 1].ToString()) - 1).ToList();
+                    List<int> item1Lst = item1.Split(Convert.ToChar(44)).Select(n => Convert.ToInt32(new string(n.Reverse().TakeWhile(char.IsDigit).Reverse().ToArray())) - 1).ToList();
                     if (item1Lst.Except(item2).Any()) {
                         result = false;
                     } else if (item2.Except(item1Lst).Any()) {
