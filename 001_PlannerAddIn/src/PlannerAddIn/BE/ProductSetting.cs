@@ -658,7 +658,7 @@ namespace PlannerAddIn.BE
                 }
 
                 // ToString is used here, so a stored "True" or "true" string enables the option.
-                string val = Microsoft.Win32.Registry.GetValue(CommonFunctions.KEY_NAME, CommonFunctions.ATTACH_EMAIL, "false").ToString();
+                string val = Microsoft.Win32.Registry.GetValue(CommonFunctions.KEY_NAME, CommonFunctions.ATTACH_EMAIL, "false")?.ToString() ?? "false";
                 _attachEmailAsAttachmentInTask = false;
                 if (val.Equals("true", StringComparison.OrdinalIgnoreCase))
                 {
