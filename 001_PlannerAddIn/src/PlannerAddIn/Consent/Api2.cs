@@ -38,7 +38,7 @@ namespace PlannerAddIn.Consent
 
         internal static T Get<T>(string url, WebSetting webLoginInfo, bool isCollection = false)
         {
-            string ss = SendAsync(url, webLoginInfo, new HttpRequestMessage(HttpMethod.Get, url)).Result;
+            string ss = Task.Run(() => SendAsync(url, webLoginInfo, new HttpRequestMessage(HttpMethod.Get, url))).Result;
 
             try
             {
