@@ -766,8 +766,6 @@ namespace PlannerAddIn.Consent
                 }
             }
 
-            groupsToResolve = GetGroupsWithoutFavoritesForCurrentUser();
-
             if (groupsToResolve.Count <= 0)
             {
                 return plans;
@@ -1449,6 +1447,7 @@ namespace PlannerAddIn.Consent
                 if (!string.IsNullOrEmpty(testUrl) && testUrl.Contains("groups"))
                 {
                     Api.Get<UnifiedGroup>(WebSetting.CookieCollection, testUrl, addPrefix: false);
+                    retval = true;
                 }
                 else
                 {
@@ -1766,9 +1765,9 @@ namespace PlannerAddIn.Consent
                 request.CookieContainer = new CookieContainer();
                 request.CookieContainer.Add(cookieCollection);
 
-                // Encoding.ASCII replaces every character above 0x7F with '?' (0x3F), so only
-                // ASCII input arrives intact. For example, "é" is sent as "?".
-                var data = Encoding.ASCII.GetBytes(input);
+                // Encoding.UTF8 matches the declared charset, so non-ASCII input arrives intact.
+                // For example, "é" is sent as its two UTF-8 bytes.
+                var data = Encoding.UTF8.GetBytes(input);
                 request.ContentLength = data.Length;
                 request.GetRequestStream().Write(data, 0, data.Length);
                 request.GetRequestStream().Close();
@@ -1791,7 +1790,7 @@ namespace PlannerAddIn.Consent
             catch (Exception e)
             {
                 Log.Error(e);
-                if (e.Message.Contains("403") && e.Message.Contains("(401) Unauthorized") && e.GetType() == typeof(UnauthorizedAccessException))
+                if (e.Message.Contains("403") || e.Message.Contains("(401) Unauthorized") || e.GetType() == typeof(UnauthorizedAccessException))
                 {
                     throw new Exception("Connection to Microsoft Planner failed. Try signin out and restart PPM");
                 }
@@ -1855,7 +1854,7 @@ namespace PlannerAddIn.Consent
             catch (Exception e)
             {
                 Log.Error(e);
-                if (e.Message.Contains("403") && e.Message.Contains("(401) Unauthorized") && e.GetType() == typeof(UnauthorizedAccessException))
+                if (e.Message.Contains("403") || e.Message.Contains("(401) Unauthorized") || e.GetType() == typeof(UnauthorizedAccessException))
                 {
                     throw new Exception("Connection to Microsoft Planner failed. Try signin out and restart PPM");
                 }
@@ -1955,7 +1954,7 @@ namespace PlannerAddIn.Consent
             catch (Exception e)
             {
                 Log.Error(e);
-                if (e.Message.Contains("403") && e.Message.Contains("(401) Unauthorized") && e.GetType() == typeof(UnauthorizedAccessException))
+                if (e.Message.Contains("403") || e.Message.Contains("(401) Unauthorized") || e.GetType() == typeof(UnauthorizedAccessException))
                 {
                     throw new Exception("Connection to Microsoft Planner failed. Try signin out and restart PPM");
                 }
@@ -2055,7 +2054,7 @@ namespace PlannerAddIn.Consent
             catch (Exception e)
             {
                 Log.Error(e);
-                if (e.Message.Contains("403") && e.Message.Contains("(401) Unauthorized") && e.GetType() == typeof(UnauthorizedAccessException))
+                if (e.Message.Contains("403") || e.Message.Contains("(401) Unauthorized") || e.GetType() == typeof(UnauthorizedAccessException))
                 {
                     throw new Exception("Connection to Microsoft Planner failed. Try signin out and restart PPM");
                 }
