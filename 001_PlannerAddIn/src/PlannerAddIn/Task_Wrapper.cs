@@ -115,7 +115,7 @@ namespace PlannerAddIn
         /// <summary>
         /// One line per checklist item in list order, joined without a trailing newline.
         /// </summary>
-        public string exp_checklist { get => string.Join(Environment.NewLine, checklist.Select(item => @"""" + item.Title + @""" <" + item.IsChecked.ToString() + @"""")); }
+        public string exp_checklist { get => string.Join(Environment.NewLine, checklist.Select(item => @"""" + item.Title + @""" <" + item.IsChecked.ToString() + ">")); }
         public Dictionary<string, PlannerExternalReference> attachments { get => _attachments; set => _attachments = value; }
         public string exp_attachments { get
             {
