@@ -53,6 +53,10 @@ namespace PlannerAddIn.UI
         {
             if (!e.Cancelled)
             {
+                if (e.Error != null)
+                {
+                    MessageBox.Show(e.Error.Message, this.Title, MessageBoxButton.OK, MessageBoxImage.Error);
+                }
                 this.Close();
             }
         }
