@@ -45,6 +45,13 @@ namespace PlannerAddIn.UI
 
             cbUpdateCategory.IsChecked = model.UpdateCategoryName;
 
+            cbIncludeArchivedCards.IsChecked = model.IncludeArchivedCards;
+            cbMarkArchivedCardsAsCompleted.IsChecked = model.MarkArchivedCardsAsCompleted;
+            cbMoveArchivedCardsToBucket.IsChecked = model.MoveArchivedCardsToBucket;
+            tbClosedBucket.Text = model.ClosedBucketName ?? tbClosedBucket.Text;
+            cbMarkArchivedCardsAsCompleted.IsEnabled = cbMoveArchivedCardsToBucket.IsEnabled = model.IncludeArchivedCards;
+            tbClosedBucket.IsEnabled = model.IncludeArchivedCards && model.MoveArchivedCardsToBucket;
+
             
 
             // Import mode hides the sync and comment rows and the archived-card group, and shrinks
@@ -86,7 +93,7 @@ namespace PlannerAddIn.UI
 
             model.UpdateCategoryName = cbUpdateCategory.IsChecked.Value;
 
-            if (this.isImportOptionsUI)
+            if (!this.isImportOptionsUI)
             {
                 
                     model.IncludeArchivedCards = this.cbIncludeArchivedCards.IsChecked.Value;
