@@ -313,7 +313,7 @@ namespace PlannerAddIn.UI
                     // DateTime.MinValue marks "keep the task's existing date and add the offset".
                     // Null means no date was picked.
                     StartDueDateInfo.StartDate = DateTime.MinValue;
-                    StartDueDateInfo.PlusStartDate = nudPlusSD.Value.Value;
+                    StartDueDateInfo.PlusStartDate = nudPlusSD.Value ?? 0;
                 }
                 else
                 {
@@ -325,7 +325,7 @@ namespace PlannerAddIn.UI
                 if (cbdtUExisting.IsChecked.Value )
                 {
                     StartDueDateInfo.DueDate = DateTime.MinValue;
-                    StartDueDateInfo.PlusDueDate = nudPlusDD.Value.Value;
+                    StartDueDateInfo.PlusDueDate = nudPlusDD.Value ?? 0;
                 }
                 else
                 {
