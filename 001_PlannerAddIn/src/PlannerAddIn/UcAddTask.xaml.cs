@@ -435,9 +435,15 @@ namespace PlannerAddIn
                     // A tag registered in CustomButtons belongs to an assignee custom field; any
                     // other tag is taken as the name of a Label in this window.
                     if (!CustomButtons.ContainsKey(ttag))
+                    {
                         Temp = this.FindName(ttag) as Label;
+                        Temp1 = null;
+                    }
                     else
+                    {
                         Temp1 = CustomButtons[ttag] as TextBlock;
+                        Temp = null;
+                    }
                 }
                 var cm = this.FindResource("cmButton") as ContextMenu;
                 if (cm == null)
@@ -775,8 +781,8 @@ namespace PlannerAddIn
             catch (Exception ex)
             {
                 Log.Error(ex);
-                // Logs the failure, then rethrows with a readable message.
-                throw new Exception(string.Format("Unable to create new Task: {0}", PlannerAddIn.BE.Common.GetDetailedMsg(ex)));
+                // Logs the failure, then reports it with a readable message.
+                MessageBox.Show(string.Format("Unable to create new Task: {0}", PlannerAddIn.BE.Common.GetDetailedMsg(ex)), "Error", MessageBoxButton.OK, MessageBoxImage.Error);
             }
             finally
             {
@@ -958,7 +964,7 @@ namespace PlannerAddIn
                     popUpCcErrorMessage.IsOpen = false;
                     // The trimmed address is validated and added once; a duplicate is dropped but
                     // the box is still cleared. Invalid or empty input only opens the error popup.
-                    if (Regex.IsMatch(tbAddCc.Text.Trim(), "^(?(\")(\".+?(?<!\\\\)\"@)|(([0-9a-z]((\\.(?!\\.))|[-!#\\$%&'\\*\\+/=\\?\\^`\\{\\}\\|~\\w])*)(?<=[0-9a-z])@))" + "(?(\\[)(\\[(\\d{1,3}\\.){3}\\d{1,3}\\])|(([0-9a-z][-\\w]*[0-9a-z]*\\.)+[a-z0-9][\\-a-z0-9]{0,22}[a-z0-9]))$"))
+                    if (Regex.IsMatch(tbAddCc.Text.Trim(), "^(?(\")(\".+?(?<!\\\\)\"@)|(([0-9a-z]((\\.(?!\\.))|[-!#\\$%&'\\*\\+/=\\?\\^`\\{\\}\\|~\\w])*)(?<=[0-9a-z])@))" + "(?(\\[)(\\[(\\d{1,3}\\.){3}\\d{1,3}\\])|(([0-9a-z][-\\w]*[0-9a-z]*\\.)+[a-z0-9][\\-a-z0-9]{0,22}[a-z0-9]))$", RegexOptions.IgnoreCase))
                     {
                         if (!lvSelectedCc.Items.Contains(tbAddCc.Text.Trim()))
                         {
