@@ -323,12 +323,11 @@ namespace PlannerAddIn
                 // below run.
                 bool? parentUpdate = taskVM.ParentTask != null ? taskVM.ParentTask.PercentComplete != uiTw.PercentComplete : (bool?)null;
                 PlannerTaskDetails ptd = new PlannerTaskDetails();
-                // A fresh details object is compared with the loaded details, and the checklist,
-                // title and details update runs only when IsSame reports a difference.
-                // SetCheckList fills ptd before GetTitleUpdates reads it.
+                // SetCheckList fills ptd, which is then compared with the loaded details, and the
+                // checklist, title and details update runs only when IsSame reports a difference.
+                SetCheckList(ptd);
                 if (!ptd.IsSame(taskVM.CurrentTdw))
                 {
-                    SetCheckList(ptd);
                     uiTw.SetTitle(taskVM.CurrentTw, GetTitleUpdates(taskVM.CurrentTw, uiTw.Title, taskVM.CurrentTdw, ptd, null));
                     List<PlannerAssignedToTaskBoardTaskFormat> assigneesToAdd = GetAssigneesToAdd(); if (taskVM.CurrentTw != null) taskVM.UpdateTaskFormatAfterValidation(taskVM.CurrentTw, assigneesToAdd);
                     await GraphApi.UpdatePlannerTask2(uiTw, assigneesToAdd);
@@ -589,6 +588,8 @@ namespace PlannerAddIn
 
             ShowProgressBar(true);
 
+            try
+            {
             // The local file stays open with read sharing through the duplicate check, version
             // pruning and upload.
             using (var ins = System.IO.File.Open(path, FileMode.Open, FileAccess.Read, FileShare.Read))
@@ -628,6 +629,16 @@ namespace PlannerAddIn
                     ShowProgressBar(false);
                     LoadOneDriveContent();
                 }
+            }
+            }
+            catch (Exception ex)
+            {
+                Log.Error(ex);
+                MessageBox.Show(BE.Common.GetDetailedMsg(ex), Properties.Resources.Critical, MessageBoxButton.OK, MessageBoxImage.Stop);
+            }
+            finally
+            {
+                ShowProgressBar(false);
             }
         }
 
