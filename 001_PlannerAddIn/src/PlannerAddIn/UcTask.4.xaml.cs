@@ -322,9 +322,9 @@ namespace PlannerAddIn
 
                     if (currentAppliedCategory != null)
                     {
-                        if (currentAppliedCategory.Name == "None")
+                        if (ReferenceEquals(currentAppliedCategory, currentCategoryList[0]))
                         {
-                            dpCategory.SelectAll();
+                            dpCategory.SelectedIndex = 0;
                         }
                         else
                         {
