@@ -492,9 +492,9 @@ namespace PlannerAddIn
                 else
                 {
                     this.InitializeOldTask();
-                    // The Closing handler is attached only when the parent is a MetroWindow. For
-                    // any other parent, no close hook is registered.
-                    MetroWindow metroWindow = base.Parent as MetroWindow;
+                    // The Closing handler is attached to the parent MetroWindow, or to this window
+                    // when it has no such parent.
+                    MetroWindow metroWindow = (base.Parent as MetroWindow) ?? this;
                     if (metroWindow != null)
                     {
                         metroWindow.Closing += this.ParentWindow_Closing;
