@@ -528,6 +528,7 @@ namespace PlannerLib.BE
             // is null.
             if ((customFields != null) && (customFields.Count > 0))
             {
+                result = result ?? string.Empty;
                 List<string> entries = new List<string>();
                 foreach (KeyValuePair<string, object> pair in customFields)
                 {
