@@ -33,7 +33,7 @@ namespace PlannerLib.Consent
             {
 
                 //Acquire the access token from Azure AD.
-                AuthenticationHelper.GetTokenForUser();
+                AuthenticationHelper.TokenForUser = AuthenticationHelper.GetTokenForUser().AccessToken;
             }
             return AuthenticationHelper.TokenForUser;
         }
