@@ -103,7 +103,7 @@ namespace PlannerLib.UI
                     case IudConstants.DATE:
                     case IudConstants.DATE_TIME:
                         DatePicker dp = MahApps.Metro.Controls.TreeHelper.FindChild<DatePicker>(this.pnlInput, StringsConstants.inputDateName + inputDetail.Id);
-                        inputDetail.Value = dp.SelectedDate.Value;
+                        inputDetail.Value = dp.SelectedDate;
                         break;
                     default:
                         TextBox tb = MahApps.Metro.Controls.TreeHelper.FindChild<TextBox>(this.pnlInput, StringsConstants.inputTextName + inputDetail.Id);
