@@ -217,6 +217,7 @@ namespace PlannerLib.UI
             PlanDetails = GraphApi.GetProjectDetails(currentTask.PlanId);
 
             currentTaskDetails = GraphApi.GetTaskDetail(currentTask.Id, false);
+            Description = currentTaskDetails.Description;
             // When the task has no checklist, CheckLists keeps whatever value it had before.
             if (currentTaskDetails.Checklist!=null)
                 CheckLists = currentTaskDetails.Checklist.Select(c => new ChecklistItem { Id = c.Key, IsCompleted = (bool)c.Value.IsChecked, Title = c.Value.Title }).ToList();
