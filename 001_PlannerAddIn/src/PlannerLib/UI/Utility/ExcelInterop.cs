@@ -100,14 +100,19 @@ namespace PlannerLib.UI.Utility
             }
             catch (Exception ex)
             {
-                // The finally always rethrows the original exception, even if cleanup fails, for
-                // example when the workbook never opened.
+                // The finally always rethrows the original exception, even if cleanup fails.
                 try
                 {
                     // Cleanup
-                    excelWorkbook.Saved = true;
-                    excelWorkbook.Close();
-                    excelApplication.Quit();
+                    if (excelWorkbook != null)
+                    {
+                        excelWorkbook.Saved = true;
+                        excelWorkbook.Close();
+                    }
+                    if (excelApplication != null)
+                    {
+                        excelApplication.Quit();
+                    }
                 }
                 finally
                 {
