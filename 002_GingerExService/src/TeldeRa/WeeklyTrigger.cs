@@ -94,6 +94,7 @@ namespace TeldeRa
                    triggerCronText);
 
                 trigger.MisfireInstruction = MisfireInstruction.CronTrigger.DoNothing;
+                trigger.TimeZone = TimeZoneInfo.Utc;
 
                 if (ExpireTimeUTC.HasValue)
                 {
