@@ -67,6 +67,8 @@ namespace ValtaDex
                     ElreVanUtil.Tracer.LogException(ex.InnerException);
                 }
                 catch { }
+
+                this.Shutdown();
             }
         }
         #endregion //Startup
