@@ -16,8 +16,12 @@ namespace ValtaDex
         [MethodImpl(MethodImplOptions.NoInlining)]
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            // A non-Bitmap or null value leaves host null, so Save throws.
+            // A non-Bitmap or null value leaves host null, so no image is returned.
             Bitmap host = (value as Bitmap);
+            if (host == null)
+            {
+                return null;
+            }
             using (MemoryStream memory = new MemoryStream())
             {
                 host.Save(memory, System.Drawing.Imaging.ImageFormat.Png);
