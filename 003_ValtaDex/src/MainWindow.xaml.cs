@@ -322,7 +322,7 @@ namespace ValtaDex
                 {
                     PowerShell ps = PowerShell.Create();
                     ps.AddScript("set-ExecutionPolicy RemoteSigned -Scope Process");
-                    ps.AddCommand("get-ExecutionPolicy -List");
+                    ps.AddCommand("get-ExecutionPolicy").AddParameter("List");
                     var res = ps.Invoke();
                     StringBuilder str = new StringBuilder();
                     foreach (var a in res)
