@@ -59,13 +59,13 @@ namespace ValtaDex
                             ActionSettings actionBulk = null;
                             if (!string.IsNullOrEmpty(filter))
                             {
-                                // With a filter, the default actions are matched on their ID,
-                                // while every other branch matches on the action name.
-                                actionBulk = ActionSettings.Load().Where(a => a.ActionID.Equals(actionID) && a.ActionID.ToLower().Contains(filter.ToLower())).FirstOrDefault();
+                                // With a filter, the default actions are matched on their name,
+                                // as every other branch matches on the action name.
+                                actionBulk = ActionSettings.Load().Where(a => a.ActionID.Equals(actionID) && a.ActionName.ToLower().Contains(filter.ToLower())).FirstOrDefault();
                             }
                             else
                             {
-                                actionBulk = ActionSettings.Load().Where(a => a.ActionID.Equals(actionID)).Where(a => a.ActionName.ToLower().Contains(filter.ToLower())).FirstOrDefault();
+                                actionBulk = ActionSettings.Load().Where(a => a.ActionID.Equals(actionID)).Where(a => a.ActionName.ToLower().Contains((filter ?? string.Empty).ToLower())).FirstOrDefault();
                             }
                             if (isFavReportAlone && actionBulk != null)
                             {
