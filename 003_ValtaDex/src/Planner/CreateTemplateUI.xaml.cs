@@ -133,6 +133,9 @@ namespace ValtaDex.Planner
             {
                 // A new name is trimmed before use, so "  A " and "A" name the same template.
                 string templatename = rbCreateNewTemplate.IsChecked.Value ? tbFilePath.Text.Trim() : cmbTmpls.SelectedItem.ToString();
+                // Overwrite is requested in existing-template mode, or when a duplicate new name is
+                // confirmed.
+                bool isOverRide = rbExistinTemplate.IsChecked.Value  ? true : false;
                 if (rbCreateNewTemplate.IsChecked.Value)
                 {
                     var templates = PlanTemplateUtil.GetTemplateNames(Scope, false);
@@ -144,14 +147,12 @@ namespace ValtaDex.Planner
                         {
                             return;
                         }
+                        isOverRide = true;
                     }
                 }
                 // Null when tasks were passed in, because the plan combo is then never filled.
                 var planId = cmbPlans.SelectedValue?.ToString();
                 bool includeCT = cbIsExportCompletedTasks.IsChecked.Value;
-                // Overwrite is requested only in existing-template mode; a confirmed duplicate new
-                // name still passes false.
-                bool isOverRide = rbExistinTemplate.IsChecked.Value  ? true : false;
                 ShowProgressBar(true);
                 // The callback runs on the worker thread, and UpdateReportStatus marshals each
                 // message to the UI.
