@@ -170,11 +170,13 @@ namespace ValtaDex.Planner
                         // Create the data model for the view page
                         rp_Model = new ReportPageModel();
                         rp_Model.Reports = new List<GingerExReport>(matchingReports);
-                        // The first matching report opens by default, which requires the group to
-                        // contain at least one report.
-                        rp_Model.CurrentReport = rp_Model.Reports[0];
+                        // The first matching report opens by default when the group contains at
+                        // least one report.
+                        if (rp_Model.Reports.Count > 0)
+                            rp_Model.CurrentReport = rp_Model.Reports[0];
                         rp_Model.ReportGroupPnls = Models.LoadReportGroupPanels(matchingReports, btnReport_Click, null, btnDeleteReport_Click);
-                        LoadSelectedReport();
+                        if (rp_Model.Reports.Count > 0)
+                            LoadSelectedReport();
                     }
 
                     spReportPic.Children.Clear();
@@ -483,8 +485,11 @@ namespace ValtaDex.Planner
             {
                 pnlReportViewer.Height = height;
                 radTabControl.Width = pnlReportViewer.Width = this.ActualWidth - 10;
-                rp_Model.CurrentReportTab.ReportViewer.Height = height;
-                rp_Model.CurrentReportTab.ReportViewer.Width = this.ActualWidth - 20;
+                if (rp_Model.CurrentReportTab != null)
+                {
+                    rp_Model.CurrentReportTab.ReportViewer.Height = height;
+                    rp_Model.CurrentReportTab.ReportViewer.Width = this.ActualWidth - 20;
+                }
             }
         }
 
@@ -580,7 +585,7 @@ namespace ValtaDex.Planner
                     rp_Model.CurrentReportTab = rp_Model.ReportTabs[0];
                     rp_Model.CurrentReport = rp_Model.Reports.FirstOrDefault(a => a.ReportID.Equals(rp_Model.CurrentReportTab.ReportID));
                 }
-                else
+                else if (rp_Model.Reports.Count > 0)
                 {
                     // When no tabs remain, the first remaining report opens in a new tab. This
                     // needs at least one report left in the group.
