@@ -265,7 +265,8 @@ namespace ValtaDex.Planner
             {
                 this._searchtext = value;
 
-                UpdateAssineeDetails();
+                if (planMembers != null)
+                    UpdateAssineeDetails();
 
                 OnPropertyChanged(nameof(SearchText));
             }
@@ -412,7 +413,16 @@ namespace ValtaDex.Planner
 
         async void GetBuckets(string planId)
         {
-            Dictionary<string, string> items = await System.Threading.Tasks.Task.Run(() => PlanDetails.GetBuckets(planId));
+            Dictionary<string, string> items;
+            try
+            {
+                items = await System.Threading.Tasks.Task.Run(() => PlanDetails.GetBuckets(planId));
+            }
+            catch (Exception)
+            {
+                ShowProgress = false;
+                return;
+            }
 
             // A miss yields a default pair with null key and value. The comparison rejects it
             // unless Bucket is itself null.
@@ -424,7 +434,16 @@ namespace ValtaDex.Planner
         }
         async void GetPlanMembers(string planId)
         {
-            List<UserWrapper> tempUsers = await System.Threading.Tasks.Task.Run(() => PlanDetails.GetUsers(planId));
+            List<UserWrapper> tempUsers;
+            try
+            {
+                tempUsers = await System.Threading.Tasks.Task.Run(() => PlanDetails.GetUsers(planId));
+            }
+            catch (Exception)
+            {
+                ShowProgress = false;
+                return;
+            }
 
             UserWrapper[] users = tempUsers.Select(a => new UserWrapper((Microsoft.Graph.User)a)).ToArray();
 
