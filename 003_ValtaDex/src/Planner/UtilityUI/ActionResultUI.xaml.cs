@@ -25,9 +25,9 @@ namespace ValtaDex.Planner.UtilityUI
             InitializeComponent();
 
             actionData = _actionData;
-            // DefaultView belongs to the table, so a search filter set here is still applied the
-            // next time the same result is opened.
-            dgvReportData = _actionData.ResultData.DefaultView;
+            // Each window uses its own view of the table, so a search filter set here is not
+            // applied the next time the same result is opened.
+            dgvReportData = new DataView(_actionData.ResultData);
             dgvReports.DataContext = dgvReportData;
             Title =  "Results  -  " + _actionData.ActionName;
             // Counts the rows at opening; the label is not updated when a search narrows them.
