@@ -158,28 +158,28 @@ namespace ValtaDex.Planner.UtilityUI
                 if (updatedTask != null)
                 {
                     GingerEx.Database.TargetDetail target = GingerEx.Database.DBSettings.Load().TargetDetails.Where(a => a.TargetName.Equals("Power BI")).FirstOrDefault();
-                    target.OrganisationName = Scope.OrganizationName;
+                    if (target != null) target.OrganisationName = Scope.OrganizationName;
                     List<Dictionary<string, object>> result = new List<Dictionary<string, object>>();
-                    if (GingerEx.Database.DBManager.IsThisTableExists(target.TableName, target.DatabaseName))
+                    if (target != null && GingerEx.Database.DBManager.IsThisTableExists(target.TableName, target.DatabaseName))
                     {
                         string whereClause = "SELECT * FROM " + target.ViewName + " WHERE " + "planId" + " = '" + updatedTask.PlanId?.Replace("'", "''") + "' AND " + "Id" + " = '" + updatedTask.Id?.Replace("'", "''") + "'";
                         result = GingerEx.Database.DBManager.GetDataAsDic(target.DatabaseName, whereClause);
-                        // First throws if no shown item has this TaskId.
-                        MyAppointment appointment = this.calendarVM.Appointments.First((MyAppointment a) => a.TaskId.Equals(task.TaskId));
-                        appointment.Subject = updatedTask.Title;
-                        // Start and end keep their previous values when the edited task has none.
-                        // End is taken from the due date.
-                        appointment.Start = (updatedTask.StartDateTime.HasValue ? updatedTask.StartDateTime.Value.DateTime : task.Start);
-                        appointment.End = (updatedTask.DueDateTime.HasValue ? updatedTask.DueDateTime.Value.DateTime : task.End);
-                        // Bucket and assignee are refreshed only when the reporting view returned
-                        // a row for this plan and task.
-                        if (result.Count > 0)
-                        {
-                            appointment.Bucket = result[0]["Bucket"].ToString();
-                            appointment.AssignedTo = result[0]["assignedPersonFriendlyName"].ToString();
-                        }
-                        this.calendarVM.UpdatePropertyChanges();
                     }
+                    // First throws if no shown item has this TaskId.
+                    MyAppointment appointment = this.calendarVM.Appointments.First((MyAppointment a) => a.TaskId.Equals(task.TaskId));
+                    appointment.Subject = updatedTask.Title;
+                    // Start and end keep their previous values when the edited task has none.
+                    // End is taken from the due date.
+                    appointment.Start = (updatedTask.StartDateTime.HasValue ? updatedTask.StartDateTime.Value.DateTime : task.Start);
+                    appointment.End = (updatedTask.DueDateTime.HasValue ? updatedTask.DueDateTime.Value.DateTime : task.End);
+                    // Bucket and assignee are refreshed only when the reporting view returned
+                    // a row for this plan and task.
+                    if (result.Count > 0)
+                    {
+                        appointment.Bucket = result[0]["Bucket"].ToString();
+                        appointment.AssignedTo = result[0]["assignedPersonFriendlyName"].ToString();
+                    }
+                    this.calendarVM.UpdatePropertyChanges();
                 }
             }
         }
