@@ -269,7 +269,7 @@ namespace ValtaDex.Planner.UtilityUI
                 }
                 else if (GroupByItem.Name.Equals("Users"))
                 {
-                    toUpdate = this.Appointments.Where(a => a.AssignedTo.Equals(item.DisplayName)).ToList();
+                    toUpdate = this.Appointments.Where(a => (string.IsNullOrEmpty(a.AssignedTo) ? "No Assignment" : a.AssignedTo).Equals(item.DisplayName)).ToList();
                 }
                 else
                 {
@@ -743,7 +743,7 @@ namespace ValtaDex.Planner.UtilityUI
                 }
                 else if (GroupByItem.Name.Equals("Users"))
                 {
-                    return tabsNames.Contains(appointment.AssignedTo);
+                    return tabsNames.Contains(string.IsNullOrEmpty(appointment.AssignedTo) ? "No Assignment" : appointment.AssignedTo);
                 }
                 else
                 {
@@ -763,7 +763,7 @@ namespace ValtaDex.Planner.UtilityUI
             }
             else if (GroupByItem.Name.Equals("Users"))
             {
-                return appointment.AssignedTo.Equals(SelectedTab.Header);
+                return (string.IsNullOrEmpty(appointment.AssignedTo) ? "No Assignment" : appointment.AssignedTo).Equals(SelectedTab.Header);
             }
             else
             {
