@@ -78,9 +78,9 @@ namespace ValtaDex.Planner.UtilityUI
                     tbPlanName.Text = currentPlan.Title;
                     tbEmail.Text = currentGroup.Mail;
                     tbDescription.Text = currentGroup.Description;
-                    // Only the exact lowercase string "public" turns the switch on. Any other
+                    // Only the string "public", in any letter case, turns the switch on. Any other
                     // visibility value shows as private.
-                    cbIsPublic.IsChecked = currentGroup.Visibility.Equals("public");
+                    cbIsPublic.IsChecked = string.Equals(currentGroup.Visibility, "public", StringComparison.OrdinalIgnoreCase);
                     List<UserWrapper> existMembers = PlannerLib.Consent.GraphApi.GetGroupMembers(currentGroup.Id).Select(k => new UserWrapper(k)).ToList();
                     // OldMembers keeps the membership as loaded. It is the "before" set that
                     // UpdatePlanMembers compares with the assigned members when saving.
@@ -138,7 +138,7 @@ namespace ValtaDex.Planner.UtilityUI
             // The switch maps to the visibility strings compared on the next line.
             string visibility = cbIsPublic.IsChecked.Value ? "public" : "private";
 
-            if (!this.currentGroup.Visibility.Equals(visibility))
+            if (!string.Equals(this.currentGroup.Visibility, visibility, StringComparison.OrdinalIgnoreCase))
             {
                 this.currentGroup.Visibility = visibility;
                 isGroupChanged = true;
