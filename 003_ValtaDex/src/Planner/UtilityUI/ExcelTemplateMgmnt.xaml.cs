@@ -163,6 +163,8 @@ namespace ValtaDex.Planner.UtilityUI
             // With no file chosen the click does nothing.
             if (!string.IsNullOrEmpty(this.tbFilePath.Text))
             {
+                try
+                {
                 // A blank name defaults to the file name without extension, e.g.
                 // "C:\plans\Q3.xlsx" gives "Q3". It is written back so the user sees the name that
                 // gets saved.
@@ -179,6 +181,12 @@ namespace ValtaDex.Planner.UtilityUI
                 }
                 PlanTemplateUtil.CreateExcelTemplate(Scope, this.tbTemplateName.Text, this.tbFilePath.Text);
                 MessageBox.Show("Planner template saved successfully.", "Information", MessageBoxButton.OK, MessageBoxImage.Information);
+                }
+                catch (Exception ex)
+                {
+                    Tracer.LogException(ex);
+                    MessageBox.Show(ex.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                }
             }
         }
 
