@@ -216,6 +216,10 @@ namespace ValtaDex.Planner.UtilityUI
                 // Compared against the loaded values, not the previous edit, so an edit that is
                 // undone cancels the change.
                 MyGanttTask oTask = AllTasks.FirstOrDefault(a => a.TaskId.Equals(cTask.TaskId));
+                if (oTask == null)
+                {
+                    return;
+                }
                 TaskChangeInfo task_change = Task_Changes.FirstOrDefault(a => a.TaskId.Equals(cTask.TaskId));
 
                 //Check with initial tasks
