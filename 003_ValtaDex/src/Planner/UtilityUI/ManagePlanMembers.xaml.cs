@@ -157,9 +157,10 @@ namespace ValtaDex.Planner.UtilityUI
         {
             var bt = (Button)sender;
             // The Tag records which list the next picks go into.
-            popMember.Tag = bt.Name.Equals("btnAddRM") ? "AddMembers" : "RemoveMembers";
+            popMember.Tag = bt.Name.Equals("btnAddRM") ? "RemoveMembers" : "AddMembers";
             txtUser.Text = string.Empty;
             searchedUsers = new ObservableCollection<UserWrapper>();
+            lvAddUsers.ItemsSource = searchedUsers;
             popMember.IsOpen = true;
         }
 
