@@ -106,9 +106,10 @@ namespace ValtaDex.Planner.UtilityUI.SettingsUI
         {
             try
             {
-                // Both are cleared first so a failed load never leaves the previous plan's fields
-                // showing. The finally block puts an empty settings object back so the add, edit
+                // These are cleared first so a failed load never leaves the previous plan's fields
+                // showing or used as the baseline. The finally block puts an empty settings object back so the add, edit
                 // and delete handlers have something to work on.
+                old_plannerCustomSettings = null;
                 plannerCustomSettings = null;
                 dgCustomFields.ItemsSource = null;
                 if (cmbPlans.SelectedItem != null)
