@@ -142,6 +142,8 @@ namespace ValtaDex.Planner.UtilityUI.SettingsUI
 
             CurrentField.FieldSetting.FieldType = this.cmbFieldType.SelectedItem.ToString();
             CurrentField.FieldSetting.IsRequired = this.cbIsRequired.IsChecked.Value;
+            CurrentField.FieldSetting.IsPlannerField = false;
+            CurrentField.FieldSetting.MappedPlannerAttribute = null;
 
             if (this.cmbFieldType.SelectedItem.ToString() == "select")
             {
