@@ -25,7 +25,7 @@ namespace ValtaDex.Planner.UtilityUI
             DateTime visibleRangeEnd = new DateTime();
 
             // Every weekday maps to the Saturday that follows it. For example, Wednesday + 3 days
-            // is Saturday. Saturday and Sunday map to themselves.
+            // is Saturday. Saturday maps to itself and Sunday maps to the Saturday before it.
             switch (currentDate.DayOfWeek)
             {
                 case DayOfWeek.Monday:
@@ -42,6 +42,9 @@ namespace ValtaDex.Planner.UtilityUI
                     break;
                 case DayOfWeek.Friday:
                     visibleRangeEnd = currentDate.AddDays(1);
+                    break;
+                case DayOfWeek.Sunday:
+                    visibleRangeEnd = currentDate.AddDays(-1);
                     break;
                 default:
                     visibleRangeEnd = currentDate;
