@@ -217,6 +217,10 @@ namespace ValtaDex
                         TaskPeriodInfo tpInfo = args[0] != null ? (TaskPeriodInfo)args[0] : null;
                         updatedTask[ConstsPlnr.TaskStartDate] = task[ConstsPlnr.TaskStartDate];
                         updatedTask[ConstsPlnr.TaskDueDate] = task[ConstsPlnr.TaskDueDate];
+                        if (tpInfo == null)
+                        {
+                            break;
+                        }
 
                         // A null StartDate is written as null. Any value other than
                         // DateTime.MinValue is written as given. MinValue instead means shift the
