@@ -907,7 +907,7 @@ namespace ValtaDex
                     if (macro.StartsWith("{"))
                     {
                         var userControlKey = InputMacro.GetCustomReportInputs(report.ReportName).Where(x => x.StartsWith("{") && x.Contains("EnableCustomList:")).FirstOrDefault();
-                        var tbInput = userControlKey.Replace("<NotRefreshable>", "").Replace("{", "").Replace("}", "")
+                        var tbInput = userControlKey?.Replace("<NotRefreshable>", "").Replace("{", "").Replace("}", "")
                                       .Replace("EnableCustomList:", "");
                         if (!string.IsNullOrEmpty(userControlKey))
                         {
@@ -1539,7 +1539,7 @@ namespace ValtaDex
                 string selectedScope = cmb_Server.SelectedItem.ToString();
                 this.Cursor = Cursors.Wait;
                 Button button = (Button)sender;
-                TextBox txt = MahApps.Metro.Controls.TreeHelper.FindChild<TextBox>(this.pnlInput, "xMacro_" + button.Tag.ToString());
+                TextBox txt = MahApps.Metro.Controls.TreeHelper.FindChild<TextBox>(this.pnlInput, "xMacro_" + button.Tag.ToString().Replace("<NotRefreshable>", "").Replace("{", "").Replace("}", "").Replace("Label:", "").Replace("EnableCustomList:", ""));
                 var macroOptions = macroResolver(button.Tag.ToString());
                 if (macroOptions.Count >= 3 || macroOptions[1].Equals("ExternalCSV", StringComparison.OrdinalIgnoreCase))
                 {
@@ -1595,7 +1595,7 @@ namespace ValtaDex
                                         DirectoryEntry entry = ScopeDetailADBinder.GetDirectoryEntryFromADsPath(d.ADsPath, exchConfig.UserName, exchConfig.Password);
                                         if (entry.Properties.Contains(macroOptions[3]))
                                         {
-                                            var tempFirst = entry.Properties[macroOptions[3]].Value.ToString();
+                                            var tempFirst = entry.Properties[macroOptions[3]][0].ToString();
                                             distinguishednames.Add(tempFirst);
                                             commonnames.Add(tempFirst);
                                         }
@@ -1632,7 +1632,7 @@ namespace ValtaDex
         {
             this.Cursor = Cursors.Wait;
             Button button = (Button)sender;
-            TextBox txt = MahApps.Metro.Controls.TreeHelper.FindChild<TextBox>(this.pnlInput, "xMacro_" + button.Tag.ToString());
+            TextBox txt = MahApps.Metro.Controls.TreeHelper.FindChild<TextBox>(this.pnlInput, "xMacro_" + button.Tag.ToString().Replace("<NotRefreshable>", "").Replace("{", "").Replace("}", "").Replace("Label:", "").Replace("EnableCustomList:", ""));
 
             var macroOptions = macroResolver(button.Tag.ToString());
 
