@@ -316,7 +316,7 @@ namespace ValtaDex
                     }
                     else
                     {
-                        col.DataControl.FilterDescriptors.Clear();
+                        col.ClearFilters();
                         CompositeFilterDescriptor compositeFilter = new CompositeFilterDescriptor();
                         // Or matches rows having any one of the saved values.
                         compositeFilter.LogicalOperator = FilterCompositionLogicalOperator.Or;
@@ -331,9 +331,10 @@ namespace ValtaDex
                             compositeFilter.FilterDescriptors.Add(fd);
 
                             // Tick the matching item so the control shows the restored selection.
-                            // Each saved value must match one of the items.
+                            // A saved value that matches no item is not ticked.
                             Filters.CheckBoxCustomFilterType customFilter = fc.CustomItems.FirstOrDefault(a => a.InternalSomeType.Equals(fdp.Value));
-                            customFilter.Checked = true;
+                            if (customFilter != null)
+                                customFilter.Checked = true;
                         }
 
                         col.DataControl.FilterDescriptors.Add(compositeFilter);
