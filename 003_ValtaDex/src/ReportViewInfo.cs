@@ -23,6 +23,7 @@ namespace ValtaDex
         public List<string> Old_Columns = new List<string>();
 
         private List<ColumnInfo> _columnDetails = new List<ColumnInfo>();
+        [JsonProperty(ObjectCreationHandling = ObjectCreationHandling.Replace)]
         public List<ColumnInfo> ColumnDetails
         {
             // Old files only have the "Columns" name list. It is turned into ColumnInfo entries on
@@ -134,6 +135,7 @@ namespace ValtaDex
                 List<ReportViewInfo> viewsCollection = Load();
                 //to update
                 int i = viewsCollection.FindIndex(a => a.ReportID.Equals(view.ReportID) && a.Name.Equals(view.Name));
+                i -= viewsCollection.Take(Math.Max(i, 0)).Count(a => string.IsNullOrEmpty(a.ReportID) && a.Name.Equals(view.Name));
 
                 // Also drops same-named entries with a blank ReportID so they are replaced rather
                 // than duplicated. The index was taken before this removal so that an update keeps
