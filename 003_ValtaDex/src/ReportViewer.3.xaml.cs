@@ -482,7 +482,7 @@ namespace ValtaDex
                 DataRowView dataRow = gridData.Where(p => p["UPN"].ToString().Equals(obj["UPN"], StringComparison.OrdinalIgnoreCase)).FirstOrDefault();
                 if (!(dataRow is null))
                 {
-                    (dgvReports.ItemContainerGenerator.ContainerFromItem(dataRow) as GridViewRow).IsSelected = true;
+                    dgvReports.SelectedItems.Add(dataRow);
                 }
                 else
                 {
