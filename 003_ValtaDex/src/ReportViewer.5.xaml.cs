@@ -263,16 +263,16 @@ namespace ValtaDex
                                 // String columns are matched directly. The search text is
                                 // lowercased before escaping, so matching of mixed-case data
                                 // depends on the table's CaseSensitive setting.
-                                string columnCondition = string.Format("{0} LIKE '%{1}%'", col.ColumnName, EscapeLikeValue(RV_Model.SearchText.ToLower()));
+                                string columnCondition = string.Format("[{0}] LIKE '%{1}%'", col.ColumnName.Replace("\\", "\\\\").Replace("]", "\\]"), EscapeLikeValue(RV_Model.SearchText.ToLower()));
                                 strRowFilter = string.IsNullOrEmpty(strRowFilter) ? columnCondition : strRowFilter + " OR " + columnCondition;
                             }
                             else
                             {
                                 // Non-string columns are converted to text so that numbers and
                                 // dates can match too. With a string column Name, an int column
-                                // Size and the search "ab", the filter becomes "Name LIKE '%ab%'
-                                // OR CONVERT(Size, System.String) LIKE '%ab%'".
-                                string columnCondition = string.Format("CONVERT({0}, System.String) LIKE '%{1}%'", col.ColumnName, EscapeLikeValue(RV_Model.SearchText.ToLower()));
+                                // Size and the search "ab", the filter becomes "[Name] LIKE '%ab%'
+                                // OR CONVERT([Size], System.String) LIKE '%ab%'".
+                                string columnCondition = string.Format("CONVERT([{0}], System.String) LIKE '%{1}%'", col.ColumnName.Replace("\\", "\\\\").Replace("]", "\\]"), EscapeLikeValue(RV_Model.SearchText.ToLower()));
                                 strRowFilter = string.IsNullOrEmpty(strRowFilter) ? columnCondition : strRowFilter + " OR " + columnCondition;
                             }
                         }
