@@ -718,8 +718,15 @@ namespace ValtaDex
                     if (lbView.Text != text_DefaultView)
                     {
                         ReportViewInfo view = ReportViewInfo.GetViewDetail(CurrentReport.ReportID, lbView.Text);
-                        view.SetNewColumnDetails(wnd.SelectedColumns);
-                        ReportViewInfo.Save(view);
+                        if (view != null)
+                        {
+                            view.SetNewColumnDetails(wnd.SelectedColumns);
+                            ReportViewInfo.Save(view);
+                        }
+                        else
+                        {
+                            GingerEx.UserReportColumn.SavedReportColumns(CurrentReport.ReportID, wnd.SelectedColumns);
+                        }
                     }
                     else
                     {
@@ -808,13 +815,12 @@ namespace ValtaDex
             if (actionSettings.Feature == Feature.JIRA_Report)
             {
                 SelectedObjects = GetWpfSelectedObjects(dgvReports, actionSettings);
-                // For a non-bulk JIRA action with several rows selected, the action is not run at
-                // all; only the notice is shown.
+                // For a non-bulk JIRA action with several rows selected, the action runs on the
+                // first selected row only, after a notice is shown.
                 if ((!actionSettings.IsBulkAction && SelectedObjects.Count > 1))
                 {
                     SelectedObjects = new List<Dictionary<string, string>>() { SelectedObjects[0] };
                     MessageBox.Show("Selected action only supports single instance selection. First item out of selected items is considered for this action execution.", "Ginger", MessageBoxButton.OK, MessageBoxImage.Asterisk);
-                    return false;
                 }
                 if (PlannerAction.ExecuteAction(this.Scope, actionSettings, SelectedObjects) && RefreshReportEventHandler != null)
                 {
