@@ -439,7 +439,7 @@ namespace ValtaDex.UtilityUI
                         lbActionResults.Text = "Total results: " + dgvReports.Items.Count;
 
                         
-                        if (actionSettings != null)
+                        if (actionSettings != null && result != null)
                         {
                             if (actionSettings.ActionName.Equals("Recover Incomplete Parent Runset") || actionSettings.ActionName.Equals("Recover Incomplete Child Runset"))
                             {
