@@ -168,7 +168,7 @@ namespace ValtaDex.UtilityUI.ActionUI
 
             // This is remembered so that changing any setting can switch the defaults flag off in
             // SetData.
-            IsDefault = MailBoxDetails.Count != 0 ? (bool)MailBoxDetails[0]["UseDatabaseQuotaDefaults"] : false;
+            IsDefault = MailBoxDetails.Count != 0 ? (bool)MailBoxDetails[0]["UseDatabaseQuotaDefaults"] : SelectedObj.Count > 1;
         }
 
         /// <summary>
@@ -282,7 +282,7 @@ namespace ValtaDex.UtilityUI.ActionUI
 
             // Any changed quota or size switches off the database defaults so the explicit value
             // applies.
-            if (UpdateData.Count > 0 && IsDefault)
+            if (UpdateData.Keys.Any(k => EditMailBox[k] == "Size") && IsDefault)
             {
                 UpdateData["UseDatabaseQuotaDefaults"] = false.ToString();
             }
