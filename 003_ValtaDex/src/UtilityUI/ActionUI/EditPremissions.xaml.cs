@@ -80,7 +80,7 @@ namespace ValtaDex.UtilityUI.ActionUI
                 mailBox = DBManager.GetDataAsDic(td.DatabaseName, strScriptMailBox);
             }
             strScriptMailBox = string.Format(@"SELECT t.* FROM [{0}] t WHERE t.[User Principal Name] = '{1}'", td.ViewName, SelectedObj["User Principal Name"].Replace("'", "''"));
-            if (SelectedObj.ContainsKey("Identity") )
+            if (SelectedObj.ContainsKey("Identity") && !string.IsNullOrEmpty(SelectedObj["Identity"]))
             {
                 strScriptMailBox += string.Format(@" And t.Identity = '{0}'", SelectedObj["Identity"].Replace("'", "''"));
             }
