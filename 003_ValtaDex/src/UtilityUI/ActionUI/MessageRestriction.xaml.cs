@@ -120,7 +120,7 @@ namespace ValtaDex.UtilityUI.ActionUI
                         // A list entry whose Text is absent from the baseline (ignoring case)
                         // counts as a change. For example, baseline {a, b} and items {a, c} gives
                         // a change on c.
-                        if (!bklist.Any(a => a.Equals(item.Text, StringComparison.OrdinalIgnoreCase)))
+                        if (bklist == null || !bklist.Any(a => a.Equals(item.Text, StringComparison.OrdinalIgnoreCase)))
                         {
                             return true;
                         }
@@ -146,7 +146,7 @@ namespace ValtaDex.UtilityUI.ActionUI
                 {
                     foreach (ListBoxItemObject item in lstSender.Items.Cast<ListBoxItemObject>())
                     {
-                        if (!bklist.Any(a => a.Equals(item.Text, StringComparison.OrdinalIgnoreCase)))
+                        if (bklist == null || !bklist.Any(a => a.Equals(item.Text, StringComparison.OrdinalIgnoreCase)))
                         {
                             return true;
                         }
@@ -164,7 +164,7 @@ namespace ValtaDex.UtilityUI.ActionUI
             }
             // Reached only when neither list changed, so the radio and checkbox states decide. If
             // all three match their loaded Tag values there is nothing to submit.
-            if ((bool)rbSelect.Tag == rbSelect.IsChecked && (bool)rbSenders.Tag == rbSenders.IsChecked && (bool)cbAuthenticate.Tag == cbAuthenticate.IsChecked)
+            if ((bool)rbSelect.Tag == rbSelect.IsChecked && (bool)rbSenders.Tag == rbSenders.IsChecked && (bool?)cbAuthenticate.Tag == cbAuthenticate.IsChecked)
             {
                 return false;
             }
