@@ -83,6 +83,7 @@ namespace ValtaDex.UtilityUI.ActionUI.O365Video
             }
             catch (Exception)
             {
+                throw;
             }
             return inputs;
         }
