@@ -68,7 +68,7 @@ namespace ValtaDex.UtilityUI.ActionUI
                         cmb.SelectedIndex = 0;
                     // The control's Tag keeps the value as loaded. IsValid compares against it, so
                     // it must be set again whenever ItemsSource is rebuilt.
-                    cmb.Tag = list1[0].Tag;
+                    cmb.Tag = list1.Count > 0 ? list1[0].Tag : string.Empty;
                 }
             }
             else
@@ -114,7 +114,7 @@ namespace ValtaDex.UtilityUI.ActionUI
                 // it. Countries are matched by short name, which is kept in Tag.
                 countries.Insert(0, new ListBoxItemObject {Tag = "N/A", Text = "N/A" });//Allowed for Null Value
                 cmbLocation.ItemsSource = countries.ToList();  
-                string location = userDetail[0][DDLConstants.otherchar.Location].ToString();
+                string location = userDetail[0].ContainsKey(DDLConstants.otherchar.Location) ? userDetail[0][DDLConstants.otherchar.Location].ToString() : string.Empty;
                 int locationIndex = countries.FindIndex(a => a.Tag.Equals(location));
                 cmbLocation.SelectedIndex = string.IsNullOrEmpty(location) || locationIndex == -1 ? 0 : locationIndex;    
             }
@@ -155,8 +155,8 @@ namespace ValtaDex.UtilityUI.ActionUI
         private void StatusComboUpdate(List<Dictionary<string, object>> userDetail)
         {
             List<ListBoxItemObject> lsbStatusObj = new List<ListBoxItemObject>();
-            lsbStatusObj.Add(new ListBoxItemObject { Tag = false, Text = DDLConstants.Disable });
-            lsbStatusObj.Add(new ListBoxItemObject { Tag = true, Text = DDLConstants.Enable });
+            lsbStatusObj.Add(new ListBoxItemObject { Tag = false, Text = DDLConstants.Enable });
+            lsbStatusObj.Add(new ListBoxItemObject { Tag = true, Text = DDLConstants.Disable });
 
             // Status is editable only for a single loaded User or DistributionGroup. Anything else
             // gets a disabled N/A entry at index 0.
