@@ -39,7 +39,8 @@ namespace ValtaDex.UtilityUI
             // The combo text must be a LogLevel name; Enum.Parse throws on anything else and is
             // case-sensitive here.
             advSettings.DebugLevel = (LogLevel)Enum.Parse(typeof(LogLevel), cbLogLevel.Text);
-            advSettings.NoOfThreads = Int32.Parse(nuNoOfThread.Value.ToString());
+            if (nuNoOfThread.Value != null)
+                advSettings.NoOfThreads = Int32.Parse(nuNoOfThread.Value.ToString());
             AdvancedSettings.Save(advSettings);
             AdvancedSettings.SetTracerLogLevel();
             this.Close();
