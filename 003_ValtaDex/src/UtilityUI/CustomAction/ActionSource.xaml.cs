@@ -605,7 +605,7 @@ namespace ValtaDex.UtilityUI.CustomAction
                                     {
                                         // Only the first value of the property is kept, as a
                                         // string.
-                                        string searchedColumnValue = objdirEntry.Properties[selCol].Value.ToString();
+                                        string searchedColumnValue = objdirEntry.Properties[selCol][0].ToString();
                                         searchedObjDic[selCol] = searchedColumnValue;
                                     }
                                 }
