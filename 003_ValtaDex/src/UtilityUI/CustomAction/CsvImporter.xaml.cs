@@ -117,7 +117,7 @@ namespace ValtaDex.UtilityUI.CustomAction
                 // Each column header is the StackPanel built in SetComboColumn: the TextBlock
                 // label is child 0, the mapping ComboBox is child 1, and Tag holds the report
                 // column name.
-                if (!((((col.Header as System.Windows.Controls.StackPanel).Children[1]) as System.Windows.Controls.ComboBox).SelectedValue.ToString().Equals("Select Column", StringComparison.OrdinalIgnoreCase)))
+                if (!(((((col.Header as System.Windows.Controls.StackPanel).Children[1]) as System.Windows.Controls.ComboBox).SelectedValue ?? "Select Column").ToString().Equals("Select Column", StringComparison.OrdinalIgnoreCase)))
                 {
                     selectedColumns.Add((col.Header as System.Windows.Controls.StackPanel).Tag.ToString());
 
@@ -137,7 +137,7 @@ namespace ValtaDex.UtilityUI.CustomAction
                 message = string.Format("Selected file doesn't contain CSV columns required to generate report. \nMissing columns : {0}", string.Join(",", missingColumns.ToArray()));
                 valid = false;
             }
-            if (IsActionTarget)
+            if (valid && IsActionTarget)
             {
                 // Only action targets run action-specific processing. Holiday actions build
                 // SelectedObjects here, before the dialog closes.
@@ -168,7 +168,7 @@ namespace ValtaDex.UtilityUI.CustomAction
             // The macro string is split on '_' with empty parts removed. Its tokens supply the
             // dialog kind, title, extension filter and multiselect flag.
             List<string> macro_values = macroResolver("_OpenFileDialog_Select Csv_CSV_True");
-            if (macro_values[1].ToLower().Equals("openfiledialog"))
+            if (macro_values[0].ToLower().Equals("openfiledialog"))
             {
                 OpenFileDialog openFile = new OpenFileDialog();
                 openFile.Title = macro_values[0];
@@ -190,7 +190,7 @@ namespace ValtaDex.UtilityUI.CustomAction
                     {
                         foreach (System.Windows.Controls.DataGridColumn col in dgvReports.Columns)
                         {
-                            (((col as System.Windows.Controls.DataGridTextColumn).Header as System.Windows.Controls.StackPanel).Children[1] as System.Windows.Controls.ComboBox).SelectedValue = "select column".ToLower();
+                            (((col as System.Windows.Controls.DataGridTextColumn).Header as System.Windows.Controls.StackPanel).Children[1] as System.Windows.Controls.ComboBox).SelectedValue = "Select Column";
                         }
                     }
                     // Old rows are dropped before the new files are loaded, so DataUpdate rebuilds
@@ -397,7 +397,7 @@ namespace ValtaDex.UtilityUI.CustomAction
 
         private void ComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            string column_value = ((((sender as System.Windows.Controls.ComboBox).SelectedItem) as ComboBoxItemData).Key.ToString());
+            string column_value = (((((sender as System.Windows.Controls.ComboBox).SelectedItem) as ComboBoxItemData)?.Key ?? "Select Column").ToString());
             int combobox_index = int.Parse((sender as System.Windows.Controls.ComboBox).Tag.ToString());
             int row_index = 0;
             // Rows in dgvDataTable were created one per entry of UserObjects, in the same order.
@@ -436,11 +436,11 @@ namespace ValtaDex.UtilityUI.CustomAction
                 System.Windows.Controls.ComboBox comboBox = (((col as System.Windows.Controls.DataGridTextColumn).Header as System.Windows.Controls.StackPanel).Children[1]) as System.Windows.Controls.ComboBox;
                 if (columnExistInFile != -1)
                 {
-                    comboBox.SelectedValue = selectedColumn.ToLower();
+                    comboBox.SelectedValue = Headers[columnExistInFile];
                 }
                 else
                 {
-                    comboBox.SelectedValue = "Select Column".ToLower();
+                    comboBox.SelectedValue = "Select Column";
                 }
             }
         }
