@@ -44,10 +44,8 @@ namespace ValtaDex.UtilityUI.CustomAction
             tbCancelText.Text = "Close";
             foreach (var item in dgItems)
             {
-                // Only rows with an empty ActionId start ticked here; rows built by UpdateGride
-                // take ActionID from the store, so the actions list passed in plays no part in
-                // this loop.
-                if (String.IsNullOrEmpty(item.ActionId))
+                // Rows whose action name is in the actions list passed in start ticked here.
+                if (actions != null && actions.Contains(item.ActionName))
                 {
                     item.IsChecked = true;
                 }
@@ -119,6 +117,7 @@ namespace ValtaDex.UtilityUI.CustomAction
                     }
 
                     UpdateGride();
+                    IsActionsUpdated = true;
                 }
                 catch (Exception ex)
                 {
