@@ -95,6 +95,8 @@ namespace ValtaDex.UtilityUI.CustomAction
             {
                 // Inputs are rebuilt from scratch whenever the report changes, and the field holds
                 // the new report's macros.
+                foreach (Panel row in pnlInput.Children.OfType<Panel>())
+                    row.Children.Clear();
                 pnlInput.Children.Clear();
                 inputMacros = GingerExReport.GetReportInputs(((cmbReports.SelectedItem as ListBoxItemObject).Tag).ToString());
                 AddInputControls(inputMacros);
@@ -420,7 +422,8 @@ namespace ValtaDex.UtilityUI.CustomAction
             var items = new string[] { "custom period", "Yesterday", "Last week", "Last month", "Week to date", "Month to date" };
             // ItemsSource can only be set while Items is empty, otherwise WPF throws
             // InvalidOperationException.
-            cmbPeriod.Items.Clear();
+            cmbPeriod.SelectionChanged -= CmbPeriod_SelectionChanged;
+            cmbPeriod.ItemsSource = null;
             cmbPeriod.SelectionChanged += CmbPeriod_SelectionChanged;
             cmbPeriod.ItemsSource = items;
             pnlPeriod.Children.Add(dtpTo);
@@ -465,16 +468,14 @@ namespace ValtaDex.UtilityUI.CustomAction
                     dtpFrom.SelectedDate = DateTime.Now.AddDays(-7);
                     break;
                 case "Last month":
-                    dtpFrom.SelectedDate = DateTime.Today.AddDays(-(int)DateTime.Now.DayOfWeek - 7);
-                    dtpTo.SelectedDate = DateTime.Today.AddDays(-(int)DateTime.Now.DayOfWeek);
+                    dtpFrom.SelectedDate = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1).AddMonths(-1);
+                    dtpTo.SelectedDate = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1).AddSeconds(-1);
                     break;
                 case "Week to date":
-                    dtpFrom.SelectedDate = DateTime.Today.AddDays(-30);
+                    dtpFrom.SelectedDate = DateTime.Today.AddDays(-(int)DateTime.Today.DayOfWeek);
                     break;
                 case "Month to date":
-                    dtpFrom.SelectedDate = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1).AddMonths(-1);
-                    var days = DateTime.DaysInMonth(DateTime.Today.Year, DateTime.Now.AddMonths(-1).Month);
-                    dtpTo.SelectedDate = dtpFrom.DisplayDate.AddDays(days);
+                    dtpFrom.SelectedDate = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1);
                     break;
                 default:
                     dtpFrom.SelectedDate = DateTime.Now.AddHours(-24);
@@ -524,7 +525,7 @@ namespace ValtaDex.UtilityUI.CustomAction
                 Button b = (Button)sender;
                 string macro = ((Button)sender).Tag.ToString();
                 string macroName = RptObjInputConstants.Prefix + macro.Replace(ReportConstants.OpenProperty, "").Replace(ReportConstants.ClosedProperty, "").Replace(ReportConstants.Colon, "").Replace(ReportConstants.ClosedBrace, "");
-                TextBox argtext = (TextBox)TreeHelper.FindChild<TextBox>(pnlInput.Children[0], macroName);
+                TextBox argtext = (TextBox)TreeHelper.FindChild<TextBox>(pnlInput, macroName);
                 List<string> macroOptions = macroResolver(b.Tag.ToString());
 
                 // Browsing needs either a target name at index 2 or the directobjectpath type.
@@ -585,7 +586,7 @@ namespace ValtaDex.UtilityUI.CustomAction
 
                 Button b = (Button)sender;
 
-                TextBox argtext = (TextBox)TreeHelper.FindChild<TextBox>(pnlInput, RptObjInputConstants.Prefix + b.Tag.ToString());
+                TextBox argtext = (TextBox)TreeHelper.FindChild<TextBox>(pnlInput, RptObjInputConstants.Prefix + b.Tag.ToString().Replace(ReportConstants.OpenProperty, "").Replace(ReportConstants.ClosedProperty, "").Replace(ReportConstants.Colon, "").Replace(ReportConstants.ClosedBrace, ""));
 
                 List<string> macroOptions = macroResolver(b.Tag.ToString());
                 if ((macroOptions.Count >= 3) || macroOptions[1].Equals("adobjectpath", StringComparison.OrdinalIgnoreCase))
@@ -655,7 +656,7 @@ namespace ValtaDex.UtilityUI.CustomAction
                                             // index-aligned.
                                             if (Entry.Properties.Contains(macroOptions[3]))
                                             {
-                                                var data = Entry.Properties[macroOptions[3]].Value.ToString();
+                                                var data = Entry.Properties[macroOptions[3]][0].ToString();
                                                 argvalueItemSource.Add(data);
                                                 ItemSource.Add(data);
                                             }
@@ -693,7 +694,7 @@ namespace ValtaDex.UtilityUI.CustomAction
             this.Cursor = Cursors.Wait;
 
             Button b = (Button)sender;
-            var argtext = (TextBox)TreeHelper.FindChild<TextBox>(pnlInput, RptObjInputConstants.Prefix + b.Tag.ToString());
+            var argtext = (TextBox)TreeHelper.FindChild<TextBox>(pnlInput, RptObjInputConstants.Prefix + b.Tag.ToString().Replace(ReportConstants.OpenProperty, "").Replace(ReportConstants.ClosedProperty, "").Replace(ReportConstants.Colon, "").Replace(ReportConstants.ClosedBrace, ""));
             List<string> macroOptions = macroResolver(b.Tag.ToString());
             // Only tool_file opens a file dialog; every other type reaching here (textboxfile)
             // opens a folder browser.
@@ -1006,7 +1007,7 @@ namespace ValtaDex.UtilityUI.CustomAction
 
                         case "datetill":
                             // Add DateOnly From
-                            arguments.Add(new GExArgument() { Macro = inputmacro, Value = dtpTo.DisplayDate.ToString("yyyy-MM-dd 00:00:00") });
+                            arguments.Add(new GExArgument() { Macro = inputmacro, Value = dtpTo.DisplayDate.ToString("yyyy-MM-dd 23:59:59") });
                             break;
 
                         case "addirectpathbtn":
@@ -1040,8 +1041,8 @@ namespace ValtaDex.UtilityUI.CustomAction
                         case "textdirectobjectpath":
                             var tagg = TreeHelper.FindChild<TextBox>(pnlInput, RptObjInputConstants.Prefix + name);
                             report.Description = report.Description.Replace(inputmacro, tagg.Text);
-                            // The Tag is sent JSON-serialized.
-                            arguments.Add(new GExArgument() { Macro = inputmacro, Value = JsonConvert.SerializeObject(tagg.Tag) });
+                            // The text is sent JSON-serialized.
+                            arguments.Add(new GExArgument() { Macro = inputmacro, Value = JsonConvert.SerializeObject(tagg.Text) });
                             break;
 
                         // Add Textbox
@@ -1156,7 +1157,7 @@ namespace ValtaDex.UtilityUI.CustomAction
                     // CONVERT turns every column into text, so numeric and date columns match the
                     // search too. The filter ORs a LIKE test over all columns, so a row is kept if
                     // any one cell contains the text.
-                    sb.AppendFormat("CONVERT({0}, System.String) LIKE '%{1}%' OR ", col.ColumnName, filterValue);
+                    sb.AppendFormat("CONVERT([{0}], System.String) LIKE '%{1}%' OR ", col.ColumnName, filterValue);
                 }
 
                 //remove the last "OR"
