@@ -68,8 +68,8 @@ namespace ValtaDex.UtilityUI
             else if (status.Equals("Stopped", StringComparison.OrdinalIgnoreCase))
             {
                 lbStatusDetail.Text = "Installed but not Running";
-                btnInstall.Tag = "Refresh";
-                tbInstall.Text = "Refresh";
+                btnInstall.Tag = "Start";
+                tbInstall.Text = "Start";
                 imgInstall.Source = ImageConverter.convertBitToBitmap(ValtaDex.Properties.Resources.refresh);
                 // While the service is installed, the second button uninstalls it instead of
                 // closing the window.
@@ -103,6 +103,10 @@ namespace ValtaDex.UtilityUI
                 }
             }
             else if (btnTag.Equals("Close", StringComparison.OrdinalIgnoreCase))
+            {
+                this.Close();
+            }
+            else if (btnTag.Equals("Start", StringComparison.OrdinalIgnoreCase))
             {
                 if (SchedulerApi.CheckUAC("start"))
                 {
