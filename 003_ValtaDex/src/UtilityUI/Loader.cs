@@ -26,7 +26,8 @@ namespace ValtaDex.UtilityUI
         public Loader(string message = null)
         {
             InitializeComponent();
-            Initialize(message);
+            // Action is assigned after construction here, so the worker starts once the window loads.
+            Loaded += (s, e) => Initialize(message);
         }
 
         private void Initialize(string message = null)
@@ -77,9 +78,14 @@ namespace ValtaDex.UtilityUI
         private void Bgw1_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             Tracer.LogEntrace();
-            // DoWork never sets e.Cancel, so this also closes the window when the action threw.
+            // DoWork never sets e.Cancel, so this also closes the window when the action threw,
+            // after showing its error.
             if (!e.Cancelled)
             {
+                if (e.Error != null)
+                {
+                    MessageBox.Show(e.Error.Message, this.Title, MessageBoxButton.OK, MessageBoxImage.Error);
+                }
                 this.Close();
             }
             Tracer.LogExit();
