@@ -54,14 +54,21 @@ namespace ValtaDex.UtilityUI
             Tracer.LogEntrace();
             if (ValidiateParameters())
             {
-                // Value.Value throws if either number box is empty, because validation does not
-                // check the port or timeout.
+                if (nudTimeOut.Value == null)
+                {
+                    MessageBox.Show("Please provide the TimeOut!", "Warning", MessageBoxButton.OK, MessageBoxImage.Information);
+                    nudTimeOut.Focus();
+                    Tracer.LogExit("Please provide the TimeOut!");
+                    return;
+                }
+                // Both number boxes are known to have a value here, since validation checks the
+                // port and the check above covers the timeout.
                 MailServerSettings msSettings = new MailServerSettings() { UserName = tbUserName.Text, Password = tbPassword.Password, Port = nudPort.Value.Value, ServerName = cbServer.Text.ToString(), UseSSL = cbssl.IsChecked.Value, TimeOut = nudTimeOut.Value.Value, isHighPriority = cbHighPriority.IsChecked.Value };
                 MailServerSettings.Save(msSettings);
 
-                // Close is used rather than setting DialogResult, so the caller's ShowDialog
-                // returns false even after a save.
-                this.Close();
+                // DialogResult is set to true, which closes the window, so the caller's ShowDialog
+                // returns true after a save.
+                DialogResult = true;
             }
             else
             {
@@ -167,6 +174,13 @@ namespace ValtaDex.UtilityUI
                 MessageBox.Show("Please provide the UserName!", "Warning", MessageBoxButton.OK, MessageBoxImage.Information);
                 tbUserName.Focus();
                 Tracer.LogExit("Please provide the UserName!");
+                return false;
+            }
+            if (nudPort.Value == null)
+            {
+                MessageBox.Show("Please provide the Port!", "Warning", MessageBoxButton.OK, MessageBoxImage.Information);
+                nudPort.Focus();
+                Tracer.LogExit("Please provide the Port!");
                 return false;
             }
 
