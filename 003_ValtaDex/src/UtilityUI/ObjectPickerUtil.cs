@@ -153,7 +153,7 @@ namespace ValtaDex.UtilityUI
                         // Columns missing from the result table are skipped and produce no key.
                         if (dt.Columns.Contains(s))
                         {
-                            dict.Add(s, dt.Rows[i][s].ToString());
+                            dict[s] = dt.Rows[i][s].ToString();
                         }
                     }
                     results.Add(dict);
