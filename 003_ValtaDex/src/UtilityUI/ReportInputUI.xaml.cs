@@ -177,7 +177,7 @@ namespace ValtaDex.UtilityUI
                                 newCombo.SelectedIndex = 0;
                                 if(refargument != null && (!string.IsNullOrEmpty(refargument.Value)))
                                 {
-                                    newCombo.SelectedItem = refargument.Value;
+                                    newCombo.SelectedItem = newCombo.Items.Cast<ListBoxItemObject>().FirstOrDefault(i => refargument.Value.Equals(i.Tag)) ?? newCombo.SelectedItem;
                                 }
                             }
                             wpnlOutput.Children.Add(newCombo);      
@@ -201,6 +201,8 @@ namespace ValtaDex.UtilityUI
                             wpnlOutput.Children.Add(dtpFrom);
                             break;
                         case InputMacro.InputMacroTypString:
+                            if (dtpFrom.Parent != null)
+                                dtpFrom = new DatePicker() { SelectedDate = dtpFrom.SelectedDate };
                             wpnlOutput.Children.Add(dtpFrom);
                             break;
                         case InputMacro.InputMacroTypStringLine:
@@ -208,6 +210,8 @@ namespace ValtaDex.UtilityUI
                             // period combo and end date into it. A Period macro seen before any
                             // StringLine macro gets only the end date picker, in its own row.
                             pnlPeriod = wpnlOutput;
+                            if (dtpFrom.Parent != null)
+                                dtpFrom = new DatePicker() { SelectedDate = dtpFrom.SelectedDate };
                             wpnlOutput.Children.Add(dtpFrom);
                             break;
                         case InputMacro.InputMacroPeriod:
@@ -304,6 +308,7 @@ namespace ValtaDex.UtilityUI
                             btRefreshArg.Content = imgRefresh;
                             btRefreshArg.Tag = inputMacro;
                             btRefreshArg.Click += new RoutedEventHandler(btBrowseDialog_Click);
+                            wpnlOutput.Children.Add(refTextBox);
                             wpnlOutput.Children.Add(btRefreshArg);
                             break;
                         case InputMacro.InputMacroTypeAD:
@@ -481,9 +486,9 @@ namespace ValtaDex.UtilityUI
                         // the one for the first braced macro that contains TriggerDelimiter. The
                         // Tag of that combo's selected item is used.
                         string selectedPair = InputMacro.GetCustomReportInputs(Report.ReportName).Where(s => s.StartsWith(InputMacro.InputMacroBraceOpen) && s.Contains(InputMacro.TriggerDelimiter)).FirstOrDefault();
-                        string pairMacro = selectedPair.Replace(InputMacro.InputMacroBraceOpen, "").Replace(InputMacro.TriggerDelimiter, "").Replace(Delimiters.ParameterSeperator, "").Replace(InputMacro.InputMacroBraceClose, "");
                         if (!string.IsNullOrEmpty(selectedPair))
                         {
+                            string pairMacro = selectedPair.Replace(InputMacro.InputMacroBraceOpen, "").Replace(InputMacro.TriggerDelimiter, "").Replace(Delimiters.ParameterSeperator, "").Replace(InputMacro.InputMacroBraceClose, "");
                             ComboBox combTargetName = TreeHelper.FindChild<ComboBox>(pnlInput, InputMacro.ControlIDPrefix + pairMacro);
                             ListBoxItemObject item = (ListBoxItemObject)combTargetName.SelectedItem;
                             argumentList.Add(new GExArgument() { Macro = targetMacro, Value = item.Tag.ToString() });
@@ -911,7 +916,7 @@ namespace ValtaDex.UtilityUI
             {
                 this.Cursor = System.Windows.Input.Cursors.Wait;
                 System.Windows.Controls.Button pressedBtn = sender as System.Windows.Controls.Button;
-                TextBox refTextBox = TreeHelper.FindChild<TextBox>(pnlInput, InputMacro.ControlIDPrefix + pressedBtn.Tag.ToString()); ;
+                TextBox refTextBox = TreeHelper.FindChild<TextBox>(pnlInput, InputMacro.ControlIDPrefix + pressedBtn.Tag.ToString().Replace(InputMacro.InputMacroBraceOpen, "").Replace(InputMacro.TriggerDelimiter, "").Replace(Delimiters.ParameterSeperator, "").Replace(InputMacro.ListValueIndicator, "").Replace(InputMacro.InputMacroBraceClose, "")); ;
                 List<string> macroOptions = macroResolver(pressedBtn.Tag.ToString());
                 if (macroOptions.Count >= 3 || macroOptions[1].Equals(InputMacro.InputMacroTypArgumentRefresh, StringComparison.OrdinalIgnoreCase))
                 {
@@ -967,7 +972,7 @@ namespace ValtaDex.UtilityUI
                                         DirectoryEntry diEntry = GingerEx.Settings.ScopeDetailADBinder.GetDirectoryEntryFromADsPath(selItem.ADsPath, Scope.UserName, Scope.Password);
                                         if (diEntry.Properties.Contains(macroOptions[3]))
                                         {
-                                            string prop = diEntry.Properties[macroOptions[3]].Value.ToString();
+                                            string prop = diEntry.Properties[macroOptions[3]][0].ToString();
                                             selectValueList.Add(prop);
                                             selectNameList.Add(prop);
                                         }
@@ -1001,7 +1006,7 @@ namespace ValtaDex.UtilityUI
         {
             this.Cursor = System.Windows.Input.Cursors.Wait;
             System.Windows.Controls.Button pressedBtn = sender as System.Windows.Controls.Button;
-            TextBox refTextBox = TreeHelper.FindChild<TextBox>(pnlInput, InputMacro.ControlIDPrefix + pressedBtn.Tag.ToString()); ;
+            TextBox refTextBox = TreeHelper.FindChild<TextBox>(pnlInput, InputMacro.ControlIDPrefix + pressedBtn.Tag.ToString().Replace(InputMacro.InputMacroBraceOpen, "").Replace(InputMacro.TriggerDelimiter, "").Replace(Delimiters.ParameterSeperator, "").Replace(InputMacro.ListValueIndicator, "").Replace(InputMacro.InputMacroBraceClose, "")); ;
             List<string> macroOptions = macroResolver(pressedBtn.Tag.ToString());
             // The InputMacroType type opens a file dialog; any other type opens a folder dialog.
             if (macroOptions[1].ToLower().Equals(InputMacro.InputMacroType.ToLower()))
