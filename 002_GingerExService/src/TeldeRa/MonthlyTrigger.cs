@@ -93,6 +93,7 @@ namespace TeldeRa
                         CronTriggerImpl trigger = new CronTriggerImpl(triggerName, triggerGroupName, jobName, jobGroupName, triggerCronText);
 
                         trigger.MisfireInstruction = MisfireInstruction.CronTrigger.DoNothing;
+                        trigger.TimeZone = TimeZoneInfo.Utc;
 
                         if (ExpireTimeUTC.HasValue)
                         {
@@ -141,6 +142,7 @@ namespace TeldeRa
                 CronTriggerImpl trigger = new CronTriggerImpl(triggerName, triggerGroupName, jobName, jobGroupName, triggerCronText);
 
                 trigger.MisfireInstruction = MisfireInstruction.CronTrigger.DoNothing;
+                trigger.TimeZone = TimeZoneInfo.Utc;
 
                 if (ExpireTimeUTC.HasValue)
                 {
