@@ -378,6 +378,7 @@ namespace PlannerLib.BE
             string resolvedDescription = description;
             if (customFields != null && customFields.Count > 0)
             {
+                resolvedDescription = resolvedDescription ?? string.Empty;
                 List<string> customFieldsStr = new List<string>();
                 string joinedStr;
                 foreach (var item in customFields)
