@@ -98,6 +98,8 @@ namespace Planner.Tests
             string saved = GraphApi.GetTaskDetail(task.Id, true).Description;
             Assert.Equal("Buy the blue one", PMUtil.GetCustomFieldResolvedDescription(saved));
             Assert.Equal("12", PMUtil.GetCustomFieldValuesFromDescription(saved, fields)["cost"].ToString());
+            // A task with no description still keeps its values.
+            Assert.Equal("12", PMUtil.GetCustomFieldValuesFromDescription(PMUtil.SetCustomFieldValuesInDescription(null, new Dictionary<string, object> { ["cost"] = 12 }), fields)["cost"].ToString());
         }
 
         [Fact]
@@ -127,9 +129,11 @@ namespace Planner.Tests
         {
             Plan plan = StandIn.NewPlan("Details");
             PlannerTask2 task = StandIn.NewTask(plan, "Hike", task: new PlannerTask2 { StartDateTime = new DateTimeOffset(2030, 5, 1, 12, 0, 0, TimeSpan.Zero) });
+            GraphApi.UpdateTaskDetails(GraphApi.GetTaskDetailForNewTask(task.Id), new PlannerTaskDetails { Description = "Bring water" });
             var vm = new TaskDetailViewModel { TaskId = task.Id };
             await vm.LoadTask();
             Assert.Equal("megan", vm.CreatedBy);
+            Assert.Equal("Bring water", vm.Description);
             Assert.Equal("Hike", GraphApi.GetTaskById(task.Id).Title);
 
             vm.StartDate = null;
