@@ -309,7 +309,6 @@ namespace PlannerAddIn.BE
         /// <summary>
         /// Merges into oldchecklistItems in place and makes it the task's checklist. Old keys
         /// missing from newCklist are set to null, then every new item is written over its key.
-        /// oldchecklistItems must be non-null whenever newCklist is.
         /// </summary>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static void SetChecklistItems(this PlannerTaskDetails currentTw, PlannerChecklistItems oldchecklistItems, PlannerChecklistItems newCklist)
@@ -331,6 +330,10 @@ namespace PlannerAddIn.BE
 
             if (newCklist != null)
             {
+                if (oldchecklistItems == null)
+                {
+                    oldchecklistItems = new PlannerChecklistItems();
+                }
                 // now add the new one, this will override if the same, even if ordinal is duplicated
                 foreach (var item in newCklist)
                 {
@@ -367,8 +370,7 @@ namespace PlannerAddIn.BE
         /// <summary>
         /// The same merge for links, keyed by attachment address. An old key is kept when some
         /// attachment has that address in any letter case, and each attachment is rewritten with
-        /// its Name as alias and the fixed preview priority. oldAttachments must be non-null
-        /// whenever attachments is.
+        /// its Name as alias and the fixed preview priority.
         /// </summary>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static void SetAttachements(this PlannerTaskDetails currentTdw, PlannerExternalReferences oldAttachments, List<TaskAttachment> attachments)
@@ -388,6 +390,10 @@ namespace PlannerAddIn.BE
             // add the new one, this will override if the same, even if ordinal is duplicated
             if (attachments != null)
             {
+                if (oldAttachments == null)
+                {
+                    oldAttachments = new PlannerExternalReferences();
+                }
                 foreach (var attachment in attachments)
                 {
                     oldAttachments[attachment.Address] = new PlannerExternalReference() { Alias = attachment.Name, PreviewPriority = "8585185059869646494208_hMP07276~9130259994165141339" };
@@ -590,11 +596,11 @@ namespace PlannerAddIn.BE
             {
                 if (!string.IsNullOrEmpty(item1) && item2 != null)
                 {
-                    // Takes the last character of each comma-separated entry as a digit and
-                    // subtracts one, so "a1,b3" becomes [0, 2], which is then compared with item2
+                    // Takes the trailing digits of each comma-separated entry as a number and
+                    // subtracts one, so "a1,b12" becomes [0, 11], which is then compared with item2
                     // as a set. An entry with no trailing digit throws. The exception is caught
                     // and logged, and the result stays true.
-                    var list = item1.Split(',').Select(a => Convert.ToInt32(a[a.Length - 1].ToString()) - 1).ToList();
+                    var list = item1.Split(',').Select(a => Convert.ToInt32(new string(a.Reverse().TakeWhile(char.IsDigit).Reverse().ToArray())) - 1).ToList();
                     if (list.Except(item2).Any())
                         retVal = false;
                     else if (item2.Except(list).Any())
