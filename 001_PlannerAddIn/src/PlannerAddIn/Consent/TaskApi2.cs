@@ -164,7 +164,7 @@ namespace PlannerAddIn.Consent
             List<Plan> plans = new List<Plan>();
             // This blocks on the async batch call. A group with no plans may map to a null list,
             // which the loop below skips.
-            var groupToPlansDict = ResolveGroupsToPlansBatchedAsync(groupsToResolve.Select(a => a.Id).ToList()).Result;
+            var groupToPlansDict = Task.Run(() => ResolveGroupsToPlansBatchedAsync(groupsToResolve.Select(a => a.Id).ToList())).Result;
             foreach (KeyValuePair<string, List<PlanDetails2>> keyValuePair in groupToPlansDict)
             {
                 if (keyValuePair.Value != null)
@@ -364,7 +364,7 @@ namespace PlannerAddIn.Consent
 
             // One task id is sent as a batch of one. The result is null when the response lacks
             // that id.
-            Dictionary<string, TaskDetail2> dict = GetTaskDetailsBatchedAsync(new List<string> { taskId }).Result;
+            Dictionary<string, TaskDetail2> dict = Task.Run(() => GetTaskDetailsBatchedAsync(new List<string> { taskId })).Result;
 
             if (dict != null && dict.ContainsKey(taskId))
             {
