@@ -125,6 +125,18 @@ namespace Planner.Tests
         }
 
         [Fact]
+        public void FirstChecklistItemAndAttachmentGoToDetailsThatHadNone()
+        {
+            var details = new PlannerTaskDetails();
+            var checklist = new PlannerChecklistItems();
+            string id = checklist.AddChecklistItem("Tent");
+            details.SetChecklistItems(null, checklist);
+            Assert.Equal("Tent", details.Checklist[id].Title);
+            details.SetAttachements(null, new List<TaskAttachment> { new TaskAttachment { Name = "Spec", Address = "https://example.com/spec.docx" } });
+            Assert.Equal("Spec", details.References["https://example.com/spec.docx"].Alias);
+        }
+
+        [Fact]
         public async System.Threading.Tasks.Task TaskDetailViewSendsEachEditAfterLoading()
         {
             Plan plan = StandIn.NewPlan("Details");
