@@ -70,7 +70,16 @@ namespace ValtaDex.Planner.UtilityUI
                     if (MessageBox.Show("Template name '" + tbTemplateName.Text + "' already exists, please overwrite or change template name.", "Error Occured", MessageBoxButton.YesNo, MessageBoxImage.Question) != MessageBoxResult.Yes) return;
                 }
 
-                PlanTemplateUtil.CreateExcelTemplate(Scope, tbTemplateName.Text, tbFilePath.Text);
+                try
+                {
+                    PlanTemplateUtil.CreateExcelTemplate(Scope, tbTemplateName.Text, tbFilePath.Text);
+                }
+                catch (Exception ex)
+                {
+                    ElreVan.Utilities.Tracer.LogException(ex);
+                    MessageBox.Show(PlannerAddIn.BE.Common.GetDetailedMsg(ex), "Error Occured", MessageBoxButton.OK, MessageBoxImage.Information);
+                    return;
+                }
 
                 MessageBox.Show("Created Successfully!!!", "Error Occured", MessageBoxButton.OK, MessageBoxImage.Information);
                 // Setting DialogResult closes a window opened with ShowDialog.
