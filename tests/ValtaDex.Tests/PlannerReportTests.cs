@@ -228,6 +228,16 @@ namespace ValtaDex.Tests
             Assert.Equal(new object[] { "Hang the big signs", 100, GraphApi.SearchUsers("Adele").Single().Id }, new object[] { saved.Title, saved.PercentComplete, saved.Assignments.Single().Key });
         }
 
+        [Fact]
+        public void BulkEdit_AssigneeSearchTypedBeforeTheMembersAreLoaded_FiltersThemOnceLoaded()
+        {
+            var task = new ValtaDex.Planner.TaskInfo { AssignedTo = "Adele Vance" };
+            task.SearchText = "Me";
+            task.PlanMembers = new List<UserWrapper> { new UserWrapper { Id = "1", DisplayName = "Adele Vance", Assigned = true }, new UserWrapper { Id = "2", DisplayName = "Megan Bowen" }, new UserWrapper { Id = "3", DisplayName = "Lee Gu" } };
+            Assert.Equal(new[] { "Megan Bowen" }, task.UnAssignedUsers.Select(u => u.DisplayName));
+            Assert.Empty(task.AssignedUsers);
+        }
+
         private static void Step(string method, params object[] arguments)
         {
             typeof(PlannerActionUtil).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, arguments);
