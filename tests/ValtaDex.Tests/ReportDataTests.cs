@@ -146,6 +146,11 @@ namespace ValtaDex.Tests
             Assert.Null(GingerExReport.GetReport("Mailboxes_Mine"));
             Assert.True(PlannerHome.IsRefreshReportList);
 
+            // A view of an older file (column names only, after a same-named one with no report id) is saved again with its columns.
+            File.WriteAllText(ReportViewInfo.JSONPath, "[{\"Name\":\"Old\"},{\"ReportID\":\"Mailboxes\",\"Name\":\"Old\",\"Columns\":[\"DisplayName\",\"Alias\"]}]");
+            ReportViewInfo.Save(ReportViewInfo.GetViewDetail("Mailboxes", "Old"));
+            Assert.Equal(new[] { "DisplayName", "Alias" }, ReportViewInfo.GetViewDetail("Mailboxes", "Old").ColumnDetails.Select(c => c.Name));
+
             ReportViewInfo.RemoveAllViews("Mailboxes");
             Assert.Empty(ReportViewInfo.LoadViews("Mailboxes"));
         }
