@@ -600,8 +600,15 @@ namespace ValtaDex
                     if (lbView.Text != "Default View")
                     {
                         ReportViewInfo viewDetails = ReportViewInfo.GetViewDetail(CurrentReport.ReportID, lbView.Text);
-                        viewDetails.SetNewColumnDetails(addRemoveCol.SelectedColumns);
-                        ReportViewInfo.Save(viewDetails);
+                        if (viewDetails != null)
+                        {
+                            viewDetails.SetNewColumnDetails(addRemoveCol.SelectedColumns);
+                            ReportViewInfo.Save(viewDetails);
+                        }
+                        else
+                        {
+                            UserReportColumn.SavedReportColumns(CurrentReport.ReportID, addRemoveCol.SelectedColumns);
+                        }
                     }
                     else
                     {
