@@ -431,8 +431,8 @@ namespace PlannerAddIn.UI
                 foreach (DataColumn dc in dv.Table.Columns)
                 {
                     // Each column gets a LIKE term joined by OR. For columns Task and Error with
-                    // text a'b this gives "Task like '%a''b%' OR Error like '%a''b%'".
-                    sb.AppendFormat("{0} like '%{1}%' OR ", dc.ColumnName, EscapeLikeValue(textbox));
+                    // text a'b this gives "[Task] like '%a''b%' OR [Error] like '%a''b%'".
+                    sb.AppendFormat("[{0}] like '%{1}%' OR ", dc.ColumnName, EscapeLikeValue(textbox));
                 }
                 // This drops the trailing "OR " (3 characters) after the last term.
                 sb.Remove(sb.Length - 3, 3);
