@@ -1,6 +1,6 @@
 // Stand-in for the PackIcon controls of MahApps.Metro.IconPacks. The code of 001 names PackIconMaterial,
 // PackIconMaterialKind and PackIconModern under MahApps.Metro.Controls (and its XAML uses the controls
-// xmlns), so they live there; their shared base is in MahApps.Metro.IconPacks, which UcTask.2 imports.
+// xmlns), so they live there; their shared base is in MahApps.Metro.IconPacks, which UcTask.Editing.cs imports.
 // Each kind is drawn as a plain Unicode symbol, not as the icon set's artwork.
 using System;
 using System.Globalization;
