@@ -880,7 +880,7 @@ namespace PlannerAddIn
         }
 
         /// <summary>The details of the plan's settings task, which hold its custom field settings; null when it has none.</summary>
-        private PlannerTaskDetails GetChecklistFromIn2Bucket()
+        private PlannerTaskDetails GetCustomFieldSettingsDetails()
         {
             return GraphApi.SearchTask(taskVM.CurrentTw.PlanId, "searchCustomField");
         }

@@ -60,16 +60,16 @@ namespace PlannerAddIn
                     tbDescription.Text = PMUtil.GetCustomFieldResolvedDescription(taskVM.CurrentTdw.Description);
                 }
 
-                PlannerTaskDetails bucket2Tdw = await Task.Run(() =>
+                PlannerTaskDetails settingsTdw = await Task.Run(() =>
                 {
-                    return GetChecklistFromIn2Bucket();
+                    return GetCustomFieldSettingsDetails();
                 });
 
                 // Custom fields come from the description of the details returned by
-                // GetChecklistFromIn2Bucket. A null result skips them.
-                if (bucket2Tdw != null)
+                // GetCustomFieldSettingsDetails. A null result skips them.
+                if (settingsTdw != null)
                 {
-                    AddCustomFields(bucket2Tdw.Description, taskVM.CurrentTdw.Description);
+                    AddCustomFields(settingsTdw.Description, taskVM.CurrentTdw.Description);
                 }
 
                 // Get the checklist
