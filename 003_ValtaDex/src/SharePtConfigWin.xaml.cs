@@ -49,8 +49,8 @@ namespace ValtaDex
 
             // The title and update text come from the configuration lookup, so a window shown
             // without this call keeps its XAML text.
-            tbUpdateText.Text = Definitions.ScepificConfigr[EnvironmentUTCal.SharePtSetgsUpdateBtnText];
-            this.Title = Definitions.ScepificConfigr[EnvironmentUTCal.SharePtSetgsTitle];
+            tbUpdateText.Text = Definitions.SharePointWindowTexts[SharePointWindowText.SharePtSetgsUpdateBtnText];
+            this.Title = Definitions.SharePointWindowTexts[SharePointWindowText.SharePtSetgsTitle];
         }
         /// <summary>
         /// Order matters: the server fields are checked, the host name is resolved and the server
@@ -85,13 +85,13 @@ namespace ValtaDex
                         }
                         else
                         {
-                            MessageBox.Show(resultText, Definitions.ScepificConfigr[EnvironmentUTCal.SharePtSetgsSQLConnError1], MessageBoxButton.OK, MessageBoxImage.Error);
+                            MessageBox.Show(resultText, Definitions.SharePointWindowTexts[SharePointWindowText.SharePtSetgsSQLConnError1], MessageBoxButton.OK, MessageBoxImage.Error);
                         }
                     }
                 }
                 else
                 {
-                    MessageBox.Show(resultText, Definitions.ScepificConfigr[EnvironmentUTCal.SharePtSetgsConnError1], MessageBoxButton.OK, MessageBoxImage.Error);
+                    MessageBox.Show(resultText, Definitions.SharePointWindowTexts[SharePointWindowText.SharePtSetgsConnError1], MessageBoxButton.OK, MessageBoxImage.Error);
                 }
                 this.Cursor = Cursors.Arrow;
             }
@@ -106,19 +106,19 @@ namespace ValtaDex
 
             if (String.IsNullOrEmpty(tbSPServer.Text))
             {
-                MessageBox.Show(Definitions.ScepificConfigr[EnvironmentUTCal.SharePtSetgsValidation1], Definitions.ScepificConfigr[EnvironmentUTCal.SharePtSetgsValidationTitle], MessageBoxButton.OK, MessageBoxImage.Information);
+                MessageBox.Show(Definitions.SharePointWindowTexts[SharePointWindowText.SharePtSetgsValidation1], Definitions.SharePointWindowTexts[SharePointWindowText.SharePtSetgsValidationTitle], MessageBoxButton.OK, MessageBoxImage.Information);
                 return SPConfig;
             }
 
             if (String.IsNullOrEmpty(tbUsername.Text.Trim()))
             {
-                MessageBox.Show(Definitions.ScepificConfigr[EnvironmentUTCal.SharePtSetgsValidation2], Definitions.ScepificConfigr[EnvironmentUTCal.SharePtSetgsValidationTitle], MessageBoxButton.OK, MessageBoxImage.Information);
+                MessageBox.Show(Definitions.SharePointWindowTexts[SharePointWindowText.SharePtSetgsValidation2], Definitions.SharePointWindowTexts[SharePointWindowText.SharePtSetgsValidationTitle], MessageBoxButton.OK, MessageBoxImage.Information);
                 return SPConfig;
             }
 
             if (String.IsNullOrEmpty(tbPassword.Password))
             {
-                MessageBox.Show(Definitions.ScepificConfigr[EnvironmentUTCal.SharePtSetgsValidation3], Definitions.ScepificConfigr[EnvironmentUTCal.SharePtSetgsValidationTitle], MessageBoxButton.OK, MessageBoxImage.Information);
+                MessageBox.Show(Definitions.SharePointWindowTexts[SharePointWindowText.SharePtSetgsValidation3], Definitions.SharePointWindowTexts[SharePointWindowText.SharePtSetgsValidationTitle], MessageBoxButton.OK, MessageBoxImage.Information);
                 return SPConfig;
             }
 
@@ -141,25 +141,25 @@ namespace ValtaDex
 
             if (String.IsNullOrEmpty(tbSqlServerName.Text))
             {
-                MessageBox.Show(Definitions.ScepificConfigr[EnvironmentUTCal.SharePtSetgsSQLValidation1], Definitions.ScepificConfigr[EnvironmentUTCal.SharePtSetgsValidationTitle], MessageBoxButton.OK, MessageBoxImage.Information);
+                MessageBox.Show(Definitions.SharePointWindowTexts[SharePointWindowText.SharePtSetgsSQLValidation1], Definitions.SharePointWindowTexts[SharePointWindowText.SharePtSetgsValidationTitle], MessageBoxButton.OK, MessageBoxImage.Information);
                 return sqlDBConfig;
             }
 
             if (String.IsNullOrEmpty(tbSqlDBName.Text))
             {
-                MessageBox.Show(Definitions.ScepificConfigr[EnvironmentUTCal.SharePtSetgsSQLValidation2], Definitions.ScepificConfigr[EnvironmentUTCal.SharePtSetgsValidationTitle], MessageBoxButton.OK, MessageBoxImage.Information);
+                MessageBox.Show(Definitions.SharePointWindowTexts[SharePointWindowText.SharePtSetgsSQLValidation2], Definitions.SharePointWindowTexts[SharePointWindowText.SharePtSetgsValidationTitle], MessageBoxButton.OK, MessageBoxImage.Information);
                 return sqlDBConfig;
             }
 
             if (String.IsNullOrEmpty(tbSqlUserName.Text))
             {
-                MessageBox.Show(Definitions.ScepificConfigr[EnvironmentUTCal.SharePtSetgsSQLValidation3], Definitions.ScepificConfigr[EnvironmentUTCal.SharePtSetgsValidationTitle], MessageBoxButton.OK, MessageBoxImage.Information);
+                MessageBox.Show(Definitions.SharePointWindowTexts[SharePointWindowText.SharePtSetgsSQLValidation3], Definitions.SharePointWindowTexts[SharePointWindowText.SharePtSetgsValidationTitle], MessageBoxButton.OK, MessageBoxImage.Information);
                 return sqlDBConfig;
             }
 
             if (String.IsNullOrEmpty(tbSqlPassword.Password))
             {
-                MessageBox.Show(Definitions.ScepificConfigr[EnvironmentUTCal.SharePtSetgsSQLValidation4], Definitions.ScepificConfigr[EnvironmentUTCal.SharePtSetgsValidationTitle], MessageBoxButton.OK, MessageBoxImage.Information);
+                MessageBox.Show(Definitions.SharePointWindowTexts[SharePointWindowText.SharePtSetgsSQLValidation4], Definitions.SharePointWindowTexts[SharePointWindowText.SharePtSetgsValidationTitle], MessageBoxButton.OK, MessageBoxImage.Information);
                 return sqlDBConfig;
             }
 
@@ -178,7 +178,7 @@ namespace ValtaDex
         }
         private void RpShell_Click(object sender, RoutedEventArgs e)
         {
-            ValtaDex.UtilityUI.HelpTextControl windowHelp = new ValtaDex.UtilityUI.HelpTextControl(System.IO.Path.Combine(StringResolver.ExecutingPath, Definitions.ScepificConfigr[EnvironmentUTCal.SharePtSetgsHelpfulpath]));
+            ValtaDex.UtilityUI.HelpTextControl windowHelp = new ValtaDex.UtilityUI.HelpTextControl(System.IO.Path.Combine(StringResolver.ExecutingPath, Definitions.SharePointWindowTexts[SharePointWindowText.SharePtSetgsHelpfulpath]));
             windowHelp.ShowDialog();
         }
 
@@ -202,7 +202,7 @@ namespace ValtaDex
                 {
                     // On failure, the connection-string out value carries the text shown to the
                     // user.
-                    MessageBox.Show(sConString, Definitions.ScepificConfigr[EnvironmentUTCal.SharePtSetgsMessage], MessageBoxButton.OK, MessageBoxImage.Error);
+                    MessageBox.Show(sConString, Definitions.SharePointWindowTexts[SharePointWindowText.SharePtSetgsMessage], MessageBoxButton.OK, MessageBoxImage.Error);
 
                 }
             }
@@ -217,21 +217,21 @@ namespace ValtaDex
 
             foreach (string value in conData)
             {
-                if (value.StartsWith(Definitions.ScepificConfigr[EnvironmentUTCal.SharePtSetgsProperty1]))
+                if (value.StartsWith(Definitions.SharePointWindowTexts[SharePointWindowText.SharePtSetgsProperty1]))
                 {
                     // Split('=')[1] keeps only the text between the first and second '='. For
                     // example, "k=a=b" gives "a", and a segment with no '=' throws.
                     tbSqlServerName.Text = value.Split('=')[1];
                 }
-                else if (value.StartsWith(Definitions.ScepificConfigr[EnvironmentUTCal.SharePtSetgsProperty2]))
+                else if (value.StartsWith(Definitions.SharePointWindowTexts[SharePointWindowText.SharePtSetgsProperty2]))
                 {
                     tbSqlDBName.Text = value.Split('=')[1];
                 }
-                else if (value.StartsWith(Definitions.ScepificConfigr[EnvironmentUTCal.SharePtSetgsProperty3]))
+                else if (value.StartsWith(Definitions.SharePointWindowTexts[SharePointWindowText.SharePtSetgsProperty3]))
                 {
                     tbSqlUserName.Text = value.Split('=')[1];
                 }
-                else if (value.StartsWith(Definitions.ScepificConfigr[EnvironmentUTCal.SharePtSetgsProperty4]))
+                else if (value.StartsWith(Definitions.SharePointWindowTexts[SharePointWindowText.SharePtSetgsProperty4]))
                 {
                     tbSqlPassword.Password = value.Split('=')[1];
                 }

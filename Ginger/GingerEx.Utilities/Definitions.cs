@@ -3,7 +3,7 @@ using System.Collections.Generic;
 namespace GingerEx.Utilities
 {
     /// <summary>The texts of the SharePoint scope window.</summary>
-    public enum EnvironmentUTCal
+    public enum SharePointWindowText
     {
         SharePtSetgsTitle,
         SharePtSetgsUpdateBtnText,
@@ -30,28 +30,28 @@ namespace GingerEx.Utilities
     public static class Definitions
     {
         /// <summary>The SharePoint scope window's texts; Property1 to 4 are the keys of the content database's connection string.</summary>
-        public static readonly Dictionary<EnvironmentUTCal, string> ScepificConfigr = new Dictionary<EnvironmentUTCal, string>
+        public static readonly Dictionary<SharePointWindowText, string> SharePointWindowTexts = new Dictionary<SharePointWindowText, string>
         {
-            { EnvironmentUTCal.SharePtSetgsTitle, "Update SharePoint Configurations" },
-            { EnvironmentUTCal.SharePtSetgsUpdateBtnText, "Update" },
-            { EnvironmentUTCal.SharePtSetgsValidationTitle, "Validation required" },
-            { EnvironmentUTCal.SharePtSetgsValidation1, "SharePoint server cannot be empty." },
-            { EnvironmentUTCal.SharePtSetgsValidation2, "Username cannot be empty." },
-            { EnvironmentUTCal.SharePtSetgsValidation3, "Password cannot be empty." },
-            { EnvironmentUTCal.SharePtSetgsSQLValidation1, "SQL server name cannot be empty." },
-            { EnvironmentUTCal.SharePtSetgsSQLValidation2, "SQL database name cannot be empty." },
-            { EnvironmentUTCal.SharePtSetgsSQLValidation3, "SQL username cannot be empty." },
-            { EnvironmentUTCal.SharePtSetgsSQLValidation4, "SQL password cannot be empty." },
-            { EnvironmentUTCal.SharePtSetgsConnError1, "SharePoint server connection failed" },
-            { EnvironmentUTCal.SharePtSetgsSQLConnError1, "SQL server connection failed" },
-            { EnvironmentUTCal.SharePtSetgsMessage, "SharePoint content database" },
-            { EnvironmentUTCal.SharePtSetgsHelpfulpath, @"SharePoint\Enable-PSRemotingForSharePoint.txt" },
-            { EnvironmentUTCal.SharePtSetgsProperty1, "Data Source" },
-            { EnvironmentUTCal.SharePtSetgsProperty2, "Initial Catalog" },
-            { EnvironmentUTCal.SharePtSetgsProperty3, "User ID" },
-            { EnvironmentUTCal.SharePtSetgsProperty4, "Password" },
-            { EnvironmentUTCal.SharePtSetgsSQLAuth, "SQL Server Authentication" },
-            { EnvironmentUTCal.SharePtSetgsSQLWinAuth, "Windows Authentication" }
+            { SharePointWindowText.SharePtSetgsTitle, "Update SharePoint Configurations" },
+            { SharePointWindowText.SharePtSetgsUpdateBtnText, "Update" },
+            { SharePointWindowText.SharePtSetgsValidationTitle, "Validation required" },
+            { SharePointWindowText.SharePtSetgsValidation1, "SharePoint server cannot be empty." },
+            { SharePointWindowText.SharePtSetgsValidation2, "Username cannot be empty." },
+            { SharePointWindowText.SharePtSetgsValidation3, "Password cannot be empty." },
+            { SharePointWindowText.SharePtSetgsSQLValidation1, "SQL server name cannot be empty." },
+            { SharePointWindowText.SharePtSetgsSQLValidation2, "SQL database name cannot be empty." },
+            { SharePointWindowText.SharePtSetgsSQLValidation3, "SQL username cannot be empty." },
+            { SharePointWindowText.SharePtSetgsSQLValidation4, "SQL password cannot be empty." },
+            { SharePointWindowText.SharePtSetgsConnError1, "SharePoint server connection failed" },
+            { SharePointWindowText.SharePtSetgsSQLConnError1, "SQL server connection failed" },
+            { SharePointWindowText.SharePtSetgsMessage, "SharePoint content database" },
+            { SharePointWindowText.SharePtSetgsHelpfulpath, @"SharePoint\Enable-PSRemotingForSharePoint.txt" },
+            { SharePointWindowText.SharePtSetgsProperty1, "Data Source" },
+            { SharePointWindowText.SharePtSetgsProperty2, "Initial Catalog" },
+            { SharePointWindowText.SharePtSetgsProperty3, "User ID" },
+            { SharePointWindowText.SharePtSetgsProperty4, "Password" },
+            { SharePointWindowText.SharePtSetgsSQLAuth, "SQL Server Authentication" },
+            { SharePointWindowText.SharePtSetgsSQLWinAuth, "Windows Authentication" }
         };
     }
 }
