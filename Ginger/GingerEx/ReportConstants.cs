@@ -23,10 +23,10 @@ namespace GingerEx
         public const string SQCommand = " ORDER BY 1";
 
         // Options: "iv:10" (initial value), "options:a|b" (a list's items, after eight characters), "tooltip:text" or "help:text".
-        public const string Formmat1 = "iv:";
-        public const string Formmat2 = "options:";
-        public const string formmat4 = "tooltip:";
-        public const string formmat5 = "help:";
+        public const string InitialValueOption = "iv:";
+        public const string ItemsOption = "options:";
+        public const string ToolTipOption = "tooltip:";
+        public const string HelpOption = "help:";
 
         // The input types (the macro's second part, lower case).
         public const string CntrDatetime = "datetime";

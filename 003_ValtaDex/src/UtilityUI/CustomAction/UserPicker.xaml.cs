@@ -129,7 +129,7 @@ namespace ValtaDex.UtilityUI.CustomAction
                 // control type. Later elements are type-specific options, such as a target name,
                 // an attribute, a prefixed format option, or a trailing boolean literal.
                 var macroOptions = macroResolver(macro);
-                var option = macroOptions.FirstOrDefault(a => a.StartsWith(ReportConstants.Formmat1, StringComparison.OrdinalIgnoreCase));
+                var option = macroOptions.FirstOrDefault(a => a.StartsWith(ReportConstants.InitialValueOption, StringComparison.OrdinalIgnoreCase));
                 var lbl1 = new Label();
                 lbl1.VerticalContentAlignment = System.Windows.VerticalAlignment.Center;
                 var lbl = new Label();
@@ -177,7 +177,7 @@ namespace ValtaDex.UtilityUI.CustomAction
                             // label from being read as the option. Substring(8) drops the option
                             // prefix, and the remainder is a pipe-separated item list. Without
                             // that option the combo stays empty.
-                            var opptionindex = macroOptions.FindIndex(a => a.StartsWith(ReportConstants.Formmat2, StringComparison.OrdinalIgnoreCase));
+                            var opptionindex = macroOptions.FindIndex(a => a.StartsWith(ReportConstants.ItemsOption, StringComparison.OrdinalIgnoreCase));
                             if (opptionindex > 0)
                             {
                                 foreach (var option1 in macroOptions[opptionindex].Substring(8).Split(new string[] { ReportConstants.PipeSeperator }, StringSplitOptions.RemoveEmptyEntries).ToList())
@@ -380,7 +380,7 @@ namespace ValtaDex.UtilityUI.CustomAction
                     }
 
                     // For tool tip
-                    var ToolTipindex = macroOptions.FindIndex(a => a.StartsWith(ReportConstants.formmat4, StringComparison.OrdinalIgnoreCase) || a.StartsWith(ReportConstants.formmat5, StringComparison.OrdinalIgnoreCase));
+                    var ToolTipindex = macroOptions.FindIndex(a => a.StartsWith(ReportConstants.ToolTipOption, StringComparison.OrdinalIgnoreCase) || a.StartsWith(ReportConstants.HelpOption, StringComparison.OrdinalIgnoreCase));
                     if (ToolTipindex > 0)
                     {
                         var tlbl = new System.Windows.Controls.Label();
@@ -555,7 +555,7 @@ namespace ValtaDex.UtilityUI.CustomAction
                         target.OrganisationName = Scope.OrganizationName;
 
                         List<string> ObjectOptions = new List<string>();
-                        int index = macroOptions.FindIndex(a => a.StartsWith(ReportConstants.formmat4, StringComparison.OrdinalIgnoreCase) || a.StartsWith(ReportConstants.formmat5, StringComparison.OrdinalIgnoreCase));
+                        int index = macroOptions.FindIndex(a => a.StartsWith(ReportConstants.ToolTipOption, StringComparison.OrdinalIgnoreCase) || a.StartsWith(ReportConstants.HelpOption, StringComparison.OrdinalIgnoreCase));
                         if (index > 0)
                             ObjectOptions = macroOptions[index].Substring(macroOptions[index].IndexOf(ReportConstants.Colon) + 1).Split(new string[] { ReportConstants.PipeSeperator }, StringSplitOptions.RemoveEmptyEntries).ToList();
 
