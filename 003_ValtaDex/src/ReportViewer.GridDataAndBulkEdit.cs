@@ -29,8 +29,7 @@ namespace ValtaDex
         DataTable GetReportData(RadGridView dataGrid, bool resolveColumn = true, string newLineChar = null)
         {
             Tracer.LogEntrace();
-            DataTable table = new DataTable();
-            table = GingerEx.Utilities.DataUtil.GetDataAsDataTable(GetStringCollectionData(dataGrid, resolveColumn, newLineChar));
+            DataTable table = GingerEx.Utilities.DataUtil.GetDataAsDataTable(GetStringCollectionData(dataGrid, resolveColumn, newLineChar));
             Tracer.LogExit(table.Rows.Count);
             return table;
         }

@@ -1875,8 +1875,7 @@ namespace ValtaDex
         {
             ElreVan.Utilities.Tracer.LogEntrace();
 
-            System.Data.DataTable gridViewData = new System.Data.DataTable();
-            gridViewData = GingerEx.Utilities.DataUtil.GetDataAsDataTable(GetStringCollectionData(dataGrid, resolveColumn, newLineChar));
+            System.Data.DataTable gridViewData = GingerEx.Utilities.DataUtil.GetDataAsDataTable(GetStringCollectionData(dataGrid, resolveColumn, newLineChar));
 
             ElreVan.Utilities.Tracer.LogExit(gridViewData.Rows.Count);
             return gridViewData;

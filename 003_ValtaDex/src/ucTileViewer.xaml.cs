@@ -159,8 +159,7 @@ namespace ValtaDex
                 // boxes are loaded with the action handlers and appended.
                 if (selectedFeature.Equals(Feature.Office365_Report) && selectedcategory.Equals("Favourite reports"))
                 {
-                    List<System.Windows.Controls.GroupBox> gBoxTmp = new List<System.Windows.Controls.GroupBox>();
-                    gBoxTmp = lst.LoadGroupBox(Feature.MS_Sentinel, actionHandler, btnFavouriteAction_Click, btnDeleteReport_Click, tbtnFavouriteReports.IsChecked.Value, showReportAction, String.Empty, selectedcategory, gbName);
+                    List<System.Windows.Controls.GroupBox> gBoxTmp = lst.LoadGroupBox(Feature.MS_Sentinel, actionHandler, btnFavouriteAction_Click, btnDeleteReport_Click, tbtnFavouriteReports.IsChecked.Value, showReportAction, String.Empty, selectedcategory, gbName);
                     gbControls.AddRange(gBoxTmp);
                 }
 
@@ -168,8 +167,7 @@ namespace ValtaDex
                 // boxes.
                 if (selectedFeature.Equals(Feature.O365_Planner) && selectedcategory.Equals("Favourite actions"))
                 {
-                    List<System.Windows.Controls.GroupBox> o365GroupBox = new List<System.Windows.Controls.GroupBox>();
-                    o365GroupBox = lst.LoadGroupBox(Feature.MS_Sentinel, actionHandler, btnFavouriteAction_Click, btnDeleteReport_Click, tbtnFavouriteReports.IsChecked.Value, showReportAction, String.Empty, selectedcategory, gbName);
+                    List<System.Windows.Controls.GroupBox> o365GroupBox = lst.LoadGroupBox(Feature.MS_Sentinel, actionHandler, btnFavouriteAction_Click, btnDeleteReport_Click, tbtnFavouriteReports.IsChecked.Value, showReportAction, String.Empty, selectedcategory, gbName);
                     gbControls.AddRange(o365GroupBox);
                 }
                 foreach (System.Windows.Controls.GroupBox t in gbControls)
@@ -280,8 +278,7 @@ namespace ValtaDex
             // the reports.
             if (showReportAction)
             {
-                List<System.Windows.Controls.GroupBox> o365GroupBox = new List<System.Windows.Controls.GroupBox>();
-                o365GroupBox = lst.LoadGroupBox(Feature.MS_Sentinel, actionHandler, btnFavouriteAction_Click, deleteReportHandler, tbtnFavouriteReports.IsChecked.Value, showReportAction, filteredtext, selectedcategory, gbName);
+                List<System.Windows.Controls.GroupBox> o365GroupBox = lst.LoadGroupBox(Feature.MS_Sentinel, actionHandler, btnFavouriteAction_Click, deleteReportHandler, tbtnFavouriteReports.IsChecked.Value, showReportAction, filteredtext, selectedcategory, gbName);
                 gbControls.AddRange(o365GroupBox);
             }
             pnlTiles.Children.Clear();
@@ -321,8 +318,7 @@ namespace ValtaDex
                 // For favourite actions, only the action tiles are shown, so the feature's own
                 // result is dropped before the action group boxes are added.
                 if (selectedcategory == "Favourite actions") { gbControls.Clear(); }
-                List<System.Windows.Controls.GroupBox> gBoxTmp = new List<System.Windows.Controls.GroupBox>();
-                gBoxTmp = lst.LoadGroupBox(Feature.MS_Sentinel, actionHandler, btnFavouriteAction_Click, btnDeleteReport_Click, tbtnFavouriteReports.IsChecked.Value, showReportAction, String.Empty, selectedcategory, string.IsNullOrEmpty(gbName) ? String.Empty : gbName);
+                List<System.Windows.Controls.GroupBox> gBoxTmp = lst.LoadGroupBox(Feature.MS_Sentinel, actionHandler, btnFavouriteAction_Click, btnDeleteReport_Click, tbtnFavouriteReports.IsChecked.Value, showReportAction, String.Empty, selectedcategory, string.IsNullOrEmpty(gbName) ? String.Empty : gbName);
                 gbControls.AddRange(gBoxTmp);
             }
             pnlTiles.Children.Clear();

@@ -401,8 +401,7 @@ namespace ValtaDex.UtilityUI
                 }
                 DataGridTemplateColumn dcNoCompileReport = new DataGridTemplateColumn();
                 dcNoCompileReport.Header = "SessionID";
-                DataTemplate noReportResultTemplate = new DataTemplate();
-                noReportResultTemplate = this.Resources["dtNoCompileResult"] as DataTemplate;
+                DataTemplate noReportResultTemplate = this.Resources["dtNoCompileResult"] as DataTemplate;
                 dcNoCompileReport.CellTemplate = noReportResultTemplate;
                 dgvReports.Columns.Add(dcNoCompileReport);
                 noOFGridColumns = dgvReports.Columns.Count;
