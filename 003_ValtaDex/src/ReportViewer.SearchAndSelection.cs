@@ -430,7 +430,7 @@ namespace ValtaDex
                 }
                 selectedRowList.Add(selectedRow);
             }
-            Tracer.LogExit((int)selectedRowList.Count);
+            Tracer.LogExit(selectedRowList.Count);
             return selectedRowList;
         }
 
