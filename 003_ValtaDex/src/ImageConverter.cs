@@ -17,7 +17,7 @@ namespace ValtaDex
         {
             using (MemoryStream memory = new MemoryStream())
             {
-                ((Bitmap)value).Save(memory, System.Drawing.Imaging.ImageFormat.Png);
+                value.Save(memory, System.Drawing.Imaging.ImageFormat.Png);
                 // Rewind after saving, or the decoder would start reading at the end of the
                 // stream.
                 memory.Position = 0;

@@ -60,7 +60,7 @@ namespace ValtaDex
             {
                 if (tab.Header.ToString() != "Home")
                 {
-                    O365ReportsItem o365Item = ((Frame)(tab.Content) as Frame).Content as O365ReportsItem;
+                    O365ReportsItem o365Item = ((Frame)(tab.Content)).Content as O365ReportsItem;
                     o365Item.UpdateExchangeServers(o365Item.report);
                 }
             }

@@ -610,7 +610,7 @@ namespace ValtaDex.Planner
                 // Otherwise it falls back to "None".
                 int index = Headers.FindIndex(x => x.Equals(selectedColumn, StringComparison.OrdinalIgnoreCase));
 
-                var combo = ((((dg as DataGridTextColumn).Header as StackPanel).Children[1])) as ComboBox;
+                var combo = (((dg.Header as StackPanel).Children[1])) as ComboBox;
                 if (index != -1)
                 {
                     // Setting SelectedValue raises ComboBox_SelectionChanged, which copies that

@@ -61,7 +61,7 @@ namespace ValtaDex.Planner
 
             InitializeComponent();
 
-            this.Icon = (ImageSource)ImageConverter.convertBitToBitmap(Properties.Resources.jalvimex_48);
+            this.Icon = ImageConverter.convertBitToBitmap(Properties.Resources.jalvimex_48);
            
             Office2013Palette.LoadPreset(Office2013Palette.ColorVariation.White);
             StyleManager.SetTheme(radRibbonView, new Office2016Theme());

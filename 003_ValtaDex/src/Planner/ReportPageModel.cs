@@ -46,7 +46,7 @@ namespace ValtaDex.Planner
             {
                 // A null assignment is ignored, so once a report is chosen the selection can't be
                 // cleared through this setter.
-                if ((object)value != null)
+                if (value != null)
                 {
                     _currentReport = value;
                     OnPropertyChanged("CurrentReport");

@@ -380,8 +380,8 @@ namespace ValtaDex.Planner.UtilityUI
                     }
 
                     //select the tab
-                    TabViewModel selected = (!string.IsNullOrEmpty(this.CheckedItem)) ? items.FirstOrDefault((Func<TabViewModel, bool>)((s) => s.Header == this.CheckedItem)) : null;
-                    selected = ((selected == null) ? ((this.SelectedTab != null) ? items.FirstOrDefault((Func<TabViewModel, bool>)((s) => s.Header == this.SelectedTab.Header)) : null) : selected);
+                    TabViewModel selected = (!string.IsNullOrEmpty(this.CheckedItem)) ? items.FirstOrDefault((s) => s.Header == this.CheckedItem) : null;
+                    selected = ((selected == null) ? ((this.SelectedTab != null) ? items.FirstOrDefault((s) => s.Header == this.SelectedTab.Header) : null) : selected);
                     if (selected == null && items.Count > 0)
                     {
                         selected = items[0];

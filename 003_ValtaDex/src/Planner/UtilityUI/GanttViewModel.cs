@@ -127,7 +127,7 @@ namespace ValtaDex.Planner.UtilityUI
                 // This takes the finer of the two values. With 70 minutes per pixel, zoom 1, a
                 // seven-day range (10080 minutes) and 1050 pixels, it gives 9.6 minutes. If the
                 // range start equals its end, the result is zero.
-                return TimeSpan.FromTicks((long)Math.Min((long)ticksByPixel, maxTicks));
+                return TimeSpan.FromTicks(Math.Min((long)ticksByPixel, maxTicks));
             }
             [MethodImpl(MethodImplOptions.NoInlining)]
             set

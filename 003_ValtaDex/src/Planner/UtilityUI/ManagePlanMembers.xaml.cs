@@ -114,7 +114,7 @@ namespace ValtaDex.Planner.UtilityUI
         private void btAddAssignee_Click(object sender, RoutedEventArgs e)
         {
            var bt= (Button)sender;
-            var user = (UserWrapper)searchedUsers.FirstOrDefault(a=>a.Id.Equals(bt.Tag.ToString()));
+            var user = searchedUsers.FirstOrDefault(a=>a.Id.Equals(bt.Tag.ToString()));
             // The popup Tag set in btnOpenSearch_Click picks the target list. A user whose Id is
             // already queued there is not added again.
             if(popMember.Tag.ToString()== "AddMembers")

@@ -248,7 +248,7 @@ namespace ValtaDex.UtilityUI.ActionUI
                         ValtaDex.UtilityUI.ActionUI.O365Video.VideoUpload videoUploadInput = new ValtaDex.UtilityUI.ActionUI.O365Video.VideoUpload(scope, selectedObjects);
                         if (videoUploadInput.ShowDialog() == true)
                         {
-                            newInputs.AddRange((List<object>)videoUploadInput.Settings);
+                            newInputs.AddRange(videoUploadInput.Settings);
                         }
                         break;
                     case GingerEx.ExchAudit.Action.VideoUploadCSV:

@@ -28,7 +28,7 @@ namespace PlannerLib.UI.Utility
                 using (new UIUtil.WaitCursor())
                 {
                     excelApplication = new Excel.Application();
-                    excelWorkbook = excelApplication.Workbooks.Open((string)filePath, System.Type.Missing, System.Type.Missing, System.Type.Missing,
+                    excelWorkbook = excelApplication.Workbooks.Open(filePath, System.Type.Missing, System.Type.Missing, System.Type.Missing,
                         System.Type.Missing, System.Type.Missing, System.Type.Missing, System.Type.Missing, System.Type.Missing, System.Type.Missing, System.Type.Missing, System.Type.Missing, System.Type.Missing, System.Type.Missing, System.Type.Missing);     
 
                     excelWorksheet = GetWorkSheet(excelWorkbook, sheetname);
