@@ -441,7 +441,7 @@ namespace PlannerAddIn
                     }
                     else
                     {
-                        Temp1 = CustomButtons[ttag] as TextBlock;
+                        Temp1 = CustomButtons[ttag];
                         Temp = null;
                     }
                 }

@@ -525,7 +525,7 @@ namespace ValtaDex.UtilityUI.CustomAction
                 Button b = (Button)sender;
                 string macro = ((Button)sender).Tag.ToString();
                 string macroName = RptObjInputConstants.Prefix + macro.Replace(ReportConstants.OpenProperty, "").Replace(ReportConstants.ClosedProperty, "").Replace(ReportConstants.Colon, "").Replace(ReportConstants.ClosedBrace, "");
-                TextBox argtext = (TextBox)TreeHelper.FindChild<TextBox>(pnlInput, macroName);
+                TextBox argtext = TreeHelper.FindChild<TextBox>(pnlInput, macroName);
                 List<string> macroOptions = macroResolver(b.Tag.ToString());
 
                 // Browsing needs either a target name at index 2 or the directobjectpath type.
@@ -586,7 +586,7 @@ namespace ValtaDex.UtilityUI.CustomAction
 
                 Button b = (Button)sender;
 
-                TextBox argtext = (TextBox)TreeHelper.FindChild<TextBox>(pnlInput, RptObjInputConstants.Prefix + b.Tag.ToString().Replace(ReportConstants.OpenProperty, "").Replace(ReportConstants.ClosedProperty, "").Replace(ReportConstants.Colon, "").Replace(ReportConstants.ClosedBrace, ""));
+                TextBox argtext = TreeHelper.FindChild<TextBox>(pnlInput, RptObjInputConstants.Prefix + b.Tag.ToString().Replace(ReportConstants.OpenProperty, "").Replace(ReportConstants.ClosedProperty, "").Replace(ReportConstants.Colon, "").Replace(ReportConstants.ClosedBrace, ""));
 
                 List<string> macroOptions = macroResolver(b.Tag.ToString());
                 if ((macroOptions.Count >= 3) || macroOptions[1].Equals("adobjectpath", StringComparison.OrdinalIgnoreCase))
@@ -694,7 +694,7 @@ namespace ValtaDex.UtilityUI.CustomAction
             this.Cursor = Cursors.Wait;
 
             Button b = (Button)sender;
-            var argtext = (TextBox)TreeHelper.FindChild<TextBox>(pnlInput, RptObjInputConstants.Prefix + b.Tag.ToString().Replace(ReportConstants.OpenProperty, "").Replace(ReportConstants.ClosedProperty, "").Replace(ReportConstants.Colon, "").Replace(ReportConstants.ClosedBrace, ""));
+            var argtext = TreeHelper.FindChild<TextBox>(pnlInput, RptObjInputConstants.Prefix + b.Tag.ToString().Replace(ReportConstants.OpenProperty, "").Replace(ReportConstants.ClosedProperty, "").Replace(ReportConstants.Colon, "").Replace(ReportConstants.ClosedBrace, ""));
             List<string> macroOptions = macroResolver(b.Tag.ToString());
             // Only tool_file opens a file dialog; every other type reaching here (textboxfile)
             // opens a folder browser.
