@@ -327,7 +327,7 @@ namespace PlannerAddIn
                         };
 
                         // The menu Tag carries member.Id, which MiAssignee_Click copies into
-                        // Temp1.Tag.
+                        // assigneeTextBlock.Tag.
                         var itemTitle = new MenuItem()
                         {
                             Header = member.DisplayName,
@@ -354,10 +354,10 @@ namespace PlannerAddIn
             if (item != null && string.IsNullOrEmpty(item.Header.ToString()))
                 return;
 
-            if (item != null && Temp1 != null)
+            if (item != null && assigneeTextBlock != null)
             {
-                Temp1.Text = item.Header.ToString();
-                Temp1.Tag = item.Tag.ToString();
+                assigneeTextBlock.Text = item.Header.ToString();
+                assigneeTextBlock.Tag = item.Tag.ToString();
             }
 
             lbCreatedby.Text = "Edit Assignees";

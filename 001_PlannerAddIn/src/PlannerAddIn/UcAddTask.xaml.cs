@@ -44,11 +44,11 @@ namespace PlannerAddIn
         private string _targetPlanId = null;
         private bool _shown;
         /// <summary>
-        /// Temp and Temp1 hold the target of a pending assignee pick between btnAssign_Click
+        /// assigneeLabel and assigneeTextBlock hold the target of a pending assignee pick between btnAssign_Click
         /// opening the menu and MiAssignee_Click handling the choice.
         /// </summary>
-        private Label Temp;
-        private TextBlock Temp1;
+        private Label assigneeLabel;
+        private TextBlock assigneeTextBlock;
         private Dictionary<string, TextBlock> CustomButtons = new Dictionary<string, TextBlock>();
         #endregion
 
@@ -285,14 +285,14 @@ namespace PlannerAddIn
             MenuItem m = sender as MenuItem;
             if (m != null && !string.IsNullOrEmpty(m.Header.ToString()))
             {
-                if (Temp != null)
+                if (assigneeLabel != null)
                 {
-                    Temp.Content = m.Header.ToString();
-                    Temp.Tag = m.Tag.ToString();
+                    assigneeLabel.Content = m.Header.ToString();
+                    assigneeLabel.Tag = m.Tag.ToString();
                 }
-                if (Temp1 != null)
+                if (assigneeTextBlock != null)
                 {
-                    Temp1.Text = m.Header.ToString();
+                    assigneeTextBlock.Text = m.Header.ToString();
                 }
                 iconAssign.Kind = PackIconMaterialKind.CheckboxBlankCircle;
             }
@@ -436,13 +436,13 @@ namespace PlannerAddIn
                     // other tag is taken as the name of a Label in this window.
                     if (!CustomButtons.ContainsKey(ttag))
                     {
-                        Temp = this.FindName(ttag) as Label;
-                        Temp1 = null;
+                        assigneeLabel = this.FindName(ttag) as Label;
+                        assigneeTextBlock = null;
                     }
                     else
                     {
-                        Temp1 = CustomButtons[ttag];
-                        Temp = null;
+                        assigneeTextBlock = CustomButtons[ttag];
+                        assigneeLabel = null;
                     }
                 }
                 var cm = this.FindResource("cmButton") as ContextMenu;

@@ -44,14 +44,14 @@ namespace PlannerAddIn
             {
                 var tag = (sender as Button).Tag.ToString();
                 // The Tag names either a custom button entry or a named element. The result is
-                // kept in Temp1 for the context menu that opens next.
+                // kept in assigneeTextBlock for the context menu that opens next.
                 if (!CustomButtons.ContainsKey(tag))
                 {
-                    Temp1 = FindName(tag) as TextBlock;
+                    assigneeTextBlock = FindName(tag) as TextBlock;
                 }
                 else
                 {
-                    Temp1 = CustomButtons[tag];
+                    assigneeTextBlock = CustomButtons[tag];
                 }
             }
             ContextMenu cm = this.FindResource("cmAssignee") as ContextMenu;

@@ -515,7 +515,7 @@ namespace PlannerAddIn
 
         private bool IsCloseConfirmed;
 
-        private TextBlock Temp1;
+        private TextBlock assigneeTextBlock;
 
         private Dictionary<string, TextBlock> CustomButtons;
 
