@@ -23,23 +23,23 @@ namespace ValtaDex
         {
 
             List<GroupBox> list = new List<GroupBox>();
-            IEnumerable<ActionSettings> dummy;
+            IEnumerable<ActionSettings> actions;
             if (feature == GingerEx.Utilities.Feature.EXCHANGE_GINGER_AUDIT){
-                dummy = null;
+                actions = null;
                 // When showReportAction is false, this shows the Bulk and category actions.
                 // Otherwise it shows the SharePoint or licence actions for the chosen category.
                 if (showReportAction is false){
                     if (!string.IsNullOrEmpty(filter)){
-                        dummy = ActionSettings.Load().Where(a => a.ActionName.ToLower().Contains(filter.ToLower())).ToList();
+                        actions = ActionSettings.Load().Where(a => a.ActionName.ToLower().Contains(filter.ToLower())).ToList();
                     }
                     else if (isFavReportAlone){
-                        dummy = ActionSettings.Load().Where(a => a.IsFavouriteAction == true).ToList();
+                        actions = ActionSettings.Load().Where(a => a.IsFavouriteAction == true).ToList();
 
                     }
                     else{
-                        // This query is not materialised, so ActionSettings.Load() runs when dummy
+                        // This query is not materialised, so ActionSettings.Load() runs when actions
                         // is enumerated below.
-                        dummy = ActionSettings.Load().Where(a => a.Category.Equals(selectedcategory));
+                        actions = ActionSettings.Load().Where(a => a.Category.Equals(selectedcategory));
                     }
                     // A Bulk box is only built when the Bulk category is chosen or when favourites
                     // or a filter span all categories.
@@ -90,22 +90,22 @@ namespace ValtaDex
                     // feature.
                     var ft = selectedcategory.Equals(GingerDicser.GetTermResValue(GingerDicser.eTermResKey.SharePoint)) ? GingerEx.Utilities.Feature.SHAREPOINT_WORKBENCH : GingerEx.Utilities.Feature.MANAGE_LICENSE;
                     if (!string.IsNullOrEmpty(filter)){
-                        dummy = ActionSettings.Load().Where(a => a.Feature.Equals(ft) && a.ActionName.ToLower().Contains(filter.ToLower())).ToList();
+                        actions = ActionSettings.Load().Where(a => a.Feature.Equals(ft) && a.ActionName.ToLower().Contains(filter.ToLower())).ToList();
                     }
                     else if (isFavReportAlone){
-                        dummy = ActionSettings.Load().Where(a => a.Feature.Equals(ft) && a.IsFavouriteAction == true).ToList();
+                        actions = ActionSettings.Load().Where(a => a.Feature.Equals(ft) && a.IsFavouriteAction == true).ToList();
                     }
                     else{
-                        dummy = ActionSettings.Load().Where(a => a.Feature.Equals(ft));
+                        actions = ActionSettings.Load().Where(a => a.Feature.Equals(ft));
                     }
                     if (ft == GingerEx.Utilities.Feature.SHAREPOINT_WORKBENCH){
                         // SharePoint actions that need input get no tile in this picker.
-                        dummy = dummy.Where(a => a.IsInputRequired == false);
+                        actions = actions.Where(a => a.IsInputRequired == false);
                     }
                 }
-                if (dummy != null)
+                if (actions != null)
                 {
-                    foreach (ActionSettings action in dummy)
+                    foreach (ActionSettings action in actions)
                     {
                         // Default actions are left out here because they are shown only in the
                         // Bulk box. The action named by the License term never gets a tile.
@@ -243,12 +243,12 @@ namespace ValtaDex
                 Width = 25,
                 Margin = new System.Windows.Thickness(3)
             };
-            BitmapImage bi3 = new BitmapImage();
-            bi3.BeginInit();
+            BitmapImage bitmap = new BitmapImage();
+            bitmap.BeginInit();
             // The relative URI resolves against the application's resources.
-            bi3.UriSource = new Uri("/Images/help_information_icon.png", UriKind.Relative);
-            bi3.EndInit();
-            image.Source = bi3;
+            bitmap.UriSource = new Uri("/Images/help_information_icon.png", UriKind.Relative);
+            bitmap.EndInit();
+            image.Source = bitmap;
             image.SetValue(Grid.ColumnProperty, 1);
             Grid.SetColumn(button, 0);
             Grid.SetColumn(image, 1);
@@ -286,42 +286,42 @@ namespace ValtaDex
                 buttonReport.Click += eventTile;
             }
 
-            Grid grid15 = new Grid();
-            grid15.ColumnDefinitions.Add(new ColumnDefinition() { Width = new System.Windows.GridLength(1, System.Windows.GridUnitType.Star) });
-            grid15.ColumnDefinitions.Add(new ColumnDefinition() { Width = new System.Windows.GridLength(20) });
+            Grid gridTile = new Grid();
+            gridTile.ColumnDefinitions.Add(new ColumnDefinition() { Width = new System.Windows.GridLength(1, System.Windows.GridUnitType.Star) });
+            gridTile.ColumnDefinitions.Add(new ColumnDefinition() { Width = new System.Windows.GridLength(20) });
             if (isCustom)
             {
-                grid15.ColumnDefinitions.Add(new ColumnDefinition() { Width = new System.Windows.GridLength(20) });
+                gridTile.ColumnDefinitions.Add(new ColumnDefinition() { Width = new System.Windows.GridLength(20) });
             }
-            grid15.ColumnDefinitions.Add(new ColumnDefinition() { Width = new System.Windows.GridLength(10) });
+            gridTile.ColumnDefinitions.Add(new ColumnDefinition() { Width = new System.Windows.GridLength(10) });
 
-            Label lbl15 = new Label();
-            lbl15.Content = ItemName;
-            lbl15.Tag = ItemId;
-            lbl15.HorizontalAlignment = System.Windows.HorizontalAlignment.Left;
-            lbl15.VerticalAlignment = System.Windows.VerticalAlignment.Center;
-            Grid.SetColumn(lbl15, 0);
-            grid15.Children.Add(lbl15);
+            Label lblName = new Label();
+            lblName.Content = ItemName;
+            lblName.Tag = ItemId;
+            lblName.HorizontalAlignment = System.Windows.HorizontalAlignment.Left;
+            lblName.VerticalAlignment = System.Windows.VerticalAlignment.Center;
+            Grid.SetColumn(lblName, 0);
+            gridTile.Children.Add(lblName);
 
-            Image image15 = new Image();
+            Image imageFavourite = new Image();
             if (eventFavourite != null)
             {
-                image15.Cursor = System.Windows.Input.Cursors.Hand;
-                image15.Tag = ItemId;
+                imageFavourite.Cursor = System.Windows.Input.Cursors.Hand;
+                imageFavourite.Tag = ItemId;
 
                 if (isFavReport)    //Filled bookmark icon
                 {
-                    image15.Source = ImageConverter.convertBitToBitmap(Properties.Resources.bookmark_plus);
-                    image15.ToolTip = "Remove from Favorite Reports";
+                    imageFavourite.Source = ImageConverter.convertBitToBitmap(Properties.Resources.bookmark_plus);
+                    imageFavourite.ToolTip = "Remove from Favorite Reports";
                 }
                 else                //Outline bookmark icon
                 {
-                    image15.Source = ImageConverter.convertBitToBitmap(Properties.Resources.bookmark_plus_outline);
-                    image15.ToolTip = "Add to Favorite Reports";
+                    imageFavourite.Source = ImageConverter.convertBitToBitmap(Properties.Resources.bookmark_plus_outline);
+                    imageFavourite.ToolTip = "Add to Favorite Reports";
                 }
-                image15.MouseDown += eventFavourite;
-                image15.SetValue(Grid.ColumnProperty, 1);
-                Grid.SetColumn(image15, 1);
+                imageFavourite.MouseDown += eventFavourite;
+                imageFavourite.SetValue(Grid.ColumnProperty, 1);
+                Grid.SetColumn(imageFavourite, 1);
             }
             if (eventDelete != null & isCustom == true)
             {
@@ -331,22 +331,22 @@ namespace ValtaDex
                 imageDelete.ToolTip = "Delete";
                 imageDelete.MouseDown += eventDelete;
                 Grid.SetColumn(imageDelete, 1);
-                grid15.Children.Add(imageDelete);
+                gridTile.Children.Add(imageDelete);
 
                 if (eventFavourite != null)
                 {
-                    Grid.SetColumn(image15, 2);
+                    Grid.SetColumn(imageFavourite, 2);
                 }
 
             }
 
             if (eventFavourite != null)
             {
-                grid15.Children.Add(image15);
+                gridTile.Children.Add(imageFavourite);
             }
 
 
-            buttonReport.Content = grid15;
+            buttonReport.Content = gridTile;
             return buttonReport;
         }
 
