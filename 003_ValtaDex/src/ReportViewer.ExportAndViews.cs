@@ -318,10 +318,7 @@ namespace ValtaDex
                 }
             }
 
-            string SearchText = string.Empty;
-            SearchText = RV_Model.SearchText;
-            
-            sharedInstance = RadGridUtil.SaveCurrentView(CurrentReport.ReportID, tbViewName.Text, !cbSaveAsView.IsChecked.Value, dgvReports, SearchText);
+            sharedInstance = RadGridUtil.SaveCurrentView(CurrentReport.ReportID, tbViewName.Text, !cbSaveAsView.IsChecked.Value, dgvReports, RV_Model.SearchText);
 
             popSaveView.IsOpen = false;
             // Read before the checkbox is reset below, since the label and message depend on the

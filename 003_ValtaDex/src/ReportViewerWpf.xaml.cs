@@ -354,8 +354,7 @@ namespace ValtaDex
                 Image imgHelp1 = new System.Windows.Controls.Image();
                 imgHelp1.Cursor = System.Windows.Input.Cursors.Help;
                 imgHelp1.Margin = new Thickness(5, 0, 0, 0);
-                BitmapImage help1 = ImageConverter.convertBitToBitmap(Properties.Resources.help);
-                imgHelp1.Source = help1;
+                imgHelp1.Source = ImageConverter.convertBitToBitmap(Properties.Resources.help);
                 imgHelp1.Height = 15;
                 imgHelp1.Width = 15;
                 imgHelp1.Tag = "WeekPlan";
@@ -372,8 +371,7 @@ namespace ValtaDex
                 Image imgHelp2 = new Image();
                 imgHelp2.Tag = "AssignToUser";
                 imgHelp2.Margin = new Thickness(5, 0, 0, 0);
-                BitmapImage help2 = ImageConverter.convertBitToBitmap(Properties.Resources.help);
-                imgHelp2.Source = help2;
+                imgHelp2.Source = ImageConverter.convertBitToBitmap(Properties.Resources.help);
 
                 imgHelp2.Cursor = System.Windows.Input.Cursors.Help;
 
@@ -391,8 +389,7 @@ namespace ValtaDex
 
                 Image imgHelp3 = new System.Windows.Controls.Image();
                 imgHelp3.Margin = new Thickness(5, 0, 0, 0);
-                BitmapImage help3 = ImageConverter.convertBitToBitmap(Properties.Resources.help);
-                imgHelp3.Source = help3;
+                imgHelp3.Source = ImageConverter.convertBitToBitmap(Properties.Resources.help);
                 imgHelp3.Cursor = System.Windows.Input.Cursors.Help;
                 imgHelp3.Height = 15;
                 imgHelp3.Width = 15;

@@ -659,9 +659,9 @@ namespace ValtaDex.Planner
         // ******** Returns items from Trello Excel ********** //
         public List<Dictionary<string, string>> GetDataFromTrelloExcel(string filePath)
         {
-            // One list is reused as the ref header output for all three sheet reads. The headers
+            // One variable takes the header output of all three sheet reads. The headers
             // themselves are not used here.
-            List<string> columns = new List<string>();
+            List<string> columns;
 
             // cardDetails
             List<Dictionary<string, string>> cardDetails = ExcelHelper.GetDataFromExcel(filePath, General.TrelloExcel.CardDetailsSheet, false, out columns);
