@@ -445,7 +445,7 @@ namespace ValtaDex.Planner
                 return;
             }
 
-            UserWrapper[] users = tempUsers.Select(a => new UserWrapper((Microsoft.Graph.User)a)).ToArray();
+            UserWrapper[] users = tempUsers.Select(a => new UserWrapper(a)).ToArray();
 
             List<UserWrapper> items = new List<UserWrapper>(users);
 
