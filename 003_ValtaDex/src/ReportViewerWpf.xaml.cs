@@ -123,22 +123,22 @@ namespace ValtaDex
                                 // type is All.
                                 if (actionsetting.ActionName.Equals(ActionSettings.ADDREMOVECOLUMNSBUTTON) == false || scope.ScopeType == ScopeType.All)
                                 {
-                                    MenuItem item1 = new MenuItem();
-                                    item1.Header = actionsetting.ActionName;
-                                    item1.Tag = actionsetting;
-                                    item1.Click += new RoutedEventHandler(tsmiAction_Click);
+                                    MenuItem actionItem = new MenuItem();
+                                    actionItem.Header = actionsetting.ActionName;
+                                    actionItem.Tag = actionsetting;
+                                    actionItem.Click += new RoutedEventHandler(tsmiAction_Click);
                                     if (string.IsNullOrEmpty(actionsetting.Category))
                                     {
-                                        cmsActions.Items.Add(item1);
+                                        cmsActions.Items.Add(actionItem);
                                     }
                                     else
                                     {
                                         MenuItem actionCategory = null;
-                                        foreach (MenuItem item2 in cmsActions.Items)
+                                        foreach (MenuItem menuItem in cmsActions.Items)
                                         {
-                                            if (item2.Header.Equals(actionsetting.Category))
+                                            if (menuItem.Header.Equals(actionsetting.Category))
                                             {
-                                                actionCategory = item2;
+                                                actionCategory = menuItem;
                                                 break;
                                             }
                                         }
@@ -148,7 +148,7 @@ namespace ValtaDex
                                             actionCategory.Header = actionsetting.Category;
                                             cmsActions.Items.Add(actionCategory);
                                         }
-                                        actionCategory.Items.Add(item1);
+                                        actionCategory.Items.Add(actionItem);
                                     }
                                 }
                             }
@@ -205,24 +205,24 @@ namespace ValtaDex
                             {
                                 if (actionsetting.ActionName.Equals(ActionSettings.ADDREMOVECOLUMNSBUTTON) == false || scope.ScopeType == ScopeType.All)
                                 {
-                                    MenuItem item1 = new MenuItem();
-                                    item1.Header = actionsetting.ActionName;
+                                    MenuItem actionItem = new MenuItem();
+                                    actionItem.Header = actionsetting.ActionName;
                                     // Edit-menu items store the setting inside a list;
                                     // tsmiEditAction_Click unwraps index 0.
-                                    item1.Tag = new List<object> { actionsetting };
-                                    item1.Click += new RoutedEventHandler(tsmiEditAction_Click);
+                                    actionItem.Tag = new List<object> { actionsetting };
+                                    actionItem.Click += new RoutedEventHandler(tsmiEditAction_Click);
                                     if (string.IsNullOrEmpty(actionsetting.Category))
                                     {
-                                        cmsEditActions.Items.Add(item1);
+                                        cmsEditActions.Items.Add(actionItem);
                                     }
                                     else
                                     {
                                         MenuItem actionCategory = null;
-                                        foreach (MenuItem item2 in cmsEditActions.Items)
+                                        foreach (MenuItem menuItem in cmsEditActions.Items)
                                         {
-                                            if (item2.Header.Equals(actionsetting.Category))
+                                            if (menuItem.Header.Equals(actionsetting.Category))
                                             {
-                                                actionCategory = item2;
+                                                actionCategory = menuItem;
                                                 break;
                                             }
                                         }
@@ -232,7 +232,7 @@ namespace ValtaDex
                                             actionCategory.Header = actionsetting.Category;
                                             cmsEditActions.Items.Add(actionCategory);
                                         }
-                                        actionCategory.Items.Add(item1);
+                                        actionCategory.Items.Add(actionItem);
                                     }
                                 }
                             }
@@ -285,11 +285,11 @@ namespace ValtaDex
                     actItem.Click += new RoutedEventHandler(tsmiAction_Click);
                     cmsActions.Items.Add(actItem);
 
-                    MenuItem actItem2 = new MenuItem();
-                    actItem2.Header = tooBarAction.ActionName;
-                    actItem2.Tag = tooBarAction;
-                    actItem2.Click += new RoutedEventHandler(tsmiAction_Click);
-                    cmsEditActions.Items.Add(actItem2);
+                    MenuItem editActItem = new MenuItem();
+                    editActItem.Header = tooBarAction.ActionName;
+                    editActItem.Tag = tooBarAction;
+                    editActItem.Click += new RoutedEventHandler(tsmiAction_Click);
+                    cmsEditActions.Items.Add(editActItem);
                 }
             }
         }
@@ -414,13 +414,13 @@ namespace ValtaDex
                     btETW.Content = new TextBlock() { Text = Constants.text_ImportButton };
                     btETW.Click += BtETWpf_Click;
 
-                    Button button1 = new Button();
-                    button1.Height = 23;
-                    button1.Width = 70;
-                    button1.Margin = new Thickness(5, 0, 0, 0);
-                    button1.Content = new TextBlock() { Text = "Sync All" };
-                    button1.Click += btQuickAction_Click;
-                    button1.Tag = "Sync All";
+                    Button btSyncAll = new Button();
+                    btSyncAll.Height = 23;
+                    btSyncAll.Width = 70;
+                    btSyncAll.Margin = new Thickness(5, 0, 0, 0);
+                    btSyncAll.Content = new TextBlock() { Text = "Sync All" };
+                    btSyncAll.Click += btQuickAction_Click;
+                    btSyncAll.Tag = "Sync All";
 
                     Button btGantt = GetCustomActionButton("Gantt", "Gantt", Properties.Resources.chart_bar);
                     Button btShare = GetCustomActionButton("Share", "Share", Properties.Resources.share);
@@ -428,7 +428,7 @@ namespace ValtaDex
                     Button btScheduler = GetCustomActionButton("Scheduler", "Scheduler", Properties.Resources.timeline_view_16, 19);
 
                     sp.Children.Add(btETW);
-                    sp.Children.Add(button1);
+                    sp.Children.Add(btSyncAll);
                     if (CurrentReport.Query.Contains(GingerEx.General.Jira_Report_GantChart_Query))
                     {
                         sp.Children.Add(btGantt);
