@@ -216,11 +216,11 @@ namespace ValtaDex
                                     // instead of an empty picker.
                                     if (buckets != null && buckets.Count > 0)
                                     {
-                                        SelectObject win0 = new SelectObject(buckets);
-                                        bool? result0 = win0.ShowDialog();
-                                        if (result0 != null && (bool)result0)
+                                        SelectObject winBucket = new SelectObject(buckets);
+                                        bool? resultBucket = winBucket.ShowDialog();
+                                        if (resultBucket != null && (bool)resultBucket)
                                         {
-                                            PlannerBucket bucket = win0.SelectedObject as PlannerBucket;
+                                            PlannerBucket bucket = winBucket.SelectedObject as PlannerBucket;
                                             if (System.Windows.Forms.MessageBox.Show("You are about to update " + selectedObjects.Count + " " +
                                                 "tasks, Do you wish to Continue?", "Confirm", System.Windows.Forms.MessageBoxButtons.YesNo, System.Windows.Forms.MessageBoxIcon.Question) == System.Windows.Forms.DialogResult.Yes)
                                             {
@@ -287,14 +287,14 @@ namespace ValtaDex
                                     {
                                         // The picker lists UserWrapper items, and its selection is
                                         // passed on as it stands.
-                                        SelectObject win0 = new SelectObject(users.Select(x => new UserWrapper(x)).ToList());
-                                        bool? result0 = win0.ShowDialog();
-                                        if (result0 != null && (bool)result0)
+                                        SelectObject winMember = new SelectObject(users.Select(x => new UserWrapper(x)).ToList());
+                                        bool? resultMember = winMember.ShowDialog();
+                                        if (resultMember != null && (bool)resultMember)
                                         {
                                             if (System.Windows.Forms.MessageBox.Show("You are about to update " + selectedObjects.Count + " " +
                                                 "tasks, Do you wish to Continue?", "Confirm", System.Windows.Forms.MessageBoxButtons.YesNo, System.Windows.Forms.MessageBoxIcon.Question) == System.Windows.Forms.DialogResult.Yes)
                                             {
-                                                PlannerActionUtil.RunAction(scope, actionSettings, selectedObjects, new List<object>() { win0.SelectedObject });
+                                                PlannerActionUtil.RunAction(scope, actionSettings, selectedObjects, new List<object>() { winMember.SelectedObject });
                                                 actionTaken = true;
                                             }
                                         }
@@ -429,17 +429,17 @@ namespace ValtaDex
                         case "Export Task":
                             // Both export actions share one window; the flag is true only for
                             // "Export Task".
-                            ValtaDex.Planner.UtilityUI.ExcelTemplateMgmnt win2 = new ValtaDex.Planner.UtilityUI.ExcelTemplateMgmnt(scope, (actionSettings.ActionName.Equals("Export Task")));
-                            win2.ShowDialog();
-                            if (win2.DialogResult!=null && (bool)win2.DialogResult)
+                            ValtaDex.Planner.UtilityUI.ExcelTemplateMgmnt winTemplate = new ValtaDex.Planner.UtilityUI.ExcelTemplateMgmnt(scope, (actionSettings.ActionName.Equals("Export Task")));
+                            winTemplate.ShowDialog();
+                            if (winTemplate.DialogResult!=null && (bool)winTemplate.DialogResult)
                             {
                                 // An empty path means no file was prepared, so the import window
                                 // is not opened.
-                                if (!string.IsNullOrEmpty(win2.ExcelTemplatePath))
+                                if (!string.IsNullOrEmpty(winTemplate.ExcelTemplatePath))
                                 {
                                     try
                                     {
-                                        ImportTasks win = new ImportTasks(scope, win2.ExcelTemplatePath);
+                                        ImportTasks win = new ImportTasks(scope, winTemplate.ExcelTemplatePath);
                                         win.ShowDialog();
                                         if (win.DialogResult != null && (bool)win.DialogResult)
                                         {
@@ -459,7 +459,7 @@ namespace ValtaDex
                                         // exception coming from the import.
                                         try
                                         {
-                                            System.IO.File.Delete(win2.ExcelTemplatePath);
+                                            System.IO.File.Delete(winTemplate.ExcelTemplatePath);
                                         }
                                         catch { }
                                     }
@@ -630,8 +630,8 @@ namespace ValtaDex
         /// </summary>
         public static void UpdateTask(ScopeConfig scope, ActionSettings actionSettings, List<Dictionary<string, string>> selectedObjects, List<object> args)
         {
-            ActionPerformer win0 = new ActionPerformer(scope, actionSettings, selectedObjects, args);
-            win0.ShowDialog();
+            ActionPerformer winPerformer = new ActionPerformer(scope, actionSettings, selectedObjects, args);
+            winPerformer.ShowDialog();
 
             // Expects the loaded settings to hold a PlannerTask target entry; otherwise
             // FirstOrDefault yields null and this line throws. It runs even when the performer
@@ -639,11 +639,11 @@ namespace ValtaDex
             DBSettings.Load().TargetDetails.Where(x => x.TargetName.Equals(Target.PlannerTask.ToString())).FirstOrDefault().OrganisationName = scope.OrganizationName;
             // The stored task report is refreshed only when the performer returned results. A null
             // result leaves the report as it was.
-            if (win0.actionResults != null)
+            if (winPerformer.actionResults != null)
             {
                 using (new PlannerLib.UI.UIUtil.WaitCursor())
                 {
-                    PlannerReporter.UpdateSelectedTaskWs(scope, win0.actionResults);
+                    PlannerReporter.UpdateSelectedTaskWs(scope, winPerformer.actionResults);
                 }
             }
         }
@@ -728,8 +728,8 @@ namespace ValtaDex
                     actionTaken = true;
                     // The performer's outcome is not checked; the action counts as taken once a
                     // name is entered.
-                    ActionPerformer win0 = new ActionPerformer(scope, ActionSettings.GetActionSetting("AddNewBucket"), selectedObjects, new List<object>() { inputHelper.Result });
-                    win0.ShowDialog();
+                    ActionPerformer winPerformer = new ActionPerformer(scope, ActionSettings.GetActionSetting("AddNewBucket"), selectedObjects, new List<object>() { inputHelper.Result });
+                    winPerformer.ShowDialog();
                 }
             }
 
@@ -770,8 +770,8 @@ namespace ValtaDex
                 if (winResult != null && (bool)winResult)
                 {
                     actionTaken = true;
-                    ActionPerformer win0 = new ActionPerformer(scope, ActionSettings.GetActionSetting("AddOrRemovePlanMember"), selectedObjects, win.SelectedObjects);
-                    win0.ShowDialog();
+                    ActionPerformer winPerformer = new ActionPerformer(scope, ActionSettings.GetActionSetting("AddOrRemovePlanMember"), selectedObjects, win.SelectedObjects);
+                    winPerformer.ShowDialog();
                 }
             }
             else
