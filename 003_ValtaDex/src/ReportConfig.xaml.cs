@@ -95,14 +95,14 @@ namespace ValtaDex
         {
             DataGridItems item = (sender as Button).Tag as DataGridItems;
             var report = GingerEx.GingerExReport.GetReport(item.ReportId);
-            AddorEditReport report1 = new AddorEditReport();
-            report1.SetReportDetails(report);
-            if (report1.ShowDialog().Value)
+            AddorEditReport reportWindow = new AddorEditReport();
+            reportWindow.SetReportDetails(report);
+            if (reportWindow.ShowDialog().Value)
             {
                 PopulateGridView();
             }
             // IsChanegd is counted whether or not the dialog returned true.
-            IsReportsUpdated = (IsReportsUpdated || report1.IsChanegd) ? true : false;
+            IsReportsUpdated = (IsReportsUpdated || reportWindow.IsChanegd) ? true : false;
         }
 
         private void btnExport_Click(object sender, RoutedEventArgs e)
@@ -241,12 +241,12 @@ namespace ValtaDex
 
         private void btnAddReport_Click(object sender, RoutedEventArgs e)
         {
-            AddorEditReport report1 = new AddorEditReport();
-            if (report1.ShowDialog().Value)
+            AddorEditReport reportWindow = new AddorEditReport();
+            if (reportWindow.ShowDialog().Value)
             {
                 PopulateGridView();
             }
-            IsReportsUpdated = (IsReportsUpdated || report1.IsChanegd) ? true : false;
+            IsReportsUpdated = (IsReportsUpdated || reportWindow.IsChanegd) ? true : false;
         }
     }
 
