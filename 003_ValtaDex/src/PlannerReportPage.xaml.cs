@@ -1552,10 +1552,10 @@ namespace ValtaDex
                     }
                     else
                     {
-                        ObjectPicker.ScopeFilter objecttest = Requester.GetScopeFilter(macroOptions[2]);
+                        ObjectPicker.ScopeFilter scopeFilter = Requester.GetScopeFilter(macroOptions[2]);
                         bool isMultiSelect = false;
                         bool isMultiSelectAllowed = bool.TryParse(macroOptions.Last(), out isMultiSelect);
-                        dsPicker = new DsObjectPicker(Serverpath, objecttest, isMultiSelectAllowed, exchConfig.UserName, exchConfig.Password);
+                        dsPicker = new DsObjectPicker(Serverpath, scopeFilter, isMultiSelectAllowed, exchConfig.UserName, exchConfig.Password);
                     }
                     List<string> distinguishednames = new List<string>();
                     List<string> commonnames = new List<string>();

@@ -158,16 +158,16 @@ namespace ValtaDex
 
         private void UpdateViewSource()
         {
-            List<ReportViewInfo> a = ReportViewInfo.LoadViews(CurrentReport.ReportID);
+            List<ReportViewInfo> views = ReportViewInfo.LoadViews(CurrentReport.ReportID);
             // Views are projected to anonymous objects, so the filter and apply code read Name
             // through dynamic; renaming Name here breaks both.
-            lvViews.ItemsSource = a.Select(s => new { Name = s.Name, Shared = s.IsReportView ? "Share with all users" : "Only visible to Owner", IsDefault = s.IsDefaultView }).ToList();
+            lvViews.ItemsSource = views.Select(s => new { Name = s.Name, Shared = s.IsReportView ? "Share with all users" : "Only visible to Owner", IsDefault = s.IsDefaultView }).ToList();
             // The filter must be reattached on every call because ItemsSource is replaced with a
             // new list each time.
             CollectionViewSource.GetDefaultView(lvViews.ItemsSource).Filter = UserFilter;
 
             //set default view placeholder text
-            if (a.Count == 0)
+            if (views.Count == 0)
             {
                 txtFilter.SetValue(MahApps.Metro.Controls.TextBoxHelper.WatermarkProperty, "No Saved View Found");
             }

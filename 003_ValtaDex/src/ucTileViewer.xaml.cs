@@ -152,14 +152,14 @@ namespace ValtaDex
                     tbHeading.Text = string.IsNullOrEmpty(gbName) ? selectedcategory : gbName;
                 }
                 pnlTiles.Children.Clear();
-                Models lst = new Models();
-                gbControls = lst.LoadGroupBox(selectedFeature, reportHandler, favReportorActionHandler, deleteReportHandler, tbtnFavouriteReports.IsChecked.Value, showReportAction, String.Empty, selectedcategory, gbName);
+                Models models = new Models();
+                gbControls = models.LoadGroupBox(selectedFeature, reportHandler, favReportorActionHandler, deleteReportHandler, tbtnFavouriteReports.IsChecked.Value, showReportAction, String.Empty, selectedcategory, gbName);
 
                 // The report favourites view also lists favourite actions, so the action group
                 // boxes are loaded with the action handlers and appended.
                 if (selectedFeature.Equals(Feature.Office365_Report) && selectedcategory.Equals("Favourite reports"))
                 {
-                    List<System.Windows.Controls.GroupBox> gBoxTmp = lst.LoadGroupBox(Feature.MS_Sentinel, actionHandler, btnFavouriteAction_Click, btnDeleteReport_Click, tbtnFavouriteReports.IsChecked.Value, showReportAction, String.Empty, selectedcategory, gbName);
+                    List<System.Windows.Controls.GroupBox> gBoxTmp = models.LoadGroupBox(Feature.MS_Sentinel, actionHandler, btnFavouriteAction_Click, btnDeleteReport_Click, tbtnFavouriteReports.IsChecked.Value, showReportAction, String.Empty, selectedcategory, gbName);
                     gbControls.AddRange(gBoxTmp);
                 }
 
@@ -167,7 +167,7 @@ namespace ValtaDex
                 // boxes.
                 if (selectedFeature.Equals(Feature.O365_Planner) && selectedcategory.Equals("Favourite actions"))
                 {
-                    List<System.Windows.Controls.GroupBox> o365GroupBox = lst.LoadGroupBox(Feature.MS_Sentinel, actionHandler, btnFavouriteAction_Click, btnDeleteReport_Click, tbtnFavouriteReports.IsChecked.Value, showReportAction, String.Empty, selectedcategory, gbName);
+                    List<System.Windows.Controls.GroupBox> o365GroupBox = models.LoadGroupBox(Feature.MS_Sentinel, actionHandler, btnFavouriteAction_Click, btnDeleteReport_Click, tbtnFavouriteReports.IsChecked.Value, showReportAction, String.Empty, selectedcategory, gbName);
                     gbControls.AddRange(o365GroupBox);
                 }
                 foreach (System.Windows.Controls.GroupBox t in gbControls)
@@ -272,13 +272,13 @@ namespace ValtaDex
         private void tbFilter_TextChanged(object sender, TextChangedEventArgs e)
         {
             string filteredtext = (sender as TextBox).Text;
-            Models lst = new Models();
-            gbControls = lst.LoadGroupBox(selectedFeature, reportHandler, favReportorActionHandler, deleteReportHandler, tbtnFavouriteReports.IsChecked.Value, showReportAction, filteredtext, selectedcategory, string.IsNullOrEmpty(gbName) ? string.Empty : "Available reports");
+            Models models = new Models();
+            gbControls = models.LoadGroupBox(selectedFeature, reportHandler, favReportorActionHandler, deleteReportHandler, tbtnFavouriteReports.IsChecked.Value, showReportAction, filteredtext, selectedcategory, string.IsNullOrEmpty(gbName) ? string.Empty : "Available reports");
             // With action tiles enabled, matching actions are searched as well and appended after
             // the reports.
             if (showReportAction)
             {
-                List<System.Windows.Controls.GroupBox> o365GroupBox = lst.LoadGroupBox(Feature.MS_Sentinel, actionHandler, btnFavouriteAction_Click, deleteReportHandler, tbtnFavouriteReports.IsChecked.Value, showReportAction, filteredtext, selectedcategory, gbName);
+                List<System.Windows.Controls.GroupBox> o365GroupBox = models.LoadGroupBox(Feature.MS_Sentinel, actionHandler, btnFavouriteAction_Click, deleteReportHandler, tbtnFavouriteReports.IsChecked.Value, showReportAction, filteredtext, selectedcategory, gbName);
                 gbControls.AddRange(o365GroupBox);
             }
             pnlTiles.Children.Clear();
@@ -311,14 +311,14 @@ namespace ValtaDex
             // Clearing the filter may itself trigger a filtered reload through TextChanged; the
             // rebuild below then replaces it using the toggle state.
             tbFilter.Text = string.Empty;
-            Models lst = new Models();
-            gbControls = lst.LoadGroupBox(selectedFeature, reportHandler, favReportorActionHandler, deleteReportHandler, tbtnFavouriteReports.IsChecked.Value, showReportAction, String.Empty, selectedcategory, string.IsNullOrEmpty(gbName) ? String.Empty : gbName);
+            Models models = new Models();
+            gbControls = models.LoadGroupBox(selectedFeature, reportHandler, favReportorActionHandler, deleteReportHandler, tbtnFavouriteReports.IsChecked.Value, showReportAction, String.Empty, selectedcategory, string.IsNullOrEmpty(gbName) ? String.Empty : gbName);
             if (selectedcategory == "Favourite actions" || selectedcategory == "Favourite reports" || (tbtnFavouriteReports.IsChecked.Value && selectedFeature == Feature.Office365_Report))
             {
                 // For favourite actions, only the action tiles are shown, so the feature's own
                 // result is dropped before the action group boxes are added.
                 if (selectedcategory == "Favourite actions") { gbControls.Clear(); }
-                List<System.Windows.Controls.GroupBox> gBoxTmp = lst.LoadGroupBox(Feature.MS_Sentinel, actionHandler, btnFavouriteAction_Click, btnDeleteReport_Click, tbtnFavouriteReports.IsChecked.Value, showReportAction, String.Empty, selectedcategory, string.IsNullOrEmpty(gbName) ? String.Empty : gbName);
+                List<System.Windows.Controls.GroupBox> gBoxTmp = models.LoadGroupBox(Feature.MS_Sentinel, actionHandler, btnFavouriteAction_Click, btnDeleteReport_Click, tbtnFavouriteReports.IsChecked.Value, showReportAction, String.Empty, selectedcategory, string.IsNullOrEmpty(gbName) ? String.Empty : gbName);
                 gbControls.AddRange(gBoxTmp);
             }
             pnlTiles.Children.Clear();
