@@ -439,8 +439,8 @@ namespace PlannerAddIn
                 return true;
             else
             {
-                var temp = item as UserWrapper;
-                return ((temp.DisplayName.IndexOf(txtUser.Text, StringComparison.OrdinalIgnoreCase) >= 0) || (temp.Mail.IndexOf(txtUser.Text, StringComparison.OrdinalIgnoreCase) >= 0));
+                var user = item as UserWrapper;
+                return ((user.DisplayName.IndexOf(txtUser.Text, StringComparison.OrdinalIgnoreCase) >= 0) || (user.Mail.IndexOf(txtUser.Text, StringComparison.OrdinalIgnoreCase) >= 0));
             }
         }
 

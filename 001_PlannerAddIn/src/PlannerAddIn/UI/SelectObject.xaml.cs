@@ -439,10 +439,10 @@ namespace PlannerAddIn.UI
             {
                 return true;
             }
-            UserWrapper prueba = item as UserWrapper;
+            UserWrapper user = item as UserWrapper;
             // Matches display name or mail as a case-insensitive substring. A null field never
             // matches.
-            return ((prueba.DisplayName?.IndexOf(txtUser.Text, StringComparison.OrdinalIgnoreCase) >= 0) || (prueba.Mail?.IndexOf(txtUser.Text, StringComparison.OrdinalIgnoreCase) >= 0));
+            return ((user.DisplayName?.IndexOf(txtUser.Text, StringComparison.OrdinalIgnoreCase) >= 0) || (user.Mail?.IndexOf(txtUser.Text, StringComparison.OrdinalIgnoreCase) >= 0));
         }
 
         private void txtUser_TextChanged(object sender, TextChangedEventArgs e)
