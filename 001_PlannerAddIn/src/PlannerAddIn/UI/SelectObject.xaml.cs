@@ -30,8 +30,8 @@ namespace PlannerAddIn.UI
         private object selectedObject = null;
         public object SelectedObject { get { return selectedObject; } set { selectedObject = value; } }
 
-        private TaskPeriodInfo aex = null;
-        public TaskPeriodInfo StartDueDateInfo {  get { return aex; } set { aex = value; } }
+        private TaskPeriodInfo startDueDateInfo = null;
+        public TaskPeriodInfo StartDueDateInfo {  get { return startDueDateInfo; } set { startDueDateInfo = value; } }
 
         private List<int> categories = null;
         public List<int> Categories { get { return categories; } set { categories = value; } }
