@@ -101,7 +101,7 @@ namespace PlannerAddIn.UI
 
         private void UpdateSource()
         {
-            List<PlanInfo> planSource1 = new List<PlanInfo>();
+            List<PlanInfo> availablePlans = new List<PlanInfo>();
 
             foreach (var plan in allPlans)
             {
@@ -110,7 +110,7 @@ namespace PlannerAddIn.UI
                 // sharing a selected name is also hidden.
                 if (!selectedPlans.Any(a => a.PlanName.Equals(plan.PlanName)))
                 {
-                    planSource1.Add(plan);
+                    availablePlans.Add(plan);
                 }
             }
 
@@ -118,10 +118,10 @@ namespace PlannerAddIn.UI
             // while iterating SelectedItems. New sources get new default views, which is why the
             // filters are attached again below.
             lbxSelectedCol.ItemsSource = new List<PlanInfo>(selectedPlans);
-            lbxAvailCol.ItemsSource = planSource1;
+            lbxAvailCol.ItemsSource = availablePlans;
 
-            CollectionViewSource.GetDefaultView(lbxAvailCol.ItemsSource).Filter = PlanFilter1;
-            CollectionViewSource.GetDefaultView(lbxSelectedCol.ItemsSource).Filter = PlanFilter2;
+            CollectionViewSource.GetDefaultView(lbxAvailCol.ItemsSource).Filter = AvailablePlanFilter;
+            CollectionViewSource.GetDefaultView(lbxSelectedCol.ItemsSource).Filter = SelectedPlanFilter;
         }
 
         private List<PlanInfo> GetListBoxValue(ListBox listBox)
@@ -176,12 +176,12 @@ namespace PlannerAddIn.UI
             }
         }
 
-        private bool PlanFilter1(object item)
+        private bool AvailablePlanFilter(object item)
         {
             PlanInfo plan = item as PlanInfo;
             return SearchFilter(plan, tbSearchAP.Text);
         }
-        private bool PlanFilter2(object item)
+        private bool SelectedPlanFilter(object item)
         {
             PlanInfo plan = item as PlanInfo;
             return SearchFilter(plan, tbSearchSP.Text);
