@@ -466,8 +466,8 @@ namespace PlannerAddIn.UI
         private void btAddAssignee_Click(object sender, RoutedEventArgs e)
         {
             var bt = (Button)sender;
-            var removeAssigne = _allMembers.FirstOrDefault(x => x.Id.Equals(bt.Tag.ToString()));
-            removeAssigne.Assigned = true;
+            var assignee = _allMembers.FirstOrDefault(x => x.Id.Equals(bt.Tag.ToString()));
+            assignee.Assigned = true;
 
             UpdateUserSource();
         }
