@@ -176,8 +176,7 @@ namespace PlannerAddIn.UI
                 // the UI thread, so it can touch controls.
                 var data = await Task.Run(() =>
                 {
-                    var plans = new ObservableCollection<Plan>(PlannerLib.Consent.GraphApi.GetMyPlans());
-                    return plans;
+                    return new ObservableCollection<Plan>(PlannerLib.Consent.GraphApi.GetMyPlans());
                 });
 
                 // An empty or null result leaves the plan list as it was. Selecting data[0] raises
@@ -220,8 +219,7 @@ namespace PlannerAddIn.UI
             {
                 var buckets = await Task.Run(() =>
                 {
-                    var result = PlannerLib.Consent.GraphApi.GetBuckets(selectedPlan?.PlanId);
-                    return result;
+                    return PlannerLib.Consent.GraphApi.GetBuckets(selectedPlan?.PlanId);
                 });
 
                 // With no buckets the source is cleared, so a specific bucket cannot be chosen and

@@ -453,8 +453,7 @@ namespace PlannerLib.BE
 
             // The first pass removes tags, matched lazily and across newlines. The second removes
             // blank lines and every carriage return.
-            var x = Regex.Replace(Regex.Replace(htmlText, @"<(.|\n)*?>", string.Empty), @"^\s*$\n|\r", string.Empty, RegexOptions.Multiline).Trim();
-            return x;
+            return Regex.Replace(Regex.Replace(htmlText, @"<(.|\n)*?>", string.Empty), @"^\s*$\n|\r", string.Empty, RegexOptions.Multiline).Trim();
         }
     }
 }
