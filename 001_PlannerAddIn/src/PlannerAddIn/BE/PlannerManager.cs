@@ -2301,24 +2301,24 @@ namespace PlannerAddIn.BE
 				Consent.Plan selplan = PlannerLib.Consent.GraphApi.GetPlanW(planID);
 
 
-				List<Microsoft.Graph.User> members1 = PlannerLib.Consent.GraphApi.GetGroupMembers(selplan.GroupId, null);
-				// A copy is edited so that members1 still holds the current members for the
+				List<Microsoft.Graph.User> oldMembers = PlannerLib.Consent.GraphApi.GetGroupMembers(selplan.GroupId, null);
+				// A copy is edited so that oldMembers still holds the current members for the
 				// comparison in UpdatePlanMembers.
-				List<Microsoft.Graph.User> members2 = new List<Microsoft.Graph.User>(members1.ToArray());
+				List<Microsoft.Graph.User> newMembers = new List<Microsoft.Graph.User>(oldMembers.ToArray());
 
 				// add the users that are not yet members
 				foreach (UserWrapper user in addUsers)
 				{
-					if (!members2.Any(m => m.Id.Equals(user.Id)))
+					if (!newMembers.Any(m => m.Id.Equals(user.Id)))
 					{
-						members2.Add(user);
+						newMembers.Add(user);
 					}
 				}
 				// Removals run after additions, so a user in both lists ends up removed.
 				foreach (UserWrapper user in removeUsers)
 				{
 					// remove all the users to remove
-					members2.RemoveAll(u => u.Id.Equals(user.Id));
+					newMembers.RemoveAll(u => u.Id.Equals(user.Id));
 				}
 
 				planStatus[Constants_Headers.PlanHeader] = selplan?.DisplayName;
@@ -2326,7 +2326,7 @@ namespace PlannerAddIn.BE
 				try
 				{
 					string changes = string.Empty;
-					string rlt = UpdatePlanMembers(planID, selplan.GroupId, members1, members2, out changes);
+					string rlt = UpdatePlanMembers(planID, selplan.GroupId, oldMembers, newMembers, out changes);
 					// An error message takes precedence over the list of changes, even when some
 					// changes were already applied.
 					planStatus[Constants_Headers.StatusHeader] = (string.IsNullOrEmpty(rlt)) ? changes : rlt;
@@ -2355,32 +2355,32 @@ namespace PlannerAddIn.BE
 
 			result = string.Empty;
 			Consent.Plan newPlan = null;
-			Microsoft.Graph.Group group1 = null;
+			Microsoft.Graph.Group newGroup = null;
 			string currentActionMsg = "Creating a new plan " + groupInfo.DisplayName + "...";
 			try
 			{
 				UpdateStatus(currentActionMsg + "creating new group for the plan...", _callback);
 
 				// create the group for the plan
-				group1 = PlannerLib.Consent.GraphApi.AddGroup(groupInfo);
+				newGroup = PlannerLib.Consent.GraphApi.AddGroup(groupInfo);
 
-				if (group1 != null)
+				if (newGroup != null)
 				{
 					UpdateStatus(currentActionMsg + "adding members...", _callback);
 
 					// add the signed in user to the group
-					PlannerLib.Consent.GraphApi.AddGroupMember(group1.Id, PlannerLib.Consent.GraphApi.GetMe());
+					PlannerLib.Consent.GraphApi.AddGroupMember(newGroup.Id, PlannerLib.Consent.GraphApi.GetMe());
 
 					foreach (Microsoft.Graph.User user in users)
 					{
 						// add the user to the group
-						PlannerLib.Consent.GraphApi.AddGroupMember(group1.Id, user);
+						PlannerLib.Consent.GraphApi.AddGroupMember(newGroup.Id, user);
 					}
 
 					UpdateStatus(currentActionMsg, _callback);
 
 					// add the plan
-					Microsoft.Graph.PlannerPlan planW2 = PlannerLib.Consent.GraphApi.AddNewPlan(new Microsoft.Graph.PlannerPlan() { Owner = group1.Id, Title = group1.DisplayName });
+					Microsoft.Graph.PlannerPlan planW2 = PlannerLib.Consent.GraphApi.AddNewPlan(new Microsoft.Graph.PlannerPlan() { Owner = newGroup.Id, Title = newGroup.DisplayName });
 					if (planW2 != null)
 					{
 						// get the details of the new plan and add it to all plans
@@ -2423,7 +2423,7 @@ namespace PlannerAddIn.BE
 			{
 				// The message depends on whether the group had already been created when the
 				// failure happened.
-				if (group1 != null)
+				if (newGroup != null)
 				{
 					result = "Failed to create a new plan :" + Common.GetDetailedMsg(ex);
 				}
