@@ -203,8 +203,7 @@ namespace PlannerLib.UI
                     cklist.Title = cklist.Title + "-" + cklist.SubTask.Id;
                 }
 
-                var cklists1 = GetChecklistUiValue();
-                var ptdUpdtae = new PlannerTaskDetails { Checklist = cklists1 };
+                var ptdUpdtae = new PlannerTaskDetails { Checklist = GetChecklistUiValue() };
                 ptdUpdtae.PreviewType = PlannerPreviewType.Reference;
                 
                 // The parent checklist is saved first. The subtask then gets a reference back to
