@@ -186,10 +186,10 @@ namespace TeldeRa
             DateTimeOffset? result = null;
 
             string groupId = string.Format(Properties.Resources.JOBTRIGGERGROUPID, jobId);
-            string triggerName = string.Format(Properties.Resources.JOBTRIGGERNAMEID, jobId);
+            string jobName = string.Format(Properties.Resources.JOBTRIGGERNAMEID, jobId);
 
             // Same job key as the one built in each trigger's SetTrigger.
-            var trigList = new StdSchedulerFactory().GetScheduler().GetAwaiter().GetResult().GetTriggersOfJob(new JobKey(triggerName, groupId)).GetAwaiter().GetResult();
+            var trigList = new StdSchedulerFactory().GetScheduler().GetAwaiter().GetResult().GetTriggersOfJob(new JobKey(jobName, groupId)).GetAwaiter().GetResult();
             System.Collections.Generic.List<DateTimeOffset> list = new System.Collections.Generic.List<DateTimeOffset>();
             foreach (var trigger in trigList)
             {
@@ -224,12 +224,12 @@ namespace TeldeRa
         private static void UnscheduleJobTriggers(string jobId)
         {
             string groupId = string.Format(Properties.Resources.JOBTRIGGERGROUPID, jobId);
-            string triggerName = string.Format(Properties.Resources.JOBTRIGGERNAMEID, jobId);
+            string jobName = string.Format(Properties.Resources.JOBTRIGGERNAMEID, jobId);
 
             var scheduler = new StdSchedulerFactory().GetScheduler().GetAwaiter().GetResult();
             // If one trigger fails to unschedule, the exception leaves triggers already removed in
             // this loop removed.
-            foreach (var oldTrigger in scheduler.GetTriggersOfJob(new JobKey(triggerName, groupId)).GetAwaiter().GetResult())
+            foreach (var oldTrigger in scheduler.GetTriggersOfJob(new JobKey(jobName, groupId)).GetAwaiter().GetResult())
             {
                 // UnscheduleJob returns false when the trigger is no longer found.
                 if (!scheduler.UnscheduleJob(oldTrigger.Key).GetAwaiter().GetResult())
