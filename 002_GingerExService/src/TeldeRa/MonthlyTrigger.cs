@@ -72,7 +72,7 @@ namespace TeldeRa
                 List<DateTimeOffset> NextRuns = new List<DateTimeOffset>();
                 Dictionary<IJobDetail, IReadOnlyCollection<ITrigger>> JobDict = new Dictionary<IJobDetail, IReadOnlyCollection<ITrigger>>();
 
-                HashSet<ITrigger> tempHashSet = new HashSet<ITrigger>();
+                HashSet<ITrigger> triggers = new HashSet<ITrigger>();
 
                 foreach (DayOfWeek selectedDay in SelectedDays)
                 {
@@ -102,17 +102,17 @@ namespace TeldeRa
 
                         trigger.StartTimeUtc = StartTimeUTC;
 
-                        tempHashSet.Add(trigger);
+                        triggers.Add(trigger);
                     }
                 }
 
-                JobDict.Add(job, tempHashSet);
+                JobDict.Add(job, triggers);
 
                 sched.ScheduleJobs(JobDict, false).GetAwaiter().GetResult();
 
-                foreach (ITrigger temp in tempHashSet)
+                foreach (ITrigger trigger in triggers)
                 {
-                    NextFireTime = temp.GetNextFireTimeUtc();
+                    NextFireTime = trigger.GetNextFireTimeUtc();
                     if (NextFireTime.HasValue)
                     {
                         if (NextFireTime.Value.ToLocalTime() > DateTime.Now)

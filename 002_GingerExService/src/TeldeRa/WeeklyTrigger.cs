@@ -107,7 +107,7 @@ namespace TeldeRa
             {
                 Dictionary<IJobDetail, IReadOnlyCollection<ITrigger>> JobDict = new Dictionary<IJobDetail, IReadOnlyCollection<ITrigger>>();
 
-                HashSet<ITrigger> tempHashSet = new HashSet<ITrigger>();
+                HashSet<ITrigger> triggers = new HashSet<ITrigger>();
 
                 List<DateTimeOffset> NextRuns = new List<DateTimeOffset>();
 
@@ -132,16 +132,16 @@ namespace TeldeRa
                         trigger.EndTimeUtc = ExpireTimeUTC.Value;
                     }
 
-                    tempHashSet.Add(trigger);
+                    triggers.Add(trigger);
                 }
 
-                JobDict.Add(job, tempHashSet);
+                JobDict.Add(job, triggers);
 
                 sched.ScheduleJobs(JobDict, false).GetAwaiter().GetResult();
 
-                foreach (ITrigger temp in tempHashSet)
+                foreach (ITrigger trigger in triggers)
                 {
-                    NextFireTime = temp.GetNextFireTimeUtc();
+                    NextFireTime = trigger.GetNextFireTimeUtc();
                     if (NextFireTime.HasValue)
                     {
                         if (NextFireTime.Value.ToLocalTime() > DateTime.Now)
