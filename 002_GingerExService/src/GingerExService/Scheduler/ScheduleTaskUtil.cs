@@ -166,11 +166,11 @@ namespace GingerExService.Scheduler
             ReportDetailData plannerReport = ReportGenerator.GetReportData(PlannerScope.GetCurrentScope(), report, new List<GExArgument>(), jsonDetails.Columns, new ReportOptions());
             // ToList takes a copy of the column list, so columns can be removed without changing
             // the collection being enumerated. Columns whose names start with "[CF]" are removed.
-            foreach (DataColumn nonCustomDataColumn in plannerReport.Data.Columns.Cast<DataColumn>().ToList())
+            foreach (DataColumn dataColumn in plannerReport.Data.Columns.Cast<DataColumn>().ToList())
             {
-                if (nonCustomDataColumn.ColumnName.StartsWith("[CF]"))
+                if (dataColumn.ColumnName.StartsWith("[CF]"))
                 {
-                    plannerReport.Data.Columns.Remove(nonCustomDataColumn.ColumnName);
+                    plannerReport.Data.Columns.Remove(dataColumn.ColumnName);
                 }
             }
             if (LicenseUtil.IsTrialLicense(GraphApi.LoginInfo.Office365Account, false))
@@ -228,11 +228,11 @@ namespace GingerExService.Scheduler
                 report.Query = @"SELECT * FROM PlannerTask WHERE [PlanId] IN (" + StringResolver.GetSqlQueryForListValues(jsonDetails.PlanIds) + ") ORDER BY [PlanId]";
             }
             ReportDetailData plannerReport = ReportGenerator.GetReportData(PlannerScope.GetCurrentScope(), report, new List<GExArgument>(), jsonDetails.Columns, new ReportOptions());
-            foreach (DataColumn nonCustomDataColumn in plannerReport.Data.Columns.Cast<DataColumn>().ToList())
+            foreach (DataColumn dataColumn in plannerReport.Data.Columns.Cast<DataColumn>().ToList())
             {
-                if (nonCustomDataColumn.ColumnName.StartsWith("[CF]"))
+                if (dataColumn.ColumnName.StartsWith("[CF]"))
                 {
-                    plannerReport.Data.Columns.Remove(nonCustomDataColumn.ColumnName);
+                    plannerReport.Data.Columns.Remove(dataColumn.ColumnName);
                 }
             }
             if (LicenseUtil.IsTrialLicense(GraphApi.LoginInfo.Office365Account, false))
