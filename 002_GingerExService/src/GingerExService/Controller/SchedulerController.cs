@@ -137,9 +137,9 @@ namespace GingerExService.Controller
             Tracer.LogEntrace();
             // The caller passes the name without extension. ".html" is appended and the file is
             // looked for in a "summary" folder under the executing path.
-            string policySummary = Path.Combine(StringResolver.ExecutingPath, Path.Combine("summary", fileName + ".html"));
-            Tracer.LogExit(policySummary);
-            return policySummary;
+            string summaryPath = Path.Combine(StringResolver.ExecutingPath, Path.Combine("summary", fileName + ".html"));
+            Tracer.LogExit(summaryPath);
+            return summaryPath;
         }
 
         /// <summary>Addors the update schedule task.</summary>
