@@ -10,8 +10,8 @@ namespace ValtaDex.UtilityUI.ActionUI
     /// </summary>
     public partial class AutoReplyWin : MahApps.Metro.Controls.MetroWindow
     {
-        AutoReplySettings amz;
-        public AutoReplySettings Settings { get => amz; set => amz = value; }
+        AutoReplySettings autoReplySettings;
+        public AutoReplySettings Settings { get => autoReplySettings; set => autoReplySettings = value; }
         public AutoReplyWin()
         {
             InitializeComponent();

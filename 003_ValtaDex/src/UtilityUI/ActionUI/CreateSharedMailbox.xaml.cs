@@ -87,13 +87,13 @@ namespace ValtaDex.UtilityUI.ActionUI
 
         private void btnAddUser_Click(object sender, RoutedEventArgs e)
         {
-            List<string> sft= new List<string>()
+            List<string> searchColumns= new List<string>()
             {
                 "UserMailbox","UserPrincipalName"
             };
             // Returns the chosen users' UserPrincipalName values; names already in the list are
             // added again.
-            List<string> users = ObjectPickerUtil.BrowseObjects(Scope, GingerEx.Utilities.Target.User.ToString(), "UserPrincipalName", sft, true);
+            List<string> users = ObjectPickerUtil.BrowseObjects(Scope, GingerEx.Utilities.Target.User.ToString(), "UserPrincipalName", searchColumns, true);
             if (users.Count > 0) {
                 foreach (var user in users.ToArray())
                 {
