@@ -149,15 +149,15 @@ namespace ValtaDex.UtilityUI.CustomAction
                     switch (macroOptions[1].ToLower())
                     {
                         case ReportConstants.CntrDatetime:
-                            var _date1time = new IntegerUpDown();
-                            _date1time.MinWidth = 100;
-                            _date1time.Name = RptObjInputConstants.Prefix + macroName;
-                            _date1time.Minimum = 0;
+                            var dateTimeUpDown = new IntegerUpDown();
+                            dateTimeUpDown.MinWidth = 100;
+                            dateTimeUpDown.Name = RptObjInputConstants.Prefix + macroName;
+                            dateTimeUpDown.Minimum = 0;
                             int value = 10;
                             if (!String.IsNullOrWhiteSpace(option))
                                 value = Int32.TryParse(option.Substring(3), out value) ? value : 10;
-                            _date1time.Value = value;
-                            wpnlPanel.Children.Add(_date1time);
+                            dateTimeUpDown.Value = value;
+                            wpnlPanel.Children.Add(dateTimeUpDown);
                             break;
 
                         case ReportConstants.CntrBool:
@@ -972,8 +972,8 @@ namespace ValtaDex.UtilityUI.CustomAction
                     {
                         case "datetime":
                             // Add Datetime control
-                            var dt2 = TreeHelper.FindChild<IntegerUpDown>(pnlInput, RptObjInputConstants.Prefix + name);
-                            arguments.Add(new GExArgument() { Macro = inputmacro, Value = dt2.Value.ToString() });
+                            var dateTimeUpDown = TreeHelper.FindChild<IntegerUpDown>(pnlInput, RptObjInputConstants.Prefix + name);
+                            arguments.Add(new GExArgument() { Macro = inputmacro, Value = dateTimeUpDown.Value.ToString() });
                             break;
 
                         case "bool":
@@ -1039,10 +1039,10 @@ namespace ValtaDex.UtilityUI.CustomAction
                             break;
 
                         case "textdirectobjectpath":
-                            var tagg = TreeHelper.FindChild<TextBox>(pnlInput, RptObjInputConstants.Prefix + name);
-                            report.Description = report.Description.Replace(inputmacro, tagg.Text);
+                            var txtobject = TreeHelper.FindChild<TextBox>(pnlInput, RptObjInputConstants.Prefix + name);
+                            report.Description = report.Description.Replace(inputmacro, txtobject.Text);
                             // The text is sent JSON-serialized.
-                            arguments.Add(new GExArgument() { Macro = inputmacro, Value = JsonConvert.SerializeObject(tagg.Text) });
+                            arguments.Add(new GExArgument() { Macro = inputmacro, Value = JsonConvert.SerializeObject(txtobject.Text) });
                             break;
 
                         // Add Textbox
