@@ -344,9 +344,7 @@ namespace ValtaDex.UtilityUI.ActionUI
                 }
             }
 
-            ListBoxItemObject selectedobj = new ListBoxItemObject();
-            
-            selectedobj = cmbPassword.SelectedItem as ListBoxItemObject;
+            ListBoxItemObject selectedobj = cmbPassword.SelectedItem as ListBoxItemObject;
             // Compared as strings because the Tag is a bool for real choices but the text "N/A"
             // when nothing was loaded.
             if (cmbPassword.Tag.ToString() != selectedobj.Tag.ToString())
