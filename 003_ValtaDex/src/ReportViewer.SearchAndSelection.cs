@@ -258,12 +258,14 @@ namespace ValtaDex
                         // data for actions, not for display.
                         if (!string.IsNullOrEmpty(col.ColumnName) && !col.ColumnName.StartsWith(GingerOperations.GINGER_GENERIC_PROPS_START))
                         {
+                            // The name is bracketed in the filter, with "\" and "]" escaped.
+                            string columnName = col.ColumnName.Replace("\\", "\\\\").Replace("]", "\\]");
                             if (col.DataType.FullName.Equals("System.String", StringComparison.OrdinalIgnoreCase))
                             {
                                 // String columns are matched directly. The search text is
                                 // lowercased before escaping, so matching of mixed-case data
                                 // depends on the table's CaseSensitive setting.
-                                string columnCondition = string.Format("[{0}] LIKE '%{1}%'", col.ColumnName.Replace("\\", "\\\\").Replace("]", "\\]"), EscapeLikeValue(RV_Model.SearchText.ToLower()));
+                                string columnCondition = string.Format("[{0}] LIKE '%{1}%'", columnName, EscapeLikeValue(RV_Model.SearchText.ToLower()));
                                 strRowFilter = string.IsNullOrEmpty(strRowFilter) ? columnCondition : strRowFilter + " OR " + columnCondition;
                             }
                             else
@@ -272,7 +274,7 @@ namespace ValtaDex
                                 // dates can match too. With a string column Name, an int column
                                 // Size and the search "ab", the filter becomes "[Name] LIKE '%ab%'
                                 // OR CONVERT([Size], System.String) LIKE '%ab%'".
-                                string columnCondition = string.Format("CONVERT([{0}], System.String) LIKE '%{1}%'", col.ColumnName.Replace("\\", "\\\\").Replace("]", "\\]"), EscapeLikeValue(RV_Model.SearchText.ToLower()));
+                                string columnCondition = string.Format("CONVERT([{0}], System.String) LIKE '%{1}%'", columnName, EscapeLikeValue(RV_Model.SearchText.ToLower()));
                                 strRowFilter = string.IsNullOrEmpty(strRowFilter) ? columnCondition : strRowFilter + " OR " + columnCondition;
                             }
                         }
