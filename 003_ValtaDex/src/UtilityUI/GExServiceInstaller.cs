@@ -114,10 +114,6 @@ namespace ValtaDex.UtilityUI
                     CheckServiceStatus();
                 }
             }
-            else if (btnTag.Equals("Refresh", StringComparison.OrdinalIgnoreCase))
-            {
-                CheckServiceStatus();
-            }
         }
 
         private void btnCancel_Click(object sender, RoutedEventArgs e)
