@@ -236,13 +236,19 @@ namespace ValtaDex.Planner.UtilityUI
                     task_change.Progress = (oTask.Progress.Equals(cTask.Progress) ? -1 : (int)cTask.Progress);
                     // A task that was loaded with one date shows a made-up date for the missing
                     // one. Any date change therefore sends both Start and Due together, so the
-                    // service ends up with both set.
+                    // service ends up with both set; dates moved back to the loaded ones are
+                    // sent as unchanged.
                     if (oTask.IsNoStart || oTask.IsNoEnd)
                     {
                         if (!oTask.Start.Equals(cTask.Start) || !oTask.End.Equals(cTask.End))
                         {
                             task_change.StartDate = cTask.Start;
                             task_change.DueDate = cTask.End;
+                        }
+                        else
+                        {
+                            task_change.StartDate = null;
+                            task_change.DueDate = null;
                         }
                     }
                     else
