@@ -71,11 +71,12 @@ namespace ValtaDex.UtilityUI
 
         public DataTable GetSelectedRows()
         {
-            if (Editable)
+            if (Editable && ColumnAdded)
             {
                 // Must run before headers are copied, or the empty-header delete column would
-                // become an output column.
+                // become an output column. The next Setdata inserts it again.
                 dataGrid1.Columns.RemoveAt(0);
+                ColumnAdded = false;
             }
             DataTable newDT = new DataTable();
             foreach (DataGridColumn dc in dataGrid1.Columns)
