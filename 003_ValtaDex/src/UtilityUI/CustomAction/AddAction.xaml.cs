@@ -48,11 +48,11 @@ namespace ValtaDex.UtilityUI.CustomAction
             tbActionName.Text = settings.ActionName;
             tbCategory.Text = string.IsNullOrEmpty(settings.Category) ? General : settings.Category;
             tbQuery.Text = settings.ActionQuery;
-            // Matches against the module list built for the type selected at this moment.
-            SelectComboBoxItem(cmbPSModule, settings.PSModule);
             // This raises SelectionChanged, which rebuilds the module list and selects its first
-            // entry.
+            // entry, so the type is selected before the saved module.
             SelectComboBoxItem(cmbActionType, settings.ScopeType);
+            // Matches against the module list built for the saved type.
+            SelectComboBoxItem(cmbPSModule, settings.PSModule);
         }
         private void SelectComboBoxItem(ComboBox cmb, object tagValue)
         {
