@@ -585,8 +585,8 @@ namespace ValtaDex.Planner.UtilityUI
             dt.Columns.Add("Assigned User");
             dt.Columns.Add("Start Date", System.Type.GetType("System.DateTime"));
             dt.Columns.Add("Due Date", System.Type.GetType("System.DateTime"));
-            dt.Columns.Add("Is Summary");
-            dt.Columns.Add("Predecessors");
+            dt.Columns.Add("Attachments");
+            dt.Columns.Add("Parent Task");
             dt.Columns.Add("Plan Id");
             dt.Columns.Add("Task Id");
             dt.Columns.Add("Parent Task Id");
