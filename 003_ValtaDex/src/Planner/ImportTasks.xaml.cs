@@ -636,12 +636,12 @@ namespace ValtaDex.Planner
 
                 int counter = 0;
                 // Assumes the table has exactly one row per UserObjects entry, in the same order.
-                // Each entry must contain the selected key, or the indexer throws.
+                // An entry without the selected key gets an empty cell.
                 foreach (var userObj in UserObjects)
                 {
                     if (_selected != "None")
                     {
-                        dgvDataTable.Rows[counter][_index] = userObj[_selected];
+                        dgvDataTable.Rows[counter][_index] = userObj.ContainsKey(_selected) ? userObj[_selected] : string.Empty;
                     }
                     else
                     {
