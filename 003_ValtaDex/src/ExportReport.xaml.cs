@@ -77,7 +77,11 @@ namespace ValtaDex
                     reportData = ExcelHelper.ReplaceSpecialChars(reportData);
                     var workbook = new XLWorkbook();
                     workbook.Worksheets.Add(reportData, "data");
-                    workbook.SaveAs(filePath);
+                    // Saving by path refuses ".xls"; through a stream the workbook goes under either name.
+                    using (FileStream stream = File.Create(filePath))
+                    {
+                        workbook.SaveAs(stream);
+                    }
                 }
                 else
                 {
