@@ -600,9 +600,9 @@ namespace ValtaDex
                     }
                 }
                 var sfd = new SaveFileDialog();
-                // The filter offers only .xls and .csv, while DefaultExt is xlsx. The extension
-                // applied depends on what the user types and which filter is selected.
-                sfd.Filter = "Excel (*.xls)|*.xls|CSV (*.csv)|*.csv";
+                // The filter offers only .xlsx: the export form writes a workbook, and its workbook
+                // library refuses .xls and .csv.
+                sfd.Filter = "Excel (*.xlsx)|*.xlsx";
                 sfd.DefaultExt = "xlsx";
                 sfd.FileName = CurrentReport.ReportName;
 
