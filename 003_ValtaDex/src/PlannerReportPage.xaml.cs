@@ -994,7 +994,7 @@ namespace ValtaDex
                                 // second label, operator and quoted date. Dates use
                                 // Constants.SharpPointDateFormat. The report generator has to read
                                 // this exact layout.
-                                string paramValue = label1 + "~" + ((ListBoxItemObject)(cmbOperator1.SelectedItem)).Tag.ToString() + "'" + dtpControl1.SelectedDate.Value.ToString(Constants.SharpPointDateFormat) +
+                                string paramValue = label1 + "~" + ((ListBoxItemObject)(cmbOperator1.SelectedItem)).Tag.ToString() + "~'" + dtpControl1.SelectedDate.Value.ToString(Constants.SharpPointDateFormat) +
                                                     "'~" + cmbAndOr.SelectedValue.ToString() +
                                                     "~" + label2 + "~" + ((ListBoxItemObject)(cmbOperator2.SelectedItem)).Tag.ToString() + "~'" +
                                                     dtpControl2.SelectedDate.Value.ToString(Constants.SharpPointDateFormat) + "'";
