@@ -31,7 +31,7 @@ namespace Planner.Tests
                     Constants_Headers.StartDateHeader, Constants_Headers.DueDateHeader, Constants_Headers.PercentCompleteHeader, Constants_Headers.PriorityHeader, Constants_Headers.CategoriesHeader,
                     Constants_Headers.ChecklistHeader, Constants_Headers.AttachmentsHeader, Constants_Headers.ShowOnCardHeader };
                 object[] values = { "Import", "Design", "Draft spec", "Write the first draft", "Adele Vance", new DateTime(2024, 5, 1), new DateTime(2024, 5, 10), "In Progress", "Urgent", "\"Category 2\", \"Vendor\"",
-                    "\"Buy paper\" <True>, \"Print\" <False>", "\"Spec\" <https://example.com/spec.docx>, \"Notes\" <" + new Uri(notes) + ">", "Checklist" };
+                    "\"Buy paper\" <True>, \"Print\" <False>, \"Staple\"", "\"Spec\" <https://example.com/spec.docx>, \"Notes\" <" + new Uri(notes) + ">", "Checklist" };
                 for (int i = 0; i < headers.Length; i++)
                 {
                     sheet.Cell(1, i + 1).Value = headers[i];
@@ -58,7 +58,7 @@ namespace Planner.Tests
             Assert.Equal(new List<int> { 1, 2 }, task.GetAppliedCategories());
             PlannerTaskDetails details = GraphApi.GetTaskDetail(task.Id, true);
             Assert.Equal("Write the first draft", details.Description);
-            Assert.Equal(new[] { "Buy paper:True", "Print:False" }, details.Checklist.Select(c => c.Value.Title + ":" + c.Value.IsChecked).OrderBy(t => t));
+            Assert.Equal(new[] { "Buy paper:True", "Print:False", "Staple:False" }, details.Checklist.Select(c => c.Value.Title + ":" + c.Value.IsChecked).OrderBy(t => t));
             Assert.Equal("Spec", details.References["https://example.com/spec.docx"].Alias);
             Assert.Contains(details.References, r => r.Value.Alias == "Notes" && r.Key.Contains("/groups/" + plan.GroupId + "/"));
             Assert.Equal(PlannerPreviewType.Checklist, details.PreviewType);

@@ -842,7 +842,7 @@ namespace PlannerAddIn.BE
 				string chkListErrStr = string.Empty;
 				PlannerChecklistItems newChecklist = new PlannerChecklistItems();
 				// Items are separated by commas. Within each item, element 0 is the title and
-				// element 1 is the state, with any "(U)" marker removed.
+				// element 1, if given, is the state, with any "(U)" marker removed.
 				string[] cklistItemAr = checklist.Split(new[] { "," }, StringSplitOptions.RemoveEmptyEntries);
 				if (cklistItemAr != null && cklistItemAr.Count() > 0)
 				{
@@ -857,7 +857,7 @@ namespace PlannerAddIn.BE
 							newList = new PlannerChecklistItem() { Title = nameNstatusArr[0].Trim() };
 
 							// Checked Status resolution
-							string checkStatusValue = nameNstatusArr[1].Replace("(U)", string.Empty).Trim();
+							string checkStatusValue = nameNstatusArr.Count > 1 ? nameNstatusArr[1].Replace("(U)", string.Empty).Trim() : string.Empty;
 
 							// Check whether the item is already checked
 							if (string.IsNullOrEmpty(checkStatusValue) || checkStatusValue == Constants_Headers.UpdatedCheckListFlag)
