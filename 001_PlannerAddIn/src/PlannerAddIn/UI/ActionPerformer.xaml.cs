@@ -127,7 +127,7 @@ namespace PlannerAddIn.UI
                 // otherwise an earlier cancel would stop this one at once.
                 PlannerManager.ActionThreadCancelled = false;
                 // A named action takes precedence; an import runs only when no action name was
-                // given and objects is non-empty.
+                // given and objects is non-empty, and the task operation only when neither is.
                 if (!string.IsNullOrEmpty(actionName))
                 {
                     ActionCallBackInfo callBackInfo = new ActionCallBackInfo()
@@ -139,6 +139,23 @@ namespace PlannerAddIn.UI
                 else if (objects != null && objects.Count > 0)
                 {
                     actionResults = PlannerManager.ImportTasks(objects, callback);
+                }
+                else if (_taskwrapper != null && _taskwrapper.Count > 0)
+                {
+                    // The task constructors run their operation as the matching named action on
+                    // the tasks' plan and task IDs; a label number is the category ID plus one.
+                    List<Dictionary<string, string>> tasks = _taskwrapper.Select(t => new Dictionary<string, string> { { Constants_Headers.PlanIdHeader, t.planId }, { Constants_Headers.TaskIdHeader, t.id } }).ToList();
+                    ActionCallBackInfo callBackInfo = new ActionCallBackInfo() { ActionUpdateDelegate = callback };
+                    if (_isDelete)
+                        actionResults = PlannerManager.UpdateTaskActions("Delete_Task", tasks, null, callBackInfo);
+                    else if (_bucket != null)
+                        actionResults = PlannerManager.UpdateTaskActions("Update_Bucket", tasks, new List<object> { new Microsoft.Graph.PlannerBucket { Id = _bucket } }, callBackInfo);
+                    else if (_assignees != null)
+                        actionResults = PlannerManager.UpdateTaskActions("Update_AssigneTo", tasks, new List<object> { _assignees.Select(u => new Microsoft.Graph.User { Id = u.Id }).ToList() }, callBackInfo);
+                    else if (_categories != null)
+                        actionResults = PlannerManager.UpdateTaskActions("Update_Category", tasks, new List<object> { _categories.Select(c => new TaskCategory { Id = (c - 1).ToString() }).ToList() }, callBackInfo);
+                    else
+                        actionResults = PlannerManager.UpdateTaskActions("Update_Progress", tasks, new List<object> { _progress }, callBackInfo);
                 }
             }
             catch (Exception ex)
