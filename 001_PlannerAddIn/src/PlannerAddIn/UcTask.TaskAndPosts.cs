@@ -126,7 +126,7 @@ namespace PlannerAddIn
                     // The reference key is the URL, so it serves as both Id and Address.
                     _allAttachments.Add(new TaskAttachment() { Id = reference.Key, Name = reference.Value.Alias, Address = reference.Key });
 
-                    if (reference.Value.Alias.IndexOf(Properties.Resources.TaskLink) > 0)
+                    if (!taskVM.IsSubTask && reference.Value.Alias.IndexOf(Properties.Resources.TaskLink) > 0)
                     {
                         string pt_id = reference.Value.Alias.Substring(reference.Value.Alias.LastIndexOf(Properties.Resources.TaskLink) + Properties.Resources.TaskLink.Length);
 
@@ -145,9 +145,8 @@ namespace PlannerAddIn
                                 taskVM.IsSubTask = true;
 
                                 // The first reference that resolves to a task in the same plan
-                                // ends the loop, so references sorted after it by alias are not
-                                // added to _allAttachments.
-                                break;
+                                // is the parent; references sorted after it by alias are still
+                                // added to _allAttachments, but not looked up.
                             }
                         }
                         catch
