@@ -454,10 +454,10 @@ namespace PlannerAddIn
 
                 if (taskVM.CurrentTdw != null && taskVM.CurrentTdw.References != null)
                 {
-                    var references = new List<Microsoft.Graph.PlannerExternalReference>();
+                    var references = new Dictionary<string, Microsoft.Graph.PlannerExternalReference>();
                     foreach (var item in taskVM.CurrentTdw.References)
                     {
-                        references.Add(new Microsoft.Graph.PlannerExternalReference()
+                        references.Add(item.Key, new Microsoft.Graph.PlannerExternalReference()
                         {
                             Alias = item.Value.Alias,
                             Type = item.Value.Type,
