@@ -69,7 +69,7 @@ namespace PlannerAddIn.UI.Utility
                     newDate = DateTime.Today.AddDays((11 - (int)DateTime.Today.DayOfWeek) % 7 + 1);
                     break;
                 case "Next weekend":
-                    newDate = DateTime.Today.AddDays(DateTime.DaysInMonth(DateTime.Today.Year,  DateTime.Today.Month) - DateTime.Today.Day);
+                    newDate = DateTime.Today.AddDays((12 - (int)DateTime.Today.DayOfWeek) % 7 + 1);
                     break;
                 case "No date":
                     newDate = null;
