@@ -91,6 +91,17 @@ namespace Service.Tests
         }
 
         [Fact]
+        public void Start_AScheduleWithBadTriggerData_TheOnesAfterItAreStillRegistered()
+        {
+            var daily = new GExScheduleTrigger { scheduleType = ScheduleType.Daily, startTimeUTC = DateTime.Today.AddDays(1).AddHours(9), scheduleForEveryNdays = 0 };
+            SchedulerSettings.Save(new GExScheduleInfo { ScheduleName = "start_bad", TriggerDetail = daily });
+            SchedulerSettings.Save(new GExScheduleInfo { ScheduleName = "start_good", TriggerDetail = new GExScheduleTrigger { scheduleType = ScheduleType.Daily, startTimeUTC = daily.startTimeUTC, scheduleForEveryNdays = 1 } });
+            GingerExService.Scheduler.SchedulerHelper.Start();
+            Assert.Equal(daily.startTimeUTC, ElreVanScheduler.GetNextRunTime("start_good")?.DateTime);
+            ElreVanScheduler.RemoveSchedule("start_good");
+        }
+
+        [Fact]
         public void SchedulerRoutes_EachTriggerTypeAddsThenUpdatesTheSchedule_RunRemove()
         {
             DateTime tomorrow = DateTime.Today.AddDays(1);

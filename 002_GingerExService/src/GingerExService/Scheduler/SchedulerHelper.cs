@@ -27,14 +27,21 @@ namespace GingerExService.Scheduler
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static void StartScheduler()
         {
-            // One try covers the whole loop, so an exception from any schedule ends this pass and
-            // the schedules after it are not registered.
+            // Each schedule has its own try, so an exception from one schedule (e.g. bad trigger
+            // data) is logged and the schedules after it are still registered.
             try
             {
                 List<GExScheduleInfo> schedulerDetails = SchedulerSettings.GetAllSchedulerDetails();
                 foreach (GExScheduleInfo scheduler in schedulerDetails)
                 {
-                    AddorUpdateScheduler(scheduler);
+                    try
+                    {
+                        AddorUpdateScheduler(scheduler);
+                    }
+                    catch (Exception ex)
+                    {
+                        Tracer.LogException(ex);
+                    }
                 }
             }
             catch (Exception ex)
