@@ -128,6 +128,8 @@ namespace Service.Tests
             service.Post("Scheduler/AddorUpdateSchedule", new GExScheduleInfo { ScheduleName = "route_test", TriggerDetail = new GExScheduleTrigger { scheduleType = ScheduleType.Interval, intervalUnit = TimeFormat.Minutes, scheduleForEveryNInterval = 30 } });
             Assert.InRange(service.Get<GExScheduleInfo>("Scheduler/GetSchedulebyName?scheduleName=route_test").NextRunTime, DateTime.Now.AddMinutes(29), DateTime.Now.AddMinutes(31));
             Assert.Contains(service.Get<List<GExScheduleInfo>>("Scheduler/AllSchedules"), s => s.ScheduleName == "route_test");
+            // Data the scheduler refuses (every 0 days) gives an error status, which the app's client reports.
+            Assert.Equal(HttpStatusCode.InternalServerError, service.Post("Scheduler/AddorUpdateSchedule", new GExScheduleInfo { ScheduleName = "route_test", TriggerDetail = new GExScheduleTrigger { scheduleType = ScheduleType.Daily } }).StatusCode);
 
             Assert.True(service.Get<bool>("Scheduler/RunScheduleNow?scheduleName=route_test"));
             Assert.Equal("Disabled", SchedulerSettings.Load("route_test").Status);

@@ -28,8 +28,9 @@ using ElreVan.Reports;
 namespace GingerExService.Controller
 {
     /// <summary>
-    /// Web endpoints for schedules and schedule tasks. Add, update and remove log exceptions and
-    /// return normally, so callers see no error.
+    /// Web endpoints for schedules and schedule tasks. Adding or updating a schedule logs an
+    /// exception and rethrows it, so the caller gets an error status; the others log exceptions
+    /// and return normally, so callers see no error.
     /// </summary>
     public class SchedulerController : ApiController
     {
@@ -73,6 +74,7 @@ namespace GingerExService.Controller
             catch (Exception ex)
             {
                 Tracer.LogException(ex);
+                throw;
             }
             Tracer.LogExit();
         }
