@@ -147,6 +147,8 @@ namespace Service.Tests
             ScheduleTaskInfo.Save(task);
             service.Post("Scheduler/AddorUpdateScheduleTask", new ScheduleTaskInfo { TaskId = "route_task", Interval = 2, IntervalUnit = TimeFormat.Hours });
             Assert.InRange(service.Get<ScheduleTaskInfo>("Scheduler/GetScheduleTaskById?taskId=route_task").NextRunTime.Value, DateTime.Now.AddMinutes(119), DateTime.Now.AddMinutes(121));
+            // An interval the scheduler refuses (0) gives an error status; the task keeps its trigger.
+            Assert.Equal(HttpStatusCode.InternalServerError, service.Post("Scheduler/AddorUpdateScheduleTask", new ScheduleTaskInfo { TaskId = "route_task", Interval = 0, IntervalUnit = TimeFormat.Hours }).StatusCode);
 
             // Run now runs it, then re-registers it with the stored interval.
             ScheduleTaskInfo run = service.Get<ScheduleTaskInfo>("Scheduler/RunScheduleTaskNow?taskId=route_task");

@@ -28,9 +28,9 @@ using ElreVan.Reports;
 namespace GingerExService.Controller
 {
     /// <summary>
-    /// Web endpoints for schedules and schedule tasks. Adding or updating a schedule logs an
-    /// exception and rethrows it, so the caller gets an error status; the others log exceptions
-    /// and return normally, so callers see no error.
+    /// Web endpoints for schedules and schedule tasks. Adding or updating a schedule or a schedule
+    /// task logs an exception and rethrows it, so the caller gets an error status; the others log
+    /// exceptions and return normally, so callers see no error.
     /// </summary>
     public class SchedulerController : ApiController
     {
@@ -157,7 +157,10 @@ namespace GingerExService.Controller
                 // their interval, and disabled ones are removed from the scheduler.
                 if (taskInfo.IsEnabled)
                 {
-                    ScheduleTaskHelper.UpdateElreVanScheduler(taskInfo.TaskId, taskInfo.IntervalUnit, taskInfo.Interval);
+                    if (!ScheduleTaskHelper.UpdateElreVanScheduler(taskInfo.TaskId, taskInfo.IntervalUnit, taskInfo.Interval))
+                    {
+                        throw new InvalidOperationException("Error in scheduling task: " + taskInfo.TaskId);
+                    }
                 }
                 else
                 {
@@ -167,6 +170,7 @@ namespace GingerExService.Controller
             catch (Exception ex)
             {
                 Tracer.LogException(ex);
+                throw;
             }
             Tracer.LogExit();
         }

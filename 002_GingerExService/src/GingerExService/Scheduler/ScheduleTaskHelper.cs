@@ -51,10 +51,10 @@ namespace GingerExService.Scheduler
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static void UpdateElreVanScheduler(string taskId, TimeFormat timeForamt, long interval)
+        public static bool UpdateElreVanScheduler(string taskId, TimeFormat timeForamt, long interval)
         {
-            // Failures are logged and swallowed, so one bad task does not stop StartAllTasks from
-            // registering the rest.
+            // Failures are logged and give false instead of an exception, so one bad task does not
+            // stop StartAllTasks from registering the rest.
             try
             {
                 // The lock keeps the exists check and the add or update together when callers run
@@ -78,11 +78,13 @@ namespace GingerExService.Scheduler
                         ElreVanScheduler.AddSchedule(taskId, typeof(GExScheduleTask), ct);
                     }
                 }
+                return true;
             }
             catch (Exception ex)
             {
                 Tracer.LogCriticalInfo("Error in scheduling task: " + taskId);
                 Tracer.LogException(ex);
+                return false;
             }
         }
 
