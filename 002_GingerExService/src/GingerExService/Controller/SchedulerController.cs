@@ -88,7 +88,9 @@ namespace GingerExService.Controller
             Tracer.LogEntrace(scheduleName);
             try
             {
-                ElreVanScheduler.RemoveSchedule(scheduleName);
+                // The job is keyed by the schedule's id, which differs from its name once the
+                // schedule is renamed.
+                ElreVanScheduler.RemoveSchedule(SchedulerSettings.Load(scheduleName)?.ScheduleId ?? scheduleName);
                 // The stored schedule goes too: AllSchedules lists the stored ones (the Scheduler
                 // window's Remove) and a start registers each of them again.
                 SchedulerHelper.RemoveScheduler(scheduleName);
