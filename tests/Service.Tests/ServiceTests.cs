@@ -137,6 +137,8 @@ namespace Service.Tests
             service.Post("Scheduler/Remove?scheduleName=route_test", null);
             Assert.Null(ElreVanScheduler.GetNextRunTime("route_test"));
             Assert.DoesNotContain(service.Get<List<GExScheduleInfo>>("Scheduler/AllSchedules"), s => s.ScheduleName == "route_test");
+            // A schedule no longer stored does not run.
+            Assert.False(service.Get<bool>("Scheduler/RunScheduleNow?scheduleName=route_test"));
 
             // A schedule renamed in the app keeps its id: removing it by its name stops its job too.
             service.Post("Scheduler/AddorUpdateSchedule", new GExScheduleInfo { ScheduleId = "route_id", ScheduleName = "route_renamed", TriggerDetail = new GExScheduleTrigger { scheduleType = ScheduleType.Interval, intervalUnit = TimeFormat.Minutes, scheduleForEveryNInterval = 30 } });

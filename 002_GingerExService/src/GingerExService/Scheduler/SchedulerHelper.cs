@@ -230,6 +230,7 @@ namespace GingerExService.Scheduler
             else
             {
                 Tracer.Log("Run Schedule now failed as failure to locate schedule id: " + scheduleID);
+                result = false;
             }
             return result;
         }
