@@ -99,6 +99,8 @@ namespace Service.Tests
             GingerExService.Scheduler.SchedulerHelper.Start();
             Assert.Equal(daily.startTimeUTC, ElreVanScheduler.GetNextRunTime("start_good")?.DateTime);
             ElreVanScheduler.RemoveSchedule("start_good");
+            SchedulerSettings.Remove("start_bad");
+            SchedulerSettings.Remove("start_good");
         }
 
         [Fact]
