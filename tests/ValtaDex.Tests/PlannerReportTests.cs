@@ -226,6 +226,11 @@ namespace ValtaDex.Tests
             Assert.Equal("Task successfully updated", PlannerManager.UpdateTasks(new List<Dictionary<string, string>> { changes }, r => { }).Single()[Constants_Headers.StatusHeader]);
             PlannerTask2 saved = GraphApi.GetTaskById(task.Id);
             Assert.Equal(new object[] { "Hang the big signs", 100, GraphApi.SearchUsers("Adele").Single().Id }, new object[] { saved.Title, saved.PercentComplete, saved.Assignments.Single().Key });
+            // A sheet row may give the bucket by its id alone.
+            PlannerBucket done = GraphApi.AddBucket(new PlannerBucket { Name = "Done", PlanId = plan.PlanId, OrderHint = " !" });
+            changes = new Dictionary<string, string> { [Constants_Headers.PlanHeader] = "Bulk", [Constants_Headers.TaskHeader] = "Hang the big signs", [Constants_Headers.BucketIdHeader] = done.Id, [Constants_Headers.PlanIdHeader] = plan.PlanId, [Constants_Headers.TaskIdHeader] = task.Id };
+            Assert.Equal("Task successfully updated", PlannerManager.UpdateTasks(new List<Dictionary<string, string>> { changes }, r => { }).Single()[Constants_Headers.StatusHeader]);
+            Assert.Equal(done.Id, GraphApi.GetTaskById(task.Id).BucketId);
         }
 
         [Fact]

@@ -506,7 +506,8 @@ namespace PlannerAddIn.BE
 					// Task Identifiers
 					string taskId = task[Constants_Headers.TaskIdHeader].Trim(),
 						   planId = task[Constants_Headers.PlanIdHeader].Trim();
-					task[Constants_Headers.BucketHeader].Trim();
+					if (task.ContainsKey(Constants_Headers.BucketHeader))
+						task[Constants_Headers.BucketHeader].Trim();
 
 					string taskTitle = task[Constants_Headers.TaskHeader];
 
