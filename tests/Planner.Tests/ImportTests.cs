@@ -7,6 +7,7 @@ using Microsoft.Graph;
 using PlannerAddIn;
 using PlannerAddIn.BE;
 using PlannerAddIn.Consent;
+using PlannerLib;
 using PlannerLib.Consent;
 using PlannerLib.UI.Utility;
 using Xunit;
@@ -65,6 +66,29 @@ namespace Planner.Tests
             var resolved = (ResolvedTaskWrapper)status[Constants_Headers.ChangesHeader];
             Assert.Equal("InProgress", resolved.Progress);
             Assert.Equal("Adele Vance", resolved.assignedTo);
+        }
+
+        [Fact]
+        public void RowsOfANewPlanAssigningOnePersonByMail_ThePlanIsCreatedWithEachMemberOnce()
+        {
+            PM_AdvancedSettings.Save(new PM_AdvancedSettings { CreateNewPlanIfNotExists = true });
+            try
+            {
+                var rows = new[] { "Book hall", "Print menus" }.Select(t => new Dictionary<string, string> { [Constants_Headers.PlanHeader] = "Offsite", [Constants_Headers.BucketHeader] = "Prep",
+                    [Constants_Headers.TaskHeader] = t, [Constants_Headers.AssignToHeader] = "adele@contoso.com;megan@contoso.com" }).ToList();
+                // The sheet's other columns, empty.
+                string[] empty = { Constants_Headers.TaskDescriptionHeader, Constants_Headers.StartDateHeader, Constants_Headers.DueDateHeader, Constants_Headers.CategoriesHeader,
+                    Constants_Headers.ChecklistHeader, Constants_Headers.AttachmentsHeader, Constants_Headers.ShowOnCardHeader };
+                rows.ForEach(r => empty.ToList().ForEach(h => r[h] = ""));
+
+                Assert.Equal(new[] { "Task successfully created", "Task successfully created" }, PlannerManager.ImportTasks(rows, r => { }).Select(s => s[Constants_Headers.StatusHeader]));
+                Plan plan = GraphApi.GetAllPlans(false, null).Single(p => p.DisplayName == "Offsite");
+                Assert.Equal(new[] { "Adele Vance", "megan" }, GraphApi.GetGroupMembers(plan.GroupId).Select(u => u.DisplayName).OrderBy(n => n));
+            }
+            finally
+            {
+                PM_AdvancedSettings.Save(new PM_AdvancedSettings());
+            }
         }
 
         [Fact]

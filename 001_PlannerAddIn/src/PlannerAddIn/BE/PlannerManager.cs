@@ -652,12 +652,13 @@ namespace PlannerAddIn.BE
 							string user = userArr[i];
 							// A user is skipped when the collected list already holds someone with
 							// the same display name. Otherwise the search results are matched
-							// case-insensitively on display name, mail or mail nickname.
+							// case-insensitively on display name, mail or mail nickname, and a
+							// match already collected (named another way) is not added again.
 							List<Microsoft.Graph.User> userFound = PlannerLib.Consent.GraphApi.SearchUsers(user);
 							if (!users.Any(u => u.DisplayName.Equals(user, StringComparison.OrdinalIgnoreCase)))
 							{
 								Microsoft.Graph.User newUser = userFound.Where(c => c.DisplayName.Equals(user, StringComparison.OrdinalIgnoreCase) || c.Mail.Equals(user, StringComparison.OrdinalIgnoreCase) || c.MailNickname.Equals(user, StringComparison.OrdinalIgnoreCase)).FirstOrDefault();
-								if (newUser != null)
+								if (newUser != null && !users.Any(u => u.Id.Equals(newUser.Id)))
 									users.Add(newUser);
 							}
 						}
@@ -2370,9 +2371,11 @@ namespace PlannerAddIn.BE
 					UpdateStatus(currentActionMsg + "adding members...", _callback);
 
 					// add the signed in user to the group
-					PlannerLib.Consent.GraphApi.AddGroupMember(newGroup.Id, PlannerLib.Consent.GraphApi.GetMe());
+					Microsoft.Graph.User me = PlannerLib.Consent.GraphApi.GetMe();
+					PlannerLib.Consent.GraphApi.AddGroupMember(newGroup.Id, me);
 
-					foreach (Microsoft.Graph.User user in users)
+					// the signed in user is already a member
+					foreach (Microsoft.Graph.User user in users.Where(u => !u.Id.Equals(me.Id)))
 					{
 						// add the user to the group
 						PlannerLib.Consent.GraphApi.AddGroupMember(newGroup.Id, user);
