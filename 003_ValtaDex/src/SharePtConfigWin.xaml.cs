@@ -19,6 +19,9 @@ namespace ValtaDex
     /// </summary>
     public partial class SharePtConfigWin : MetroWindow
     {
+        /// <summary>The settings saved by Update, or null while none were.</summary>
+        public ScopeConfig SavedScope { get; private set; }
+
         public SharePtConfigWin()
         {
             InitializeComponent();
@@ -78,6 +81,7 @@ namespace ValtaDex
                         {
                             serverDetail.SharePointDBConfig = sqlDetail;
                             ScopeConfig.Save(serverDetail);
+                            SavedScope = serverDetail;
                             // The cursor is reset before DialogResult is set, because setting
                             // DialogResult closes the window.
                             this.Cursor = Cursors.Arrow;

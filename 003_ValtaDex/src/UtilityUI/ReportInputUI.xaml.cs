@@ -866,7 +866,7 @@ namespace ValtaDex.UtilityUI
 
                     // Argument-type macros browse the User target, with option 2 as the key column
                     // or else the target's identity column. DB argument macros open the scope
-                    // picker and browse nothing further. Other types name the target in option 2
+                    // picker, whose saved database fills the box. Other types name the target in option 2
                     // and the key column in option 3.
                     if (macroOptions[1].Equals(InputMacro.InputMacroTypArgument, StringComparison.OrdinalIgnoreCase))
                     {
@@ -876,7 +876,12 @@ namespace ValtaDex.UtilityUI
                     else if (macroOptions[1].Equals(InputMacro.InputMacroTypeDBArgument, StringComparison.OrdinalIgnoreCase))
                     {
                         SPScopePicker scopePicker = new SPScopePicker(Scope);
-                        scopePicker.ShowDialog();
+                        if (scopePicker.ShowDialog() == true)
+                        {
+                            // The Tag, sent as JSON, carries the picked database.
+                            tbArgValues.Text = scopePicker.SavedScope.SharePointDBConfig.DatabaseName;
+                            tbArgValues.Tag = scopePicker.SavedScope.SharePointDBConfig;
+                        }
                     }
                     else
                     {
